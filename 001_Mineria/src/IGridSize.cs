@@ -1,0 +1,7 @@
+/// <summary>
+/// Exposes a grid's column and row counts.
+/// </summary>
+public interface IGridSize {
+    int Columns();
+    int Rows();
+}

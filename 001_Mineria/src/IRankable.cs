@@ -1,0 +1,15 @@
+using System;
+
+/// <summary>
+/// Comparable to other IRankable values so collections of them can be sorted.
+/// </summary>
+public interface IRankable : IComparable<IRankable> {
+    int GetId();
+    int Priority();
+    int Level();
+    void Apply(int value);
+    int Weight();
+    void SetId(int id);
+    void Apply(NodeState state);
+    void Apply(IRankable other);
+}

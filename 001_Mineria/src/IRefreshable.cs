@@ -1,0 +1,6 @@
+/// <summary>
+/// Implementers update themselves when Refresh is called.
+/// </summary>
+internal interface IRefreshable {
+        void Refresh();
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Exposes a timestamp as a long.
+/// </summary>
+public interface ITimestamped {
+    long GetTimestamp();
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Builds an IUnitState from an id and a name.
+/// </summary>
+public interface IUnitFactory {
+    IUnitState Create(int id, string name);
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Looks up a unit's DataRecord by integer id.
+/// </summary>
+public interface IUnitInfoProvider {
+    DataRecord GetUnitInfo(int id);
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Called once per update tick by whatever drives it.
+/// </summary>
+public interface IUpdatable {
+    void OnUpdate();
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+/// <summary>
+/// A pair of Unity positions describing a start and an end.
+/// </summary>
+public interface IVectorPair {
+    Vector3 StartPosition();
+    Vector3 EndPosition();
+}

@@ -1,0 +1,4 @@
+public sealed class MailListRequest : RequestBase<GuildJoinRequest, GuildResponse> {
+    public MailListRequest() : base(916, (StringTable.Get2(1990680954))) {
+    }
+}
