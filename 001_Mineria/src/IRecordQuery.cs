@@ -1,8 +1,8 @@
 /// <summary>
-/// The range query takes two long bounds. The single query takes one id and returns an int.
+/// Building records by kind and level, and the number of levels of a kind.
 /// </summary>
 public interface IRecordQuery {
-    RecordRange Query(long from, long to);
+    RecordRange GetRecord(long id, long level);
 
-    int Query(long id);
+    int GetTier(long id);
 }

@@ -57,7 +57,7 @@ public sealed class RequirementIconPanel : DisposableObject
 		this.ClearIcons();
 		if (this.requirement != null)
 		{
-			RecordRange building = BuildingDatabase.Current.__n85aaba7f0c56eec7c38b65d7(this.requirement.gtl.efi, this.requirement.gtl.efj);
+			RecordRange building = BuildingDatabase.Current.GetRecord(this.requirement.gtl.efi, this.requirement.gtl.efj);
 			RequirementIcon icon = new RequirementIcon(this.host.gameObject);
 			icon.goy(string.Format(Localization.Get(StringTable.Get2(1990715520)), building.Name, this.requirement.gtl.efj));
 			icon.goz(Player.Current.MainCity.bvy(this.requirement.gtl.efi, this.requirement.gtl.efj));

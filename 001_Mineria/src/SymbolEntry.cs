@@ -11,4 +11,7 @@ public sealed class SymbolEntry {
 
     [fastJSON.SerializedName("Order")]
     public int Order;
+
+    [fastJSON.Transient] public string axd { get { return Symbol; } }
+    [fastJSON.Transient] public byte axe { get { return Index; } }
 }

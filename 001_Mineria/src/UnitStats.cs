@@ -20,6 +20,11 @@ public sealed class UnitStats : CloneableObject {
     [SerializedName("K")] public int SortOrder;
     [SerializedName("L")] public long[] VariantBonuses;
     [SerializedName("M")] public long DefenseRaw;
+    [SerializedName("O")] public int SpriteWidth;
+    [Transient] public int Width { get { return SpriteWidth; } }
+    [Transient] public int gvm { get { return SpriteWidth; } }
+    [Transient] public int gvh { get { return Range; } }
+    [Transient] public int PreferenceType { get { return PreferenceKind; } }
     /// <summary>
     /// The bonus map is serialized as [key, value] pairs. A null map yields an empty array. The
     /// setter replaces the whole map, each inner array needs two entries, and a repeated key makes

@@ -664,7 +664,7 @@ namespace SH.Model
 			return ret;
 		}
 		
-		public long CalculatePower(TroopCatalog config)
+		public long CalculatePower(ICellProvider config)
 		{
 			long power = 0;
 			foreach(var troop in Troops)
@@ -675,12 +675,12 @@ namespace SH.Model
 			return power;
 		}
 
-		public long GetArmyResourceLoad(TroopCatalog config)
+		public long GetArmyResourceLoad(ICellProvider config)
 		{
 			return Troop.CalculateResourceLoad(Troops, config);
 		}
 		
-		public long GetArmyGoldLoad(TroopCatalog config)
+		public long GetArmyGoldLoad(ICellProvider config)
 		{
 			return Troop.CalculateGoldLoad(Troops, config);
 		}

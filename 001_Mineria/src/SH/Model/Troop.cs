@@ -98,7 +98,7 @@ namespace SH.Model
         /// The per-unit load is read at level 0 regardless of each troop's Level. Null entries are
         /// skipped and a null array gives 0. Example: 10 units with load 20 give 200.
         /// </summary>
-        public static long CalculateResourceLoad(Troop[] troops, TroopCatalog reference)
+        public static long CalculateResourceLoad(Troop[] troops, ICellProvider reference)
         {
             long load = 0;
             if (troops != null)
@@ -107,7 +107,7 @@ namespace SH.Model
                 {
                     if (troops[i] != null)
                     {
-                        load += reference.GetTroopInfo(troops[i].Type, 0).ResourceLoad * troops[i].Amount;
+                        load += reference.GetCell(troops[i].Type, 0).ResourceLoad * troops[i].Amount;
                     }
                 }
             }
@@ -117,7 +117,7 @@ namespace SH.Model
         /// <summary>
         /// Same rule as CalculateResourceLoad, using the per-unit gold load.
         /// </summary>
-        public static long CalculateGoldLoad(Troop[] troops, TroopCatalog reference)
+        public static long CalculateGoldLoad(Troop[] troops, ICellProvider reference)
         {
             long load = 0;
             if (troops != null)
@@ -126,7 +126,7 @@ namespace SH.Model
                 {
                     if (troops[i] != null)
                     {
-                        load += reference.GetTroopInfo(troops[i].Type, 0).GoldLoad * troops[i].Amount;
+                        load += reference.GetCell(troops[i].Type, 0).GoldLoad * troops[i].Amount;
                     }
                 }
             }
@@ -218,16 +218,16 @@ namespace SH.Model
         /// The first non-null entry in array order wins, at its own level. With none, troop type 0
         /// at level 0 is returned.
         /// </summary>
-        public static TroopInfo GetLeadingTroop(Troop[] troops)
+        public static GridCell GetLeadingTroop(Troop[] troops)
         {
-            TroopInfo leadingTroop = Player.Current.GetTroopInfo(0, 0);
+            GridCell leadingTroop = Player.Current.GetCell(0, 0);
             if (troops != null)
             {
                 for (int i = 0; i < troops.Length; i++)
                 {
                     if (troops[i] != null)
                     {
-                        leadingTroop = Player.Current.GetTroopInfo(troops[i].Type, troops[i].Level);
+                        leadingTroop = Player.Current.GetCell(troops[i].Type, troops[i].Level);
                         break;
                     }
                 }
