@@ -1,0 +1,15 @@
+// Stands in for the MasterAudio audio plug-in: the game only names its types, and nothing is played.
+public class MasterAudio
+{
+    // Where a song's audio comes from: a clip given directly or a resource file loaded by name.
+    public enum AudioLocation
+    {
+        Clip,
+        ResourceFile
+    }
+}
+
+// Stands in for MasterAudio's sound group variation (the source a sound plays on); plays nothing.
+public class SoundGroupVariation
+{
+}
