@@ -31,6 +31,11 @@ public sealed class MapTileInfo {
         get { return GameConfig.Current.BaseViewScale * tileVisual.Scale / 2f; }
     }
 
+    [Transient] public int TileSize { get { return size; } }
+    [Transient] public int Footprint { get { return size; } }
+    [Transient] public int bjz { get { return size; } }
+    [Transient] public ArmyRenderData Visual { get { return tileVisual; } }
+
     [Transient] public string Name {
         get { return Localization.Get( nameKey ); }
     }

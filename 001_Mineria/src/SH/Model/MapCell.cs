@@ -534,19 +534,19 @@ namespace SH.Model
         /// either.
         /// </summary>
         [Transient]
-        public CellInfo Info { get { return CellInfo.GetMapCellInfo(this.Type, this.Level); } }
+        public MapTileInfo Info { get { return MapTileInfo.Find(this.Type, this.Level); } }
         
         /// <summary>
         /// Uses the temple level of the section containing this cell, not this cell's own Type or
         /// Level.
         /// </summary>
         [Transient]
-        public CellInfo SectionTempleInfo
+        public MapTileInfo SectionTempleInfo
         {
             get
             {
                 int level = WorldMap.Current.GetMapCellSectionTempleLevel(this.X / WorldMap.Current.SECTION_TILE_WIDTH, this.Y / WorldMap.Current.SECTION_TILE_HEIGHT);
-                return CellInfo.GetMapCellInfo(MapCell.MAP_CELL_TYPE_TEMPLE, level);
+                return MapTileInfo.Find(MapCell.MAP_CELL_TYPE_TEMPLE, level);
             }
         }
         
