@@ -148,14 +148,14 @@ public sealed class ConstructionItem : UIControl, IComparable<ConstructionItem>
             {
                 case ConstructionCategory.MainCity:
                     m_TimeLabel.text = string.Format(
-                        Localization.Get("UI_BuilderOccupationRatio"), apg.Current.MainCity.AvailableBuilderCount,
-                        apg.Current.MainCity.BuilderCount);
+                        Localization.Get("UI_BuilderOccupationRatio"), Player.Current.MainCity.AvailableBuilderCount,
+                        Player.Current.MainCity.BuilderCount);
                     returnValue = true;
                     break;
                 case ConstructionCategory.Academy:
                     m_TimeLabel.text = string.Format(
-                        Localization.Get("UI_BuilderOccupationRatio"), apg.Current.MainCity.AvailableSageCount,
-                        apg.Current.MainCity.SageCount);
+                        Localization.Get("UI_BuilderOccupationRatio"), Player.Current.MainCity.AvailableSageCount,
+                        Player.Current.MainCity.SageCount);
                     returnValue = true;
                     break;
             }

@@ -261,6 +261,23 @@ public sealed class GameConfig
     [SerializedName("CM")] public int RecentOpponentOptions;
     [SerializedName("CN")] public long[] RecentOpponentLevelOffsets;
     [SerializedName("CO")] public long[] RecentOpponentPowerOffsets;
+    [SerializedName("EA")] public long[][] CrystalRestoreCost;
+    [SerializedName("EB")] public long[][] MithrilRestoreCost;
+    [SerializedName("EC")] public long[][] GoldRestoreCost;
+    [SerializedName("ED")] public int[] ExtraBuilderCost = new int[] { 0 };
+    [SerializedName("EE")] public int[] ExtraSageCost = new int[] { 0 };
+    [SerializedName("EF")] public float IslandResourceCostRatio = 1f;
+    [SerializedName("EG")] public float IslandTimeCostRatio = 1f;
+    [SerializedName("EH")] public float RepairResourceRatio = 1f;
+    [SerializedName("EI")] public float RepairTimeRatio = 1f;
+    [SerializedName("EJ")] public float HealingCancelGetBack = 1f;
+    [SerializedName("EK")] public float NextHarvestMinimumFactor = 1f;
+    [SerializedName("EL")] public int FirstTrainingTroopShowGuideSpace;
+    [SerializedName("EM")] public int CombatLockTime;
+    [SerializedName("EN")] public int SpyRevealTime;
+    [SerializedName("EO")] public int ExemptRelocationCityHallLevel;
+    [SerializedName("EP")] public float DefenseRecoverRate;
+    [SerializedName("EQ")] public int ReferralGiftDuration;
 
     #region Logical Helper Methods
 

@@ -43,7 +43,7 @@ public sealed class MailItem : ObservableEntity, IComparable<MailItem>, IAssigna
             // Only a change from unread to read does anything, and it reports the mail as seen.
             // Setting false never clears the read state.
             if ( IsRead != value && value == true ) {
-                Player.Current.Mail.SeenMail( this );
+                Player.Current.Mail.MarkAsRead( this );
                 _NotifyPropertyChanged( "IsRead" );
             }
         }
@@ -55,7 +55,7 @@ public sealed class MailItem : ObservableEntity, IComparable<MailItem>, IAssigna
         get { return ( ReadFlags == 8 ); }
         set {
             if ( IsStarred != value )
-                if ( Player.Current.Mail.SetStarred( this, value ) ) {
+                if ( Player.Current.Mail.TryToggleStar( this, value ) ) {
                     _NotifyPropertyChanged( "IsStarred" );
                 }
         }

@@ -90,7 +90,12 @@ public sealed class ResourceCost : CloneableObject
     public double GetMissingResourceGemCost(PlayerCity city)
     {
         ResourceLoot missing = GetMissingResources(city);
-        return MathUtils.EvaluateCurve(GameConfig.Current.CrystalRestoreCost, missing.Crystal) + MathUtils.EvaluateCurve(GameConfig.Current.MithrilRestoreCost, missing.Mithril) + MathUtils.EvaluateCurve(GameConfig.Current.GoldRestoreCost, missing.Gold);
+        return Gems(GameConfig.Current.CrystalRestoreCost, missing.Crystal) + Gems(GameConfig.Current.MithrilRestoreCost, missing.Mithril) + Gems(GameConfig.Current.GoldRestoreCost, missing.Gold);
+    }
+
+    private static double Gems(long[][] curve, long amount)
+    {
+        return amount <= 0L ? 0.0 : MathUtils.EvaluateCurve(curve, amount);
     }
 
     public double GetGemsToAfford(PlayerCity city)
