@@ -69,7 +69,7 @@ namespace Mineria.Utils
 
         void Start ()
         {
-            InvokeRepeating("CachedGameTime", 0.1f, 0.1f);
+            InvokeRepeating("OnUpdate", 0.1f, 0.1f);
         }
 
         private void Update()
