@@ -76,7 +76,6 @@ namespace UnityEngine
         public bool enabled = true;
         public Material sharedMaterial;
         public string sortingLayerName = "Default";
-        public Material material { get { return sharedMaterial; } set { sharedMaterial = value; } }
 
         /// <summary>A unit box at the object's position, scaled like it.</summary>
         public virtual Bounds bounds { get { return new Bounds(transform.position, transform.lossyScale); } }
@@ -133,11 +132,6 @@ namespace UnityEngine
         readonly HashSet<string> m_Triggers = new HashSet<string>();
 
         public void SetFloat(string name, float value) { m_Floats[name] = value; }
-        public float GetFloat(string name)
-        {
-            float v;
-            return m_Floats.TryGetValue(name, out v) ? v : 0;
-        }
         public void SetTrigger(string name) { m_Triggers.Add(name); }
     }
 
