@@ -154,12 +154,14 @@ namespace UnityEngine
             if (s_BuildingAsset)
                 go.m_IsAsset = true;
             else
-                s_Objects.Add(go);
+                lock (s_Objects)
+                    s_Objects.Add(go);
         }
 
         internal static GameObject[] Objects()
         {
-            return s_Objects.ToArray();
+            lock (s_Objects)
+                return s_Objects.ToArray();
         }
 
         internal static MethodInfo Method(Type type, string name)
@@ -294,9 +296,11 @@ namespace UnityEngine
                 foreach (Component c in go.m_Components.ToArray())
                     if (!(c is Transform))
                         DestroyNow(c);
+                go.m_Destroyed = true;
                 go.transform.SetParent(null, false);
                 go.transform.m_Destroyed = true;
-                s_Objects.Remove(go);
+                lock (s_Objects)
+                    s_Objects.Remove(go);
             }
             else if (comp is Transform)
             {
