@@ -130,9 +130,20 @@ namespace UnityEngine
         static Type ComponentType(string name)
         {
             foreach (System.Reflection.Assembly a in AppDomain.CurrentDomain.GetAssemblies())
-                foreach (Type t in a.GetTypes())
-                    if ((t.FullName == name || t.Name == name) && typeof(Component).IsAssignableFrom(t))
+            {
+                Type[] types;
+                try
+                {
+                    types = a.GetTypes();
+                }
+                catch (System.Reflection.ReflectionTypeLoadException e)
+                {
+                    types = e.Types;
+                }
+                foreach (Type t in types)
+                    if (t != null && (t.FullName == name || t.Name == name) && typeof(Component).IsAssignableFrom(t))
                         return t;
+            }
             throw new TypeLoadException("No component type " + name);
         }
     }
