@@ -1,9 +1,21 @@
 /// <summary>
-/// There are two overloads. A Message-typed argument binds to the specific overload at compile
-/// time, and any other type goes to the object one.
+/// What Message needs of a request or push handler: the command code, endpoint and body to send,
+/// the response type to decode, and the call that hands the decoded response on.
 /// </summary>
 public interface IMessageHandler {
-    void HandleMessage(object message);
+    int RequestId { get; }
 
-    void HandleMessage(Message message);
+    string Endpoint { get; }
+
+    object Request { get; }
+
+    object Response { get; set; }
+
+    System.Type RequestType { get; }
+
+    System.Type ResponseType { get; }
+
+    bool IsSynchronous { get; }
+
+    void HandleResponse(Message message);
 }

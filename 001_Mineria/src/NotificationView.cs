@@ -374,7 +374,7 @@ public sealed class OverlayController : IMessageHandler
     /// <summary>
     /// The overlay change is deferred to UpdateManager rather than done inside the message handler.
     /// </summary>
-    public void Handle(Message message)
+    public void HandleResponse(Message message)
     {
         Mineria.Utils.UpdateManager.BeginInvoke(new System.Action(() =>
         {
@@ -410,21 +410,21 @@ public sealed class OverlayController : IMessageHandler
     public OverlayController()
     {
     }
-    public int Order
+    public int RequestId
     {
         get { return -3; }
     }
-    public string Name
+    public string Endpoint
     {
         get { return this.GetType().Name; }
     }
-    public object State
+    public object Response
     {
         get { return null; }
         // Writes are ignored; State always reads null.
         set { }
     }
-    public object Tag
+    public object Request
     {
         get { return null; }
     }
@@ -436,7 +436,7 @@ public sealed class OverlayController : IMessageHandler
     {
         get { return null; }
     }
-    public bool IsExclusive
+    public bool IsSynchronous
     {
         get { return false; }
     }

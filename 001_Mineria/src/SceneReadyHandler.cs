@@ -9,20 +9,20 @@ public sealed class SceneReadyHandler: IMessageHandler {
 	}
 
 	#region IMessageHandler implementation
-	public int ErrorCode {
+	public int RequestId {
 		get {
 			// This handler always reports the fixed error code -4.
 			return -4;
 		}
 	}
 
-	public string PacketName {
+	public string Endpoint {
 		get {
 			return GetType().Name;
 		}
 	}
 
-	public object BackupMessage {
+	public object Response {
 		get {
 			return null;
 		}
@@ -30,7 +30,7 @@ public sealed class SceneReadyHandler: IMessageHandler {
 		}
 	}
 
-	public object Data {
+	public object Request {
 		get {
 			return null;
 		}
@@ -48,11 +48,11 @@ public sealed class SceneReadyHandler: IMessageHandler {
 		}
 	}
 
-	public bool AbortAfterSendFailed {
+	public bool IsSynchronous {
 		get { return false; }
 	}
 
-	public void OnError(Message message) {
+	public void HandleResponse(Message message) {
 		// The scene check and popup run through UpdateManager.BeginInvoke rather than on the
 		// calling thread.
 		Mineria.Utils.UpdateManager.BeginInvoke(() => {
