@@ -22,7 +22,7 @@ public sealed class GuildActionDialog : DialogBase3 {
         {
             var l_Sender = new RequestSender();
             var l_Req = new GuildJoinRequest();
-            l_Req.GuildID = Player.Current.GuildInfo.GuildID;
+            l_Req.GuildId = Player.Current.GuildInfo.GuildID;
             l_Req.TargetPlayerID = m_Target.PlayerID;
 
             // Carries the current guild and target ids. The result is reported on the main thread.

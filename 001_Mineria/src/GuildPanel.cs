@@ -99,14 +99,14 @@ public sealed partial class GuildPanel : UIControl {
 			_title.text = Localization.Get(StringTable.Get2(1990706595));
 			PurchaseRequestHandler grel_request = new PurchaseRequestHandler();
 			GuildJoinRequest arg = new GuildJoinRequest();
-			arg.guildId = Player.Current.GuildInfo.GuildID;
+			arg.GuildId = Player.Current.GuildInfo.GuildID;
 			grel_request.Send(arg).SetMainThreadHandler(new RequestBase<GuildJoinRequest,GuildResponse>.ResponseHandler(this.guildlist_PropertyChanged));
 			break;
 		case GuildPanelMode.Search:
 			_title.text = Localization.Get(StringTable.Get2(1990706508));
 			MessageHandler906 gsglrequest = new MessageHandler906();
 			arg = new GuildJoinRequest();
-			arg.guildId = Player.Current.GuildInfo.GuildID;
+			arg.GuildId = Player.Current.GuildInfo.GuildID;
 			gsglrequest.Send(arg).SetMainThreadHandler(new RequestBase<GuildJoinRequest,GuildResponse>.ResponseHandler(this.searchlist_PropertyChanged));
 			break;
 		}

@@ -1,7 +1,7 @@
 using Mineria.Network;
 using Mineria.Data;
 
-public sealed class NonStreamingRequest : RequestBase<BattleRequest, GetArmyArmyResponse>
+public sealed class NonStreamingRequest : RequestBase<BattleRequest, SpyResponse>
 {
     public NonStreamingRequest()
         : base( 503, StringTable.Get2( 1990683293 ) )

@@ -2,7 +2,7 @@ using Mineria.Network;
 using Mineria.GUI;
 using Mineria.Utils;
 
-public sealed class UserInfoRequest : RequestBase<UserInfoQuery, UserInfoResult>
+public sealed class UserInfoRequest : RequestBase<BonusQuery, BonusResponse>
 {
     public UserInfoRequest()
         :base(6, StringTable.Get2(1990683604)) 

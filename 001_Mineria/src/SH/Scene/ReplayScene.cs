@@ -138,7 +138,7 @@ namespace SH.Scene
 				NonStreamingRequest request = new NonStreamingRequest();
 				BattleRequest battleRequest = new BattleRequest();
 				battleRequest.Name = this.cmdSource.RecordName;
-				request.Send(battleRequest).SetMainThreadHandler(new RequestBase<BattleRequest, BattleReportResponse>.ResponseHandler(this.OnBattleReportReceived));
+				request.Send(battleRequest).SetMainThreadHandler(new RequestBase<BattleRequest, SpyResponse>.ResponseHandler(this.OnBattleReportReceived));
 			}
 		}
 		
@@ -295,7 +295,7 @@ namespace SH.Scene
 			UpdateManager.BeginInvoke(new Action(ReplayScene.LeaveReplay));
 		}
 		
-		private void OnBattleReportReceived(BattleReportResponse resp, Message message)
+		private void OnBattleReportReceived(SpyResponse resp, Message message)
 		{
 			// Only a successful response with an owner and a valid string is played. It is saved
 			// first, so the next open loads it from storage.

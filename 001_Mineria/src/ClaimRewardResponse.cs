@@ -1,0 +1,9 @@
+using Mineria.Network;
+using SH.Model;
+using fastJSON;
+
+public sealed class ClaimRewardResponse : BaseResponse
+{
+    [SerializedName("A")] public Player[] Results;
+    [SerializedName("B")] public Player[] gqy;
+}
