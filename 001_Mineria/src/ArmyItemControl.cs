@@ -3,7 +3,7 @@ using Mineria.GUI;
 using Mineria.Data;
 using SH.Model;
 using SH.Scene;
-using SH.GUI.Dialog;
+using GameHost.GUI.Dialog;
 using UnityEngine;
 
 public sealed class ArmyItemControl : UIControl, IUpdatable

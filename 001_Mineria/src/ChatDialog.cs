@@ -552,7 +552,7 @@ public sealed class ChatDialog : Mineria.GUI.UIDialog, IDisposable, IUpdatable, 
 	{
 		// Presets the stored channel so initialization opens the guild tab.
 		PlayerPrefs.SetInt(StringTable.Get2(1990658323), kGuildChannel);
-		SH.GUI.Dialog.FullScreenDialog	dlg			= SH.GUI.Dialog.FullScreenDialog.ShowRed();
+		GameHost.GUI.Dialog.FullScreenDialog	dlg			= GameHost.GUI.Dialog.FullScreenDialog.ShowRed();
 		return (CreateChatDialog(dlg));
 	}
 
@@ -588,12 +588,12 @@ public sealed class ChatDialog : Mineria.GUI.UIDialog, IDisposable, IUpdatable, 
 
 	private void _GoToClanPageFound()
 	{
-		SH.GUI.Dialog.GuildDialog.Show(_host, (Guild)null, StringTable.Get2(1990658176));
+		GameHost.GUI.Dialog.GuildDialog.Show(_host, (Guild)null, StringTable.Get2(1990658176));
 	}
 
 	private void _GoToClanPageNotFound()
 	{
-		SH.GUI.Dialog.GuildDialog.Show(_host, (Guild)null, StringTable.Get2(1990658217));
+		GameHost.GUI.Dialog.GuildDialog.Show(_host, (Guild)null, StringTable.Get2(1990658217));
 	}
 
 	private sealed class ChatTab : ListItem

@@ -44,7 +44,7 @@ public sealed class CoordinateJumpDialog : UIDialog
         // System continents are excluded, and the first config with a matching c is used.
         if(!ContinentRegistry.Current.continentConfigs[i].IsSystemContinent && ContinentRegistry.Current.continentConfigs[i].c == c)
         {
-          GameHost.Scene.MainScene.SendArmyToCoords(ContinentRegistry.Current.continentConfigs[i], new Vector2(x, y));
+          SH.Scene.MainScene.SendArmyToCoords(ContinentRegistry.Current.continentConfigs[i], new Vector2(x, y));
           // Returning here skips the alert; any parse, range or lookup failure falls through to
           // it.
           return;

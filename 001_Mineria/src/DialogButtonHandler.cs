@@ -10,7 +10,7 @@ public sealed partial class DialogButtonHandler : DisposableObject
     /// null.
     /// </summary>
     private GameObject _mask;
-    private OpenDialogHandle _dialog;
+    private DialogHandle _dialog;
 
     public DialogButtonHandler(Player player, GameObject dialog)
     {

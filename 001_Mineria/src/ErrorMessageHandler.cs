@@ -81,7 +81,7 @@ void _OnPurchase(BillingService.PurchaseResult result) {
 }
 
 static void _ClosePackageDialog() {
-    UIDialog.CloseDialogOfType(typeof(SH.GUI.Dialog.ItemPackageDialog));
+    UIDialog.CloseDialogOfType(typeof(GameHost.GUI.Dialog.ItemPackageDialog));
 }
 
 #endregion

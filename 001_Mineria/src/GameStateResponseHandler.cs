@@ -1,7 +1,7 @@
 using System;
 using Mineria.Data;
 using Mineria.Network;
-using SH.GUI.Dialog;
+using GameHost.GUI.Dialog;
 using SH.Model;
 using UnityEngine;
 

@@ -43,7 +43,7 @@ public sealed class GemPurchaseDialog : DialogBase3
 
         dum(Localization.Get("excess_title"));
 
-        _dialog = this.dum(rect, gos, 18.0f, 12.0f, 20.0f, 6.0f, DialogBase3.ButtonLayout.Default);
+        _dialog = new DialogHandle(this.dum(rect, gos, 18.0f, 12.0f, 20.0f, 6.0f, DialogBase3.ButtonLayout.Default));
     }
 
     private void _onConfirmed()

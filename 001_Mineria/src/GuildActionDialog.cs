@@ -6,7 +6,7 @@ using Mineria.Data;
 using Mineria.Network;
 using Mineria.GUI;
 
-using SH.GUI.Dialog;
+using GameHost.GUI.Dialog;
 
 /// <summary>
 /// Member popup with two buttons. The first sends the guild request and the second opens the

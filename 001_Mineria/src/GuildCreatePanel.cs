@@ -1,6 +1,6 @@
 using System;
 using Mineria.GUI;
-using SH.GUI.Dialog;
+using GameHost.GUI.Dialog;
 using SH.Model;
 using UnityEngine;
 

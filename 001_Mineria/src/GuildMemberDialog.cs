@@ -1,5 +1,5 @@
 using UnityEngine;
-using SH.GUI.Dialog;
+using GameHost.GUI.Dialog;
 
 /// <summary>
 /// Popup beside a guild entry with two buttons: send a join request, or open the guild's public

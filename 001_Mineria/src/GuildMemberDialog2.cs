@@ -1,5 +1,5 @@
 using Mineria.GUI;
-using SH.GUI.Dialog;
+using GameHost.GUI.Dialog;
 using SH.Model;
 using System;
 using System.Collections.Generic;

@@ -6,7 +6,7 @@ using fastJSON;
 using UnityEngine;
 using System;
 using SH.Model;
-using SH.GUI.Dialog;
+using GameHost.GUI.Dialog;
 
 
 public sealed class LordActionDialog : GridDialogBase

@@ -175,7 +175,7 @@ public sealed partial class ShopDialog : GridDialogBase, IUpdatable
 
 	public static ShopDialog OpenBlueDialog()
 	{
-		SH.GUI.Dialog.FullScreenDialog	host	= SH.GUI.Dialog.FullScreenDialog.ShowBlue();
+		GameHost.GUI.Dialog.FullScreenDialog	host	= GameHost.GUI.Dialog.FullScreenDialog.ShowBlue();
 		ShopDialog						dlg		= Mineria.GUI.UIDialog.CreateDialog<ShopDialog>(host, StringTable.Get2(1990661337), null);
 		host.HostDialog(dlg);
 		return (dlg);

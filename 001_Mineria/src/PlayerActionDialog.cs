@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Mineria.GUI;
 using SH.GUI.Control;
-using SH.GUI.Dialog;
+using GameHost.GUI.Dialog;
 
 /// <span class="code-summary">Presents the lord right click menu</span>
 public sealed partial class PlayerActionDialog : DialogBase3

@@ -194,10 +194,10 @@ public sealed class ReferralDialog : UIDialog, IHostedDialog, IHostedDialogBackA
     {
         if (_host == null)
         {
-            _host = UIDialog.GetFirstDialogOfType(typeof(SH.GUI.Dialog.FullScreenDialog)) as IHostingDialog;
+            _host = UIDialog.GetFirstDialogOfType(typeof(GameHost.GUI.Dialog.FullScreenDialog)) as IHostingDialog;
             if (_host == null)
             {
-                _host = SH.GUI.Dialog.FullScreenDialog.ShowRed();
+                _host = GameHost.GUI.Dialog.FullScreenDialog.ShowRed();
             }
         }
         ReferralDialog _dialog = UIDialog.CreateDialog<ReferralDialog>(_host, "Prefabs/LTP/UI_LifeTimeReferal");

@@ -1,6 +1,6 @@
 using System;
 using SH.GUI.Control;
-using SH.GUI.Dialog;
+using GameHost.GUI.Dialog;
 using UnityEngine;
 using Mineria.Data;
 

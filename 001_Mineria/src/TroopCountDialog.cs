@@ -1,6 +1,6 @@
 using UnityEngine;
 using Mineria.GUI;
-using SH.GUI.Dialog;
+using GameHost.GUI.Dialog;
 using Mineria.Data;
 using SH.Model;
 using System.ComponentModel;

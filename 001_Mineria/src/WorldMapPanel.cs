@@ -445,7 +445,7 @@ public sealed class WorldMapPanel : DisposableObject, IMapTile, UIDialog.IFullSc
 				// Closes light-dismiss dialogs before opening the action dialog for the selected
 				// cell.
 				UIDialog.ClearLightDismissDialogs();
-				SH.GUI.Dialog.MapActionDialog.Show(null);
+				GameHost.GUI.Dialog.MapActionDialog.Show(null);
 			}
 		}
 	}

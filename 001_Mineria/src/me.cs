@@ -585,7 +585,7 @@ public sealed class BattleReportDialog : Mineria.GUI.UIDialog, System.IDisposabl
 
     public static BattleReportDialog Show(ItemDisplayInfo result, FortressInfo _parentResult)
     {
-        SH.GUI.Dialog.FullScreenDialog fullScreenDialog = SH.GUI.Dialog.FullScreenDialog.ShowRed();
+        GameHost.GUI.Dialog.FullScreenDialog fullScreenDialog = GameHost.GUI.Dialog.FullScreenDialog.ShowRed();
         return ShowHosted(fullScreenDialog, result, _parentResult);
     }
 
@@ -594,10 +594,10 @@ public sealed class BattleReportDialog : Mineria.GUI.UIDialog, System.IDisposabl
         // Falls back to an open full-screen dialog, and otherwise opens a new red one.
         if (host == null)
         {
-            host = Mineria.GUI.UIDialog.GetFirstDialogOfType(typeof(SH.GUI.Dialog.FullScreenDialog)) as Mineria.GUI.IHostingDialog;
+            host = Mineria.GUI.UIDialog.GetFirstDialogOfType(typeof(GameHost.GUI.Dialog.FullScreenDialog)) as Mineria.GUI.IHostingDialog;
             if (host == null)
             {
-                host = SH.GUI.Dialog.FullScreenDialog.ShowRed();
+                host = GameHost.GUI.Dialog.FullScreenDialog.ShowRed();
             }
         }
 

@@ -680,6 +680,11 @@ namespace SH.Scene
             {
                 this.state = new MainScene.ViewState();
             }
+
+            public void Execute()
+            {
+                MainScene.pendingParam = this.state;
+            }
         }
 
         /// <summary>

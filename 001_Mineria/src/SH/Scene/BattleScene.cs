@@ -1,0 +1,6 @@
+namespace SH.Scene
+{
+	public sealed class BattleScene : Mineria.GUI.BaseScene
+	{
+	}
+}

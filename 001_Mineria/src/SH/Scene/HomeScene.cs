@@ -1,0 +1,6 @@
+namespace SH.Scene
+{
+	public sealed class HomeScene : Mineria.GUI.BaseScene
+	{
+	}
+}

@@ -1,0 +1,12 @@
+public sealed partial class StyledButton
+{
+	public enum ButtonStyle
+	{
+		Normal,
+		Info,
+		Good,
+		Warning,
+		Bad,
+		No
+	}
+}
