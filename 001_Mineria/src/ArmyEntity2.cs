@@ -150,7 +150,7 @@ public abstract class ArmyEntity2 : Mineria.Data.ObservableEntity, System.Compon
     }
     public void UpdateMovement() {
         // Moves at most one waypoint per call, and only once the arrival time has passed.
-        if (Action == UnitState.Walk && ArrivalTime <= ServerClock.GetTime()) {
+        if (Action == UnitState.Walk && ArrivalTime <= ServerClock.GameTime()) {
             AdvanceAlongPath();
         }
     }
@@ -226,7 +226,7 @@ public abstract class ArmyEntity2 : Mineria.Data.ObservableEntity, System.Compon
             // A positive speedOverride wins; with distance 10 and speed 2, arrival is now + 5
             // seconds.
             int speed = speedOverride <= 0 ? unitInfo.UnitLevel : speedOverride;
-            this._SetProperty<float>(StringTable.Get2(1990673362), ref arrivalSeconds, ServerClock.GetTime() + (float)Mineria.Data.Fix64Point.Distance(Position, Target.Position) / speed);
+            this._SetProperty<float>(StringTable.Get2(1990673362), ref arrivalSeconds, ServerClock.GameTime() + (float)Mineria.Data.Fix64Point.Distance(Position, Target.Position) / speed);
         }
     }
     protected void SetIdle() {

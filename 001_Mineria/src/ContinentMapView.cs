@@ -7,12 +7,24 @@ using UnityEngine;
 /// </summary>
 public sealed class ContinentMapView : UIControl
 {
-	public ContinentMapView(GameObject parent, Material material) : base(typeof(ContinentMapView).Name, parent)
+	public ContinentMapView(GameObject parent, Material material) : base(NewChild(parent, typeof(ContinentMapView).Name))
 	{
 		this.material = material;
 		this.zoom = 1f;
 		this.referenceZoom = 1f;
 		this.minimumZoom = 0f;
+	}
+
+	/// <summary>
+	/// A new empty object under parent.
+	/// </summary>
+	public static GameObject NewChild(GameObject parent, string name)
+	{
+		GameObject child = new GameObject(name);
+		child.transform.parent = parent.transform;
+		child.transform.localPosition = Vector3.zero;
+		child.transform.localScale = Vector3.one;
+		return child;
 	}
 
 	public Continent GetContinent()
@@ -141,6 +153,7 @@ public sealed class ContinentMapView : UIControl
 	protected override void _DisposeInternal()
 	{
 		ReferenceUtil.DestroyAndClear(ref this.tiles);
+		UnityEngine.Object.Destroy(this.UIObject);
 		base._DisposeInternal();
 	}
 

@@ -11,9 +11,9 @@ public sealed class ContinentOverview : UIControl
 {
 	public delegate void SectionSelectedHandler(Continent continent);
 
-	public ContinentOverview(GameObject parent, Continent continent) : base(typeof(ContinentOverview).Name, parent)
+	public ContinentOverview(GameObject parent, Continent continent) : base(ContinentMapView.NewChild(parent, typeof(ContinentOverview).Name))
 	{
-		this.sections = ReferenceUtil.AddChildComponent(StringTable.Get2(1990718023), this.UIObject);
+		this.sections = ContinentMapView.NewChild(this.UIObject, StringTable.Get2(1990718023));
 		this.buttons = new Dictionary<Continent, GameObject>();
 		this.origin = new Point();
 		bool first = true;
@@ -32,7 +32,7 @@ public sealed class ContinentOverview : UIControl
 		foreach (Continent item in ContinentRegistry.Current.Continents)
 		{
 			Continent target = item;
-			GameObject button = ReferenceUtil.AddChildComponent(item.ID, this.sections);
+			GameObject button = ContinentMapView.NewChild(this.sections, item.ID);
 			button.transform.localPosition = new Vector3((float)((item.X - this.origin.X) * this.SectionWidth()), (float)((item.Y - this.origin.Y) * this.SectionHeight()), 0f);
 			UIEventListener.Get(button).onClick = (GameObject go) => this.OnSectionClicked(target);
 			this.buttons.Add(item, button);
@@ -90,6 +90,12 @@ public sealed class ContinentOverview : UIControl
 		{
 			this.handler(continent);
 		}
+	}
+
+	protected override void _DisposeInternal()
+	{
+		UnityEngine.Object.Destroy(this.UIObject);
+		base._DisposeInternal();
 	}
 
 	private float SectionWidth()

@@ -9,7 +9,7 @@ public sealed class FortifyAction : ActionButton {
       return GetModel() != null &&
           GetModel().State == 1 &&
           GetModel().Info.IsDefense &&
-          ResolveTarget().mode == ei.FREE &&
+          ResolveTarget().mode == PlayerCity.CityMode.FREE &&
           GetModel().Health < GetModel().Info.fax.Health;
     }
     protected override void OnAction() {

@@ -3,6 +3,6 @@ using UnityEngine;
 /// A pair of Unity positions describing a start and an end.
 /// </summary>
 public interface IVectorPair {
-    Vector3 StartPosition();
-    Vector3 EndPosition();
+    Vector3 StartPosition { get; }
+    Vector3 EndPosition { get; }
 }

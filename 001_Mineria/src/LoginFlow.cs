@@ -389,9 +389,9 @@ public sealed class LoginFlow : DisposableObject
                 // State left from a previous player is reset before the new player is assigned.
                 if (Player.Current != null)
                 {
-                    aof.kjn();
+                    AlchemyView.WipeCache();
                     MailboxState.ResetInstance();
-                    ahp.kgw();
+                    MapView.WipeCache();
                 }
                 Player.Current = response.gqw;
                 EncryptionService.Current = response.grg;

@@ -33,7 +33,7 @@ public sealed class LordInfoDialog : GridDialogBase
         SetTitle(Localization.Get("Guild"));
         Layout = GridDialogBase.LayoutMode.Default;
         ArrangeVertically = true;
-        ctx = true;
+        ExtraFlag = true;
         ShowCityStats = false;
 
         ListItemControl item = new ListItemControl(dialogObject);

@@ -26,7 +26,7 @@ public class PointF
         return (float)Math.Sqrt(dx * dx + dy * dy);
     }
 
-    public static explicit operator Vector2(PointF p)
+    public static implicit operator Vector2(PointF p)
     {
         return new Vector2(p.X, p.Y);
     }

@@ -77,7 +77,7 @@ public sealed partial class ProfileActionDialog : DialogBase3 {
             // block toggle, and a guild invite only in world mode when GameConfig.Current.dgt is
             // 0.
             controls.AddRange(new DialogBase3.DialogButton[] {
-                new DialogBase3.DialogButton{ dut="UI_GUILD_FINDINFO_MAP", duv=InviteToGuild, duw = new aky<UnityEngine.GameObject>(GuildNameGrayscale) },
+                new DialogBase3.DialogButton{ dut="UI_GUILD_FINDINFO_MAP", duv=InviteToGuild, duw = new Callback<UnityEngine.GameObject>(GuildNameGrayscale) },
                 new DialogBase3.DialogButton{ dut="UI_GUILD_FINDINFO_COPY", duv=OnClickedCopyMessage },
                 new DialogBase3.DialogButton{ dut="UI_GUILD_FINDINFO_DETAIL", duv=OnClickedViewDetail },
                 new DialogBase3.DialogButton{ dut="UI_1626", duv=OnClickedShowMap }
@@ -92,7 +92,7 @@ public sealed partial class ProfileActionDialog : DialogBase3 {
                 controls.Add(new DialogBase3.DialogButton {
                     dut = "UI_GUILD_FINDINFO_COMMAND",
                     duv = context.ayv,
-                    duw = new aky<UnityEngine.GameObject>(context.ayv)
+                    duw = new Callback<UnityEngine.GameObject>(context.ayv)
                 });
             }
             controls.Add(new DialogBase3.DialogButton {

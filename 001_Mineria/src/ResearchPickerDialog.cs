@@ -17,7 +17,7 @@ public sealed class ResearchPickerDialog : GridDialogBase {
         SetTitle(Localization.Get("UI_MAP_GET_FILTER"));
         Layout = GridDialogBase.LayoutMode.Default;
         ArrangeVertically = true;
-        ctx = false;
+        ExtraFlag = false;
         ShowCityStats = false;
         TechnologyButton snakeBtn = new TechnologyButton(gameObject);
         snakeBtn.SetText(Localization.Get("UI_1437"));

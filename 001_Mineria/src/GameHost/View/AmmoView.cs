@@ -78,7 +78,7 @@ namespace GameHost.View
 
         private Vector3 _SourcePosition
         {
-            get { return _source.StartPosition(); }
+            get { return _source.StartPosition; }
         }
 
         private Vector3 _TargetPosition
@@ -89,8 +89,8 @@ namespace GameHost.View
                 // others at its start. The offset is added in both cases.
                 return (_ammo.Info.Count == 1
                         && _ammo.Info.Ratio > .5f
-                    ? _target.EndPosition()
-                    : _target.StartPosition()) + _offset;
+                    ? _target.EndPosition
+                    : _target.StartPosition) + _offset;
             }
         }
 
