@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Mineria.Data;
+using Mineria.Utils;
 using SH.Model;
 using UnityEngine;
 

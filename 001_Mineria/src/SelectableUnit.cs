@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using Mineria.Data;
+using Mineria.Utils;
 using UnityEngine;
 
 /// <summary>
@@ -18,7 +19,8 @@ public sealed class SelectableUnit : DisposableObject, IVectorPair, IUpdatable
 		this.armyObject = ReferenceUtil.AddChildComponent(unit.ArmyViewInfo.PrefabPath, parent.gameObject);
 		this.armyObject.transform.localScale = this.armyObject.transform.localScale * unit.ArmyViewInfo.ViewScale;
 		this.armyObject.transform.localPosition = this.ToLocal(unit.Position);
-		UpdateManager.RegisterCallback(this, UpdateManager.UpdateInterval.Update);
+		this.lastUpdate = ServerClock.GameTime();
+		UpdateManager.RegisterCallback(this, UpdateManager.UpdateInterval.Every0_1Second);
 	}
 
 	/// <summary>
@@ -67,11 +69,14 @@ public sealed class SelectableUnit : DisposableObject, IVectorPair, IUpdatable
 	public void OnUpdate()
 	{
 		Vector3 position = this.armyObject.transform.localPosition;
+		float now = ServerClock.GameTime();
+		float elapsed = now - this.lastUpdate;
+		this.lastUpdate = now;
 		if (this.unit.Action == UnitState.Walk && this.unit.Target != null)
 		{
 			Vector3 target = this.ToLocal(this.unit.Target.Position);
-			float remaining = this.unit.ArrivalTime - ServerClock.GameTime();
-			float step = (remaining <= Time.deltaTime) ? 1f : (Time.deltaTime / remaining);
+			float remaining = this.unit.ArrivalTime - now;
+			float step = (remaining <= elapsed) ? 1f : (elapsed / remaining);
 			this.armyObject.transform.localPosition = position + (target - position) * step;
 		}
 		else
@@ -87,7 +92,7 @@ public sealed class SelectableUnit : DisposableObject, IVectorPair, IUpdatable
 
 	protected override void _DisposeInternal()
 	{
-		UpdateManager.UnregisterCallback(this, UpdateManager.UpdateInterval.Update);
+		UpdateManager.UnregisterCallback(this, UpdateManager.UpdateInterval.Every0_1Second);
 		UnityEngine.Object.Destroy(this.armyObject);
 		this.armyObject = null;
 	}
@@ -101,4 +106,6 @@ public sealed class SelectableUnit : DisposableObject, IVectorPair, IUpdatable
 	private Vector3 offset;
 
 	private bool isDefender;
+
+	private float lastUpdate;
 }
