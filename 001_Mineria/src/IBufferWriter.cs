@@ -6,4 +6,7 @@ public interface IBufferWriter {
     void WriteByte(byte value);
     void Write(byte[] buffer, int offset, int count);
     int ReadInto(byte[] buffer, int offset);
+    int GetSize();
+    string DescribeRange();
+    void Reset();
 }

@@ -65,6 +65,8 @@ public static partial class StorageHelper
 		return Math.Sqrt(Math.Pow(GetWidthInches(), 2.0) + Math.Pow(GetHeightInches(), 2.0));
 	}
 
+	public enum DeviceClass { Phone, Tablet, IPhone, IPad }
+
 	public static StorageHelper.DeviceClass GetDeviceClass()
 	{
 		return GetDiagonalInches() < 6.0 ? StorageHelper.DeviceClass.Phone : StorageHelper.DeviceClass.Tablet;
