@@ -3748,4 +3748,9 @@ public sealed partial class PlayerCity : ObservableEntity, IUpdatable, IRecordQu
 	public delegate void TroopsAddedHandler(Troop[] troops, Building building);
 
 	public delegate void BuildingChangedHandler(Building building);
+
+	public enum CityMode
+	{
+		Normal, Field, Preview, Npc, Player, Layout, FieldLayout, Minified, Spy, Resource, Island, Own, Tutorial, FREE, HALLOWEEN, ANNIVERSARY_1YR
+	}
 }

@@ -76,6 +76,12 @@ public sealed class RecordRange
     [SerializedName("U")]
     public Ingredient[] Ingredients;
 
+    /// <summary>
+    /// The power a defence of this level is worth.
+    /// </summary>
+    [SerializedName("V")]
+    public long fbb;
+
     [Transient] public string Name { get { return Localization.Get(NameKey); } }
     [Transient] public string Description { get { return Localization.Get(DescriptionKey); } }
     [Transient] public long BuildingKind { get { return Id; } }

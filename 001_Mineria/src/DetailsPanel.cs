@@ -1,0 +1,6 @@
+/// <summary>
+/// The details panel a TitledListItem opens beside itself; the item only keeps it.
+/// </summary>
+public sealed class DetailsPanel
+{
+}
