@@ -684,7 +684,7 @@ namespace SH.Model
             bool ret = false;
             if (this.BoundingBox.Contains(loc))
             {
-                BitMask mask = this.Info.ShapeMask;
+                BitGrid mask = this.Info.ShapeMask;
                 ret = mask == null || mask[(int)(loc.x - X), (int)(loc.y - Y)];
             }
             return ret;

@@ -497,7 +497,7 @@ namespace SH.Scene
             this.invadingBanner.SetActive(Player.Current.Report.InvadingArmies.Count > 0);
             // Only additions raise a message box, and the break limits it to the first new army
             // that has a target.
-            if (a.Action == CollectionChangedAction.Add && a.NewItems != null)
+            if (a.Action == NotifyCollectionChangedAction.Add && a.NewItems != null)
             {
                 for (int i = 0; i < a.NewItems.Count; i++)
                 {

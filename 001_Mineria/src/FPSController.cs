@@ -1,0 +1,26 @@
+/// <summary>
+/// The frame rate the game asks for: high while a battle plays, low otherwise. While FPSLocked,
+/// the switches leave the rate as it is.
+/// </summary>
+public static class FPSController
+{
+    public static int UI_FPS_HIGH = 60;
+
+    public static int UI_FPS_LOW = 30;
+
+    public static bool FPSLocked;
+
+    public static int TargetFPS = UI_FPS_LOW;
+
+    public static void SwitchToHighFPS()
+    {
+        if (!FPSLocked)
+            TargetFPS = UI_FPS_HIGH;
+    }
+
+    public static void SwitchToLowFPS()
+    {
+        if (!FPSLocked)
+            TargetFPS = UI_FPS_LOW;
+    }
+}

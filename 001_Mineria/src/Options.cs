@@ -1,0 +1,7 @@
+/// <summary>
+/// Settings a serializer or a decorated processor is configured with; the defaults serve every
+/// caller.
+/// </summary>
+public sealed class Options
+{
+}
