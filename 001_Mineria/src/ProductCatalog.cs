@@ -23,13 +23,4 @@ public sealed class ProductCatalog : ObservableEntity
         _products[productId] = new string[] { currency, price, displayPrice };
         _NotifyPropertyChanged("Products");
     }
-
-    /// <summary>
-    /// The price text of the product, or null when the store hasn't reported it.
-    /// </summary>
-    public string GetDisplayPrice(string productId)
-    {
-        string[] product;
-        return _products.TryGetValue(productId, out product) ? product[2] : null;
-    }
 }
