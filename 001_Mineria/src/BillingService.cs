@@ -206,12 +206,12 @@ public sealed class BillingService : DisposableObject
     {
         if (skus.Count != 0)
         {
-            ProductCatalog.GetInstance().BeginUpdate();
+            LocalizedProductStore.GetInstance().BeginUpdate();
             foreach (GoogleSkuInfo sku in skus)
             {
-                ProductCatalog.GetInstance().AddProduct(sku.productId, sku.priceCurrencyCode, sku.price, sku.price);
+                LocalizedProductStore.GetInstance().AddProduct(sku.productId, sku.priceCurrencyCode, sku.price, sku.price);
             }
-            ProductCatalog.GetInstance().EndUpdate();
+            LocalizedProductStore.GetInstance().EndUpdate();
             this.inventoryLoadedEvent.Invoke();
         }
         foreach (GooglePurchase purchase in purchases)

@@ -348,7 +348,7 @@ public sealed class InventoryItem : ObservableEntity
 
     private static void _AddCountsToBag(GameItem _Item, System.DateTime _currentTime)
     {
-        BatchUseArgs _args = new BatchUseArgs();
+        BatchCommandRequest _args = new BatchCommandRequest();
         _args.ItemId = _Item.Id;
         UserBatchCommand.Execute(605, _args, _currentTime);
         SceneServices.GetInstance().ClearMailboxNotifications();

@@ -2,7 +2,7 @@ using Mineria.Data;
 using Mineria.GUI;
 using System;
 using System.Collections.Generic;
-using MineriaExtensions = Mineria.Utilities.MineriaExtensions;
+using MineriaExtensions = global::MineriaExtensions;
 
 public sealed partial class ItemListDialog : UIDialog
 {

@@ -1,6 +1,6 @@
 using Mineria.GUI;
 using UnityEngine;
-using MineriaExtensions = Mineria.Utilities.MineriaExtensions;
+using MineriaExtensions = global::MineriaExtensions;
 
 public class LabeledControl : UIControl
 {

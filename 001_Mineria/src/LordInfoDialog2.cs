@@ -1,5 +1,4 @@
 using Mineria;
-using Mineria.Extensions;
 using Mineria.GUI;
 using UnityEngine;
 

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using MineriaExtensions = Mineria.Utils.Extensions;
+using MineriaExtensions = global::MineriaExtensions;
 using fastJSON;
 using Mineria.Network;
 using Mineria.GUI;

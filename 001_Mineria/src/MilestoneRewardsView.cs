@@ -1,7 +1,6 @@
 using UnityEngine;
 using Mineria;
 using Mineria.Data;
-using Mineria.Extensions;
 
 internal sealed partial class MilestoneRewardsView : DisposableObject
 {

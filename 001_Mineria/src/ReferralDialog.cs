@@ -1,7 +1,7 @@
 using Mineria.Data;
 using Mineria.GUI;
 using UnityEngine;
-using MineriaExtensions = Mineria.Utilities.MineriaExtensions;
+using MineriaExtensions = global::MineriaExtensions;
 using System.Collections.Generic;
 using System.ComponentModel;
 

@@ -12,7 +12,7 @@ public sealed class ResearchTimeBinding : ClockSourceBase
     /// <summary>
     /// Zero when nothing is in research.
     /// </summary>
-    public long GetRemainingTime(DateTime now)
+    public override long GetRemaining(DateTime now)
     {
         long remaining = 0L;
         Technology technology = Player.Current.TechnologyInResearch;

@@ -13,7 +13,7 @@ public sealed class WorkClockAdapter: ClockSourceBase {
 	/// <summary>
 	/// Returns the building's training gem cost, or 0 when it is not working.
 	/// </summary>
-	public long GetElapsed(DateTime now) {
+	public override long GetRemaining(DateTime now) {
 		long rest = 0;
 		if( _Task.IsWorking ) {
 			rest = _Task.GetTrainingGemCost( now );

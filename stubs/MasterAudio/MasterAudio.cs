@@ -7,6 +7,17 @@ public class MasterAudio
         Clip,
         ResourceFile
     }
+
+    // This host has no audio output: the calls are accepted and nothing is heard.
+    public static bool PlaylistsMuted { get; set; }
+
+    public static void PlaySound(string soundGroupName)
+    {
+    }
+
+    public static void TriggerPlaylistClip(string clipName)
+    {
+    }
 }
 
 // Stands in for MasterAudio's sound group variation (the source a sound plays on); plays nothing.

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 
@@ -8,7 +9,7 @@ namespace Mineria.Data
     /// its value changes. Between BeginUpdate and the matching EndUpdate the names are collected
     /// and sent as one event; PropertyNameCollection reads them back.
     /// </summary>
-    public class ObservableEntity : DisposableObject, INotifyPropertyChanged, IBatchableUpdate
+    public class ObservableEntity : DisposableObject, INotifyPropertyChanged, IBatchableUpdate, ICloneable
     {
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -64,6 +65,18 @@ namespace Mineria.Data
             {
                 handler(this, args);
             }
+        }
+
+        /// <summary>
+        /// A shallow copy with no listeners and no batch open.
+        /// </summary>
+        public virtual object Clone()
+        {
+            ObservableEntity clone = (ObservableEntity)MemberwiseClone();
+            clone.PropertyChanged = null;
+            clone.m_UpdateDepth = 0;
+            clone.m_ChangedNames = new List<string>();
+            return clone;
         }
 
         protected override void _DisposeInternal()

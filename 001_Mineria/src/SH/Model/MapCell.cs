@@ -697,8 +697,8 @@ namespace SH.Model
         public override object Clone()
         {
             MapCell ret = (MapCell)base.Clone();
-            ret.Lord = ObjectCloner.GetClone(this.Lord);
-            ret.Loot = ObjectCloner.GetClone(this.Loot);
+            ret.Lord = ReferenceUtil.CloneIfCloneable(this.Lord);
+            ret.Loot = ReferenceUtil.CloneIfCloneable(this.Loot);
 
             return ret;
         }
