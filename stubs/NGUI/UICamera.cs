@@ -1,0 +1,68 @@
+// Stand-in for NGUI's UICamera: each frame it reads the pointer from UnityEngine.Input, finds the
+// collider under it with a ray from its camera, and sends that object OnPress(true/false), OnDrag
+// and OnClick, as NGUI does.
+using System.Collections.Generic;
+using UnityEngine;
+
+public class UICamera : MonoBehaviour
+{
+	public class MouseOrTouch
+	{
+		public GameObject current;
+		public GameObject pressed;
+		public Vector2 pos;
+
+		public bool isOverUI { get { return current != null; } }
+	}
+
+	static List<UICamera> list = new List<UICamera>();
+
+	public static MouseOrTouch currentTouch;
+	public static GameObject hoveredObject;
+
+	public static UICamera current { get { return list.Count > 0 ? list[0] : null; } }
+	public static Camera currentCamera { get { return current != null ? current.camera : null; } }
+	public static Camera mainCamera { get { return currentCamera; } }
+	public static bool isOverUI { get { return hoveredObject != null; } }
+
+	public new Camera camera { get { return GetComponent<Camera>(); } }
+
+	MouseOrTouch mTouch;
+
+	void OnEnable() { list.Add(this); }
+	void OnDisable() { list.Remove(this); }
+
+	void Update()
+	{
+		Camera cam = camera;
+		if (cam == null || this != current) return;
+		Vector2 pos = Input.mousePosition;
+		RaycastHit hit;
+		Ray ray = cam.ScreenPointToRay(pos);
+		hoveredObject = Physics.Raycast(ray.origin, ray.direction, out hit, Mathf.Infinity, cam.cullingMask) ? hit.collider.gameObject : null;
+		bool down = Input.GetMouseButton(0);
+		if (down && mTouch == null)
+		{
+			mTouch = new MouseOrTouch { current = hoveredObject, pressed = hoveredObject, pos = pos };
+			currentTouch = mTouch;
+			if (mTouch.pressed != null) mTouch.pressed.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+		}
+		else if (mTouch != null)
+		{
+			currentTouch = mTouch;
+			mTouch.current = hoveredObject;
+			if (mTouch.pressed != null && pos != mTouch.pos) mTouch.pressed.SendMessage("OnDrag", pos - mTouch.pos, SendMessageOptions.DontRequireReceiver);
+			mTouch.pos = pos;
+			if (!down)
+			{
+				if (mTouch.pressed != null)
+				{
+					mTouch.pressed.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+					if (mTouch.pressed == hoveredObject) hoveredObject.SendMessage("OnClick", null, SendMessageOptions.DontRequireReceiver);
+				}
+				mTouch = null;
+			}
+		}
+		else currentTouch = null;
+	}
+}
