@@ -22,7 +22,7 @@ public class DialogHandle
 	private void OnDialogCreated(UIDialog dialog)
 	{
 		Vector3 position = dialog.DialogObject.transform.localPosition;
-		if (_region.Contains(new Vector2(position.x, position.y)))
+		if (position.x >= _region.xMin && position.x <= _region.xMax && position.y >= _region.yMin && position.y <= _region.yMax)
 		{
 			_dialogs.Add(dialog);
 		}

@@ -32,11 +32,19 @@ public sealed class SceneServices
 	public void ClearMailboxNotifications() { if (MailboxNotificationsCleared != null) MailboxNotificationsCleared(); }
 
 	/// <summary>
-	/// Sends one city command: sub-command id, its arguments and the client time it was made at.
+	/// Sends one city command on a new channel of the given type: the sub-command id, its
+	/// arguments and the time it was made at.
 	/// </summary>
 	public void Execute(int command, object data, Type channelType, DateTime timestamp)
 	{
 		ResponseChannel channel = (ResponseChannel)Activator.CreateInstance(channelType);
-		channel.Send(new ChannelRequestData());
+		channel.Send(new BatchCommandData { Command = command, Data = data, Time = timestamp });
+	}
+
+	private sealed class BatchCommandData : ChannelRequestData
+	{
+		public int Command;
+		public object Data;
+		public DateTime Time;
 	}
 }
