@@ -1,15 +1,15 @@
 using System;
-using UnityEngine;
+using Mineria.GUI;
 
 /// <summary>
-/// Writes the settings changed so far (the chosen language) to storage before the game restarts
-/// at the splash scene, then calls back.
+/// Makes the newly chosen language the stored one before the game restarts at the splash
+/// scene, then calls back.
 /// </summary>
 public static class amj
 {
 	public static void hps(Action done)
 	{
-		PlayerPrefs.Save();
+		LocalizationLanguage.Initialize();
 		if (done != null)
 		{
 			done();
