@@ -475,8 +475,8 @@ public sealed class BattleReportDialog : Mineria.GUI.UIDialog, System.IDisposabl
             _rightContainer.GetComponent<UIWidget>().topAnchor.Set(1.0f, -310);
         }
 
-        ICellProvider attackerBetColors = new acq(GameCatalog.Current, _report.ewj);
-        ICellProvider defenderBetColors = new acq(GameCatalog.Current, _report.ewk);
+        ICellProvider attackerBetColors = new CellProvider(GameCatalog.Current, _report.ewj);
+        ICellProvider defenderBetColors = new CellProvider(GameCatalog.Current, _report.ewk);
 
         _troopSlots = new List<TroopSlot>();
         // An empty cell id falls back to cell (0, 0) on the current continent.
