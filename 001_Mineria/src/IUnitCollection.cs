@@ -15,11 +15,11 @@ public interface IUnitCollection : INotifyCollectionChanged {
     int GetCount();
     int GetVersion();
     int GetSize();
-    void Add(PackageItem[] items, int count, string source);
+    void Add(InventoryItem[] items, int count, string source);
     /// <summary>
     /// Unlike the overload without weight, this overload returns a long.
     /// </summary>
-    long Add(PackageItem[] items, int count, string source, int weight);
+    long Add(InventoryItem[] items, int count, string source, int weight);
     void Add(IUnitState unit);
     void Remove(IUnitState unit);
     void Add(string name, int amount);

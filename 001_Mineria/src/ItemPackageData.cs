@@ -6,11 +6,14 @@ public sealed class ItemPackageData {
 public int Id;
 
 [SerializedName("B")]
-public PackageItem[] Items;
+public InventoryItem[] Items;
 
 /// <summary>
 /// The keys skip C. Name is read from key D.
 /// </summary>
 [SerializedName("D")]
 public string Name;
+
+[Transient]
+public InventoryItem[] hlv { get { return Items; } }
 }

@@ -1,4 +1,4 @@
 /// <summary>
-/// Called with the PackageItem an event concerns.
+/// Called with the InventoryItem an event concerns.
 /// </summary>
-public delegate void UnitEventHandler(PackageItem item);
+public delegate void UnitEventHandler(InventoryItem item);
