@@ -127,8 +127,8 @@ public sealed class AlphaOverlay : DisposableObject
 		bool value = true;
 
 		if (grid != null &&
-			0 <= x && x < grid.Columns() &&
-			0 <= y && y < grid.Rows())
+			0 <= x && x < grid.Columns &&
+			0 <= y && y < grid.Rows)
 		{
 			value = grid.GetTile(x, y);
 		}
@@ -146,11 +146,11 @@ public sealed class AlphaOverlay : DisposableObject
 		{
 			// One point per tile corner, hence columns+1 by rows+1. Every corner of an open tile
 			// is marked, so quads go only where no open tile touches.
-			BitGrid utility_grid = new BitGrid(grid.Columns() + 1, grid.Rows() + 1);
+			BitGrid utility_grid = new BitGrid(grid.Columns + 1, grid.Rows + 1);
 
-			for (int x = 0; x < grid.Columns(); ++x)
+			for (int x = 0; x < grid.Columns; ++x)
 			{
-				for (int y = 0; y < grid.Rows(); ++y)
+				for (int y = 0; y < grid.Rows; ++y)
 				{
 					if (!IsBlocked(x, y))
 					{
@@ -162,9 +162,9 @@ public sealed class AlphaOverlay : DisposableObject
 				}
 			}
 
-			for (int x = 0; x < utility_grid.Columns(); ++x)
+			for (int x = 0; x < utility_grid.Columns; ++x)
 			{
-				for (int y = 0; y < utility_grid.Rows(); ++y)
+				for (int y = 0; y < utility_grid.Rows; ++y)
 				{
 					if (!utility_grid.GetTile(x, y))
 					{
@@ -173,9 +173,9 @@ public sealed class AlphaOverlay : DisposableObject
 						CoordinateConverter.AddTileQuad(
 							vert, uv, ind,
 							new Vector2(grid_scale *
-								(x - grid.Columns() / 2f - 0.5f),
+								(x - grid.Columns / 2f - 0.5f),
 								grid_scale *
-								(y - grid.Rows() / 2f - 0.5f)),
+								(y - grid.Rows / 2f - 0.5f)),
 							new Vector2(grid_scale, grid_scale), new Rect(0f, 0f, 0.5f, 0.5f));
 					}
 				}

@@ -2,6 +2,6 @@
 /// Exposes a grid's column and row counts.
 /// </summary>
 public interface IGridSize {
-    int Columns();
-    int Rows();
+    int Columns { get; }
+    int Rows { get; }
 }

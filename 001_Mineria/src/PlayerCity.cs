@@ -321,15 +321,15 @@ public sealed partial class PlayerCity : ObservableEntity, IUpdatable, IRecordQu
 	{
 		for (int i = 0; i < 6; i++)
 		{
-			for (int j = 0; j < grid.Rows(); j++)
+			for (int j = 0; j < grid.Rows; j++)
 			{
 				grid[i, j] = true;
-				grid[grid.Columns() - i - 1, grid.Rows() - j - 1] = true;
+				grid[grid.Columns - i - 1, grid.Rows - j - 1] = true;
 			}
-			for (int k = 0; k < grid.Columns(); k++)
+			for (int k = 0; k < grid.Columns; k++)
 			{
 				grid[k, i] = true;
-				grid[grid.Columns() - k - 1, grid.Rows() - i - 1] = true;
+				grid[grid.Columns - k - 1, grid.Rows - i - 1] = true;
 			}
 		}
 	}
@@ -342,14 +342,14 @@ public sealed partial class PlayerCity : ObservableEntity, IUpdatable, IRecordQu
 	{
 		for (int i = 0; i < 4; i++)
 		{
-			for (int j = 0; j < grid.Rows(); j++)
+			for (int j = 0; j < grid.Rows; j++)
 			{
 				grid[i + 6, j + 6] = true;
 			}
-			for (int k = 0; k < grid.Columns(); k++)
+			for (int k = 0; k < grid.Columns; k++)
 			{
 				grid[k + 6, i + 6] = true;
-				grid[grid.Columns() - k - 1 - 6, grid.Rows() - i - 1 - 6] = true;
+				grid[grid.Columns - k - 1 - 6, grid.Rows - i - 1 - 6] = true;
 			}
 		}
 	}
@@ -993,7 +993,7 @@ public sealed partial class PlayerCity : ObservableEntity, IUpdatable, IRecordQu
 	{
 		get
 		{
-			return grid.Columns() / 2;
+			return grid.Columns / 2;
 		}
 	}
 
@@ -1002,7 +1002,7 @@ public sealed partial class PlayerCity : ObservableEntity, IUpdatable, IRecordQu
 	{
 		get
 		{
-			return grid.Rows() / 2;
+			return grid.Rows / 2;
 		}
 	}
 

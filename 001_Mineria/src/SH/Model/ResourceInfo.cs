@@ -37,7 +37,6 @@ namespace SH.Model
         // 1) current inventory
         // 2) time * production
         // 3) capacity
-        [Transient]
         public float CalculateAccumulatedResource()
         {
             return Math.Min((float)Math.Min(Capacity, Inventory), (float)(ServerClock.Now() - LastHarvest).TotalSeconds * Production / 3600.0f);
