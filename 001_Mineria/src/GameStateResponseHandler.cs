@@ -48,7 +48,7 @@ public sealed class GameStateResponseHandler : RequestBase<ChatHistoryRequest, M
                 Player.Current.Report.AddReport(response.Fortress);
             }
             if (response.Reward != null) {
-                Player.Current.Mail.AddNotification(response.Reward);
+                Player.Current.Mail.AddMail(response.Reward);
             }
             if (response.StartTimes != null) {
                 Player.Current.Buffs = response.StartTimes;
