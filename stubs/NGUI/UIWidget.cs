@@ -30,6 +30,15 @@ public class UIWidget : UIRect
 		set { color.a = value; }
 	}
 
+	// Whole-pixel position and unit scale; sizes come from the image where the widget has one.
+	public virtual void MakePixelPerfect()
+	{
+		Vector3 pos = transform.localPosition;
+		transform.localPosition = new Vector3(Mathf.Round(pos.x), Mathf.Round(pos.y), Mathf.Round(pos.z));
+		Vector3 scale = transform.localScale;
+		transform.localScale = new Vector3(Mathf.Sign(scale.x), Mathf.Sign(scale.y), 1f);
+	}
+
 	internal override void GetLocalCorners(out Vector3 bl, out Vector3 tr)
 	{
 		bl = new Vector3(-pivotOffset.x * mWidth, -pivotOffset.y * mHeight, 0f);
@@ -71,6 +80,14 @@ public class UITexture : UIBasicSprite
 {
 	public Material material;
 	public Texture mainTexture;
+
+	public override void MakePixelPerfect()
+	{
+		base.MakePixelPerfect();
+		if (mainTexture == null) return;
+		width = mainTexture.width;
+		height = mainTexture.height;
+	}
 }
 
 public class UI2DSprite : UIBasicSprite
