@@ -1,0 +1,30 @@
+// Stands in for the UniWebView plug-in's web view component (a native browser view laid over the
+// game): it keeps what it is given and shows nothing. It sits beside the plug-in's other files
+// that came with the game's source, since its insets are their UniWebViewEdgeInsets.
+using UnityEngine;
+
+public class UniWebView : MonoBehaviour
+{
+    public string url;
+    public bool autoShowWhenLoadComplete;
+    public UniWebViewEdgeInsets insets;
+    private bool transparentBackground;
+
+    public void Load()
+    {
+    }
+
+    public void Load(string url)
+    {
+        this.url = url;
+    }
+
+    public void Hide()
+    {
+    }
+
+    public void SetTransparentBackground(bool transparent)
+    {
+        transparentBackground = transparent;
+    }
+}
