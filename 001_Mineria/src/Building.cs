@@ -219,7 +219,7 @@ public sealed partial class Building : ObservableEntity
 			// The parent is notified only when the value actually flipped.
 			if (_isWorking != old && Parent != null)
 			{
-				Parent.OnBuildingWorkingStateChanged(this);
+				Parent.RaiseBuildingChanged(this);
 			}
 		}
 	}
@@ -322,7 +322,7 @@ public sealed partial class Building : ObservableEntity
 	[Transient]
 	public RecordRange Info
 	{
-		get { return Parent.GetBuildingInfo(BuildingKind, Level); }
+		get { return Parent.GetRecord(BuildingKind, Level); }
 	}
 	
 	[Transient]
@@ -336,13 +336,13 @@ public sealed partial class Building : ObservableEntity
 	[Transient]
 	public long MaxLevel
 	{
-		get { return Parent.GetMaxLevel(BuildingKind); }
+		get { return Parent.GetTier(BuildingKind); }
 	}
 
 	[Transient]
 	public RecordRange NextLevelInfo
 	{
-		get { return Parent.GetBuildingInfo(BuildingKind, Math.Min(Level + 1, (long)Parent.GetMaxLevel(BuildingKind))); }
+		get { return Parent.GetRecord(BuildingKind, Math.Min(Level + 1, (long)Parent.GetTier(BuildingKind))); }
 	}
 
 	[Transient]
@@ -531,7 +531,7 @@ public sealed partial class Building : ObservableEntity
 				totalSeconds = 0;
 				for (int i = 1; i <= Level; i++)
 				{
-					totalSeconds += Parent.GetBuildingInfo(BuildingKind, i).Cost.Time / 2;
+					totalSeconds += Parent.GetRecord(BuildingKind, i).Cost.Time / 2;
 				}
 			}
 			return totalSeconds;
@@ -702,7 +702,7 @@ public sealed partial class Building : ObservableEntity
 	{
 		bool didUpgrade = false;
 		// A building already in State 0 cannot start another upgrade.
-		if (State != 0 && Level < Parent.GetMaxLevel(BuildingKind))
+		if (State != 0 && Level < Parent.GetTier(BuildingKind))
 		{
 			RecordRange info = NextLevelInfo;
 			if (Parent.MeetsRequirement(info.Cost.BuildingType, info.Cost.BuildingLevel))
@@ -739,7 +739,7 @@ public sealed partial class Building : ObservableEntity
 			}
 			else
 			{
-				MessageBox.ShowError(String.Format(Localization.Get(StringTable.Get2(1990657946)), Parent.GetBuildingInfo(info.Cost.BuildingType, info.Cost.BuildingLevel).Name, info.Cost.BuildingLevel));
+				MessageBox.ShowError(String.Format(Localization.Get(StringTable.Get2(1990657946)), Parent.GetRecord(info.Cost.BuildingType, info.Cost.BuildingLevel).Name, info.Cost.BuildingLevel));
 			}
 		}
 		return didUpgrade;
@@ -825,7 +825,7 @@ public sealed partial class Building : ObservableEntity
 		request.building = this;
 		bool result = false;
 
-		if (State != 0 && Level < Parent.GetMaxLevel(BuildingKind))
+		if (State != 0 && Level < Parent.GetTier(BuildingKind))
 		{
 			context = new LevelUpContext();
 			context.levelRequest = request;
@@ -916,7 +916,7 @@ public sealed partial class Building : ObservableEntity
 			}
 			else
 			{
-				MessageBox.ShowError(String.Format(Localization.Get(StringTable.Get2(1990657946)), Parent.GetBuildingInfo(context.levelInfo.Cost.BuildingType, context.levelInfo.Cost.BuildingLevel).Name, context.levelInfo.Cost.BuildingLevel));
+				MessageBox.ShowError(String.Format(Localization.Get(StringTable.Get2(1990657946)), Parent.GetRecord(context.levelInfo.Cost.BuildingType, context.levelInfo.Cost.BuildingLevel).Name, context.levelInfo.Cost.BuildingLevel));
 			}
 		}
 		return result;
@@ -1140,7 +1140,7 @@ public sealed partial class Building : ObservableEntity
 								tech.UpdateResearchTime(request.requestTime);
 								tech.EndUpdate();
 
-								Parent.OnParentTechnologyStateChanged(tech, 0, 1);
+								Parent.RaiseResearchChanged(tech, 0, 1);
 
 								MessageBox.Show(string.Format(Localization.Get(StringTable.Get2(1990674017)), tech.Info.Name));
 							}
@@ -1188,7 +1188,7 @@ public sealed partial class Building : ObservableEntity
 				tech.State = 0;
 				// HelpRequest goes back to the current level.
 				tech.HelpRequest = tech.Level;
-				Parent.OnParentTechnologyStateChanged(tech, 1, -1);
+				Parent.RaiseResearchChanged(tech, 1, -1);
 
 				MessageBox.Show(Localization.Get(StringTable.Get2(1990673985)));
 			}
@@ -1251,7 +1251,7 @@ public sealed partial class Building : ObservableEntity
 						// reduction.
 						if (tech.UpgradeReady > ServerClock.Now())
 						{
-							Parent.OnParentTechnologyStateChanged(tech, 1, 1);
+							Parent.RaiseResearchChanged(tech, 1, 1);
 						}
 
 						MessageBox.Show(string.Format(Localization.Get(StringTable.Get2(1990673935)), TimeFormatter.FormatSecondsStyled((float)force.Amount, TimeFormatter.TimeFormatStyle.Minute)));
@@ -1382,7 +1382,7 @@ public sealed partial class Building : ObservableEntity
 
 								MessageBox.Show(string.Format(Localization.Get(StringTable.Get2(1990674889)), technologies[i].Info.Name, technologies[i].Level));
 
-								Parent.OnParentTechnologyStateChanged(technologies[i], 1, 0);
+								Parent.RaiseResearchChanged(technologies[i], 1, 0);
 							}
 							else
 							{
@@ -1911,7 +1911,7 @@ public sealed partial class Building : ObservableEntity
 						// that time as elapsed. Example: 300s on 60s units reaps 5.
 						LastHarvest = LastHarvest.AddSeconds(force.Amount * -1);
 						ProcessTimers(time);
-						Parent.BringToFront(this);
+						Parent.RaiseBuildingChanged(this);
 						MessageBox.Show(string.Format(Localization.Get(StringTable.Get2(1990674940)), TimeFormatter.FormatSecondsStyled((float)force.Amount, TimeFormatter.TimeFormatStyle.Minute)));
 					}
 					else
@@ -1957,7 +1957,7 @@ public sealed partial class Building : ObservableEntity
 
 		MessageBox.Show(string.Format(Localization.Get(StringTable.Get2(1990698939)), Info.Name));
 
-		Parent.buildings.Remove(this);
+		Parent.Buildings.Remove(this);
 		Player.Current.Refresh();
 	}
 

@@ -1044,7 +1044,7 @@ public sealed partial class PlayerCity : ObservableEntity, IUpdatable, IRecordQu
 
 	public bool CanPlaceAt(Point point)
 	{
-		return grid.GetTile((int)(point.X + ViewOffsetX), (int)(point.Y + ViewOffsetX));
+		return grid.GetTile((int)(point.X + ViewOffsetX), (int)(point.Y + ViewOffsetX)) == 0;
 	}
 
 	[Transient]
@@ -3023,7 +3023,7 @@ public sealed partial class PlayerCity : ObservableEntity, IUpdatable, IRecordQu
 	/// <summary>
 	/// Buildings pending placement (state -1) are not counted.
 	/// </summary>
-	public int CountBuildingsOfType(int type)
+	public int CountBuildingsOfType(long type)
 	{
 		int num = 0;
 		for (int i = 0; i < Buildings.Count; i++)
