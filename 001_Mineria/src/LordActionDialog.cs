@@ -225,17 +225,17 @@ public sealed class LordActionDialog : GridDialogBase
     }
     private void OnSuppliesClicked(GameObject go)
     {
-        // Section indices for ffc: supplies 1, timing boosts 2, damage boosts 0. These differ from
+        // Section indices of the boost shop (kind 9): supplies 1, timing boosts 2, damage boosts 0. These differ from
         // the option bits.
-        CityNavigator2.ffc(_host, 1);
+        DialogManager.egs(_host, 9, 1, _lord, Navigation.Destination.Shop);
     }
     private void OnTimingBoostsClicked(GameObject go)
     {
-        CityNavigator2.ffc(_host, 2);
+        DialogManager.egs(_host, 9, 2, _lord, Navigation.Destination.Shop);
     }
     private void OnDamageBoostsClicked(GameObject go)
     {
-        CityNavigator2.ffc(_host, 0);
+        DialogManager.egs(_host, 9, 0, _lord, Navigation.Destination.Shop);
     }
     private void OnLordInfoClicked(GameObject go)
     {

@@ -1,0 +1,12 @@
+using SH.Model;
+
+/// <summary>
+/// Opens a lord's profile full screen.
+/// </summary>
+public static class ProfileNavigator
+{
+	public static LordInfoDialog hba(LordInfo lord)
+	{
+		return LordInfoDialog.Open(FullScreenDialog.ShowBlue(), lord);
+	}
+}
