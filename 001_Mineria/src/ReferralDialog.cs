@@ -1,7 +1,7 @@
 using Mineria.Data;
 using Mineria.GUI;
 using UnityEngine;
-using MineriaExtensions = Mineria.Utilities.MineriaExtensions;
+using MineriaExtensions = global::MineriaExtensions;
 using System.Collections.Generic;
 using System.ComponentModel;
 
@@ -194,10 +194,10 @@ public sealed class ReferralDialog : UIDialog, IHostedDialog, IHostedDialogBackA
     {
         if (_host == null)
         {
-            _host = UIDialog.GetFirstDialogOfType(typeof(SH.GUI.Dialog.FullScreenDialog)) as IHostingDialog;
+            _host = UIDialog.GetFirstDialogOfType(typeof(GameHost.GUI.Dialog.FullScreenDialog)) as IHostingDialog;
             if (_host == null)
             {
-                _host = SH.GUI.Dialog.FullScreenDialog.ShowRed();
+                _host = GameHost.GUI.Dialog.FullScreenDialog.ShowRed();
             }
         }
         ReferralDialog _dialog = UIDialog.CreateDialog<ReferralDialog>(_host, "Prefabs/LTP/UI_LifeTimeReferal");
