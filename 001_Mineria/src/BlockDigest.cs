@@ -49,7 +49,7 @@ public sealed class BlockDigest : DigestBase
 		this.state0 = 7640891576956012808UL;
 		this.state1 = 13503953896175478587UL;
 		this.state2 = 4354685564936845355UL;
-		this.state3 = 11912009170739345137UL;
+		this.state3 = 11912009170470909681UL;
 		this.state4 = 5840696475078001361UL;
 		this.state5 = 11170449401992604703UL;
 		this.state6 = 2270897969802886507UL;
