@@ -15,4 +15,9 @@ public static class ErrorLocalizer
         }
         return error.Message;
     }
+
+    public static string Describe(ServerErrorCode code)
+    {
+        return Localization.Get(code.ToString());
+    }
 }

@@ -256,7 +256,7 @@ public sealed class LoginFlow : DisposableObject
             {
                 // Shows the invalid-version message; its button opens ju.Current.cnn when
                 // ju.Current is set.
-                ConfirmDialog dialog = ConfirmDialog.fzp(Localization.Get("WZA37"), sq.ecd(ServerErrorCode.ERROR_LOGIN_INVALID_VERSION), Localization.Get("JX62M"));
+                ConfirmDialog dialog = ConfirmDialog.fzp(Localization.Get("WZA37"), ErrorLocalizer.Describe(ServerErrorCode.ERROR_LOGIN_INVALID_VERSION), Localization.Get("JX62M"));
                 dialog.fzp(delegate (int button)
                 {
                     if (ju.Current != null)
@@ -266,7 +266,7 @@ public sealed class LoginFlow : DisposableObject
         }
         else if (connection.jvx() != WebSocketState.Open)
             xz.fbw();
-        else ErrorPopup.fdd(Localization.Get("Q6TPY"), response == null || response.Error == null ? sq.ecd(ServerErrorCode.ERROR_UNKNOWN) : sq.ecd(response.Error));
+        else ErrorPopup.fdd(Localization.Get("Q6TPY"), response == null || response.Error == null ? ErrorLocalizer.Describe(ServerErrorCode.ERROR_UNKNOWN) : ErrorLocalizer.Describe(response.Error));
     }
 
     private void RequestClientConfig()
@@ -352,7 +352,7 @@ public sealed class LoginFlow : DisposableObject
                 }
             }
         }
-        else ErrorPopup.fdd(Localization.Get("Q6TPY"), sq.ecd(response.Error));
+        else ErrorPopup.fdd(Localization.Get("Q6TPY"), ErrorLocalizer.Describe(response.Error));
     }
 
     private void OnGuestLoaded(AccountResponse response,Message connection)
@@ -374,7 +374,7 @@ public sealed class LoginFlow : DisposableObject
             }
             this.completed.Invoke(false);
         }
-        else ErrorPopup.fdd(Localization.Get("Q6TPY"), sq.ecd(response.Error));
+        else ErrorPopup.fdd(Localization.Get("Q6TPY"), ErrorLocalizer.Describe(response.Error));
     }
 
     private void OnAccountCreated(AccountResponse response,Message connection)
@@ -404,9 +404,9 @@ public sealed class LoginFlow : DisposableObject
                 AnalyticsService.GetInstance().TrackSessionDuration();
                 this.completed.Invoke(false);
             }
-            else ErrorPopup.fdd(Localization.Get("Q6TPY"), sq.ecd(ServerErrorCode.ERROR_USER_CANNOT_CREATE));
+            else ErrorPopup.fdd(Localization.Get("Q6TPY"), ErrorLocalizer.Describe(ServerErrorCode.ERROR_USER_CANNOT_CREATE));
         }
-        else ErrorPopup.fdd(Localization.Get("Q6TPY"), sq.ecd(response.Error));
+        else ErrorPopup.fdd(Localization.Get("Q6TPY"), ErrorLocalizer.Describe(response.Error));
     }
 
     private void OnLoggedIn(AccountResponse response,Message connection)
@@ -437,9 +437,9 @@ public sealed class LoginFlow : DisposableObject
                     SplashScene.NavigateToSplash();
                 }
             }
-            else ErrorPopup.fdd(Localization.Get("Q6TPY"), sq.ecd(ServerErrorCode.ERROR_USER_CANNOT_LOGIN));
+            else ErrorPopup.fdd(Localization.Get("Q6TPY"), ErrorLocalizer.Describe(ServerErrorCode.ERROR_USER_CANNOT_LOGIN));
         }
-        else ErrorPopup.fdd(Localization.Get("Q6TPY"), sq.ecd(response.Error));
+        else ErrorPopup.fdd(Localization.Get("Q6TPY"), ErrorLocalizer.Describe(response.Error));
     }
 
     public delegate void ProgressCallback(float p0, float p1);

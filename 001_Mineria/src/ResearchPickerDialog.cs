@@ -1,5 +1,5 @@
 /// <summary>
-/// Grid dialog with two filter buttons for the given building. Each button opens go.Show with its
+/// Grid dialog with two filter buttons for the given building. Each button opens TechnologyDialog.Show with its
 /// own id table from RequirementRegistry.Current.
 /// </summary>
 public sealed class ResearchPickerDialog : GridDialogBase {
@@ -86,10 +86,10 @@ public sealed class ResearchPickerDialog : GridDialogBase {
     }
 
     private void OnSnakeDisasterFilterClicked(UnityEngine.GameObject gameObject) {
-        go.Show(Host, RequirementRegistry.Current.ewy, building);
+        TechnologyDialog.Show(Host, RequirementRegistry.Current.ewy, building);
     }
 
     private void OnHungryDisasterFilterClicked(UnityEngine.GameObject gameObject) {
-        go.Show(Host, RequirementRegistry.Current.ewx, building);
+        TechnologyDialog.Show(Host, RequirementRegistry.Current.ewx, building);
     }
 }
