@@ -1,6 +1,7 @@
 // Stand-in for NGUI's event parts (UIEventListener, EventDelegate, UIButton, UIInput, UIProgressBar,
 // UISlider). Clicks and presses arrive as the OnClick/OnPress messages that UICamera sends to the
-// object under the pointer (GameObject.SendMessage), typed text through UIInput.value.
+// object under the pointer (GameObject.SendMessage), typed text through UIInput.value, where a
+// new line is the Enter key: the text before it is kept and the input gets OnSubmit.
 using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
@@ -11,10 +12,14 @@ public class UIEventListener : MonoBehaviour
 	public delegate void BoolDelegate(GameObject go, bool state);
 
 	public VoidDelegate onClick;
+	public VoidDelegate onSubmit;
 	public BoolDelegate onPress;
+	public BoolDelegate onSelect;
 
 	void OnClick() { if (onClick != null) onClick(gameObject); }
+	void OnSubmit() { if (onSubmit != null) onSubmit(gameObject); }
 	void OnPress(bool isPressed) { if (onPress != null) onPress(gameObject, isPressed); }
+	void OnSelect(bool selected) { if (onSelect != null) onSelect(gameObject, selected); }
 
 	public static UIEventListener Get(GameObject go)
 	{
@@ -89,8 +94,6 @@ public class UIInput : MonoBehaviour
 {
 	public delegate char OnValidate(string text, int charIndex, char addedChar);
 
-	static UIInput selection;
-
 	public UILabel label;
 	public int characterLimit;
 	public OnValidate onValidate;
@@ -105,24 +108,33 @@ public class UIInput : MonoBehaviour
 		set
 		{
 			StringBuilder sb = new StringBuilder();
-			foreach (char c in value ?? "")
+			string typed = value ?? "";
+			int enter = typed.IndexOf('\n');
+			foreach (char c in enter < 0 ? typed : typed.Substring(0, enter))
 			{
 				if (characterLimit > 0 && sb.Length >= characterLimit) break;
 				char ch = onValidate != null ? onValidate(sb.ToString(), sb.Length, c) : c;
 				if (ch != 0) sb.Append(ch);
 			}
 			string v = sb.ToString();
-			if (v == mValue) return;
-			mValue = v;
-			if (label != null) label.text = v;
-			EventDelegate.Execute(onChange);
+			if (v != mValue)
+			{
+				mValue = v;
+				if (label != null) label.text = v;
+				EventDelegate.Execute(onChange);
+			}
+			if (enter >= 0) gameObject.SendMessage("OnSubmit", null, SendMessageOptions.DontRequireReceiver);
 		}
 	}
 
 	public bool isSelected
 	{
-		get { return selection == this; }
-		set { if (value) selection = this; else if (selection == this) selection = null; }
+		get { return UICamera.selectedObject == gameObject; }
+		set
+		{
+			if (value) UICamera.selectedObject = gameObject;
+			else if (isSelected) UICamera.selectedObject = null;
+		}
 	}
 }
 

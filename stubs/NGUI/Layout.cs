@@ -28,6 +28,17 @@ public class UIPanel : UIRect
 		return new Vector2(Screen.width * adjust, Screen.height * adjust);
 	}
 
+	// Bottom-left, top-left, top-right, bottom-right of the clip region.
+	public Vector3[] worldCorners
+	{
+		get
+		{
+			Vector3 bl, tr;
+			GetLocalCorners(out bl, out tr);
+			return new Vector3[] { transform.TransformPoint(bl), transform.TransformPoint(new Vector3(bl.x, tr.y, 0f)), transform.TransformPoint(tr), transform.TransformPoint(new Vector3(tr.x, bl.y, 0f)) };
+		}
+	}
+
 	internal override void GetLocalCorners(out Vector3 bl, out Vector3 tr)
 	{
 		Vector2 size = GetViewSize();

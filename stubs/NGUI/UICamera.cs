@@ -1,6 +1,6 @@
 // Stand-in for NGUI's UICamera: each frame it reads the pointer from UnityEngine.Input, finds the
 // collider under it with a ray from its camera, and sends that object OnPress(true/false), OnDrag
-// and OnClick, as NGUI does.
+// and OnClick, as NGUI does. The pressed object becomes the selected one (OnSelect).
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -16,6 +16,7 @@ public class UICamera : MonoBehaviour
 	}
 
 	static List<UICamera> list = new List<UICamera>();
+	static GameObject mSelected;
 
 	public static MouseOrTouch currentTouch;
 	public static GameObject hoveredObject;
@@ -24,6 +25,18 @@ public class UICamera : MonoBehaviour
 	public static Camera currentCamera { get { return current != null ? current.camera : null; } }
 	public static Camera mainCamera { get { return currentCamera; } }
 	public static bool isOverUI { get { return hoveredObject != null; } }
+
+	internal static GameObject selectedObject
+	{
+		get { return mSelected; }
+		set
+		{
+			if (mSelected == value) return;
+			if (mSelected != null) mSelected.SendMessage("OnSelect", false, SendMessageOptions.DontRequireReceiver);
+			mSelected = value;
+			if (value != null) value.SendMessage("OnSelect", true, SendMessageOptions.DontRequireReceiver);
+		}
+	}
 
 	public new Camera camera { get { return GetComponent<Camera>(); } }
 
@@ -45,6 +58,7 @@ public class UICamera : MonoBehaviour
 		{
 			mTouch = new MouseOrTouch { current = hoveredObject, pressed = hoveredObject, pos = pos };
 			currentTouch = mTouch;
+			selectedObject = hoveredObject;
 			if (mTouch.pressed != null) mTouch.pressed.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
 		}
 		else if (mTouch != null)

@@ -9,6 +9,7 @@ public class UILabel : UIWidget
 	public enum Overflow { ShrinkContent, ClampContent, ResizeFreely, ResizeHeight }
 
 	public Font trueTypeFont;
+	public bool supportEncoding = true;
 
 	string mText = "";
 	int mFontSize = 16;
