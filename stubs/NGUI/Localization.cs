@@ -11,12 +11,12 @@ public static class Localization
 
 	public static string[] knownLanguages
 	{
-		get { return (Environment.GetEnvironmentVariable("NGUI_KNOWN_LANGUAGES") ?? "English").Split(','); }
+		get { return Setting("NGUI_KNOWN_LANGUAGES", "English").Split(','); }
 	}
 
 	public static string language
 	{
-		get { return mLanguage ?? (mLanguage = Environment.GetEnvironmentVariable("NGUI_LANGUAGE") ?? knownLanguages[0]); }
+		get { return mLanguage ?? (mLanguage = Setting("NGUI_LANGUAGE", knownLanguages[0])); }
 		set { mLanguage = value; }
 	}
 
@@ -28,6 +28,12 @@ public static class Localization
 	public static bool Exists(string key)
 	{
 		return false;
+	}
+
+	static string Setting(string name, string fallback)
+	{
+		string v = Environment.GetEnvironmentVariable(name);
+		return string.IsNullOrEmpty(v) ? fallback : v;
 	}
 }
 
