@@ -323,7 +323,7 @@ namespace Mineria.GUI
                 }
                 _UpdateItemInView();
                 // Force component update
-                UiRefresh.cfw(ScrollView.gameObject);
+                UiRefresh.ResetAnchorsRecursive(ScrollView.gameObject);
             }
         }
 
@@ -413,8 +413,8 @@ namespace Mineria.GUI
                         other.Total = _rgData.Count;
                         other.Data = _rgData[i];
                         // Force update
-                        UiRefresh.cfw(other.Item.gameObject);
-                        UiRefresh.cfw(other.Item.transform);
+                        UiRefresh.ResetAnchorsRecursive(other.Item.gameObject);
+                        UiRefresh.SnapToPixels(other.Item.transform);
                     }
                 }
             }

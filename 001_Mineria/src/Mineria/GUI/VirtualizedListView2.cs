@@ -375,7 +375,7 @@ namespace Mineria.GUI
                         _rgSize.Add(size);
                     }
                 }
-                ReferenceUtil.bfk<IVirtualizedListItem2>(ref item);
+                ReferenceUtil.DestroyAndClear<IVirtualizedListItem2>(ref item);
             }
             return offset;
         }
@@ -426,7 +426,7 @@ namespace Mineria.GUI
                 }
                 _UpdateItemInView();
                 // Force component update
-                UiRefresh.cfw(ScrollView.gameObject);
+                UiRefresh.ResetAnchorsRecursive(ScrollView.gameObject);
             }
         }
 
@@ -586,8 +586,8 @@ namespace Mineria.GUI
                         other.Total = _rgData.Count;
                         other.Data = _rgData[i];
                         // Force update
-                        UiRefresh.cfw(other.Item.gameObject);
-                        UiRefresh.cfw(other.Item.transform);
+                        UiRefresh.ResetAnchorsRecursive(other.Item.gameObject);
+                        UiRefresh.SnapToPixels(other.Item.transform);
                     }
                 }
             }
