@@ -684,7 +684,7 @@ namespace SH.Model
             bool ret = false;
             if (this.BoundingBox.Contains(loc))
             {
-                BitMask mask = this.Info.ShapeMask;
+                BitGrid mask = this.Info.ShapeMask;
                 ret = mask == null || mask[(int)(loc.x - X), (int)(loc.y - Y)];
             }
             return ret;
@@ -697,8 +697,8 @@ namespace SH.Model
         public override object Clone()
         {
             MapCell ret = (MapCell)base.Clone();
-            ret.Lord = ObjectCloner.GetClone(this.Lord);
-            ret.Loot = ObjectCloner.GetClone(this.Loot);
+            ret.Lord = ReferenceUtil.CloneIfCloneable(this.Lord);
+            ret.Loot = ReferenceUtil.CloneIfCloneable(this.Loot);
 
             return ret;
         }
