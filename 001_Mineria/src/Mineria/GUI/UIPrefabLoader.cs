@@ -177,7 +177,7 @@ namespace Mineria.GUI
             {
                 if (this && Www.error == null && Www.bytes != null)
                 {
-                    StorageHelper.DeserializeCompressed(Www.bytes, WWW.EscapeURL(Www.url));
+                    StorageHelper.SaveRawPictureFile(Www.bytes, WWW.EscapeURL(Www.url));
                     _LoadImageFromCache(Texture);
                     Www.Dispose();
                 }
