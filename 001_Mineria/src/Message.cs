@@ -370,7 +370,7 @@ public sealed class Message
         this.socket = null;
         this.address = null;
         if (ws != null)
-            ws.CloseAsync();
+            ThreadPool.QueueUserWorkItem(state => ws.Close());
     }
 
     private void SyncBusy()
