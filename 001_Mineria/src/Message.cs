@@ -196,6 +196,7 @@ public sealed class Message
             this.Connect();
             return;
         }
+        WebSocket ws = this.socket;
         List<IMessageHandler> sending = this.outgoing;
         this.outgoing = new List<IMessageHandler>();
         foreach (IMessageHandler request in sending)
@@ -208,17 +209,27 @@ public sealed class Message
             frame.Endpoint = request.Endpoint;
             frame.Key = s_registry.DeviceKey;
             frame.Body = request.Request;
+            bool sent;
             try
             {
-                this.socket.Send(JSON.ToJson(frame));
+                ws.Send(JSON.ToJson(frame));
+                sent = ws.ReadyState == WebSocketState.Open;
             }
             catch (Exception)
             {
-                this.pending.Remove(id);
+                sent = false;
+            }
+            // A connection lost during the send has already failed the request.
+            if (!sent && this.pending.Remove(id))
+            {
+                if (request == this.queuedInFlight)
+                    this.queuedInFlight = null;
                 this.Fail(request);
                 Raise(-4, this);
             }
         }
+        if (this.queuedInFlight == null && this.queued.Count > 0)
+            this.Pump();
     }
 
     // Called with the lock held.
