@@ -1,6 +1,7 @@
-// Stand-in for NGUI's UICamera: each frame it reads the pointer from UnityEngine.Input, finds the
-// collider under it with a ray from its camera, and sends that object OnPress(true/false), OnDrag
-// and OnClick, as NGUI does. The pressed object becomes the selected one (OnSelect).
+// Stand-in for NGUI's UICamera: each frame it reads the pointer (the first touch, else the mouse)
+// from UnityEngine.Input, finds the collider under it with a ray from its camera, and sends that
+// object OnPress(true/false), OnDrag and OnClick, as NGUI does. The pressed object becomes the
+// selected one (OnSelect).
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -8,9 +9,9 @@ public class UICamera : MonoBehaviour
 {
 	public class MouseOrTouch
 	{
-		public GameObject current;
-		public GameObject pressed;
-		public Vector2 pos;
+		internal GameObject current;
+		internal GameObject pressed;
+		internal Vector2 pos;
 
 		public bool isOverUI { get { return current != null; } }
 	}
@@ -38,7 +39,7 @@ public class UICamera : MonoBehaviour
 		}
 	}
 
-	public new Camera camera { get { return GetComponent<Camera>(); } }
+	public Camera camera { get { return GetComponent<Camera>(); } }
 
 	MouseOrTouch mTouch;
 
@@ -50,10 +51,16 @@ public class UICamera : MonoBehaviour
 		Camera cam = camera;
 		if (cam == null || this != current) return;
 		Vector2 pos = Input.mousePosition;
+		bool down = Input.GetMouseButton(0);
+		if (Input.touchCount > 0)
+		{
+			Touch touch = Input.GetTouch(0);
+			pos = touch.position;
+			down = touch.phase != TouchPhase.Ended && touch.phase != TouchPhase.Canceled;
+		}
 		RaycastHit hit;
 		Ray ray = cam.ScreenPointToRay(pos);
 		hoveredObject = Physics.Raycast(ray.origin, ray.direction, out hit, Mathf.Infinity, cam.cullingMask) ? hit.collider.gameObject : null;
-		bool down = Input.GetMouseButton(0);
 		if (down && mTouch == null)
 		{
 			mTouch = new MouseOrTouch { current = hoveredObject, pressed = hoveredObject, pos = pos };
