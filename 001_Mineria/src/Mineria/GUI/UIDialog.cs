@@ -803,6 +803,8 @@ namespace Mineria.GUI {
       return offset;
     }
 
+    protected virtual void _InitializeDialog() {}
+    public virtual Type DialogType { get { return GetType(); } }
     protected virtual void _BeforeCloseDialog() {}
     protected virtual void _DestroyDialog() {}
 

@@ -46,7 +46,7 @@ namespace GameHost.GUI.Dialog {
 			get { return this; }
 		}
 
-		private void _InitializeDialog() {
+		protected override void _InitializeDialog() {
 			_backgroundMode = BackgroundMode.Blocked;
 			_fullScreenEffect = FullScreenEffect.Disabled;
 			_title = this.GetChildComponent<UILabel>("Title");
