@@ -45,6 +45,12 @@ public sealed partial class ContinentRegistry
     [SerializedName("J")]
     public int[] ContestPeriods;
 
+    /// <summary>
+    /// The host of the game's web API (the maintenance status page).
+    /// </summary>
+    [SerializedName("K")]
+    public string ApiHost;
+
     [Transient]
     public Continent Default;
 

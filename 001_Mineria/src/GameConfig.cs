@@ -278,6 +278,7 @@ public sealed class GameConfig
     [SerializedName("EO")] public int ExemptRelocationCityHallLevel;
     [SerializedName("EP")] public float DefenseRecoverRate;
     [SerializedName("EQ")] public int ReferralGiftDuration;
+    [SerializedName("ER")] public int[] FpsLevels = new int[] { 15, 30, 60 };
 
     #region Logical Helper Methods
 
