@@ -6,6 +6,7 @@ public abstract partial class ByteCodec : ICompressor
     public abstract byte[] Process(byte input);
     public abstract byte[] ProcessRange(byte[] input, int offset, int length);
     public abstract byte[] DecodeRange(byte[] input, int offset, int length);
+    public abstract byte[] Flush();
 
     protected ByteCodec()
     {

@@ -6,4 +6,6 @@ public interface ICipherTransform {
     int Encrypt(byte[] input, int inputOffset, int count, byte[] output, int outputOffset);
     int Decrypt();
     int Decrypt(byte[] input, int inputOffset, int count, byte[] output, int outputOffset);
+    int BlockSize { get; }
+    int TransformBlock(byte[] input, int inputOffset, int count, byte[] output, int outputOffset);
 }

@@ -31,6 +31,38 @@ public class LibraryTests
         Assert.Null(heap.Delete());
     }
 
+    sealed class CopyTransform : ICipherTransform
+    {
+        public int BlockSize { get { return 8; } }
+        public int TransformBlock(byte[] input, int inputOffset, int count, byte[] output, int outputOffset)
+        {
+            Array.Copy(input, inputOffset, output, outputOffset, count);
+            return count;
+        }
+        public int Encrypt() { return 0; }
+        public int Encrypt(byte[] input, int inputOffset, int count, byte[] output, int outputOffset) { return 0; }
+        public int Decrypt() { return 0; }
+        public int Decrypt(byte[] input, int inputOffset, int count, byte[] output, int outputOffset) { return 0; }
+    }
+
+    [Fact]
+    public void BlockBufferPassesOnlyWholeBuffersAndKeepsTheRest()
+    {
+        BlockBuffer buffer = new BlockBuffer(new CopyTransform(), 16);
+        byte[] input = new byte[44];
+        for (int i = 0; i < input.Length; i++)
+        {
+            input[i] = (byte)i;
+        }
+        byte[] output = new byte[64];
+        Assert.Equal(0, buffer.TransformBlocks(input, 0, 4, output, 0));
+        // 12 fill the buffer, which is flushed, 16 go straight through and 12 wait.
+        Assert.Equal(32, buffer.TransformBlocks(input, 4, 40, output, 0));
+        Assert.Equal(new ArraySegment<byte>(input, 0, 32), new ArraySegment<byte>(output, 0, 32));
+        Assert.Equal(0, buffer.TransformByte(44, output, 32));
+        Assert.Throws<ArgumentException>(() => new BlockBuffer(new CopyTransform(), 12));
+    }
+
     [Fact]
     public void TranscoderWritesLowerHexAndReadsItBackAcrossWhitespace()
     {
