@@ -46,7 +46,7 @@ public sealed class ArmyListDialog : UIDialog
         UiRefresh.ResetAnchorsRecursive(DialogObject);
 
         _armyListView = DialogObject.GetChild<VirtualizedListView>(StringTable.Get2(1990712750), StringTable.Get2(1990699686));
-        _armyListView.Factory = new ListItemFactory3(OnClickEvent);
+        _armyListView.Factory = new ItemFactory(OnClickEvent);
         _armyListView.ViewSize = new Vector2(widget.width - 160, widget.height);
         _armyListView.Data = _armyList;
 
@@ -63,7 +63,7 @@ public sealed class ArmyListDialog : UIDialog
         }
     }
 
-    private void OnClickEvent(ArmyListItem2 itemView)
+    private void OnClickEvent(ArmyListItem itemView)
     {
         // The previous panel is destroyed first, so only one detail panel is open at a time.
         ReferenceUtil.DestroyAndClear(ref _itemViewController);

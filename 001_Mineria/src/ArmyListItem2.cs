@@ -4,8 +4,13 @@ using Mineria.GUI;
 
 using SH.Model;
 
-public sealed class ArmyListItem2 : UIControl, IVirtualizedListItem
+public sealed class ArmyListItem : UIControl, IVirtualizedListItem
 {
+    public ArmyListItem(GameObject gameObject, Callback<ArmyListItem> callback) : base(gameObject)
+    {
+        UIEventListener.Get(gameObject).onClick = (GameObject go) => callback(this);
+    }
+
     private UIWidget item = null;
 
     private Army army = null;
@@ -93,5 +98,5 @@ public sealed class ArmyListItem2 : UIControl, IVirtualizedListItem
         else this.UIObject.GetChild("Units").SetActive(false);
     }
 
-    public delegate void ItemCallback(ArmyListItem2 p0);
+    public delegate void ItemCallback(ArmyListItem p0);
 }
