@@ -9,7 +9,7 @@ using SH.Model;
 /// city, research, guild) and also any other player shown in a list. Current is kept on disk, so
 /// the next start signs in with the same identifier (icd).
 /// </summary>
-public sealed class Player : ObservableEntity
+public sealed class Player : ObservableEntity, ICellProvider
 {
     [SerializedName("ID")]
     public string icd;
