@@ -393,4 +393,11 @@ public sealed partial class ContinentDialog : Mineria.GUI.UIDialog
       internal Action onClose;
       internal ContinentDialog dialog;
    }
+
+   public enum ViewMode
+   {
+      Zoomed,
+      Middle,
+      Overview
+   }
 }

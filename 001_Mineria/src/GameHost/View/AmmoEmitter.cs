@@ -1,4 +1,4 @@
-namespace GameHost.View
+namespace SH.View
 {
     using UnityEngine;
 

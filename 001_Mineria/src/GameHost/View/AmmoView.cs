@@ -1,4 +1,4 @@
-namespace GameHost.View
+namespace SH.View
 {
     using System.Collections;
     using UnityEngine;

@@ -1,4 +1,4 @@
-namespace GameHost.View
+namespace SH.View
 {
     using Mineria.Data;
     using Mineria.Audio;

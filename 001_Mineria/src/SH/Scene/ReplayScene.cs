@@ -5,7 +5,7 @@ using Mineria.Utils;
 using SH.GUI.Control;
 using SH.Model;
 using SH.View;
-using SH.View.AmmoEmitter;
+using static SH.View.AmmoEmitter;
 using System;
 using System.Collections;
 using UnityEngine;
