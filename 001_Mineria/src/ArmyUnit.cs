@@ -373,7 +373,7 @@ public sealed class ArmyUnit : ObservableEntity, IComparable<IUnitState>, INotif
   /// Runs only for living units and always pushes updateTime forward first. Units with tag 4 stop
   /// after that and never act.
   /// </summary>
-  public void __ne0518beea6c5d06a25876c01(long a)
+  public void Apply(long a)
   {
     if(health > Mineria.Data.Fix64.Zero)
     {

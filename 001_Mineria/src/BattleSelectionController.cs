@@ -4,7 +4,6 @@ using Mineria.Audio;
 using Mineria.Data;
 using Mineria.GUI;
 using Mineria.HumanInput;
-using Mineria.HumanInput.Gestures;
 using Mineria.Utils;
 using SH.GUI;
 using SH.Model;

@@ -58,7 +58,7 @@ public sealed class MarchingUnit : ObservableEntity, IComparable<IUnitState>, IU
     public void OnTimeStep( long a_Time ) {
     }
 
-    public void Execute( long a_Time ) {
+    public void Apply( long a_Time ) {
         if ( m_UpdateTime <= a_Time ) {
             switch ( m_Stats.AttackKind ) {
                 // Kinds 1 to 3 hit an area. Other kinds hit the target only if it is a
