@@ -7,9 +7,13 @@ public interface IRankable : IComparable<IRankable> {
     int GetId();
     int Priority();
     int Level();
-    void Apply(int value);
+    void SetCost(int value);
     int Weight();
     void SetId(int id);
-    void Apply(NodeState state);
-    void Apply(IRankable other);
+    void SetState(NodeState state);
+    void SetParent(IRankable other);
+    int GetX();
+    int GetY();
+    NodeState GetState();
+    IRankable GetParent();
 }

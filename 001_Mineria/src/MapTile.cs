@@ -82,11 +82,6 @@ public sealed class MapTile : IRankable, IHeapIndex
 		return this.heuristic;
 	}
 
-	public void Apply(int value)
-	{
-		this.cost = value;
-	}
-
 	public void SetCost(int value)
 	{
 		this.cost = value;
@@ -97,11 +92,6 @@ public sealed class MapTile : IRankable, IHeapIndex
 		return this.state;
 	}
 
-	public void Apply(NodeState value)
-	{
-		this.state = value;
-	}
-
 	public void SetState(NodeState value)
 	{
 		this.state = value;
@@ -110,11 +100,6 @@ public sealed class MapTile : IRankable, IHeapIndex
 	public IRankable GetParent()
 	{
 		return this.parent;
-	}
-
-	public void Apply(IRankable other)
-	{
-		this.parent = other;
 	}
 
 	public void SetParent(IRankable other)
