@@ -12,11 +12,13 @@ public class UIEventListener : MonoBehaviour
 	public delegate void BoolDelegate(GameObject go, bool state);
 
 	public VoidDelegate onClick;
+	public VoidDelegate onDoubleClick;
 	public VoidDelegate onSubmit;
 	public BoolDelegate onPress;
 	public BoolDelegate onSelect;
 
 	void OnClick() { if (onClick != null) onClick(gameObject); }
+	void OnDoubleClick() { if (onDoubleClick != null) onDoubleClick(gameObject); }
 	void OnSubmit() { if (onSubmit != null) onSubmit(gameObject); }
 	void OnPress(bool isPressed) { if (onPress != null) onPress(gameObject, isPressed); }
 	void OnSelect(bool selected) { if (onSelect != null) onSelect(gameObject, selected); }

@@ -1,7 +1,7 @@
 // Stand-in for NGUI's UICamera: each frame it reads the pointer (the first touch, else the mouse)
 // from UnityEngine.Input, finds the collider under it with a ray from its camera, and sends that
-// object OnPress(true/false), OnDrag and OnClick, as NGUI does. The pressed object becomes the
-// selected one (OnSelect).
+// object OnPress(true/false), OnDrag and OnClick (and OnDoubleClick for a second click on it
+// within 0.35 s), as NGUI does. The pressed object becomes the selected one (OnSelect).
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -42,6 +42,8 @@ public class UICamera : MonoBehaviour
 	public Camera camera { get { return GetComponent<Camera>(); } }
 
 	MouseOrTouch mTouch;
+	GameObject mLastClicked;
+	float mLastClickTime;
 
 	void OnEnable() { list.Add(this); }
 	void OnDisable() { list.Remove(this); }
@@ -79,7 +81,14 @@ public class UICamera : MonoBehaviour
 				if (mTouch.pressed != null)
 				{
 					mTouch.pressed.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
-					if (mTouch.pressed == hoveredObject) hoveredObject.SendMessage("OnClick", null, SendMessageOptions.DontRequireReceiver);
+					if (mTouch.pressed == hoveredObject)
+					{
+						hoveredObject.SendMessage("OnClick", null, SendMessageOptions.DontRequireReceiver);
+						if (mLastClicked == hoveredObject && Time.unscaledTime - mLastClickTime < 0.35f)
+							hoveredObject.SendMessage("OnDoubleClick", null, SendMessageOptions.DontRequireReceiver);
+						mLastClicked = hoveredObject;
+						mLastClickTime = Time.unscaledTime;
+					}
 				}
 				mTouch = null;
 			}
