@@ -1,6 +1,7 @@
-// Stand-in for NGUI's UICamera: each frame it reads the pointer from UnityEngine.Input, finds the
-// collider under it with a ray from its camera, and sends that object OnPress(true/false), OnDrag
-// and OnClick, as NGUI does. The pressed object becomes the selected one (OnSelect).
+// Stand-in for NGUI's UICamera: each frame it reads the pointer (the first touch, else the mouse)
+// from UnityEngine.Input, finds the collider under it with a ray from its camera, and sends that
+// object OnPress(true/false), OnDrag and OnClick (and OnDoubleClick for a second click on it
+// within 0.35 s), as NGUI does. The pressed object becomes the selected one (OnSelect).
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -8,9 +9,9 @@ public class UICamera : MonoBehaviour
 {
 	public class MouseOrTouch
 	{
-		public GameObject current;
-		public GameObject pressed;
-		public Vector2 pos;
+		internal GameObject current;
+		internal GameObject pressed;
+		internal Vector2 pos;
 
 		public bool isOverUI { get { return current != null; } }
 	}
@@ -38,9 +39,11 @@ public class UICamera : MonoBehaviour
 		}
 	}
 
-	public new Camera camera { get { return GetComponent<Camera>(); } }
+	public Camera camera { get { return GetComponent<Camera>(); } }
 
 	MouseOrTouch mTouch;
+	GameObject mLastClicked;
+	float mLastClickTime;
 
 	void OnEnable() { list.Add(this); }
 	void OnDisable() { list.Remove(this); }
@@ -50,10 +53,16 @@ public class UICamera : MonoBehaviour
 		Camera cam = camera;
 		if (cam == null || this != current) return;
 		Vector2 pos = Input.mousePosition;
+		bool down = Input.GetMouseButton(0);
+		if (Input.touchCount > 0)
+		{
+			Touch touch = Input.GetTouch(0);
+			pos = touch.position;
+			down = touch.phase != TouchPhase.Ended && touch.phase != TouchPhase.Canceled;
+		}
 		RaycastHit hit;
 		Ray ray = cam.ScreenPointToRay(pos);
 		hoveredObject = Physics.Raycast(ray.origin, ray.direction, out hit, Mathf.Infinity, cam.cullingMask) ? hit.collider.gameObject : null;
-		bool down = Input.GetMouseButton(0);
 		if (down && mTouch == null)
 		{
 			mTouch = new MouseOrTouch { current = hoveredObject, pressed = hoveredObject, pos = pos };
@@ -72,7 +81,14 @@ public class UICamera : MonoBehaviour
 				if (mTouch.pressed != null)
 				{
 					mTouch.pressed.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
-					if (mTouch.pressed == hoveredObject) hoveredObject.SendMessage("OnClick", null, SendMessageOptions.DontRequireReceiver);
+					if (mTouch.pressed == hoveredObject)
+					{
+						hoveredObject.SendMessage("OnClick", null, SendMessageOptions.DontRequireReceiver);
+						if (mLastClicked == hoveredObject && Time.unscaledTime - mLastClickTime < 0.35f)
+							hoveredObject.SendMessage("OnDoubleClick", null, SendMessageOptions.DontRequireReceiver);
+						mLastClicked = hoveredObject;
+						mLastClickTime = Time.unscaledTime;
+					}
 				}
 				mTouch = null;
 			}
