@@ -1,8 +1,51 @@
 using System;
+using fastJSON;
+using Mineria.Data;
 using SH.Model;
 
 public sealed partial class PlayerCity
 {
+	// The names other files read the city's place, id and buildings by.
+	[Transient] public long X { get { return MapX; } }
+	[Transient] public long Y { get { return MapY; } }
+	[Transient] public long Region { get { return MapX; } }
+	[Transient] public long City { get { return MapY; } }
+	[Transient] public long buc { get { return MapX; } }
+	[Transient] public long bud { get { return MapY; } }
+	[Transient] public string CityID { get { return CityId; } }
+	[Transient] public string bua { get { return CityId; } }
+	[Transient] public ObservableList<Building> buf { get { return Buildings; } }
+
+	public Building GetBuilding(long buildingId)
+	{
+		return FindBuilding(buildingId);
+	}
+
+	public bool HasBuildingLevel(long buildingType, long level)
+	{
+		return MeetsRequirement(buildingType, level);
+	}
+
+	public bool bvy(long buildingType, long level)
+	{
+		return MeetsRequirement(buildingType, level);
+	}
+
+	public bool Amulet(int buildingType, int level)
+	{
+		return MeetsRequirement(buildingType, level);
+	}
+
+	public Building Amulet(int buildingType)
+	{
+		return FindBuildingOfType(buildingType);
+	}
+
+	public void ApplyAttackState(DateTime lockEnd, ResourceLoot loot)
+	{
+		SetLockedLoot(lockEnd, loot);
+	}
+
 	/// <summary>
 	/// A building's state changed: its listeners hear of it, and a building that starts or ends
 	/// work changes what the storage can hold.
