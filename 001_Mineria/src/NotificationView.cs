@@ -62,6 +62,7 @@ public sealed class ItemListPanel : LabeledControl, ExpandableControl
             return this.GetModel() != null && this.GetModel().coy != 0;
         }
     }
+    public bool __nc936b2174debf0d3df92e225() { return CanExpand; }
     public void UpdateLayout()
     {
         if (this.listView != null)
