@@ -46,6 +46,22 @@ public sealed class ServerClock
         return System.DateTime.Now.AddMilliseconds(ServerDeltaTime);
     }
 
+    // The names other files call Now() by.
+    public static System.DateTime GetNow() { return Now(); }
+    public static System.DateTime jxi() { return Now(); }
+    public static System.DateTime jxh() { return Now(); }
+    public static System.DateTime GetTime() { return Now(); }
+    public static System.DateTime GetCityTime() { return Now(); }
+    public static System.DateTime GetServerTime() { return Now(); }
+
+    /// <summary>
+    /// The calibrated time in UTC.
+    /// </summary>
+    public static System.DateTime GetUtcNow()
+    {
+        return System.DateTime.UtcNow.AddMilliseconds(ServerDeltaTime);
+    }
+
     /// <summary>
     /// 将时间加上服务器时间差
     /// </summary>
