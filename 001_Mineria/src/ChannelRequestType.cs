@@ -7,7 +7,7 @@ using fastJSON;
 /// </summary>
 public sealed class ChannelRequestType : BaseRequest
 {
-    [SerializedName("A")] public int ContinentId;
+    [SerializedName("A")] public string ContinentId;
     [SerializedName("B")] public int X;
     [SerializedName("C")] public int Y;
     [SerializedName("D")] public int Amount;

@@ -144,8 +144,8 @@ public sealed class ContinentMapView : UIControl
 	{
 		if (this.continent != null && !this.dragging)
 		{
-			float x = (local.x + this.GetReferenceWidth() / 2f) / 128f * ContinentRegistry.Current.SectionTileWidth;
-			float y = (local.y + this.GetReferenceHeight() / 2f) / 128f * ContinentRegistry.Current.SectionTileHeight;
+			float x = (local.x + this.GetReferenceWidth() / 2f) / 128f * ContinentRegistry.Current.SECTION_TILE_WIDTH;
+			float y = (local.y + this.GetReferenceHeight() / 2f) / 128f * ContinentRegistry.Current.SECTION_TILE_HEIGHT;
 			SH.Scene.MainScene.SendArmyToCoords(this.continent, new Vector2(x, y));
 		}
 	}

@@ -50,8 +50,8 @@ public sealed class ContinentOverview : UIControl
 	/// </summary>
 	public Continent GetContinentAt(Vector3 local)
 	{
-		long x = this.origin.X + (long)Mathf.Floor(local.x / this.SectionWidth());
-		long y = this.origin.Y + (long)Mathf.Floor(local.y / this.SectionHeight());
+		long x = this.origin.X + (long)System.Math.Floor(local.x / this.SectionWidth());
+		long y = this.origin.Y + (long)System.Math.Floor(local.y / this.SectionHeight());
 		foreach (Continent item in ContinentRegistry.Current.Continents)
 		{
 			if (item.X == x && item.Y == y)

@@ -7,6 +7,6 @@ public static class ProfileNavigator
 {
 	public static LordInfoDialog hba(LordInfo lord)
 	{
-		return LordInfoDialog.Open(FullScreenDialog.ShowBlue(), lord);
+		return LordInfoDialog.Open(GameHost.GUI.Dialog.FullScreenDialog.ShowBlue(), lord);
 	}
 }

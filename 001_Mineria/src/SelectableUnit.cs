@@ -32,7 +32,11 @@ public sealed class SelectableUnit : DisposableObject, IVectorPair, IUpdatable
 		troop.transform.localScale = troop.transform.localScale * scale;
 		foreach (TrailRenderer trail in troop.GetComponentsInChildren<TrailRenderer>())
 		{
-			trail.material.color = trailColor;
+			if (trail.sharedMaterial != null)
+			{
+				trail.sharedMaterial = new Material(trail.sharedMaterial);
+				trail.sharedMaterial.color = trailColor;
+			}
 		}
 		return troop;
 	}

@@ -3,8 +3,8 @@ using Mineria.GUI;
 using UnityEngine;
 
 /// <summary>
-/// A troop card of the training dialog, on the troop tile prefab: a click trains, a double click
-/// opens the troop's details. Both go to their handlers with the card as sender.
+/// A troop card of the training dialog, on the troop tile prefab: a click trains, a click on the
+/// troop's name opens its details. Both go to their handlers with the card as sender.
 /// </summary>
 public sealed class TroopCardControl : UIControl
 {
@@ -13,12 +13,12 @@ public sealed class TroopCardControl : UIControl
 		this.building = building;
 		this.cell = cell;
 		base.UIObject.GetComponent<UIPrefabLoader>().Prefab = cell.eyt.gyi;
-		MineriaExtensions.GetChild<UILabel>(base.UIObject, StringTable.Get2(1990711492)).text = cell.Name;
+		UILabel name = MineriaExtensions.GetChild<UILabel>(base.UIObject, StringTable.Get2(1990711492));
+		name.text = cell.Name;
 		// Not trainable yet (availability 0) or above the building's level shows greyed.
 		MineriaExtensions.Grayscale(base.UIObject, cell.Availability <= 0 || cell.Cost.RequiredLevel > building.Level);
-		UIEventListener listener = UIEventListener.Get(base.UIObject);
-		listener.onClick = this.OnPrimary;
-		listener.onDoubleClick = this.OnSecondary;
+		UIEventListener.Get(base.UIObject).onClick = this.OnPrimary;
+		UIEventListener.Get(name.gameObject).onClick = this.OnSecondary;
 	}
 
 	public GridCell GetTroopData()

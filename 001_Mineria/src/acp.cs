@@ -1,5 +1,6 @@
 /// <summary>
-/// Stat values by stat id: a side's values (bets, bonuses) are arrays indexed by the id.
+/// Stat values by stat id: a side's bets are an array indexed by the id, a player's bonuses
+/// [id, value] pairs.
 /// </summary>
 public static class acp
 {
@@ -29,8 +30,21 @@ public static class acp
 		return new Stat { ID = id };
 	}
 
-	public static int fvr(int id, int[] bonus)
+	/// <summary>
+	/// The raw value of a bonus given as [id, value] pairs; 0 when the player has none.
+	/// </summary>
+	public static int fvr(int id, long[][] bonus)
 	{
-		return kel(id, bonus);
+		if (bonus != null)
+		{
+			foreach (long[] entry in bonus)
+			{
+				if (entry[0] == id)
+				{
+					return (int)entry[1];
+				}
+			}
+		}
+		return 0;
 	}
 }
