@@ -279,6 +279,14 @@ public sealed class GameConfig
     [SerializedName("EP")] public float DefenseRecoverRate;
     [SerializedName("EQ")] public int ReferralGiftDuration;
     [SerializedName("ER")] public int[] FpsLevels = new int[] { 15, 30, 60 };
+    [SerializedName("ES")] public long[] GuildGiftLevels = new long[] { 0 };
+    [SerializedName("ET")] public long[] TempleTroopCaps = new long[] { 0 };
+    [SerializedName("EU")] public float BaseViewScale = 1f;
+    [SerializedName("EV")] public float SpyTimeOffset;
+    [SerializedName("EW")] public int AttackTimeOffset;
+    [SerializedName("EX")] public int LordAttackLockPeriodForTemple;
+    [SerializedName("EY")] public int LordAttackLockPeriodForCity;
+    [SerializedName("EZ")] public int MinDragonBallAlertLevel;
 
     #region Logical Helper Methods
 

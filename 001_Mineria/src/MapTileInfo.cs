@@ -20,7 +20,7 @@ public sealed class MapTileInfo {
         get {
             long l_Cap = 0L;
             if ( typeId == 8 ) {
-                l_Cap = GameConfig.Lookup( GameConfig.Current.TempleTroopCaps, level );
+                l_Cap = GameConfig.Find( GameConfig.Current.TempleTroopCaps, level );
             }
             return l_Cap;
         }

@@ -195,7 +195,7 @@ public sealed partial class Guild : ObservableEntity, IAssignable
 	{
 		get
 		{
-			return GameConfig.LevelLookup(GameConfig.Current.GuildGiftLevels, GiftScore);
+			return GameConfig.Find(GameConfig.Current.GuildGiftLevels, GiftScore);
 		}
 	}
 	[Transient]
@@ -203,7 +203,7 @@ public sealed partial class Guild : ObservableEntity, IAssignable
 	{
 		get
 		{
-			return GameConfig.LevelLookup(GameConfig.Current.GuildGiftLevels, GiftLevel + 1);
+			return GameConfig.Find(GameConfig.Current.GuildGiftLevels, GiftLevel + 1);
 		}
 	}
 	[SerializedName("E")]
