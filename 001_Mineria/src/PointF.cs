@@ -31,7 +31,7 @@ public class PointF
         return new Vector2(p.X, p.Y);
     }
 
-    public static explicit operator PointF(Vector2 v)
+    public static implicit operator PointF(Vector2 v)
     {
         return new PointF(v.x, v.y);
     }
