@@ -266,5 +266,16 @@ public enum ServerErrorCode {
     ERROR_CHAT_ALREADY_REPORTED = 114,
 
     // Do not use, this is just a placeholder for the total count of enum value.
-    ERROR_MAX_COUNT
+    ERROR_MAX_COUNT,
+
+    // Keys of item and troop messages shown through Localization, not server errors.
+    Item_CanNotUse = 1000,
+    Item_Used,
+    TeleportTitle,
+    RandomTeleportContent,
+    Bad_Use_Action,
+    Bag_Redundunt_Buff,
+    LevelUp,
+    Troop_LevelUp,
+    Troop_Level_Label,
 }
