@@ -125,4 +125,22 @@ public class DialogTests
         Assert.True(first.IsDisposed);
         Assert.True(host.IsDisposed);
     }
+
+    [Fact]
+    public void ItemGridBackReturnsToTheEntryThatOpenedTheSubList()
+    {
+        ItemGrid grid = new ItemGrid(new GameObject("grid"));
+        List<string> selected = new List<string>();
+        grid.SetSelectionCallback((g, item, on) => selected.Add(item.Key));
+        grid.SetPages(null, new[] { new ListItem { Key = "a" }, new ListItem { Key = "b" } });
+        grid.SelectPage("b");
+        grid.SetPages("b", new[] { new ListItem { Key = "b1" } });
+        Click(grid.GetRoot().transform.GetChild(grid.GetRoot().transform.childCount - 1).gameObject);
+        Assert.Equal(2, grid.GetHistoryCount());
+
+        grid.Back();
+        Assert.Equal(1, grid.GetHistoryCount());
+        Assert.Equal(2, grid.GetCount());
+        Assert.Equal(new[] { "b", "b1", "b" }, selected);
+    }
 }
