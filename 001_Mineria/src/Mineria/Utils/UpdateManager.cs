@@ -313,7 +313,7 @@ namespace Mineria.Utils
     
         private bool _isDisabled = false; // Used for suspend/resume functionality
         
-        private DateTime    _LastUpdateSystemTime;
+        private DateTime    _LastUpdateSystemTime = DateTime.Now;
         private float       _LastUpdateGameTime;
         private float       _LastDecisecondUpdate;  // last time the 0.1-second callbacks were collected
         private float       _LastSecondUpdate;      // last time the 1-second callbacks were collected
