@@ -2,7 +2,6 @@ using Mineria.Data;
 using Mineria.GUI;
 using System;
 using System.Collections.Generic;
-using MineriaExtensions = global::MineriaExtensions;
 
 public sealed partial class ItemListDialog : UIDialog
 {

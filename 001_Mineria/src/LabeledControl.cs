@@ -1,9 +1,14 @@
 using Mineria.GUI;
 using UnityEngine;
-using MineriaExtensions = global::MineriaExtensions;
 
 public class LabeledControl : UIControl
 {
+    public enum ItemPanelMode
+    {
+        Shop,
+        Buy
+    }
+
     public LabeledControl(string prefab, GameObject parent) : base(prefab, parent)
     {
     }

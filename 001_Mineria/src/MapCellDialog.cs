@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using MineriaExtensions = global::MineriaExtensions;
 using fastJSON;
 using Mineria.Network;
 using Mineria.GUI;

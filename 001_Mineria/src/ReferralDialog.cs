@@ -1,7 +1,6 @@
 using Mineria.Data;
 using Mineria.GUI;
 using UnityEngine;
-using MineriaExtensions = global::MineriaExtensions;
 using System.Collections.Generic;
 using System.ComponentModel;
 

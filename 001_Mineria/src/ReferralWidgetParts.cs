@@ -1,7 +1,6 @@
 using Mineria.Data;
 using Mineria.GUI;
 using UnityEngine;
-using MineriaExtensions = global::MineriaExtensions;
 
 /// <summary>
 /// Holds the referral invitation widget's parts. Refresh shows one of four states, or hides the
