@@ -174,7 +174,7 @@ public sealed class InventoryItem : ObservableEntity
                     case 0:
                     case 6:
                         {
-                            MessageBox.Message(Localization.Get(ServerErrorCode.Item_CanNotUse));
+                            MessageBox.Message(Localization.Get(ServerErrorCode.Item_CanNotUse.ToString()));
                             break;
                         }
                     case 1:
@@ -225,8 +225,8 @@ public sealed class InventoryItem : ObservableEntity
                     // continent.
                     if (Player.Current.Continent.ContinentId == Player.Current.MainCity.Continent.ContinentId)
                     {
-                        ConfirmDialog.ShowQuestion(Localization.Get(ServerErrorCode.TeleportTitle),
-                            Localization.Get(ServerErrorCode.RandomTeleportContent)).Show(new ConfirmDialog.ConfirmCallback(_Random_Teleport));
+                        ConfirmDialog.ShowQuestion(Localization.Get(ServerErrorCode.TeleportTitle.ToString()),
+                            Localization.Get(ServerErrorCode.RandomTeleportContent.ToString())).Show(new ConfirmDialog.ConfirmCallback(_Random_Teleport));
                     }
                     else
                     {
@@ -265,7 +265,7 @@ public sealed class InventoryItem : ObservableEntity
                             }
                             else
                             {
-                                MessageBox.Message(Localization.Get(ServerErrorCode.Item_CanNotUse));
+                                MessageBox.Message(Localization.Get(ServerErrorCode.Item_CanNotUse.ToString()));
                             }
                         }
                         else
@@ -275,7 +275,7 @@ public sealed class InventoryItem : ObservableEntity
                     }
                     else
                     {
-                        MessageBox.Message(Localization.Get(ServerErrorCode.Item_CanNotUse));
+                        MessageBox.Message(Localization.Get(ServerErrorCode.Item_CanNotUse.ToString()));
                     }
                     break;
                 }
@@ -299,8 +299,8 @@ public sealed class InventoryItem : ObservableEntity
             }
             if (_CityProxy.IsBuffInProgress(_Item.GetAttributeValue(8), _currentTime))
             { //buff in progress
-                ConfirmDialog.ShowDialog(Localization.Get(ServerErrorCode.Bad_Use_Action),
-                    Localization.Get(ServerErrorCode.Bag_Redundunt_Buff)).Show(new ConfirmDialog.ConfirmCallback(delegate (int value)
+                ConfirmDialog.ShowDialog(Localization.Get(ServerErrorCode.Bad_Use_Action.ToString()),
+                    Localization.Get(ServerErrorCode.Bag_Redundunt_Buff.ToString())).Show(new ConfirmDialog.ConfirmCallback(delegate (int value)
                     {
                         if (value == 0)
                         {

@@ -787,7 +787,7 @@ namespace SH.Model
 			if (WorldMap.Current.IsDisplayMapCoordsEmpty((int)point.x, (int)point.y))
 			{
 				var center = WorldMap.Current.GetMapCellByDisplayCoords((int)(point.x / WorldMap.Current.MapCellWidth), (int)(point.y / WorldMap.Current.MapCellHeight)).Center;
-				adjustedPoint = new Vector2(center.X - .5f, center.Y - .5f);
+				adjustedPoint = new Vector2(center.x - .5f, center.y - .5f);
 			}
 			return adjustedPoint;
 		}
