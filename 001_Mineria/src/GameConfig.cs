@@ -287,6 +287,7 @@ public sealed class GameConfig
     [SerializedName("EX")] public int LordAttackLockPeriodForTemple;
     [SerializedName("EY")] public int LordAttackLockPeriodForCity;
     [SerializedName("EZ")] public int MinDragonBallAlertLevel;
+    [SerializedName("FA")] public int dfm;
 
     #region Logical Helper Methods
 

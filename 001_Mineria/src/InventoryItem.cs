@@ -194,7 +194,7 @@ public sealed class InventoryItem : ObservableEntity
                 if (_isUsed)
                 {
                     AnalyticsService.GetInstance().TrackStageResult(_ItemInfo.Id, _ItemName);
-                    MessageBox.Message(TimeFormatter.FormatLocalized(ServerErrorCode.Item_Used, new object[] { _ItemName }));
+                    MessageBox.Message(TimeFormatter.FormatLocalized(ServerErrorCode.Item_Used.ToString(), new object[] { _ItemName }));
                 }
             }
         }

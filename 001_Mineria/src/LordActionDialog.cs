@@ -286,14 +286,6 @@ public sealed class PairRequest : BaseRequest
     [SerializedName("B")] public string Secondary = null;
 }
 
-public sealed class Request402 : RequestBase<ChannelRequestType, ChannelResponseType>
-{
-    public Request402()
-        : base(402, StringTable.Get2(1990682082))
-    {
-    }
-}
-
 public sealed class Request518 : RequestBase<TrainTroopsRequest, MarchResult>
 {
     public Request518()

@@ -628,18 +628,6 @@ public sealed class ExitPrompt
     }
 }
 
-public sealed class ProfileRequest : BaseRequest
-{
-    /// <summary>
-    /// Fields are serialized under these one-letter keys, so each key must stay unchanged when a
-    /// field is renamed.
-    /// </summary>
-    [SerializedName("A")]
-    public MailMessage Profile;
-
-    public ProfileRequest() { }
-}
-
 public sealed class BattleRequest : BaseRequest
 {
     [SerializedName("A")]
