@@ -10,5 +10,5 @@ public sealed class BonusQuery : BaseRequest
 
 public sealed class BonusResponse : BaseResponse
 {
-    [SerializedName("A")] public int Bonus;
+    [SerializedName("A")] public long[][] Bonus;
 }

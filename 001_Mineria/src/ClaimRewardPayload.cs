@@ -14,9 +14,9 @@ public sealed class ClaimRewardPayload : BaseRequest
     [SerializedName("F")] public string Key;
     [SerializedName("G")] public string Email;
     [SerializedName("H")] public string Id;
-    [SerializedName("I")] public int Setting;
+    [SerializedName("I")] public long Setting;
 
-    public void SetSetting(int setting)
+    public void SetSetting(long setting)
     {
         Setting = setting;
     }

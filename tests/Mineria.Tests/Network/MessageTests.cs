@@ -103,7 +103,7 @@ namespace Mineria.Tests.Network
         public void RequestComesBackAsItsTypedResponse()
         {
             JObject seen = null;
-            Serve((s, f) => { seen = f; s.Reply(f, new { A = 42 }); });
+            Serve((s, f) => { seen = f; s.Reply(f, new { A = new[] { new[] { 4L, 2L } } }); });
             BonusResponse got = null;
             ManualResetEventSlim done = new ManualResetEventSlim();
             new UserInfoRequest().Send(new BonusQuery()).SetSuccessHandler((r, m) => { got = r; done.Set(); });
@@ -112,7 +112,7 @@ namespace Mineria.Tests.Network
             Assert.Equal(6, (int)seen["code"]);
             Assert.Equal(StringTable.Get2(1990683604), (string)seen["endpoint"]);
             Assert.Null(got.Error);
-            Assert.Equal(42, got.Bonus);
+            Assert.Equal(new[] { 4L, 2L }, got.Bonus[0]);
             Assert.Equal(key, Message.jwi(null).cvy());
         }
 
@@ -158,7 +158,7 @@ namespace Mineria.Tests.Network
         [Fact]
         public void PushReachesItsRegisteredHandler()
         {
-            Serve((s, f) => { s.Push(750, new { A = 7 }); s.Reply(f, new { }); });
+            Serve((s, f) => { s.Push(750, new { A = new[] { new[] { 7L } } }); s.Reply(f, new { }); });
             BonusResponse pushed = null;
             ManualResetEventSlim done = new ManualResetEventSlim();
             Message.jwd().cvv(750, () =>
@@ -170,7 +170,7 @@ namespace Mineria.Tests.Network
             new SessionRequest2().Send(new BaseRequest());
 
             Assert.True(done.Wait(Wait));
-            Assert.Equal(7, pushed.Bonus);
+            Assert.Equal(7L, pushed.Bonus[0][0]);
         }
 
         [Fact]
