@@ -11,7 +11,9 @@ namespace Mineria.Utils
     	public enum UpdateInterval
     	{
     		Every1Second,
-    		Every0_1Second
+    		Every0_1Second,
+    		Update = Every0_1Second,
+    		GAME = Every0_1Second
     	}
 
         /// <summary>
