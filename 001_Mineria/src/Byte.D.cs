@@ -108,7 +108,7 @@ public sealed class BattleCommandParser : IUnitFactory
     /// <summary>
     /// Returns null when parsing yields null or the command kind is not 2.
     /// </summary>
-    public IUnitState CreateUnit(int id, string json)
+    public IUnitState Create(int id, string json)
     {
         ArmyData transform;
         GridCell central;
