@@ -166,7 +166,7 @@ public abstract class ArmyEntity2 : Mineria.Data.ObservableEntity, System.Compon
         Mineria.Data.Point current;
         bool found = false;
         IBattleGrid pathfinder = new PagedDataLoader<PathRequest>();
-        pathfinder.Initialize(grid);
+        pathfinder.ApplyInformationLayout(grid);
         current = new Mineria.Data.Point();
         current.X = (int)currentPosition.X;
         current.Y = (int)currentPosition.Y;
@@ -177,7 +177,7 @@ public abstract class ArmyEntity2 : Mineria.Data.ObservableEntity, System.Compon
         start.Y = System.Math.Max((long)(map.ViewOffsetY * -1 + 6), System.Math.Min((long)(map.ViewOffsetY - 6), start.Y));
         // The pathfinder takes offset coordinates, so the view offsets are added here and removed
         // again when the result is converted.
-        path = pathfinder.Search((int)start.X + map.ViewOffsetX, (int)start.Y + map.ViewOffsetY, (int)destination.X + map.ViewOffsetX, (int)destination.Y + map.ViewOffsetY, 1, 1);
+        path = pathfinder.CalculateClosestSingleUnitDivisions((int)start.X + map.ViewOffsetX, (int)start.Y + map.ViewOffsetY, (int)destination.X + map.ViewOffsetX, (int)destination.Y + map.ViewOffsetY, 1, 1);
         if ((object)path != null && path.Count > 0) {
             pathPoints = new System.Collections.Generic.List<Mineria.Data.Fix64Point>();
             for (i = 0; i < path.Count; i++) {

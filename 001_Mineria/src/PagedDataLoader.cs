@@ -24,20 +24,24 @@ public sealed class PagedDataLoader<T> : DisposableObject, IBattleGrid where T :
 	}
 	#endregion
 
-	public System.Collections.Generic.List<Point> Melee(
+	public IGridSize CurrentLayout() { return _Model; }
+
+	public void ApplyInformationLayout(IGridSize layout) { _Model = layout; }
+
+	public System.Collections.Generic.List<Point> CalculateClosestSingleUnitDivisions(
 		int nType, int nPoints, int nRadius, int nDecay,
 		int nMin, int nMax)
 	{
 		// This call blocks until the request's wait handle is signalled. The request is then
 		// destroyed, so it must not be reused.
-		System.IAsyncResult request = MeleeAsync(nType, nPoints, nRadius, nDecay, nMin, nMax, null);
-		List<Point> result = Melee(request);
+		System.IAsyncResult request = BeginCalculateClosestSingleUnitDivisions(nType, nPoints, nRadius, nDecay, nMin, nMax, null);
+		List<Point> result = EndCalculateClosestSingleUnitDivisions(request);
 		ReferenceUtil.DestroyAndClear(ref request);
 		return result;
 	}
 
 	#region APM
-	public System.IAsyncResult MeleeAsync(
+	public System.IAsyncResult BeginCalculateClosestSingleUnitDivisions(
 		int nType, int nPoints, int nRadius, int nDecay,
 		int nMin, int nMax, object state)
 	{
@@ -50,13 +54,13 @@ public sealed class PagedDataLoader<T> : DisposableObject, IBattleGrid where T :
 		return (System.IAsyncResult)test_object;
 	}
 
-	public System.Collections.Generic.List<Point> Melee(System.IAsyncResult async)
+	public System.Collections.Generic.List<Point> EndCalculateClosestSingleUnitDivisions(System.IAsyncResult async)
 	{
 		List<Point> result = null;
 		// WaitOne has no timeout, so this can block forever. If it returns false, null is
 		// returned.
 		if (async.AsyncWaitHandle.WaitOne() == true)
-			result = (async as IAsyncOperation).Melee();
+			result = (async as IAsyncOperation).GetPath();
 		return result;
 	}
 
@@ -65,11 +69,11 @@ public sealed class PagedDataLoader<T> : DisposableObject, IBattleGrid where T :
 		IAsyncOperation thread = arg as IAsyncOperation;
 		try
 		{
-			// Calls Melee repeatedly until the operation reports completion. An exception is
+			// Calls Step repeatedly until the operation reports completion. An exception is
 			// logged and followed by EndRead.
 			while(thread.IsCompleted == false)
 			{
-				thread.Melee();
+				thread.Step();
 			}
 		}
 		catch (System.Exception ex)

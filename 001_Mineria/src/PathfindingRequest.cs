@@ -117,7 +117,7 @@ public sealed class PathfindingRequest : DisposableObject, IAsyncResult, IAsyncO
 
 
 
-    public List<Point> End()
+    public List<Point> GetPath()
     {
         return _result;
     }
