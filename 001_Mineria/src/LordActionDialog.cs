@@ -277,19 +277,3 @@ public sealed class BusyCityBuildingControl : CityBuildingControl
             (btc.IsWorking && btc.BuildingKind == 10));
     }
 }
-public sealed class PairRequest : BaseRequest
-{
-    /// <summary>
-    /// Serialized under the short keys "A" and "B".
-    /// </summary>
-    [SerializedName("A")] public string Primary = null;
-    [SerializedName("B")] public string Secondary = null;
-}
-
-public sealed class Request518 : RequestBase<TrainTroopsRequest, MarchResult>
-{
-    public Request518()
-        : base(518, StringTable.Get2(1990683273))
-    {
-    }
-}
