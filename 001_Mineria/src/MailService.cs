@@ -1,0 +1,33 @@
+using Mineria.GUI;
+using SH.Model;
+
+/// <summary>
+/// Opens a player's public profile, or a new mail to them.
+/// </summary>
+public static class MailService
+{
+    public static LordInfoDialog2 Show(IHostingDialog host, Player player)
+    {
+        return Show(host, LordInfo.FromUser(player));
+    }
+
+    public static LordInfoDialog2 Show(IHostingDialog host, LordInfo lord)
+    {
+        return LordInfoDialog2.Show(host, lord);
+    }
+
+    public static MailReplyDialog fth(IHostingDialog host, Player player)
+    {
+        return fth(host, LordInfo.FromUser(player));
+    }
+
+    /// <summary>
+    /// The mail opens as a reply to the lord, so it goes to them.
+    /// </summary>
+    public static MailReplyDialog fth(IHostingDialog host, LordInfo lord)
+    {
+        MailItem mail = new MailItem();
+        mail.Sender = lord;
+        return MailReplyDialog.Show(mail);
+    }
+}
