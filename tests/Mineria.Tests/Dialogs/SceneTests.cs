@@ -27,4 +27,35 @@ public class SceneTests
         Assert.IsType<HomeScene>(SceneManager.CurrentScene);
         Assert.NotSame(first, SceneManager.CurrentScene);
     }
+
+    sealed class Restore : IExecutable
+    {
+        public int runs;
+        public void Execute() { runs++; }
+    }
+
+    [Fact]
+    public void NavigateBackReturnsToTheLastVisitedScene()
+    {
+        UnityHost.RegisterScene("1990683766", () => new GameObject("main").AddComponent<UIRoot>().gameObject.AddComponent<HomeScene>());
+        UnityHost.RegisterScene("1990627799", () => new GameObject("spy").AddComponent<UIRoot>().gameObject.AddComponent<BattleScene>());
+        Application.LoadLevel("1990683766");
+        UnityHost.Frame();
+        UnityHost.Frame();
+        Restore restore = new Restore();
+        DialogRoot.VisitHistoryInstantiator(SceneManager.CurrentScene.gameObject);
+        DialogRoot.VisitHistoryInstantiator(restore);
+
+        SceneManager.NavigateTo("1990627799");
+        UnityHost.Frame();
+        UnityHost.Frame();
+        DialogRoot.SetContainer(SceneManager.CurrentScene.gameObject);
+        Assert.IsType<BattleScene>(SceneManager.CurrentScene);
+
+        DialogRoot.NavigateBack();
+        Assert.Equal(1, restore.runs);
+        UnityHost.Frame();
+        UnityHost.Frame();
+        Assert.IsType<HomeScene>(SceneManager.CurrentScene);
+    }
 }
