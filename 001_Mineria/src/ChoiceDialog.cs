@@ -64,11 +64,7 @@ public sealed partial class ChoiceDialog : UIDialog
 
 	public static ChoiceDialog CreateChoice(int[] levels, int level)
 	{
-		return UIDialog.CreateDialog<ChoiceDialog>(DialogRoot.kiu(), StringTable.Get2(1990669672), new object[]
-		{
-			levels,
-			level
-		});
+		return UIDialog.CreateDialog<ChoiceDialog>(DialogRoot.kiu(), StringTable.Get2(1990669672), levels, level);
 	}
 
 	private int selectedIndex;
