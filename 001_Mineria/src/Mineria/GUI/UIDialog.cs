@@ -139,6 +139,14 @@ namespace Mineria.GUI {
       return s_stack.GetFirstDialogOfType(type);
     }
 
+    /// <summary>
+    /// The open dialog of the type, or a new one from the prefab named after the type.
+    /// </summary>
+    public static T OpenDialogOfType<T>() where T: UIDialog, new() {
+      T dialog = GetFirstDialogOfType(typeof(T)) as T;
+      return (dialog != null) ? dialog : CreateDialog<T>(DialogRoot.kiu(), typeof(T).Name);
+    }
+
     public static void RegisterDialogCreatedCallback(Callback<UIDialog> action) {
       s_stack.OnDialogCreated += action;
     }
