@@ -52,9 +52,26 @@ public sealed class GridCell
     [SerializedName("O")]
     public string DeploymentSound;
 
+    /// <summary>
+    /// Where the type stands in a battle line, how it is drawn there and what it is ordered to do.
+    /// </summary>
+    [SerializedName("P")]
+    public int PositionMin;
+
+    [SerializedName("Q")]
+    public float ViewScale = 1f;
+
+    [SerializedName("R")]
+    public long Command;
+
+    [SerializedName("S")]
+    public int Count;
+
     [Transient] public string Name { get { return Localization.Get(NameKey); } }
     [Transient] public int Type { get { return TypeId; } }
     [Transient] public ResourceCost Troop { get { return Cost; } }
     [Transient] public ResourceCost eyr { get { return Cost; } }
     [Transient] public TroopArt eyt { get { return Data; } }
+    [Transient] public ArmyRenderData RenderData { get { return ViewInfo; } }
+    [Transient] public UnitStats VillageCharacterData { get { return Stats; } }
 }

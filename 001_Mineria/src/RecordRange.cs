@@ -82,6 +82,19 @@ public sealed class RecordRange
     [SerializedName("V")]
     public long fbb;
 
+    /// <summary>
+    /// How the building looks and acts in a battle, and which actions its dialog offers (0 none,
+    /// 6 not the action button's).
+    /// </summary>
+    [SerializedName("W")]
+    public ArmyRenderData RenderData;
+
+    [SerializedName("X")]
+    public long Command;
+
+    [SerializedName("Y")]
+    public int Status;
+
     [Transient] public string Name { get { return Localization.Get(NameKey); } }
     [Transient] public string Description { get { return Localization.Get(DescriptionKey); } }
     [Transient] public long BuildingKind { get { return Id; } }
@@ -90,6 +103,7 @@ public sealed class RecordRange
     [Transient] public UnitStats Template { get { return Building; } }
     [Transient] public UnitStats Stats { get { return Building; } }
     [Transient] public UnitStats fax { get { return Building; } }
+    [Transient] public UnitStats Character { get { return Building; } }
     [Transient] public ResourceCost fat { get { return Cost; } }
     [Transient] public BuildingArt fau { get { return Art; } }
     [Transient] public long fap { get { return Storage; } }
