@@ -63,6 +63,11 @@ public sealed class ArmyController : ObservableEntity
 		get { return MapViewCache.Instance.SelectedMapCell; }
 		set
 		{
+			// A cell chosen from elsewhere (a jump to coordinates) also brings the map to it.
+			if (value != null)
+			{
+				this.GridPosition = value.CenterMapLocation;
+			}
 			MapViewCache.Instance.SelectedMapCell = value;
 			this._NotifyPropertyChanged(StringTable.Get2(1990698184));
 		}
