@@ -80,7 +80,7 @@ namespace UnityEngine
                 {
                     Texture2D t = new Texture2D(4, 4);
                     t.LoadImage(File.ReadAllBytes(file));
-                    o = t;
+                    o = type == typeof(Sprite) ? new Sprite { rect = new Rect(0, 0, t.width, t.height) } : (Object)t;
                 }
                 else
                     o = new TextAsset(File.ReadAllBytes(file));
@@ -240,10 +240,15 @@ namespace UnityEngine
         public Vector2[] uv { get; set; } = new Vector2[0];
         public int[] triangles { get; set; } = new int[0];
         public Color32[] colors32 { get; set; } = new Color32[0];
+
+        /// <summary>Nothing is lit here, so there are no normals to keep.</summary>
+        public void RecalculateNormals() { }
     }
 
+    /// <summary>Covers its whole texture; a blank one is 4x4 like the blank texture.</summary>
     public class Sprite : Object
     {
+        public Rect rect { get; internal set; } = new Rect(0, 0, 4, 4);
     }
 
     public class Font : Object
