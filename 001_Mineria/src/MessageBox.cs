@@ -3,11 +3,13 @@ using System.Collections.Generic;
 using UnityEngine;
 using Mineria.Data;
 using Mineria.GUI;
+using Mineria.Utils;
 
 /// <summary>
 /// A short message with an OK button. Errors carry the error title. Queued messages are shown one
 /// at a time, the next when the previous closes. When an action is added, tapping the message runs
-/// it and closes the box; OK only closes it.
+/// it and closes the box; OK only closes it. An observer runs once the box has closed, however it
+/// closed.
 /// </summary>
 public sealed class MessageBox : UIDialog
 {
@@ -16,6 +18,7 @@ public sealed class MessageBox : UIDialog
 
 	private DisposableEvent _actions = new DisposableEvent();
 	private StyledButton _okButton;
+	private Action _observer;
 
 	public MessageBox()
 	{
@@ -42,6 +45,12 @@ public sealed class MessageBox : UIDialog
 		_actions.Register(action);
 	}
 
+	public MessageBox SetObserver(Action observer)
+	{
+		_observer = observer;
+		return this;
+	}
+
 	private void OnMessageClicked(GameObject go)
 	{
 		_actions.Invoke();
@@ -53,6 +62,10 @@ public sealed class MessageBox : UIDialog
 		_actions.Dispose();
 		ReferenceUtil.DestroyAndClear(ref _okButton);
 		base._DestroyDialog();
+		if (_observer != null)
+		{
+			UpdateManager.BeginInvoke(_observer);
+		}
 		if (s_queued == this)
 		{
 			s_queued = null;

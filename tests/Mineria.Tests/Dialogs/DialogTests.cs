@@ -60,14 +60,16 @@ public class DialogTests
     }
 
     [Fact]
-    public void MessageBoxRunsItsActionOnlyWhenTheMessageIsTapped()
+    public void MessageBoxRunsItsActionOnlyWhenTheMessageIsTappedAndItsObserverOnClose()
     {
-        int runs = 0;
-        MessageBox box = MessageBox.Notify("text");
+        int runs = 0, observed = 0;
+        MessageBox box = MessageBox.Notify("text").SetObserver(() => observed++);
         box.AddAction(() => runs++);
         Click(Button(box, 0));
         Assert.True(box.IsDisposed);
         Assert.Equal(0, runs);
+        UnityHost.Frame();
+        Assert.Equal(1, observed);
 
         box = MessageBox.Alert("text");
         box.AddAction(() => runs++);
