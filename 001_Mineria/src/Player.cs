@@ -331,6 +331,22 @@ public sealed class Player : ObservableEntity, ICellProvider
     }
 
     /// <summary>
+    /// The city's badge counts are due again: the lord alert recounts them.
+    /// </summary>
+    public void RequestCityCount()
+    {
+        IconCatalog.Current.Reload();
+    }
+
+    /// <summary>
+    /// The dragon ball state is due again with the next refresh of the player's data.
+    /// </summary>
+    public void RequestDragonBall()
+    {
+        MarkDirty(6);
+    }
+
+    /// <summary>
     /// Tells listeners that what depends on the main city changed.
     /// </summary>
     public void Refresh()
