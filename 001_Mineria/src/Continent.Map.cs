@@ -1,0 +1,59 @@
+using fastJSON;
+using Mineria.Data;
+using SH.Model;
+using UnityEngine;
+
+public sealed partial class Continent
+{
+    [SerializedName("R")]
+    public ContinentElements ElementRegions;
+
+    /// <summary>
+    /// The continent's war season, shown when the player enters it.
+    /// </summary>
+    [SerializedName("S")]
+    public int ffx;
+
+    [SerializedName("T")]
+    public bool IsReady;
+
+    /// <summary>
+    /// The armies marching on the continent while it is in view.
+    /// </summary>
+    [Transient]
+    public TimestampBasedCache<Army> MarchingArmies = new TimestampBasedCache<Army>(true);
+
+    [Transient]
+    public bool IsActive;
+
+    // Its place in the world grid and its number, under the names the map code reads them by.
+    [Transient] public int Column { get { return OffsetX; } }
+    [Transient] public int Row { get { return OffsetY; } }
+    [Transient] public int fga { get { return OffsetX; } }
+    [Transient] public int fgb { get { return OffsetY; } }
+    [Transient] public int c { get { return Index; } }
+
+    public void Activate()
+    {
+        IsActive = true;
+    }
+
+    public void Deactivate()
+    {
+        IsActive = false;
+    }
+
+    public Vector2 fgk(Vector2 global)
+    {
+        return ToLocal(global);
+    }
+
+    /// <summary>
+    /// The cell at the continent's own tile.
+    /// </summary>
+    public MapCell GetCell(Vector2 local)
+    {
+        Vector2 global = ToGlobal(local);
+        return WorldMap.Current.GetMapCellByDisplayCoords((int)global.x, (int)global.y);
+    }
+}
