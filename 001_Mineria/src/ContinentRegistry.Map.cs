@@ -112,11 +112,6 @@ public sealed partial class ContinentRegistry
         return Localization.Get(string.Format("FortTitle{0}", level));
     }
 
-    public static string igr(int level)
-    {
-        return GetFortTitle(level);
-    }
-
     /// <summary>
     /// The province number of a temple of the level.
     /// </summary>

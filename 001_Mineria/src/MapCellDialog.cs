@@ -413,7 +413,7 @@ public sealed partial class MapCellDialog : UIDialog, IUpdatable {
 		return CreateHistoryItem(string.Format(Localization.Get("MapCell DuelingGround History"),
 			_cell.Info.Name,
 			ContinentRegistry.klr(_cell.Level),
-			ContinentRegistry.igr(_cell.Level)
+			ContinentRegistry.GetFortTitle(_cell.Level)
 		));
 	}
 
