@@ -78,6 +78,7 @@ public sealed class Message
             if (channel.address != null && Array.IndexOf(channel.addresses, channel.address) < 0)
                 channel.CloseQuietly();
         }
+        channel.SyncBusy();
     }
 
     public static void jwk(string key)
@@ -116,6 +117,7 @@ public sealed class Message
                 {
                     channel.CloseQuietly();
                 }
+                channel.SyncBusy();
             }
         }
     }
@@ -374,12 +376,18 @@ public sealed class Message
         request.HandleResponse(this);
     }
 
-    // Called with the lock held.
+    /// <summary>
+    /// Closes without an event; the requests still waiting are dropped. Called with the lock held.
+    /// </summary>
     private void CloseQuietly()
     {
         WebSocket ws = this.socket;
         this.socket = null;
         this.address = null;
+        this.pending.Clear();
+        this.outgoing.Clear();
+        this.queued.Clear();
+        this.queuedInFlight = null;
         if (ws != null)
             ThreadPool.QueueUserWorkItem(state => ws.Close());
     }
