@@ -193,5 +193,22 @@ namespace Mineria.Tests.Network
             Assert.NotNull(got.Error);
             Assert.NotEqual(WebSocketSharp.WebSocketState.Open, Message.jwi(key).jvx());
         }
+
+        [Fact]
+        public void AfterSuspendTheNextSessionIsAnswered()
+        {
+            // A request left unanswered when the network is suspended (back to the splash) must not
+            // hold up the queue of the next session.
+            ManualResetEventSlim sent = new ManualResetEventSlim();
+            Serve((s, f) => { sent.Set(); if ((string)f["body"]["ZZ"] != "hold") s.Reply(f, new { }); });
+            new SessionRequest2().Send(new BaseRequest { Signature = "hold" });
+            Assert.True(sent.Wait(Wait));
+            Message.SetSuspended(true);
+            Message.cvw(true);
+            ManualResetEventSlim done = new ManualResetEventSlim();
+            new SessionRequest2().Send(new BaseRequest()).SetSuccessHandler((r, m) => done.Set());
+
+            Assert.True(done.Wait(Wait));
+        }
     }
 }
