@@ -69,7 +69,6 @@ namespace Mineria.GUI
 
 		protected static void OnCloseClicked(GameObject sender)
 		{
-			UIDialog.ClearAllDialogs();
 			DialogRoot.NavigateBack();
 		}
 
