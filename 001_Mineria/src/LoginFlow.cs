@@ -291,7 +291,7 @@ public sealed class LoginFlow : DisposableObject
         input.bnv = !GameSettings.IsVersionValid || RequirementRegistry.Current == null ? null : RequirementRegistry.Current.ewv;
         input.bnw = !GameSettings.IsVersionValid || ra.Current == null ? null : ra.Current.dtn;
         input.bnx = !GameSettings.IsVersionValid || dr.Current == null ? null : dr.Current.bpm;
-        input.bny = !GameSettings.IsVersionValid || GameConfig.Current == null ? null : GameConfig.Current.dco;
+        input.bny = !GameSettings.IsVersionValid || GameConfig.Current == null ? null : GameConfig.Current.ConfigName;
         input.bnz = !GameSettings.IsVersionValid || dq.Current == null ? null : dq.Current.bpi;
         input.boa = !GameSettings.IsVersionValid || GameData.Current == null ? null : GameData.Current.das;
         input.bob = !GameSettings.IsVersionValid || ReferralState.Current == null ? null : ReferralState.Current.dqt;
