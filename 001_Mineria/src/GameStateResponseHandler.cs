@@ -1,5 +1,6 @@
 using System;
 using Mineria.Data;
+using Mineria.GUI;
 using Mineria.Network;
 using GameHost.GUI.Dialog;
 using SH.Model;

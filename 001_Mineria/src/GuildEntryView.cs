@@ -54,7 +54,7 @@ public sealed partial class GuildEntryView : DisposableObject {
 		var request = new CommandRequest905();
 
 		var info = new GuildJoinRequest();
-		info.GuildID = data.GuildID;
+		info.GuildId = data.GuildID;
 		request.Send(info).SetMainThreadHandler(state.OnResponse);
 		}
 	}

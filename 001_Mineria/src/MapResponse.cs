@@ -30,7 +30,7 @@ public sealed class MapResponse : BaseResponse
 	public string Title;
 
 	[SerializedName("F")]
-	public int Level;
+	public Mineria.Globalization.DBC.FBEventType Level;
 
 	[SerializedName("G")]
 	public GuildInfo Guild;
