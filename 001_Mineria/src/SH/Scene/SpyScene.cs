@@ -316,7 +316,7 @@ namespace SH.Scene
 			List<Building> filteredCity = new List<Building>();
 			for (int i = 0; i < m_cityResponse.Kind.City.Buildings.Count; ++i)
 			{
-				if (m_cityResponse.Kind.City.Buildings[i].Info.Type.IsTrap == false)
+				if (m_cityResponse.Kind.City.Buildings[i].Info.Building.IsTrap == false)
 				{
 					filteredCity.Add(m_cityResponse.Kind.City.Buildings[i]);
 				}
