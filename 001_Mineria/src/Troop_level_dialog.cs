@@ -405,7 +405,7 @@ public sealed class TroopAmountSliderDialog : UIDialog
             // Truncates toward zero. Example: Amount 7 at 0.5 gives 3.
             toValue = (long)(troopUplevel.Amount * slider.value);
         }
-        value.text = string.Format(ServerErrorCode.Troop_Level_Label, toValue, troopUplevel.Amount);
+        value.text = string.Format(ServerErrorCode.Troop_Level_Label.ToString(), toValue, troopUplevel.Amount);
     }
 
     public static TroopAmountSliderDialog Create(Rect a, SliderAnchor b, _SH.Troop g)
@@ -422,7 +422,7 @@ public sealed class TroopAmountSliderDialog : UIDialog
     {
         // The confirmed amount is the current slider position, truncated.
         long _doLevel = (long)(troopUplevel.Amount * slider.value);
-        ConfirmDialog.ShowDialog(Localization.Get(ServerErrorCode.LevelUp), TimeFormatter.FormatLocalized(ServerErrorCode.Troop_LevelUp, new object[] { _doLevel, GameCatalog.Current.Table_IF_Troop(troopUplevel.Type, troopUplevel.Level).Name })).Show(new ConfirmDialog.ConfirmCallback(this._MaxClicked));
+        ConfirmDialog.ShowDialog(Localization.Get(ServerErrorCode.LevelUp.ToString()), TimeFormatter.FormatLocalized(ServerErrorCode.Troop_LevelUp.ToString(), new object[] { _doLevel, GameCatalog.Current.Table_IF_Troop(troopUplevel.Type, troopUplevel.Level).Name })).Show(new ConfirmDialog.ConfirmCallback(this._MaxClicked));
     }
 
     private void _MaxClicked(int value)
