@@ -161,12 +161,12 @@ public static GameObject CreateLevelBadge(Transform parent, RecordRange construc
 
         if (asset != null)
         {
-            // Setting transform.parent keeps the world transform. So the badge is scaled by dcs in
+            // Setting transform.parent keeps the world transform. So the badge is scaled by BaseViewScale in
             // the grandparent's space, then moved under the view without taking on the view's
             // ViewScale a second time.
             asset.transform.parent = parent.parent;
-            asset.transform.localScale *= GameConfig.Current.dcs;
-		    asset.transform.localPosition *= GameConfig.Current.dcs;
+            asset.transform.localScale *= GameConfig.Current.BaseViewScale;
+		    asset.transform.localPosition *= GameConfig.Current.BaseViewScale;
 
             asset.transform.parent = parent;		
 		    asset.GetChild<TextMesh>(StringTable.Get2(1990702876)).text = nivel.ToString();
@@ -200,11 +200,11 @@ public static GameObject CreateViewObject(Transform parent, int type)
 
     if (assetBase != null)
     {
-        // The object is parented first, so here the dcs scale applies in the parent's space,
+        // The object is parented first, so here the BaseViewScale scale applies in the parent's space,
         // unlike the level badge.
         assetBase.transform.parent = parent;
-        assetBase.transform.localScale *= GameConfig.Current.dcs;
-		assetBase.transform.localPosition *= GameConfig.Current.dcs;
+        assetBase.transform.localScale *= GameConfig.Current.BaseViewScale;
+		assetBase.transform.localPosition *= GameConfig.Current.BaseViewScale;
     }
 	return assetBase;
 }
@@ -940,7 +940,7 @@ private void RefreshHarvestButton()
             {
                 if (building.Parent.mode == PlayerCity.CityMode.Own || building.Parent.mode == PlayerCity.CityMode.Tutorial)
                 {
-                    if (GameConfig.Current.dgv(building.LastHarvest, (int) building.Level))
+                    if (GameConfig.Current.Passed(building.LastHarvest, (int) building.Level))
                     {
                         string path = null;
 
@@ -1453,7 +1453,7 @@ private void OnRepairClick(object sender, EventArgs args)
     UIDialog.ClearLightDismissDialogs();
 
     BuildingDialog uiDialog = BuildingDialog.CreateBuildingDialog(city, building, false);
-    uiDialog.SetCurrentDialog(StructureDialog.czx(city, building, uiDialog.LightDismissLayer));
+    uiDialog.SetCurrentDialog(StructureDialog.Repair(city, building, uiDialog.LightDismissLayer));
 }
 
 private void OnHealClick(object sender, EventArgs args)
@@ -1466,7 +1466,7 @@ private void OnHarvestClick(object sender, EventArgs args)
     ReferenceUtil.DestroyAndClear(ref actionButton);
     buttonLoader.Prefab = null;
 
-    city.bwf(building);
+    city.HarvestBuilding(building);
 }
 
 private void RefreshHarvestButtonLater()

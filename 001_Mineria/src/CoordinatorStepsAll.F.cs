@@ -18,19 +18,19 @@ public sealed class GemSpendButton : ActionButton
     {
         UILabel costLabel = UIObject.FindChildComponentByName<UILabel>(StringTable.Get2(1990702995));
         // Without a model the cost is 0 and always shows white.
-        long cost = GetModel() == null ? 0L : GetModel().GetGemCost(ServerClock.GetTime());
+        long cost = GetModel() == null ? 0L : GetModel().GetUpgradeGemCost(ServerClock.GetTime());
         costLabel.text = cost.ToString("N0");
         costLabel.color = Player.Current.Gem >= cost ? Color.white : Color.red;
     }
 
     protected override bool CheckAvailability()
     {
-        // Requires a model in State 0 or 2 and a target with Status 0.
-        return GetModel() != null && ResolveTarget().Status == 0 && (GetModel().State == 0 || GetModel().State == 2);
+        // Requires a model in State 0 or 2 and a target in Normal mode.
+        return GetModel() != null && ResolveTarget().mode == PlayerCity.CityMode.Normal && (GetModel().State == 0 || GetModel().State == 2);
     }
 
     protected override void OnAction()
     {
-        ResolveTarget().SpendGems(Player.Current, GetModel());
+        ResolveTarget().TryCollectBuilding(Player.Current, GetModel());
     }
 }

@@ -13,6 +13,6 @@ public sealed class FortifyAction : ActionButton {
           GetModel().Health < GetModel().Info.fax.Health;
     }
     protected override void OnAction() {
-      ownerScreen.SetCurrentDialog(StructureDialog.czx(ResolveTarget(), GetModel(), ownerScreen.LightDismissLayer));
+      ownerScreen.SetCurrentDialog(StructureDialog.Repair(ResolveTarget(), GetModel(), ownerScreen.LightDismissLayer));
     }
 }

@@ -288,6 +288,8 @@ public sealed class GameConfig
     [SerializedName("EY")] public int LordAttackLockPeriodForCity;
     [SerializedName("EZ")] public int MinDragonBallAlertLevel;
     [SerializedName("FA")] public int dfm;
+    [SerializedName("FB")] public int dgi;
+    [SerializedName("FC")] public string ChatStickerToken;
 
     #region Logical Helper Methods
 

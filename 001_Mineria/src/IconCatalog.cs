@@ -74,4 +74,12 @@ public sealed class IconCatalog
         }
         return count;
     }
+
+    /// <summary>
+    /// Units of the item the player holds.
+    /// </summary>
+    public int dvp(int itemId, int owned = 0)
+    {
+        return Player.Current.GetItemCount(itemId);
+    }
 }

@@ -33,7 +33,7 @@ public sealed class InventoryDialog : GridDialogBase
         SetTitle(Localization.Get(StringTable.Get2(1990661606)));
         Layout = LayoutMode.Default;
         ArrangeVertically = true;
-        FillWidth = true;
+        ExtraFlag = true;
         ShowCityStats = false;
 
         // This one variable is reused for every button. Each click handler captures its own list

@@ -31,7 +31,7 @@ public sealed class LordInfoDialog2 : GridDialogBase
 		SetTitle(Localization.Get(StringTable.Get2(1990658916)));
 		Layout = LayoutMode.Default;
 		ArrangeVertically = true;
-		AutoHeight = true;
+		ExtraFlag = true;
 		ShowCityStats = false;
 
 		ListItemControl item = new ListItemControl(uiObject);

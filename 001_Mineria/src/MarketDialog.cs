@@ -4,7 +4,7 @@ using UnityEngine;
 
 public sealed partial class ShopDialog : GridDialogBase, IUpdatable
 {
-	private string						_catalogVersion;
+	private int							_catalogVersion;
 	private GameObject					_itemParent;
 
 	public ShopDialog()
@@ -111,7 +111,7 @@ public sealed partial class ShopDialog : GridDialogBase, IUpdatable
 	{
 		CellSize			= new Vector2(576f, 576f);
 		ArrangeVertically	= true;
-		ShowScrollBar		= true;
+		ExtraFlag			= true;
 		ShowCityStats		= true;
 		Layout				= GridDialogBase.LayoutMode.Grid;
 		_itemParent			= o_parent;

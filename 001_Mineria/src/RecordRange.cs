@@ -112,6 +112,7 @@ public sealed class RecordRange
     [Transient] public int TroopHealingQueueMax { get { return (int)Amount; } }
     [Transient] public long TrainingCapacity { get { return Capacity; } }
     [Transient] public long TroopCapacityMax { get { return Capacity; } }
+    [Transient] public long SecondaryValue { get { return Production; } }
 
     /// <summary>
     /// The capacity this level gives under the key, 0 when the table has none.

@@ -37,6 +37,9 @@ public sealed class ResourceCost : CloneableObject
     [SerializedName("I")]
     public int Space;
 
+    [SerializedName("J")]
+    public long Experience;
+
     [Transient] public long CrystalCost { get { return Crystal; } set { Crystal = value; } }
     [Transient] public long MithrilCost { get { return Mithril; } set { Mithril = value; } }
     [Transient] public long GoldCost { get { return Gold; } set { Gold = value; } }

@@ -278,4 +278,5 @@ public enum ServerErrorCode {
     LevelUp,
     Troop_LevelUp,
     Troop_Level_Label,
+    ERROR_INSUFFICIENT_CRYSTAL_TROOPS, ERROR_INSUFFICIENT_MITHRIL_TROOPS, ERROR_INSUFFICIENT_GOLD_TROOPS,
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Mineria.Data;
 using Mineria.GUI;
 using UnityEngine;
+using CityMode = PlayerCity.CityMode;
 
 public sealed partial class StructureDialog : UIDialog
 {

@@ -548,7 +548,7 @@ public sealed partial class TechnologyDialog : OG.UIDialog, IDisposable, OG.IHos
                     _infoElement.GetChild("Text_NextMaxInfo").SetActive(false);
 
                     // Update the next level information.
-                    _infoElement.GetChild<UILabel>("Upgrade Text/Text_CityhallWarning").text = TimeFormatter.FormatSeconds((float)tech.Upgrade.Seconds);
+                    _infoElement.GetChild<UILabel>("Upgrade Text/Text_CityhallWarning").text = TimeFormatter.FormatSeconds((float)tech.Cost.Time);
 
                     _nextOrEmptyInfo.GetHost().gameObject.SetActive(true);
                     _nextOrEmptyInfo.SetRequirement(tech);
@@ -678,12 +678,12 @@ public sealed partial class TechnologyDialog : OG.UIDialog, IDisposable, OG.IHos
                 RequirementSpec tech = SelectedTech().GetResearch().NextLevelInfo;
                 if (tech != null)
                 {
-                    // Food, wood and prerequisite techs are checked locally, so a shortfall shows
+                    // The required building and prerequisite techs are checked locally, so a shortfall shows
                     // an error instead of sending a request.
-                    if (_city.Parent.MeetsRequirement(tech.Upgrade.Food, tech.Upgrade.Wood) &&
+                    if (_city.Parent.MeetsRequirement(tech.Cost.RequiredKind, tech.Cost.RequiredLevel) &&
                         Technology.RequirementsMet(Player.Current.Technologies, tech.Requirements))
                     {
-                        _city.Parent.Upgrade(Player.Current, _city, SelectedTech().GetResearch().Index);
+                        _city.Parent.ResearchTechnology(Player.Current, _city, SelectedTech().GetResearch().Index);
                     }
                     else
                     {

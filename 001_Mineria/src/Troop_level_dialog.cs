@@ -192,17 +192,17 @@ public sealed class TroopHealingDialog : DialogBase2
                         }
                         else
                         {
-                            MessageBox.Message(Localization.Get(ServerErrorCode.ERROR_INSUFFICIENT_GOLD_TROOPS));
+                            MessageBox.Message(Localization.Get(ServerErrorCode.ERROR_INSUFFICIENT_GOLD_TROOPS.ToString()));
                         }
                     }
                     else
                     {
-                        MessageBox.Message(Localization.Get(ServerErrorCode.ERROR_INSUFFICIENT_MITHRIL_TROOPS));
+                        MessageBox.Message(Localization.Get(ServerErrorCode.ERROR_INSUFFICIENT_MITHRIL_TROOPS.ToString()));
                     }
                 }
                 else
                 {
-                    MessageBox.Message(Localization.Get(ServerErrorCode.ERROR_INSUFFICIENT_CRYSTAL_TROOPS));
+                    MessageBox.Message(Localization.Get(ServerErrorCode.ERROR_INSUFFICIENT_CRYSTAL_TROOPS.ToString()));
                 }
             }
             else

@@ -1,0 +1,251 @@
+using System;
+using Mineria.GUI;
+using SH.Model;
+using UnityEngine;
+
+// Handlers of the city, shop and troop dialogs' per-button contexts.
+
+public sealed partial class StructureDialog
+{
+	private sealed partial class RepairRowContext
+	{
+		internal void OnRepairClick(GameObject go)
+		{
+			if (dialog.m_mode == DialogMode.RepairAll)
+			{
+				dialog.m_city.BatchReset(Player.Current);
+			}
+			else
+			{
+				dialog.m_city.TryRepairBuilding(Player.Current, dialog.m_building);
+			}
+			dialog.CloseDialog();
+		}
+
+		internal void OnInstantRepairClick(GameObject go)
+		{
+			if (Player.Current.Gem < RepairCost)
+			{
+				MessageBox.Show(ServerErrorCode.ERROR_NOT_ENOUGH_GEM);
+				return;
+			}
+			if (dialog.m_mode == DialogMode.RepairAll)
+			{
+				dialog.m_city.SpeedUpBatchReset(Player.Current);
+			}
+			else
+			{
+				dialog.m_city.TrySpeedUpBuilding(Player.Current, dialog.m_building);
+			}
+			dialog.CloseDialog();
+		}
+	}
+
+	private sealed partial class UpgradeRowContext
+	{
+		internal void OnUpgradeClick(GameObject go)
+		{
+			dialog.m_city.TryUpgradeBuilding(Player.Current, dialog.m_building);
+			dialog.CloseDialog();
+		}
+
+		internal void OnInstantUpgradeClick(GameObject go)
+		{
+			if (Player.Current.Gem < UpgradeCost)
+			{
+				MessageBox.Show(ServerErrorCode.ERROR_NOT_ENOUGH_GEM);
+				return;
+			}
+			dialog.m_building.StartUpgrade(Player.Current, ServerClock.Now());
+			dialog.CloseDialog();
+		}
+	}
+}
+
+public sealed partial class SymbolPickerDialog
+{
+	private sealed partial class ShapeItemContext
+	{
+		internal void OnShapeClicked(GameObject go)
+		{
+			owner.current.ShapeIndex = index;
+			owner.UpdateCursors();
+		}
+	}
+
+	private sealed partial class SymbolItemContext
+	{
+		internal void OnSymbolClicked(GameObject go)
+		{
+			owner.current.SymbolIndex = symbolIndex;
+			owner.UpdateCursors();
+		}
+	}
+
+	private sealed partial class ColorItemContext
+	{
+		internal void OnColorClicked(GameObject go)
+		{
+			owner.current.ColorIndex = colorIndex;
+			owner.UpdateCursors();
+		}
+	}
+}
+
+public sealed partial class TechnologyDialog
+{
+	private sealed partial class TechButtonHandler
+	{
+		internal void _ItemClicked(GameObject go)
+		{
+			Owner.SelectTech(Button);
+		}
+
+		/// <summary>
+		/// Selects the tech and tells which troop it raises.
+		/// </summary>
+		internal void _TroopItemClicked(GameObject go)
+		{
+			Owner.SelectTech(Button);
+			TroopDetailOpener.Open((Button.GetResearch().Info ?? Button.GetResearch().NextLevelInfo).TargetTroopInfo);
+		}
+
+		internal void _FlameItemClicked(GameObject go)
+		{
+			Owner.SelectTech(Button);
+		}
+	}
+}
+
+public sealed partial class TroopTrainingDialog
+{
+	private sealed partial class SliderContext
+	{
+		/// <summary>
+		/// A positive change queues that many more units of the card's troop, a negative one takes
+		/// them out of the queue.
+		/// </summary>
+		internal void HandleCountChanged(long delta)
+		{
+			Troop troop = new Troop { Type = slot.GetTroopData().TypeId, Amount = Math.Abs(delta) };
+			if (delta > 0)
+			{
+				owner._city.TrainTroop(owner._building, troop);
+			}
+			else if (delta < 0)
+			{
+				owner._city.RemoveTroopFromBuilding(owner._building, troop);
+			}
+		}
+
+		internal void HandleClosed(UIDialog dialog)
+		{
+			if (owner._countDialog == dialog)
+			{
+				owner._countDialog = null;
+			}
+		}
+	}
+}
+
+public sealed partial class TroopTransferDialog
+{
+	private sealed partial class SliderContext
+	{
+		/// <summary>
+		/// Moves delta units of the slot's troop from the city into the army, or back when negative.
+		/// </summary>
+		internal void guw(long delta)
+		{
+			if (delta > 0)
+			{
+				Troop.AddTroop(dialog.armyTroopList, new Troop { Type = slot.gal().Type, Amount = delta });
+			}
+			else
+			{
+				Troop.RemoveTroop(dialog.armyTroopList, new Troop { Type = slot.gal().Type, Amount = -delta }, false);
+			}
+			slot.gal().Amount -= delta;
+		}
+
+		internal void guw(UIDialog closed)
+		{
+			if (dialog.countDialog == closed)
+			{
+				dialog.countDialog = null;
+			}
+		}
+	}
+}
+
+public sealed partial class DescriptionDialog
+{
+	private sealed partial class DialogContext
+	{
+		internal void gxh()
+		{
+			dialog.describeLabel.text = dialog.descriptionInput.value;
+		}
+
+		/// <summary>
+		/// Keeps the typed text as the message's description and sends the message update.
+		/// </summary>
+		internal void gxh(GameObject go)
+		{
+			target.Description = dialog.descriptionInput.value;
+			ProfileRequest request = new ProfileRequest();
+			request.Profile = target;
+			new MessageHandler1002().Send(request);
+			dialog.CloseDialog();
+		}
+	}
+}
+
+public sealed partial class ShopDialog
+{
+	/// <summary>
+	/// Starts the store purchase of a package. The package's index in the catalog is stored so the
+	/// receipt can be matched to it when the store answers.
+	/// </summary>
+	internal static void Purchase(ItemPackage package)
+	{
+		BillingService.GetInstance().SaveAndNotify(package.ProductId, Array.IndexOf(ResourceCatalog.Current.Packages, package), Player.Current.Id);
+	}
+
+	private sealed partial class ShopEntry
+	{
+		internal void OnClick(GameObject go)
+		{
+			if (product.IAPItem != null)
+			{
+				GameHost.GUI.Dialog.ItemPackageDialog.Show(product);
+			}
+			else
+			{
+				Purchase(product);
+			}
+		}
+	}
+}
+
+namespace GameHost.GUI.Dialog
+{
+	public partial class ItemPackageDialog
+	{
+		private sealed partial class PackageDialogState
+		{
+			internal void OnPurchaseClick(GameObject go)
+			{
+				ShopDialog.Purchase(package);
+			}
+
+			internal void OnShown()
+			{
+				if (owner._listView != null)
+				{
+					owner._listView.Reset();
+				}
+			}
+		}
+	}
+}
