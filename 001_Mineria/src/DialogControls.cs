@@ -115,7 +115,7 @@ public sealed class SearchPanel : Mineria.GUI.UIControl
       {
          m_LoadingLabel.text = Localization.Get( StringTable.Get2( 1990708181 ) );
 
-         GuildListRequest request = new GuildListRequest();
+         UncachedRequest930 request = new UncachedRequest930();
          request.Send( new GuildJoinRequest() ).SetMainThreadHandler( _OnListReceived );
       }
    }

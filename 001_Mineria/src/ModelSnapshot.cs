@@ -29,8 +29,8 @@ public sealed class ModelSnapshot: DisposableObject
       // objects.
       mCamera.cullingMask = (1 << LayerMask.NameToLayer(mLayer));
 
-      // Zoom values other than 8, 6 and 4 keep the prefab camera's own orthographic size.
-      switch(setting.configMap.zoom)
+      // Building widths other than 8, 6 and 4 keep the prefab camera's own orthographic size.
+      switch(setting.Building.Width)
       {
         case 8:
             mCamera.orthographicSize = 0.8f;
@@ -43,7 +43,7 @@ public sealed class ModelSnapshot: DisposableObject
             break;
       }
 
-      mMapDetailedBundle = ReferenceUtil.LoadPrefab(setting.configPrefab.prefab);
+      mMapDetailedBundle = ReferenceUtil.LoadPrefab(setting.Art.gyc);
       mMapDetailedBundle.transform.parent = mRoot.transform;
       mMapDetailedBundle.transform.localPosition -= new Vector3(0, CoordinateConverter.TileSize, 0);
       mMapDetailedBundle.SetLayerRecursively(LayerMask.NameToLayer(mLayer));

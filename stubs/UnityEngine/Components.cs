@@ -30,7 +30,8 @@ namespace UnityEngine
 
         float PixelWidth { get { return targetTexture != null ? targetTexture.width : Screen.width; } }
         float PixelHeight { get { return targetTexture != null ? targetTexture.height : Screen.height; } }
-        public float aspect { get { return PixelWidth / PixelHeight; } }
+        float _aspect;
+        public float aspect { get { return _aspect > 0 ? _aspect : PixelWidth / PixelHeight; } set { _aspect = value; } }
 
         // Half extents of the view at distance z.
         Vector2 Half(float z)
