@@ -28,6 +28,18 @@ internal sealed class LordListItem : Mineria.GUI.UIControl, IUpdatable, Mineria.
 		}
 	}
 
+	public LordListItem(GameObject gameObject, LordItemHandler handler) : base(gameObject)
+	{
+		_widget			= gameObject.GetComponent<UIWidget>();
+		_messageButton	= gameObject.GetComponent<UIButton>();
+		_lordInfo		= new AttachmentView(gameObject.GetChild("Lord"));
+		_fromLabel		= gameObject.GetChild<UILabel>("From");
+		_levelLabel		= gameObject.GetChild<UILabel>("Level");
+		_nameLabel		= gameObject.GetChild<UILabel>("Name");
+		_prefabLoader	= gameObject.GetChild<Mineria.GUI.UIPrefabLoader>("Portrait");
+		UIEventListener.Get(gameObject).onClick = (GameObject go) => handler(this);
+	}
+
 	public UIWidget			Item		{ get { return (_widget); } }
 
 	public object			Data

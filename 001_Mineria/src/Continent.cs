@@ -71,6 +71,7 @@ public sealed partial class Continent
     [Transient] public string Id { get { return ffu; } }
     [Transient] public string ContinentID { get { return ffu; } }
     [Transient] public string ContinentId { get { return ffu; } }
+    public bool Is(Continent other) { return other != null && other.ffu == ffu; }
     [Transient] public string Name { get { return Localization.Get(NameKey); } }
     [Transient] public string KingdomNameWithID { get { return string.Format("{0} #{1}", Name, Index); } }
     [Transient] public Point MapOffset { get { return new Point(OffsetX * WorldMap.Current.CONTINENT_TILE_WIDTH, OffsetY * WorldMap.Current.CONTINENT_TILE_HEIGHT); } }

@@ -239,6 +239,15 @@ public sealed class GameConfig
     
     [SerializedName("DG")] public int GuildGiftDisabledFlag = 0;
     [SerializedName("DH")] public int ShopDisabledFlag = 0;
+    [SerializedName("GA")] public long guild_foundation_price;
+    [SerializedName("GB")] public int guild_name_length = 1;
+    [SerializedName("GC")] public long[] PowerLevels = new long[0];
+    [SerializedName("GD")] public int MaxShareCount;
+    [SerializedName("GE")] public int MaximumGuildMembers;
+    [SerializedName("GF")] public int dgt;
+    [SerializedName("GG")] public long[] dfv = new long[] { 0 };
+    [SerializedName("GH")] public long[] dfu = new long[] { 0 };
+    [SerializedName("GI")] public int ReferralMaxLevel;
 
     [SerializedName("DI")] public string BossDamageWeigh = "180000;1000,2000;0";
     [SerializedName("DJ")] public int RelationshipBringUpTime = 15;
@@ -288,6 +297,8 @@ public sealed class GameConfig
     [SerializedName("EY")] public int LordAttackLockPeriodForCity;
     [SerializedName("EZ")] public int MinDragonBallAlertLevel;
     [SerializedName("FA")] public int dfm;
+    [SerializedName("FB")] public int dgi;
+    [SerializedName("FC")] public string ChatStickerToken;
 
     #region Logical Helper Methods
 

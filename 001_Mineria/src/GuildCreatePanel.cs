@@ -67,7 +67,7 @@ public sealed partial class GuildCreatePanel : UIControl
 		{
 			// The shortfall (price minus gold) is passed through the purchase-percent curve and
 			// rounded up for the confirmation. Dismissing it buys the shortfall and retries.
-			ConfirmDialog2.Show((long)Math.Ceiling(MathUtils.EvaluateCurve(GameConfig.Current.guild_foundation_purchase_percents, GameConfig.Current.guild_foundation_price - Player.Current.MainCity.GoldAvailable))).AddDismissListener(OnGoldPurchased);
+			ConfirmDialog2.Show((long)Math.Ceiling(MathUtils.EvaluateCurve(GameConfig.Current.GoldRestoreCost, GameConfig.Current.guild_foundation_price - Player.Current.MainCity.GoldAvailable))).AddDismissListener(OnGoldPurchased);
 		}
 		else if (string.IsNullOrEmpty(_guildName.GetInputField().value) || _guildName.GetInputField().value.Length < GameConfig.Current.guild_name_length)
 		{
@@ -94,7 +94,7 @@ public sealed partial class GuildCreatePanel : UIControl
 			GuildJoinRequest parameters = new GuildJoinRequest();
 			parameters.Name = _guildName.GetInputField().value;
 			parameters.ShortCode = _guildShortName.GetInputField().value;
-			parameters.InGameType = _symbolView.GetStyle().ToIndex();
+			parameters.InGameType = _symbolView.GetStyle().Pack();
 			parameters.Language = _selectedLanguage;
 			request.Send(parameters).SetMainThreadHandler(context.HandleCreateResponse);
 		}
@@ -109,7 +109,7 @@ public sealed partial class GuildCreatePanel : UIControl
 
 	private void HandleBtnSymbol(GameObject go)
 	{
-		SymbolPickerDialog.Show(_symbolView.GetStyle().ToIndex()).OnDialogClosed += SymbolDialogClosedHandler;
+		SymbolPickerDialog.Show(_symbolView.GetStyle().Pack()).OnDialogClosed += SymbolDialogClosedHandler;
 	}
 
 	private void HandleGuildNameAvailable(ValidatedInputField c)

@@ -16,7 +16,7 @@ public sealed class GuildStatusIconControl : ActionButton {
         UI2DSprite sprite2DIcon = UIObject.GetChild<UI2DSprite>(StringTable.Get2(1990697867));
         if(GetModel() != null)
         {
-            switch(GetModel().TaskType)
+            switch(GetModel().BuildingKind)
             {
                 // Types 1/58 and 2/59 each share a background sprite, 0/61 use the 2D icon; other
                 // types leave the icons untouched.
@@ -45,12 +45,12 @@ public sealed class GuildStatusIconControl : ActionButton {
             // Available only in these two city modes, at state 1, for the same six task types.
             if (ResolveTarget().mode == PlayerCity.CityMode.HALLOWEEN || ResolveTarget().mode == PlayerCity.CityMode.ANNIVERSARY_1YR) {
                 if (GetModel().State == 1) {
-                    processed = (GetModel().TaskType == 1
-                         || GetModel().TaskType == 2
-                         || GetModel().TaskType == 58
-                         || GetModel().TaskType == 59
-                         || GetModel().TaskType == 61
-                         || GetModel().TaskType == 0);
+                    processed = (GetModel().BuildingKind == 1
+                         || GetModel().BuildingKind == 2
+                         || GetModel().BuildingKind == 58
+                         || GetModel().BuildingKind == 59
+                         || GetModel().BuildingKind == 61
+                         || GetModel().BuildingKind == 0);
                 } else {
                     processed = false;
                 }
@@ -69,7 +69,7 @@ public sealed class GuildStatusIconControl : ActionButton {
         return processed;
     }
     protected override void OnAction () {
-        ResolveTarget().Claim(GetModel());
+        ResolveTarget().HarvestBuilding(GetModel());
         // Rechecked right after the claim, so icon and gray state follow the updated model.
         CheckAvailability();
     }

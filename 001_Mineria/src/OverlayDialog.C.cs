@@ -24,6 +24,18 @@ public sealed class GuildListItem : UIControl, IVirtualizedListItem
     private UIButton _allianceButton;
     private UIPrefabLoader _prefab;
 
+    public GuildListItem(GameObject gameObject, Callback<GuildListItem> callback) : base(gameObject)
+    {
+        _item = gameObject.GetComponent<UIWidget>();
+        _allianceButton = gameObject.GetComponent<UIButton>();
+        _current = new DualLayerPrefabView(gameObject.GetChild("Badge"));
+        _titleLabel = gameObject.GetChild<UILabel>("Title");
+        _subtitleLabel = gameObject.GetChild<UILabel>("Subtitle");
+        _highscoreLabel = gameObject.GetChild<UILabel>("Highscore");
+        _prefab = gameObject.GetChild<UIPrefabLoader>("Faction");
+        UIEventListener.Get(gameObject).onClick = (GameObject go) => callback(this);
+    }
+
     /// <summary>
     /// the queue item representing this instance
     /// </summary>

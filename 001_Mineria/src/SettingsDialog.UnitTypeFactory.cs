@@ -25,6 +25,20 @@ public sealed class MemberListItem : UIControl, IVirtualizedListItem
 	private UILabel _valueLabel;
 	private GameObject _badges;
 
+	public MemberListItem(GameObject gameObject, Callback<ListItemEventArgs> callback) : base(gameObject)
+	{
+		_item = gameObject.GetComponent<UIWidget>();
+		_button = gameObject.GetComponent<UIButton>();
+		_rankLabel = gameObject.GetChild<UILabel>("Rank");
+		_rankSprite = gameObject.GetChild<UISprite>("RankSprite");
+		_lordView = new AttachmentView(gameObject.GetChild("Lord"));
+		_portraitLoader = gameObject.GetChild<UIPrefabLoader>("Portrait");
+		_infoLabel = gameObject.GetChild<UILabel>("Info");
+		_valueLabel = gameObject.GetChild<UILabel>("Value");
+		_badges = gameObject.GetChild("Badges");
+		UIEventListener.Get(gameObject).onClick = (GameObject go) => callback(new ListItemEventArgs(this));
+	}
+
 	/// <summary>
 	/// the item representing this instance
 	/// </summary>

@@ -65,12 +65,12 @@ public sealed partial class TroopSelectionDialog : UIDialog, ITimestamped
 		float seconds = 0;
 		if (this.sourceCity != null)
 		{
-			System.TimeSpan duration = Player.Current.ief(this.targetCell.CenterMapPoint, this.sourceCity.MapPoint, !this.isReinforcement);
+			System.TimeSpan duration = Player.Current.Distance(this.targetCell.CenterMapPoint, this.sourceCity.MapPoint, !this.isReinforcement);
 			seconds = (float)duration.TotalSeconds;
 		}
 		else if (this.sourceArmy != null)
 		{
-			seconds = (float)Player.Current.ief(this.targetCell.CenterMapPoint, this.sourceArmy.CurrentDisplayMapPoint, !this.isReinforcement).TotalSeconds;
+			seconds = (float)Player.Current.Distance(this.targetCell.CenterMapPoint, this.sourceArmy.CurrentDisplayMapPoint, !this.isReinforcement).TotalSeconds;
 		}
 		return seconds;
 	}
@@ -157,7 +157,7 @@ public sealed partial class TroopSelectionDialog : UIDialog, ITimestamped
 		{
 			// Reinforcing and other marches read different config tables, both keyed by the main
 			// city hall level.
-			this.goldCost = (int)GameConfig.dgv(GameConfig.Current.dfv, (int)Player.Current.MainCity.CityHall.Level);
+			this.goldCost = (int)GameConfig.Find(GameConfig.Current.dfv, (int)Player.Current.MainCity.CityHall.Level);
 		}
 		else
 		{
@@ -173,7 +173,7 @@ public sealed partial class TroopSelectionDialog : UIDialog, ITimestamped
 			{
 				buttonText = Localization.Get("QuickStart_AttackButton");
 			}
-			this.goldCost = (int)GameConfig.dgv(GameConfig.Current.dfu, (int)Player.Current.MainCity.CityHall.Level);
+			this.goldCost = (int)GameConfig.Find(GameConfig.Current.dfu, (int)Player.Current.MainCity.CityHall.Level);
 		}
 		// With a positive cost, the gold icon and label show and the button text moves 12 up. The
 		// "#,#0" format groups digits, so 12500 shows as "12,500". A cost of zero or less hides
@@ -258,7 +258,7 @@ public sealed partial class TroopSelectionDialog : UIDialog, ITimestamped
 			// The price is the config curve applied to the shortfall, rounded up. For example,
 			// cost 500 with 320 gold evaluates the curve at 180. Dismissing the dialog buys the
 			// shortfall and reruns every check.
-			ConfirmDialog2.Show((long)System.Math.Ceiling(MathUtils.EvaluateCurve(GameConfig.Current.dfs, this.goldCost - Player.Current.MainCity.GoldAvailable))).AddDismissListener(new System.Action(this.OnBuyGold));
+			ConfirmDialog2.Show((long)System.Math.Ceiling(MathUtils.EvaluateCurve(GameConfig.Current.GoldRestoreCost, this.goldCost - Player.Current.MainCity.GoldAvailable))).AddDismissListener(new System.Action(this.OnBuyGold));
 		}
 	}
 

@@ -13,7 +13,9 @@ namespace Mineria.Utils
     		Every1Second,
     		Every0_1Second,
     		Update = Every0_1Second,
-    		GAME = Every0_1Second
+    		GAME = Every0_1Second,
+    		Normal = Every1Second, GameObjectItem = Every1Second,
+    		EveryFrame = Every0_1Second, FRAME = Every0_1Second, ScreenUpdate = Every0_1Second
     	}
 
         /// <summary>
@@ -110,7 +112,7 @@ namespace Mineria.Utils
         }
     
         // Registers a callback; an object already registered for the frequency is not added again.
-        public static void RegisterCallback (IUpdatable updatee, UpdateInterval frequency)
+        public static void RegisterCallback (IUpdatable updatee, UpdateInterval frequency = UpdateInterval.Every1Second)
         {
             if (_EnsureInstance ())
             {
@@ -137,7 +139,7 @@ namespace Mineria.Utils
         }
         
         // Unregisters a callback function.
-        public static void UnregisterCallback (IUpdatable updatee, UpdateInterval frequency)
+        public static void UnregisterCallback (IUpdatable updatee, UpdateInterval frequency = UpdateInterval.Every1Second)
         {
             if (_EnsureInstance ())
             {

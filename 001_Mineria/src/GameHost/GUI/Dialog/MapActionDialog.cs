@@ -46,7 +46,7 @@ namespace GameHost.GUI.Dialog {
 			// before the army is attached below.
 			this.SelectedMapCell = MapViewCache.Instance.SelectedMapCell;
 
-			if (this.SelectedMapCell.Type == MapCell.Types.MyArmy) {
+			if (this.SelectedMapCell.Type == MapCell.MAP_CELL_TYPE_MARCH) {
 				this.SelectedMapCell.Army = army;
 			}
 		}
@@ -62,19 +62,19 @@ namespace GameHost.GUI.Dialog {
 				} else {
 					this.SecondaryDialog = CellDialogs.Show(this._cell, this._lightDismissLayer);
 				}
-			} else if (this._cell.Type == MapCell.Types.GodTemple) {
+			} else if (this._cell.Type == MapCell.MAP_CELL_TYPE_TEMPLE) {
 				if (this._cell.IsInsideTempleArea) {
 					this.SecondaryDialog = MapCellDialog.Show(this._cell, this._lightDismissLayer);
 				} else {
 					this.SecondaryDialog = CellDialogs.Show(this._cell, this._lightDismissLayer);
 				}
-			} else if (this._cell.Type == MapCell.Types.MyArmy) {
+			} else if (this._cell.Type == MapCell.MAP_CELL_TYPE_MARCH) {
 				if (this._cell.Army != null) {
 					this.SecondaryDialog = CellDialogs.Show(this._cell, this._lightDismissLayer);
 				} else {
 					this.SecondaryDialog = MapCellDialog.Show(this._cell, this._lightDismissLayer);
 				}
-			} else if (this._cell.Type == MapCell.Types.Monster) {
+			} else if (this._cell.IsMonster) {
 				this.SecondaryDialog = CellDialogs.Show(this._cell, this._lightDismissLayer);
 			} else {
 				this.SecondaryDialog = MapCellDialog.Show(this._cell, this._lightDismissLayer);
@@ -112,7 +112,7 @@ namespace GameHost.GUI.Dialog {
 		/// </summary>
 		private bool RefreshActions(bool value) {
 			bool result = false;
-			if (this._cell != null && this._cell.Type == MapCell.Types.Monster) {
+			if (this._cell != null && this._cell.IsMonster) {
 				Continent continent = ContinentRegistry.Current.GetContinent(this._cell.CityID);
 				if (continent != null && !continent.IsReady) {
 					// Closing is deferred because this can run inside the SelectedMapCell setter

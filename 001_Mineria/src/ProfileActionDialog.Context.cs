@@ -1,0 +1,20 @@
+public sealed partial class ProfileActionDialog {
+    private sealed partial class SystemMessageContext {
+        internal void ayt() {
+            DescriptionDialog.Show(message);
+        }
+    }
+
+    private sealed partial class MessageContext {
+        internal void ayv() {
+            DescriptionDialog.Show(message);
+        }
+
+        /// <summary>
+        /// A message already read shows its button grayed.
+        /// </summary>
+        internal void ayv(UnityEngine.GameObject button) {
+            button.Grayscale(message.IsRead);
+        }
+    }
+}
