@@ -3,6 +3,17 @@ using Mineria.GUI;
 using Mineria.Utils;
 
 public sealed class BatteryOptionControl : UIControl {
+    /// <summary>
+    /// Tapping the battery row steps the option 0, 1, 2 and round again.
+    /// </summary>
+    public BatteryOptionControl(GameObject parent) : base("BatteryOptionControl", parent) {
+        UIObject.GetEventListener(StringTable.Get2(1990717330)).onClick = delegate(GameObject go) {
+            GameSettings.BatteryOption = (GameSettings.BatteryOption + 1) % 3;
+            _UpdateControl();
+        };
+        _UpdateControl();
+    }
+
     #region methods: Utility
 
     void _UpdateControl() {

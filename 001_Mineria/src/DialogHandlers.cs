@@ -1,6 +1,7 @@
 using System;
 using Mineria.GUI;
 using SH.Model;
+using Mineria.Data;
 using UnityEngine;
 
 // Handlers of the city, shop and troop dialogs' per-button contexts.
@@ -245,6 +246,91 @@ namespace GameHost.GUI.Dialog
 				{
 					owner._listView.Reset();
 				}
+			}
+		}
+	}
+}
+
+public sealed partial class ItemListDialog
+{
+	public enum ListMode
+	{
+		Single
+	}
+
+	/// <summary>
+	/// Lists the bundles' items; a click on one tells the item listeners.
+	/// </summary>
+	public static ItemListDialog Open(ListMode mode, AccountBundle[] bundles, int lightDismissLayer, Rect region)
+	{
+		ItemListDialog dialog = Show();
+		ObservableList<InventoryItem> items = new ObservableList<InventoryItem>();
+		foreach (AccountBundle bundle in bundles)
+		{
+			items.Add(bundle.account);
+		}
+		dialog.SetItems(items);
+		return dialog;
+	}
+
+	public void AddItemListener(Callback<InventoryItem> listener)
+	{
+		RegisterHandler(delegate(FactionView view)
+		{
+			foreach (var entry in _views)
+			{
+				if (entry.Value == view)
+				{
+					listener(entry.Key);
+				}
+			}
+		});
+	}
+
+	private sealed partial class ItemEntryContext
+	{
+		internal void OnViewClicked(object sender, EventArgs e)
+		{
+			owner._selectedEvent.Invoke(view);
+		}
+	}
+}
+
+public sealed partial class ItemChoiceDialog
+{
+	/// <summary>
+	/// Uses the picked item, then closes its list.
+	/// </summary>
+	private void OnPrimaryItemSelected(ItemListDialog list, InventoryItem item)
+	{
+		InventoryItem.UseItem(Player.Current, item.TypeId);
+		SetChildDialog(null);
+	}
+
+	private void OnSecondaryItemSelected(ItemListDialog list, InventoryItem item)
+	{
+		InventoryItem.UseItem(Player.Current, item.TypeId);
+		SetChildDialog(null);
+	}
+}
+
+public sealed partial class ErrorMessageHandler
+{
+	private sealed partial class ResourceLookup
+	{
+		/// <summary>
+		/// The server took the receipt: the store purchase is consumed and the result shown.
+		/// </summary>
+		internal void OnSyncResponse(SyncResponse response, Message channel)
+		{
+			if (response != null && response.Error == null)
+			{
+				BillingService.GetInstance().ConsumeProduct(errorContext.errorInfo);
+				MessageBox.Show(Localization.Get(StringTable.Get2(1990699294)));
+			}
+			if (errorContext.onFinished != null)
+			{
+				errorContext.onFinished();
 			}
 		}
 	}

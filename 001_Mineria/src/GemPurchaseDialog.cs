@@ -51,7 +51,7 @@ public sealed class GemPurchaseDialog : DialogBase3
 		// If ieg fails, the error box is shown. The dialog closes either way.
 		if (Player.Current.ieg(87, 1))
         {
-			_Target.Parent.bwb(_Target);
+			_Target.Parent.BuyConstruction(_Target);
 		}
         else
         {
