@@ -12,9 +12,16 @@ using Xunit;
 
 namespace Mineria.Tests.Network
 {
+    [CollectionDefinition("Network", DisableParallelization = true)]
+    public class NetworkCollection
+    {
+    }
+
     /// <summary>
     /// Message against a loopback WebSocket server that answers each request frame as the test says.
+    /// Message's channels are global, so these run apart from other tests.
     /// </summary>
+    [Collection("Network")]
     public class MessageTests : IDisposable
     {
         /// <summary>
