@@ -23,22 +23,23 @@ public sealed partial class StructureDialog
 			dialog.CloseDialog();
 		}
 
+		/// <summary>
+		/// The shown gem cost is confirmed first, then the repair is finished with gems.
+		/// </summary>
 		internal void OnInstantRepairClick(GameObject go)
 		{
-			if (Player.Current.Gem < RepairCost)
+			ConfirmDialog2.Show(RepairCost).AddDismissListener(delegate()
 			{
-				MessageBox.Show(ServerErrorCode.ERROR_NOT_ENOUGH_GEM);
-				return;
-			}
-			if (dialog.m_mode == DialogMode.RepairAll)
-			{
-				dialog.m_city.SpeedUpBatchReset(Player.Current);
-			}
-			else
-			{
-				dialog.m_city.TrySpeedUpBuilding(Player.Current, dialog.m_building);
-			}
-			dialog.CloseDialog();
+				if (dialog.m_mode == DialogMode.RepairAll)
+				{
+					dialog.m_city.SpeedUpBatchReset(Player.Current);
+				}
+				else
+				{
+					dialog.m_city.TrySpeedUpBuilding(Player.Current, dialog.m_building);
+				}
+				dialog.CloseDialog();
+			});
 		}
 	}
 
@@ -52,13 +53,11 @@ public sealed partial class StructureDialog
 
 		internal void OnInstantUpgradeClick(GameObject go)
 		{
-			if (Player.Current.Gem < UpgradeCost)
+			ConfirmDialog2.Show(UpgradeCost).AddDismissListener(delegate()
 			{
-				MessageBox.Show(ServerErrorCode.ERROR_NOT_ENOUGH_GEM);
-				return;
-			}
-			dialog.m_building.StartUpgrade(Player.Current, ServerClock.Now());
-			dialog.CloseDialog();
+				dialog.m_building.StartUpgrade(Player.Current, ServerClock.Now());
+				dialog.CloseDialog();
+			});
 		}
 	}
 }
