@@ -38,6 +38,11 @@ public sealed partial class Continent
         IsActive = true;
     }
 
+    public void Activate(bool active)
+    {
+        IsActive = active;
+    }
+
     public void Deactivate()
     {
         IsActive = false;

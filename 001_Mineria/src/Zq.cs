@@ -573,6 +573,13 @@ public sealed partial class Guild : ObservableEntity, IAssignable
     	request.IncludeHistory = subscribe;
     	historyHandler.Send(request);
     }
+	/// <summary>
+	/// The members' help requests come over the guild channel, so asking for them subscribes to it.
+	/// </summary>
+	public void RequestHelpOthersInfo(bool subscribe)
+	{
+		SetSubscription(subscribe);
+	}
 	public void NotifyStateChanged()
 	{
 		_NotifyPropertyChanged(StringTable.Get2(1990706570));
