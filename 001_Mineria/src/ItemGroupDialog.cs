@@ -8,7 +8,7 @@ using UnityEngine;
 /// </summary>
 public sealed class ItemGroupDialog : GridDialogBase
 {
-    private GroupArgs _args;
+    private List<InventoryItem> _items;
 
     public override IHostedDialogBackAction BackAction
     {
@@ -17,11 +17,11 @@ public sealed class ItemGroupDialog : GridDialogBase
 
     protected override void BuildControls(GameObject parent, object data)
     {
-        _args = (GroupArgs)data;
+        _items = (List<InventoryItem>)data;
         Layout = LayoutMode.Default;
         ArrangeVertically = true;
         ShowCityStats = false;
-        foreach (InventoryItem item in _args.items)
+        foreach (InventoryItem item in _items)
         {
             InventoryItem shown = item;
             ShopItemPanel panel = new ShopItemPanel(parent);
@@ -38,23 +38,17 @@ public sealed class ItemGroupDialog : GridDialogBase
 
     private IHostedDialog CreateBackDialog(IHostingDialog host, IHostedDialog child)
     {
-        return CreateDialog<ItemGroupDialog>(host, StringTable.Get2(1990661337), _args);
+        return CreateDialog<ItemGroupDialog>(host, StringTable.Get2(1990661337), _items);
     }
 
     /// <summary>
-    /// type is the items' attribute type, group their attribute-19 value (-1 for any).
+    /// type and group name the items' attribute type and attribute-19 group; the items come ready
+    /// picked.
     /// </summary>
     public static ItemGroupDialog Show(IHostingDialog host, List<InventoryItem> items, int type, int group)
     {
-        ItemGroupDialog dialog = CreateDialog<ItemGroupDialog>(host, StringTable.Get2(1990661337), new GroupArgs { items = items, type = type, group = group });
+        ItemGroupDialog dialog = CreateDialog<ItemGroupDialog>(host, StringTable.Get2(1990661337), items);
         host.HostDialog(dialog);
         return dialog;
-    }
-
-    private sealed class GroupArgs
-    {
-        internal List<InventoryItem> items;
-        internal int type;
-        internal int group;
     }
 }
