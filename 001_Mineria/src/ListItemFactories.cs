@@ -40,3 +40,47 @@ public sealed class ViewFactory : IVirtualizedItemFactory
 
 	public IVirtualizedListItem Create(GameObject gameObject) { return new GiftListItem(gameObject, _callback); }
 }
+
+/// <summary>
+/// Rows of a ranking of guild members: name, rank and stat value, framed or not.
+/// </summary>
+public sealed class ListItemFactory2 : IVirtualizedItemFactory
+{
+	private bool _framePanel;
+
+	public ListItemFactory2(bool framePanel) { _framePanel = framePanel; }
+
+	public IVirtualizedListItem Create(GameObject gameObject) { return new MemberRow(gameObject, _framePanel); }
+
+	private sealed class MemberRow : UIControl, IVirtualizedListItem
+	{
+		private GuildMember _member;
+
+		public MemberRow(GameObject gameObject, bool framePanel) : base(gameObject)
+		{
+			Item = gameObject.GetComponent<UIWidget>();
+			gameObject.GetChild("Frame").SetActive(framePanel);
+		}
+
+		public UIWidget Item { get; private set; }
+
+		public object Data
+		{
+			get { return _member; }
+			set
+			{
+				_member = value as GuildMember;
+				if (_member != null)
+				{
+					UIObject.GetChild<UILabel>("Name").text = _member.Name;
+					UIObject.GetChild<UILabel>("Rank").text = Guild.GetRankName(_member.GuildRank);
+					UIObject.GetChild<UILabel>("Value").text = _member.StatsValue.ToString("N0");
+				}
+			}
+		}
+
+		public int Index { get; set; }
+
+		public int Total { get; set; }
+	}
+}

@@ -305,6 +305,19 @@ public sealed class HelpRequestItem: UIControl,IVirtualizedListItem2 {
     private bool _canHelp;
     private int _width;
 
+    public HelpRequestItem(GameObject gameObject,Callback<HelpRequestItem> callback):base(gameObject) {
+        _item=gameObject.GetComponent<UIWidget>();
+        _button=gameObject.GetChild<UIButton>("Button");
+        _background=_button.GetComponent<UISprite>();
+        _avatar=new AttachmentView(gameObject.GetChild("Button","Lord"));
+        _portraitLoader=gameObject.GetChild<UIPrefabLoader>("Button","Portrait");
+        _timeLabel=gameObject.GetChild<UILabel>("Button","Time");
+        _messageLabel=gameObject.GetChild<UILabel>("Button","Message");
+        _helpButton=gameObject.GetChild<UISprite>("Button","Help");
+        _helpButton.gameObject.GetEventListener().onClick=(GameObject go) => OnItemClick();
+        _button.gameObject.GetEventListener().onClick=(GameObject go) => callback(this);
+    }
+
     public void MeasureSize(object data) {
         if(data is ChatLogs) {
             UpdateLayout((ChatLogs)data);
@@ -469,7 +482,7 @@ public sealed class HelpRequestItem: UIControl,IVirtualizedListItem2 {
             }
             _avatar.SetPlayer(request.Player);
             _portraitLoader.Prefab=request.Player.PortraitPrefab;
-            _timeLabel.text=string.Format(Localization.Get(StringTable.Get2(1990712929)),TimeFormatter.FormatSeconds(ServerClock.Now()-request.Timestamp));
+            _timeLabel.text=string.Format(Localization.Get(StringTable.Get2(1990712929)),TimeFormatter.FormatDuration(ServerClock.Now()-request.Timestamp));
             if(request.IsSelected) {
                 // A selected row shows the pressed sprite for normal and hover too; ResetSprites
                 // restores the normal pair.
