@@ -95,7 +95,7 @@ public sealed class UnitSelectionView : DisposableObject, IUpdatable, IPointLook
 
     #region 网格与视图
 
-    public ICollection<SelectableUnit> GetUnitViews()
+    public ICollection<SelectableUnit> GetArmies()
     {
         return m_UnitViewMap.Values;
     }
