@@ -166,7 +166,7 @@ public sealed class AlphaOverlay : DisposableObject
 			{
 				for (int y = 0; y < utility_grid.Rows; ++y)
 				{
-					if (!utility_grid.GetTile(x, y))
+					if (!utility_grid[x, y])
 					{
 						// Centres the grid on the origin; with 4 columns and scale 1, x runs from
 						// -2.5 to 1.5.

@@ -35,7 +35,7 @@ public sealed class AmmoEffectSpawner
             Mineria.Audio.AudioManager.PlaySound("Alarm");
             UpdateManager.BeginInvoke(()=>
                              {
-                AmmoEmitter.AmmoPool.Return(go);
+                AmmoEmitter.AmmoPool.Recycle(!lookTarget ? StringTable.Get2(1990629051) : StringTable.Get2(1990629010), go);
                 _HeightAnimating[key] = false;
             }, 2.5f);
         }

@@ -29,7 +29,7 @@ public sealed class CityUpdateRequest : RequestBase<ChatHistoryRequest, MapCellR
 
             if (response.Building != null)
             {
-                ContinentRegistry.Current.GetContinent(response.Building.ContinentId).Building = response.Building;
+                ContinentRegistry.Current.GetContinent(response.Building.ContinentId).fgf = response.Building;
             }
 
             if (response.Army != null)

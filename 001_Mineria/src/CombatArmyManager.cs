@@ -470,10 +470,10 @@ public sealed class CombatArmyManager : DisposableObject, IUpdatable
 				
 				for ( var icon_display_count_index = 0; icon_display_count_index < unit_counts[ unit_count_index ].Amount; ++icon_display_count_index )
 				{
-					// Only the first unit is centred on the cell, raised by half the army art
-					// height: cell (100, 200) with height 40 gives (100, 180). Later units use
+					// Only the first unit is centred on the cell, raised by half the building's
+					// width: cell (100, 200) with width 40 gives (100, 180). Later units use
 					// FindSpawnPoint.
-					var cell_position = first ? new Point { X = cell.X, Y = cell.Y - cell.Info.ArmyFileInfo.height / 2 } : cell.FindSpawnPoint( );
+					var cell_position = first ? new Point { X = cell.X, Y = cell.Y - cell.Info.Building.SpriteWidth / 2 } : cell.FindSpawnPoint( );
 					AddArmy( unit_counts[ unit_count_index ].Type, cell_position, attack_defense_cell, 0, cell.IsWorking );
 					first = false;
 					

@@ -26,6 +26,21 @@ public sealed partial class Continent
     [Transient]
     public bool IsActive;
 
+    /// <summary>
+    /// The factions' areas and temples, and the latest notice, as 701 pushes them.
+    /// </summary>
+    [Transient]
+    public ContinentGrid fgf;
+
+    [Transient]
+    public MailRecord Resource;
+
+    public void UpdateArmy(TempleSlot slot)
+    {
+        if (fgf != null)
+            fgf.UpdateCell(slot);
+    }
+
     // Its place in the world grid and its number, under the names the map code reads them by.
     [Transient] public int Column { get { return OffsetX; } }
     [Transient] public int Row { get { return OffsetY; } }

@@ -24,10 +24,10 @@ public sealed partial class Continent
     public string ServerId;
 
     [SerializedName("E")]
-    public string ffv;
+    public string[] ffv;
 
     [SerializedName("F")]
-    public string[] ffw;
+    public string ffw;
 
     [SerializedName("G")]
     public int OffsetX;

@@ -52,6 +52,11 @@ public sealed class ContinentGrid
 		return !Air.Contains((long)x, (long)y) && !Water.Contains((long)x, (long)y) && !Fire.Contains((long)x, (long)y) && !Earth.Contains((long)x, (long)y);
 	}
 
+	public bool azm(int x, int y)
+	{
+		return !IsNeutral(x, y);
+	}
+
 	public bool CanEnter(int x, int y, int faction)
 	{
 		// True when the point lies inside the area of any faction other than the given one.

@@ -35,4 +35,10 @@ public sealed class DataRecord
 
 	[SerializedName("J")]
 	public int Value;
+
+	/// <summary>
+	/// Milliseconds an ammo's object stays after its hit before going back to the pool.
+	/// </summary>
+	[SerializedName("K")]
+	public int Delay;
 }

@@ -21,6 +21,19 @@ public sealed partial class DialogButtonHandler : DisposableObject
             _gotoClosestRtangle(player);
         };
     }
+    /// <summary>
+    /// Opens the player's menu against the mask's screen rectangle, closing the one open before.
+    /// </summary>
+    private void _gotoClosestRtangle(Player player)
+    {
+        CloseOpenDialog();
+        UIWidget mask = _mask.GetComponent<UIWidget>();
+        Vector3 anchor = UICamera.current.camera.WorldToScreenPoint(_mask.transform.position) / StorageHelper.GetUiScale();
+        Rect rect = new Rect(anchor.x - mask.width / 2, anchor.y - mask.height / 2, mask.width, mask.height);
+        _dialog = new DialogHandle(rect);
+        PlayerActionDialog.Show(rect, player, null);
+    }
+
     public void CloseOpenDialog()
     {
         if (_dialog != null)

@@ -299,6 +299,8 @@ public sealed class GameConfig
     [SerializedName("FA")] public int dfm;
     [SerializedName("FB")] public int dgi;
     [SerializedName("FC")] public string ChatStickerToken;
+    [SerializedName("HA")] public int CitySpyExtra;
+    [SerializedName("HB")] public int ArmyQueueLimit = 10;
 
     #region Logical Helper Methods
 

@@ -23,6 +23,8 @@ public interface IBattleContext {
     /// </summary>
     List<IArmyUnit> GetUnitsInRadius(int div_x, int div_y, Fix64Point center, Fix64 grid_radius);
     int GetUnitLimit(int unitType);
+    RecordRange GetUnitRecord(int unitType, int level, int team);
+    GridCell GetUnitCell(int unitType, int level, int team);
     /// <summary>
     /// Reports through the given IBattleReporter and returns a plain object.
     /// </summary>

@@ -21,6 +21,9 @@ public string Sender;
 [SerializedName("F")]
 public string Body;
 
+[SerializedName("G")]
+public string ContinentId;
+
 /// <summary>
 /// Null Tags counts as no tags. The match uses ordinal string equality, so case matters.
 /// </summary>

@@ -4,7 +4,7 @@ using SH.Model;
 
 /// <summary>
 /// The player's armies as the server reports them: the own armies on the move (Armies; Armys and
-/// hwe are the same list for their callers), the armies marching on the player, and the last
+/// hwe are the same list for their callers), the armies marching on the player, the battle reports and the last
 /// market data.
 /// </summary>
 public sealed class PlayerReport
@@ -14,6 +14,8 @@ public sealed class PlayerReport
     public ObservableList<Army> InvadingArmies = new ObservableList<Army>();
 
     public byte[] MarketData;
+
+    public ObservableList<FortressInfo> Reports = new ObservableList<FortressInfo>();
 
     [fastJSON.Transient]
     private bool _dirty;
@@ -75,6 +77,11 @@ public sealed class PlayerReport
     public void hwj(Army army)
     {
         Armies.Remove(army);
+    }
+
+    public void AddReport(FortressInfo report)
+    {
+        Reports.Add(report);
     }
 
     public void AddMarketData(byte[] data)

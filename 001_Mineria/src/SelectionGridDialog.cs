@@ -53,7 +53,7 @@ public sealed class SelectionGridDialog : UIDialog
                 // The flat index r * col + c equals i. Observers notified on dispose read it
                 // through GetSelectedIndex.
                 _dialogResult = r * col + c;
-                m_DisposeObserver.Invoke(this);
+                CloseDialog();
             };
             UISprite backgroundSprite = backgroundButton.GetComponent<UISprite>();
             backgroundSprite.width    = (int)itemSize.x;

@@ -106,6 +106,20 @@ namespace SH.View
             obj.SetActive(false);
         }
 
+        /// <summary>
+        /// Ends a shot hidden for its short range: the target explodes and the object goes back to
+        /// the pool.
+        /// </summary>
+        private void _LaunchMissile()
+        {
+            if (_obj && !_isHit)
+            {
+                _isHit = true;
+                ExplosionView.NotifyExplosion(_TargetPosition, _ammo.Info, _pool, transform.parent);
+                _Recycle();
+            }
+        }
+
         private IEnumerator _RecycleAsync()
         {
             // Delay is in milliseconds, so 500 waits half a second.

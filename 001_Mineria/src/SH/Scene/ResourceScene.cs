@@ -265,7 +265,7 @@ namespace SH.Scene
 				extraInfo.GetChild<UISlider>(StringTable.Get2(1990656764)).value = 
 					troopCount / (float)m_mapCell.Info.TempleTroopCap;
 				extraInfo.GetChild<UILabel>(StringTable.Get2(1990697955)).text = 
-					TimeFormatter.FormatLocalized(StringTable.Get2(1990715296), m_mapCell.Info.TempleTroopCap);
+					TimeFormatter.FormatLocalized(StringTable.Get2(1990715296), new object[] { m_mapCell.Info.TempleTroopCap });
 				
 				extraInfo.SetActive(true);
 			}
