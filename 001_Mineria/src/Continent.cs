@@ -65,7 +65,13 @@ public sealed partial class Continent
     [SerializedName("Q")]
     public ContinentRegion Region;
 
-    public static Continent Current;
+    /// <summary>
+    /// The continent in play: the player's own outside the tutorial, else the registry's Default.
+    /// </summary>
+    public static Continent Current
+    {
+        get { return Player.Current != null && Player.Current.Continent != null && !Player.Current.Continent.IsTutorial ? Player.Current.Continent : ContinentRegistry.Current.Default; }
+    }
 
     [Transient] public string ID { get { return ffu; } }
     [Transient] public string Id { get { return ffu; } }
