@@ -43,7 +43,7 @@ public sealed class ByteGrid : Mineria.Data.DisposableObject, IGridSize {
         System.Array.Clear(cells, 0, cells.Length);
     }
 
-    public bool IsAvailibleRegion(int indexX, int indexY) {
+    public bool HasCell(int indexX, int indexY) {
         bool r = false;
         if (MathUtils.IsInBounds(indexX, indexY, columnCount, rowCount)) {
             r = cells[indexY * columnCount + indexX] != 255;
@@ -54,9 +54,9 @@ public sealed class ByteGrid : Mineria.Data.DisposableObject, IGridSize {
     /// <summary>
     /// Returns 255 both for out-of-bounds cells and for cells that hold 255.
     /// </summary>
-    public int GetValue(int indexX, int indexY) {
+    public int GetCellValue(int indexX, int indexY) {
         int r;
-        if (IsAvailibleRegion(indexX, indexY)) {
+        if (HasCell(indexX, indexY)) {
             r = cells[indexY * columnCount + indexX];
         }
         else {

@@ -4,4 +4,6 @@
 public interface IGridSize {
     int Columns { get; }
     int Rows { get; }
+    bool HasCell(int x, int y);
+    int GetCellValue(int x, int y);
 }

@@ -28,7 +28,7 @@ public sealed class WorldMapGrid : DisposableObject
 		_DataModel = dataModel;
 		// Map cells are twice CoordinateConverter.TileSize, so one map cell covers 2×2 converter
 		// tiles.
-		_TileMap = new TileMap(_VirtualizationParent, _Material, 1, 1, _DataModel.Columns(), _DataModel.Rows(), CoordinateConverter.TileSize * 2f, CoordinateConverter.TileSize * 2f);
+		_TileMap = new TileMap(_VirtualizationParent, _Material, 1, 1, _DataModel.Columns, _DataModel.Rows, CoordinateConverter.TileSize * 2f, CoordinateConverter.TileSize * 2f);
 		
 		//subscribe to chages to the model
 		INotifyPropertyChanged mapPtr = _DataModel as INotifyPropertyChanged;
@@ -51,11 +51,11 @@ public sealed class WorldMapGrid : DisposableObject
 	{
 		bool somethigChanged = false;
 		// Only cells whose presence changed are touched, so existing tiles keep their random look.
-		for(int x = 0; x < _DataModel.Columns(); ++x)
+		for(int x = 0; x < _DataModel.Columns; ++x)
 		{
-			for(int y = 0; y < _DataModel.Rows(); ++y)
+			for(int y = 0; y < _DataModel.Rows; ++y)
 			{
-				if (_DataModel.GetState(x, y) == false)
+				if (_DataModel.HasCell(x, y) == false)
 				{
 					//data not here, but there is a tile
 					if (_TileMap.Tiles[x, y] != null)
