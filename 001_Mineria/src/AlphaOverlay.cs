@@ -130,7 +130,7 @@ public sealed class AlphaOverlay : DisposableObject
 			0 <= x && x < grid.Columns &&
 			0 <= y && y < grid.Rows)
 		{
-			value = grid.GetTile(x, y);
+			value = !grid.HasCell(x, y);
 		}
 
 		return value;
