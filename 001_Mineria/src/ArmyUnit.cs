@@ -262,11 +262,11 @@ public sealed class ArmyUnit : ObservableEntity, IComparable<IUnitState>, INotif
       k = 0.0f;
       if(!BattleCommandParser.IsBaseUnitType((IArmyUnit) this))
       {
-        k = m_Engine.__n0f52892d88b7cd93d526ed12(BattleCommandParser.ToBaseUnitType(UnitType), UnitLevel, UnitTag).eyy * m_Engine.AttackerPowerToHonorRatio;
+        k = m_Engine.GetUnitCell(BattleCommandParser.ToBaseUnitType(UnitType), UnitLevel, UnitTag).eyy * m_Engine.AttackerPowerToHonorRatio;
       }
       else if(UnitTag == 2)
       {
-        l = m_Engine.__n0f52892d88b7cd93d526ed12(UnitType, UnitLevel, UnitTag);
+        l = m_Engine.GetUnitRecord(UnitType, UnitLevel, UnitTag);
         if(l != null && l.IsDefense)
         {
           k = l.fbb * m_Engine.AttackerPowerToHonorRatio;
@@ -294,8 +294,8 @@ public sealed class ArmyUnit : ObservableEntity, IComparable<IUnitState>, INotif
         }
         _SetProperty(StringTable.Get2(1990673356), ref aliveUnitAmount, 0);
         _SetProperty(StringTable.Get2(1990662932), ref health, (Mineria.Data.Fix64) 0);
-        updateTime = m_Engine.Engine.__n9f65bad70e9e9c7ca9e04c9e();
-        m_Engine.Engine.__n9f65bad70e9e9c7ca9e04c9e((IUnitState) this);
+        updateTime = m_Engine.Engine.GetCurrentTime();
+        m_Engine.Engine.Remove((IUnitState) this);
       }
     }
   }
@@ -602,13 +602,13 @@ public sealed class ArmyUnit : ObservableEntity, IComparable<IUnitState>, INotif
         {
           if(m_StationUnits[b] != null)
           {
-            a += m_StationUnits[b].Amount * m_Engine.__n0f52892d88b7cd93d526ed12(m_StationUnits[b].Type, m_StationUnits[b].Level, UnitTag).eyy * m_Engine.AttackerPowerToHonorRatio;
+            a += m_StationUnits[b].Amount * m_Engine.GetUnitCell(m_StationUnits[b].Type, m_StationUnits[b].Level, UnitTag).eyy * m_Engine.AttackerPowerToHonorRatio;
           }
         }
       }
       else
       {
-        var d = m_Engine.__n0f52892d88b7cd93d526ed12(UnitType, UnitLevel, UnitTag);
+        var d = m_Engine.GetUnitRecord(UnitType, UnitLevel, UnitTag);
         if(d.IsDefense)
         {
           a = d.fbb * m_Engine.AttackerPowerToHonorRatio;
@@ -685,7 +685,7 @@ public sealed class ArmyUnit : ObservableEntity, IComparable<IUnitState>, INotif
     {
       // Travel time is rounded up to a tenth, with 0.1 added. Example: distance 5 at level 2 gives
       // 2.5, so arrival is the current time plus 2.6.
-      _SetProperty(StringTable.Get2(1990673362), ref arrivalTime, ServerClock.jxh() + 0.1f + (float) Mineria.Data.Fix64.Ceiling(Mineria.Data.Fix64Point.Distance(Position, Target.Position) / (Mineria.Data.Fix64) armyUnitInfo.UnitLevel * (Mineria.Data.Fix64) 10) / 10.0f);
+      _SetProperty(StringTable.Get2(1990673362), ref arrivalTime, ServerClock.GameTime() + 0.1f + (float) Mineria.Data.Fix64.Ceiling(Mineria.Data.Fix64Point.Distance(Position, Target.Position) / (Mineria.Data.Fix64) armyUnitInfo.UnitLevel * (Mineria.Data.Fix64) 10) / 10.0f);
     }
   }
 
@@ -875,7 +875,7 @@ public sealed class ArmyUnit : ObservableEntity, IComparable<IUnitState>, INotif
   protected bool _SendStationUnitsTowardsRunawayUnit()
   {
     var b = false;
-    if(m_StationUnits != null && m_StationUnits.Length > 0 && m_StationUnitsAmount > 0 && m_Engine.__n0f52892d88b7cd93d526ed12(UnitTag) < m_Engine.MaxUnitsOnBattleField)
+    if(m_StationUnits != null && m_StationUnits.Length > 0 && m_StationUnitsAmount > 0 && m_Engine.GetUnitCount(UnitTag) < m_Engine.MaxUnitsOnBattleField)
     {
       // The scan starts at an engine-chosen index and wraps around to the first entry that still
       // has troops. Example: length 4, start 3, entries 3 and 0 empty, entry 1 stocked gives index
@@ -903,7 +903,7 @@ public sealed class ArmyUnit : ObservableEntity, IComparable<IUnitState>, INotif
         if(!m_Engine.Engine.__n9f65bad70e9e9c7ca9e04c9e())
         {
           var g = BattleCommandParser.CreateTroopCommand(m_StationUnits[c].Type, m_StationUnits[c].Level, e, UnitTag, (int) f.X, (int) f.Y);
-          m_Engine.Engine.__nfffb9311406d01a8675659e0(MineriaExtensions.ToJson(g), m_Engine.CommandDelay);
+          m_Engine.Engine.SendCommand(MineriaExtensions.ToJson(g), m_Engine.CommandDelay);
         }
         b = true;
       }
@@ -932,12 +932,12 @@ public sealed class ArmyUnit : ObservableEntity, IComparable<IUnitState>, INotif
     var b = default(System.Collections.Generic.List<IArmyUnit>);
     if(_IsAttackerArmyCamp)
     {
-      b = m_Engine.__n0f52892d88b7cd93d526ed12(ArmyUnit.GetOtherTag(unitTag), ArmyUnitInfo.TargetKind, Position, (Mineria.Data.Fix64) (-1));
+      b = m_Engine.GetUnitsInRadius(ArmyUnit.GetOtherTag(unitTag), ArmyUnitInfo.TargetKind, Position, (Mineria.Data.Fix64) (-1));
     }
     else
     {
       b = new System.Collections.Generic.List<IArmyUnit>();
-      var bb = m_Engine.__n0f52892d88b7cd93d526ed12(ArmyUnit.GetOtherTag(unitTag), ArmyUnitInfo.TargetKind, Position, (Mineria.Data.Fix64) ArmyUnitInfo.Range);
+      var bb = m_Engine.GetUnitsInRadius(ArmyUnit.GetOtherTag(unitTag), ArmyUnitInfo.TargetKind, Position, (Mineria.Data.Fix64) ArmyUnitInfo.Range);
       foreach(var c in bb)
       {
         if(_IsInWeaponRange(c) && c.Health > Mineria.Data.Fix64.Zero && !c.IsInvincible)
@@ -968,7 +968,7 @@ public sealed class ArmyUnit : ObservableEntity, IComparable<IUnitState>, INotif
   protected bool _IsMovableGridPosition(Mineria.Data.Fix64Point a)
   {
     // Unit coordinates are truncated and shifted by the view offset to index the defender grid.
-    var b = m_Engine.DefenderGrid.__naeb3df7f50332841eda68650((int) a.X + m_Engine.ViewOffsetX, (int) a.Y + m_Engine.ViewOffsetY);
+    var b = m_Engine.DefenderGrid.HasCell((int) a.X + m_Engine.ViewOffsetX, (int) a.Y + m_Engine.ViewOffsetY);
     return b;
   }
 
@@ -998,7 +998,7 @@ public sealed class ArmyUnit : ObservableEntity, IComparable<IUnitState>, INotif
 
   protected bool _MoveInWalkRangeOf(long a, int b)
   {
-    var c = m_Engine.__n0f52892d88b7cd93d526ed12(ArmyUnit.GetOtherTag(unitTag), ArmyUnitInfo.TargetKind, Position, (Mineria.Data.Fix64) b);
+    var c = m_Engine.GetUnitsInRadius(ArmyUnit.GetOtherTag(unitTag), ArmyUnitInfo.TargetKind, Position, (Mineria.Data.Fix64) b);
     var d = new System.Collections.Generic.List<IArmyUnit>();
     var e = Mineria.Data.Fix64.MaxValue;
     var f = false;
@@ -1052,9 +1052,9 @@ public sealed class ArmyUnit : ObservableEntity, IComparable<IUnitState>, INotif
     var t_retries_count = 3;
     while(!b && t_retries_count-- > 0)
     {
-      int c = m_Engine.Engine.__ncede217f1ff076138b923f55() % m_Engine.DefenderGrid.__naeb3df7f50332841eda68650();
-      int d = m_Engine.Engine.__ncede217f1ff076138b923f55() % m_Engine.DefenderGrid.__n71915ef93f9f5a9689ad8fc8();
-      if(m_Engine.DefenderGrid.__naeb3df7f50332841eda68650(c, d))
+      int c = m_Engine.Engine.__ncede217f1ff076138b923f55() % m_Engine.DefenderGrid.Columns;
+      int d = m_Engine.Engine.__ncede217f1ff076138b923f55() % m_Engine.DefenderGrid.Rows;
+      if(m_Engine.DefenderGrid.HasCell(c, d))
       {
         // Grid coordinates are turned back into unit coordinates by removing the view offset that
         // _IsMovableGridPosition adds.
@@ -1086,7 +1086,7 @@ public sealed class ArmyUnit : ObservableEntity, IComparable<IUnitState>, INotif
   
   protected void _AttackUnitById(int unitId, long a)
   {
-    var e = m_Engine.Engine.__nfffb9311406d01a8675659e0(unitId) as IArmyUnit;
+    var e = m_Engine.Engine.__nfffb9311406d01a8675659e0(unitTag).GetValueOrDefault(unitId) as IArmyUnit;
     if(e != null && e.Health > Mineria.Data.Fix64.Zero && !e.IsInvincible)
     {
       if(_IsInWeaponRange(e))
@@ -1108,7 +1108,7 @@ public sealed class ArmyUnit : ObservableEntity, IComparable<IUnitState>, INotif
   {
     _ResetPathRequest();
     
-    m_PathToTargetRequestHandle = m_Engine.__n0f52892d88b7cd93d526ed12((int) Position.X, (int) Position.Y, x, y, 1, 1, armyUnitInfo.Mode, (IBattleReporter) this);
+    m_PathToTargetRequestHandle = m_Engine.AttackEnemyPositions((int) Position.X, (int) Position.Y, x, y, 1, 1, armyUnitInfo.Mode, (IBattleReporter) this);
     if(!m_Engine.__n0f52892d88b7cd93d526ed12(m_PathToTargetRequestHandle))
     {
       _ReturnToIdle();

@@ -278,7 +278,7 @@ public sealed class BattleSelectionController : Mineria.Data.ObservableEntity
 	private void CastForConquestUnitType(Vector2 location)
 	{
 		// An expand of -1 makes taps near a target's edge miss it.
-		IArmyUnit hitItemByLocation = GetHitItemByLocation(_context.Engine.GetUnits(ArmyUnit.GetTypeByUnitTag(_type)), location, -1f);
+		IArmyUnit hitItemByLocation = GetHitItemByLocation(_context.Engine.GetUnits(ArmyUnit.GetOtherTag(_type)), location, -1f);
 		if (hitItemByLocation != null)
 		{
 			bool flag = false;
@@ -298,11 +298,11 @@ public sealed class BattleSelectionController : Mineria.Data.ObservableEntity
 			{
 				MessageBox.ShowToast(Localization.Get("id_use_mouse_to_select_your_troops"));
 			}
-			_view.ShowAttackMarker(CoordinateConverter.TileToWorld((Vector2)((IPositioned)hitItemByLocation).Position));
+			_view.ShowBongExplosion(CoordinateConverter.TileToWorld((Vector2)((IPositioned)hitItemByLocation).Position));
 		}
 		else
 		{
-			_view.ShowInvalidMarker(CoordinateConverter.TileToWorld(location));
+			_view.ShowStoneExplosion(CoordinateConverter.TileToWorld(location));
 		}
 	}
 
@@ -331,18 +331,18 @@ public sealed class BattleSelectionController : Mineria.Data.ObservableEntity
 					ArmyData addArmyRequest = BattleCommandParser.CreateTroopCommand(_selectedTroop.Type, _selectedTroop.Level, num3, _type, (int)location.x, (int)location.y);
 					_context.Engine.SendCommand(addArmyRequest.ToJson(), _context.CommandDelay);
 					_selectedTroop.Amount -= num3;
-					_view.ShowDeployMarker(CoordinateConverter.TileToWorld(location));
-					_view.SetDeployHintVisible(false);
-					mapUnitInfo = _context.GetUnitConfig(_selectedTroop.Type, _selectedTroop.Level, _type);
-					if (mapUnitInfo != null && mapUnitInfo.DeploymentSound != null && !string.IsNullOrEmpty(mapUnitInfo.DeploymentSound.SoundName))
+					_view.ShowBlueExplosion(CoordinateConverter.TileToWorld(location));
+					_view.SetGridVisible(false);
+					mapUnitInfo = _context.GetUnitCell(_selectedTroop.Type, _selectedTroop.Level, _type);
+					if (mapUnitInfo != null && mapUnitInfo.DeploymentSound != null && !string.IsNullOrEmpty(mapUnitInfo.DeploymentSound))
 					{
-						AudioManager.PlaySound(mapUnitInfo.DeploymentSound.SoundName);
+						AudioManager.PlaySound(mapUnitInfo.DeploymentSound);
 					}
 				}
 				else
 				{
-					_view.ShowInvalidMarker(CoordinateConverter.TileToWorld(location));
-					_view.ShowDeployAreaHint();
+					_view.ShowStoneExplosion(CoordinateConverter.TileToWorld(location));
+					_view.SetGridVisible(true);
 				}
 			}
 			else if (_isCastingAlready)

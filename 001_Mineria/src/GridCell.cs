@@ -71,6 +71,7 @@ public sealed class GridCell
     [Transient] public int Type { get { return TypeId; } }
     [Transient] public ResourceCost Troop { get { return Cost; } }
     [Transient] public ResourceCost eyr { get { return Cost; } }
+    [Transient] public long eyy { get { return Power; } }
     [Transient] public TroopArt eyt { get { return Data; } }
     [Transient] public ArmyRenderData RenderData { get { return ViewInfo; } }
     [Transient] public UnitStats VillageCharacterData { get { return Stats; } }

@@ -23,6 +23,13 @@ public interface IBattleContext {
     /// </summary>
     List<IArmyUnit> GetUnitsInRadius(int div_x, int div_y, Fix64Point center, Fix64 grid_radius);
     int GetUnitLimit(int unitType);
+    int GetUnitCount(int team);
+    bool CanDeployAt(int x, int y);
+    /// <summary>
+    /// Runs a path request that AttackEnemyPositions made; false when no path leads there.
+    /// </summary>
+    bool __n0f52892d88b7cd93d526ed12(object request);
+    DataRecord __n0f52892d88b7cd93d526ed12(string ammoName);
     RecordRange GetUnitRecord(int unitType, int level, int team);
     GridCell GetUnitCell(int unitType, int level, int team);
     /// <summary>

@@ -222,7 +222,7 @@ public sealed class UnitSelectionView : DisposableObject, IUpdatable, IPointLook
         // Raised two tiles above the given point, which is 0.3 at the default tile size.
         SH.View.ExplosionView.NotifyExplosion(position + 2f * CoordinateConverter.TileSize *
             Vector3.up,
-            m_Mediator.GetUnitCount(15),
+            ((IUnitInfoProvider) m_Mediator).GetUnitInfo(15),
             SH.View.AmmoEmitter.AmmoPool,
             m_GridGameObject.transform);
     }

@@ -23,6 +23,7 @@ public sealed class UnitStats : CloneableObject {
     [SerializedName("O")] public int SpriteWidth;
     [Transient] public int Width { get { return SpriteWidth; } }
     [Transient] public int gvm { get { return SpriteWidth; } }
+    [Transient] public int SizeInMapUnit { get { return SlotCount; } }
     [Transient] public int gvh { get { return Range; } }
     [Transient] public int PreferenceType { get { return PreferenceKind; } }
     /// <summary>

@@ -116,12 +116,12 @@ namespace SH.Scene
 			this.Progress = 0f;
 			this.Target = 0.3f;
 			// A stored record is tried first. One whose owner is missing or whose string fails
-			// ArmyUnit.IsValid shows an error and is not fetched again. With no stored record, the
+			// ArmyUnit.IsVersionCurrent shows an error and is not fetched again. With no stored record, the
 			// record is requested by name.
 			this.packet = StoredRecord.Load(this.cmdSource.RecordName);
 			if (this.packet != null)
 			{
-				if (this.packet.Owner != null && ArmyUnit.IsValid(this.packet.Owner.BronzeString))
+				if (this.packet.Owner != null && ArmyUnit.IsVersionCurrent(this.packet.Owner.BronzeString))
 				{
 					base.StartCoroutine(this.BeginBattleReplay());
 				}
@@ -299,7 +299,7 @@ namespace SH.Scene
 		{
 			// Only a successful response with an owner and a valid string is played. It is saved
 			// first, so the next open loads it from storage.
-			if (BaseResponse.SUCCESS(resp) && resp.Record != null && resp.Record.Owner != null && ArmyUnit.IsValid(resp.Record.Owner.BronzeString))
+			if (BaseResponse.SUCCESS(resp) && resp.Record != null && resp.Record.Owner != null && ArmyUnit.IsVersionCurrent(resp.Record.Owner.BronzeString))
 			{
 				resp.Record.Save();
 				this.packet = resp.Record;
@@ -327,7 +327,7 @@ namespace SH.Scene
 			this.HideLoading();
 			if (this.replayTime > 0L)
 			{
-				this.unitView.StartCountdown(this.replayTime);
+				this.unitView.SetResumeReferTime(this.replayTime);
 			}
 		}
 		
