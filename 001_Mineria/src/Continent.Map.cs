@@ -47,6 +47,41 @@ public sealed partial class Continent
     [Transient] public int fga { get { return OffsetX; } }
     [Transient] public int fgb { get { return OffsetY; } }
     [Transient] public int c { get { return Index; } }
+    [Transient] public long X { get { return OffsetX; } }
+    [Transient] public long Y { get { return OffsetY; } }
+
+    /// <summary>
+    /// Set once the continent's king has named it; the name then shows with the level of the
+    /// guild that holds the king's temple.
+    /// </summary>
+    [SerializedName("U")]
+    public bool IsNamed;
+
+    [SerializedName("V")]
+    public int GuildLevel;
+
+    /// <summary>
+    /// The king's temple (the central section's, level 4) as 701 pushes it, or null before.
+    /// </summary>
+    [Transient]
+    public TempleSlot fgd
+    {
+        get { return fgf == null ? null : fgf.GetCellAt(WorldMap.Current.CONTINENT_TILE_WIDTH / 2, WorldMap.Current.CONTINENT_TILE_HEIGHT / 2); }
+    }
+
+    [Transient] public TempleSlot fge { get { return fgd; } }
+    [Transient] public TempleSlot TempleCore { get { return fgd; } }
+    [Transient] public TempleSlot Ownership { get { return fgd; } }
+
+    public bool Contains(Continent other)
+    {
+        return other != null && BoundingBox.Contains(other.BoundingBox);
+    }
+
+    public bool IsTempleLocationYours(Continent temple)
+    {
+        return Is(temple);
+    }
 
     public void Activate()
     {

@@ -57,6 +57,14 @@ public sealed partial class ContinentRegistry
         return FindContinent(cityId);
     }
 
+    /// <summary>
+    /// The continent of a temple cell, which holds the king's temple shown over it.
+    /// </summary>
+    public Continent GetTempleInfo(string cityId)
+    {
+        return FindContinent(cityId);
+    }
+
     public bool IsSystemArea(int x, int y)
     {
         Continent continent = FindContinentAt(x, y);

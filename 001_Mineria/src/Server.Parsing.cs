@@ -148,4 +148,15 @@ public sealed class TempleSlot
 		return ret;
 	}
 
+	// The holder under the names the map's temple labels read it by.
+	[Transient] public int					ceb				{ get { return OwnerFactionId; } }
+	[Transient] public int					cec				{ get { return ContestingFaction; } }
+	[Transient] public SH.Model.GuildInfo	cee				{ get { return Owner; } }
+	[Transient] public string				cef				{ get { return Label; } }
+	[Transient] public DateTime				cgv				{ get { return ContestStart; } }
+	[Transient] public int					Faction			{ get { return OwnerFactionId; } }
+	[Transient] public int					ShieldFaction	{ get { return ContestingFaction; } }
+	[Transient] public SH.Model.GuildInfo	GuildInfo		{ get { return Owner; } }
+	[Transient] public string				Name			{ get { return Label; } }
+	[Transient] public DateTime				LastOwned		{ get { return ContestStart; } }
 }
