@@ -213,7 +213,7 @@ public sealed partial class ContinentDialog : Mineria.GUI.UIDialog
       TouchGestureListener.ListenToEventsFromUI(new TouchGestureListener.DragHandler(this.OnDrag), true);
       TouchGestureListener.ListenToEventsFromUI(new TouchGestureListener.PinchHandler(this.OnPinch), true);
 
-      UpdateManager.BeginInvoke(new Action(callbacks.OnExit));
+      UpdateManager.BeginInvoke(new Action(callbacks.OnReady));
 
       // Highlight the faction labels
       this.DialogObject.GetChild<UILabel>(StringTable.Get2(1990670271), StringTable.Get2(1990659438), StringTable.Get2(1990702797)).color = DialogRoot.GetHighlightColor();
@@ -392,6 +392,39 @@ public sealed partial class ContinentDialog : Mineria.GUI.UIDialog
       internal Continent continent;
       internal Action onClose;
       internal ContinentDialog dialog;
+
+      // Taps count from the frame after the dialog opens, so the opening tap is not one.
+      internal void OnReady()
+      {
+         TouchGestureListener.RegisterTapHandler(100, this.dialog.OnTap);
+      }
+
+      internal void OnExit(GameObject go)
+      {
+         this.dialog.CloseDialog();
+      }
+
+      internal void OnBack(GameObject go)
+      {
+         this.dialog.CloseDialog();
+         if (this.onClose != null)
+            this.onClose();
+      }
+
+      internal void OnInfo(GameObject go)
+      {
+         MessageBox.ShowInfo(this.continent.KingdomNameWithID);
+      }
+
+      internal void OnZoomInCompass(GameObject go)
+      {
+         UpdateManager.BeginCoroutine(this.dialog.AnimateZoom(this.dialog.m_MapView.GetMaximumZoom()));
+      }
+
+      internal void OnOverviewCompass(GameObject go)
+      {
+         UpdateManager.BeginCoroutine(this.dialog.AnimateZoom(this.dialog.m_MapView.GetOverviewZoom()));
+      }
    }
 
    public enum ViewMode

@@ -15,6 +15,10 @@ public interface IUnitCollection : INotifyCollectionChanged {
     int GetCount();
     int GetVersion();
     int GetSize();
+    /// <summary>
+    /// A fresh id for a unit the battle spawns.
+    /// </summary>
+    int NextUnitId();
     void Add(InventoryItem[] items, int count, string source);
     /// <summary>
     /// Unlike the overload without weight, this overload returns a long.

@@ -30,9 +30,9 @@ public sealed class MarchingUnit : ObservableEntity, IComparable<IUnitState>, IU
             l_Unit.m_UpdateTime = a_Now + 500L;
         }
         // The same delay in seconds, added to the server clock.
-        l_Unit.m_ArrivalTime = ServerClock.GetTime() + ( l_Unit.m_UpdateTime - a_Now ) / 1000f;
+        l_Unit.m_ArrivalTime = ServerClock.GameTime() + ( l_Unit.m_UpdateTime - a_Now ) / 1000f;
         // Registered with the engine on creation, so callers need not add it.
-        a_Context.Engine.AddUnit( l_Unit );
+        a_Context.Engine.Add( l_Unit );
         return l_Unit;
     }
 
@@ -145,7 +145,7 @@ public sealed class MarchingUnit : ObservableEntity, IComparable<IUnitState>, IU
         // Hits from a base source carry flag 1.
         bool l_FromBase = BattleCommandParser.IsBaseUnitType( m_Source as IArmyUnit );
         // Opposing units near the impact point, with SortOrder used as the radius.
-        List<IArmyUnit> l_Targets = m_Context.FindUnitsInRange( ArmyUnit.OpposingTeam( m_Team ), m_Stats.TargetKind, m_Target.Position, (Fix64) m_Stats.SortOrder );
+        List<IArmyUnit> l_Targets = m_Context.GetUnitsInRadius( ArmyUnit.GetOtherTag( m_Team ), m_Stats.TargetKind, m_Target.Position, (Fix64) m_Stats.SortOrder );
         for ( int i = 0; i < l_Targets.Count; i++ ) {
             if ( !l_Targets[i].IsInvincible ) {
                 _Hit( l_Targets[i], _ComputeDamage( l_Targets[i], m_Stats ), l_FromBase ? 1 : 0 );
