@@ -301,6 +301,10 @@ public sealed class GameConfig
     [SerializedName("FC")] public string ChatStickerToken;
     [SerializedName("HA")] public int CitySpyExtra;
     [SerializedName("HB")] public int ArmyQueueLimit = 10;
+    /// <summary>
+    /// The size of a new layout in the layout scene, in tiles; at it the city camera has scale 1.
+    /// </summary>
+    [SerializedName("HZ")] public int DefaultCitySize = 90;
 
     #region Logical Helper Methods
 
