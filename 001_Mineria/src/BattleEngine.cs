@@ -130,7 +130,6 @@ public sealed class BattleEngine : DisposableObject, IUnitCollection, IUpdatable
 
     private void _Step()
     {
-        bool wasReady = IsReady();
         m_Now += m_StepLength;
         while (m_Commands.Count > 0 && m_Commands[0].Time <= m_Now)
         {
@@ -164,8 +163,12 @@ public sealed class BattleEngine : DisposableObject, IUnitCollection, IUpdatable
         }
         m_Version++;
         m_StepEvent.Invoke();
-        if (!wasReady && IsReady() && m_OnReady != null)
-            m_OnReady();
+        if (!m_ReadyFired && IsReady())
+        {
+            m_ReadyFired = true;
+            if (m_OnReady != null)
+                m_OnReady();
+        }
         // The battle is over when its time is up, or when no command is left and one side has no
         // army: the attacker no unit, the defender nothing but traps.
         if (IsReady() && (m_Now - m_StartTime >= GameConfig.Current.TrainingMaxTimeInterval || (m_Commands.Count == 0 && (GetUnits(1).Count == 0 || !_HasArmy(2)))))
@@ -246,4 +249,5 @@ public sealed class BattleEngine : DisposableObject, IUnitCollection, IUpdatable
     private int m_Version;
     private bool m_Running;
     private bool m_Replaying;
+    private bool m_ReadyFired;
 }

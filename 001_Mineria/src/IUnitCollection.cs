@@ -37,7 +37,6 @@ public interface IUnitCollection : INotifyCollectionChanged {
     bool IsReady();
     long GetStartTime();
     long GetCurrentTime();
-    int NextUnitId();
     System.Collections.Generic.Dictionary<int, IUnitState> GetUnits(int team);
     void SendCommand(string command, int delay);
     void SendCommand(int unitId, string command, int delay);
