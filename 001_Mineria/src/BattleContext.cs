@@ -83,7 +83,7 @@ public sealed class BattleContext : DisposableObject, IBattleContext, IUnitInfoP
 
     public RecordRange GetUnitRecord(int unitType, int level, int team)
     {
-        return _Side(m_Buildings, team).GetRecord(unitType, level);
+        return (_Side(m_Buildings, team) ?? BuildingDatabase.Current).GetRecord(unitType, level);
     }
 
     public GridCell GetUnitCell(int unitType, int level, int team)
