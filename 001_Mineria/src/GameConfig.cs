@@ -301,6 +301,12 @@ public sealed class GameConfig
     [SerializedName("FC")] public string ChatStickerToken;
     [SerializedName("HA")] public int CitySpyExtra;
     [SerializedName("HB")] public int ArmyQueueLimit = 10;
+    /// <summary>Minutes a cell shows as attacked after its last attack.</summary>
+    [SerializedName("HX")] public int AttackCooldown = 60;
+    /// <summary>Divisor of a mine's capacity for the load of another player's army there.</summary>
+    [SerializedName("HY")] public float ddo = 1f;
+    /// <summary>Seconds a temple stays protected after it changes owner.</summary>
+    [SerializedName("HZ")] public int ddd = 24 * 60 * 60;
 
     #region Logical Helper Methods
 

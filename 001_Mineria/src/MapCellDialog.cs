@@ -722,15 +722,40 @@ public sealed partial class MapCellDialog : UIDialog, IUpdatable {
 
 	private sealed partial class FactionContext {
 		internal int Faction;
+
+		internal void OnSymbolClick(GameObject go) {
+			MessageBox.Show(Player.ieg(Faction));
+		}
 	}
 
 	private sealed partial class LordPanelContext {
 		internal GameObject panel;
 		internal MapCellDialog owner;
+
+		internal void OnSymbolClick(GameObject go) {
+			MessageBox.Show(Player.ieg(owner._cell.Lord.Faction));
+		}
+
+		// The fetched lord is copied into the cell's lord, which is then cached.
+		internal void OnLordLoaded(ChannelResponseType response, Message channel) {
+			if (owner.IsDisposed) {
+				return;
+			}
+			owner._contentArea.GetChild("Progress").SetActive(false);
+			if (Mineria.Network.BaseResponse.SUCCESS(response) && response.Owner != null) {
+				owner._cell.Lord.Assign(LordInfo.FromUser(response.Owner));
+				owner._cell.Lord.IsCached = true;
+				owner.SetupLordDetails(panel, owner._cell.Lord);
+			}
+		}
 	}
 
 	private sealed partial class LordContext {
 		internal LordInfo lord;
+
+		internal void OnLordClick(GameObject go) {
+			NavigationUtility.OpenPlayer(lord);
+		}
 	}
 
 	#endregion

@@ -93,7 +93,7 @@ public sealed partial class MapCellView : Mineria.Data.DisposableObject, IUpdata
 	{
 		if (_LordText != null)
 		{
-			_LordText.SetTextColor(GetCellTextColor());
+			_LordText.SetColor(GetCellTextColor());
 		}
 
 		if (_TempleInfo2 != null)
@@ -648,7 +648,7 @@ public sealed partial class MapCellView : Mineria.Data.DisposableObject, IUpdata
 
 			if (resource != null)
 			{
-				var isReady = GameConfig.Current.CanHarvest(_MapCell.Resource.LastHarvest, _MapCell.Level);
+				var isReady = GameConfig.Current.Passed(_MapCell.Resource.LastHarvest, _MapCell.Level);
 				// The readiness result is written back into the report so the report view shows
 				// the same state as the map.
 				if (reportResource != null)
@@ -746,15 +746,15 @@ public sealed partial class MapCellView : Mineria.Data.DisposableObject, IUpdata
 	private	void CreateSpyCoolDown()
 	{
 		// Same pattern as the attack cooldown, in minutes. The timer fires at LastSpy +
-		// SpyCooldown, and that rebuild finds no cooldown and loads no icon.
+		// SpyRevealTime, and that rebuild finds no cooldown and loads no icon.
 		Mineria.Utils.UpdateManager.CancelInvoke(_SpyCoolDownInvokeHandle);
 		_SpyCoolDownInvokeHandle = null;
 
 		var timeElapsed = ServerClock.GetNow() - _MapCell.LastSpy;
-		if (timeElapsed.TotalMinutes < GameConfig.Current.SpyCooldown)
+		if (timeElapsed.TotalMinutes < GameConfig.Current.SpyRevealTime)
 		{
 			_SpyCooldownIcon = ReferenceUtil.LoadPrefab(StringTable.Get2(1990629644));
-			_SpyCoolDownInvokeHandle = UpdateManager.BeginInvoke(SpyCoolDown, (float) (_MapCell.LastSpy.AddMinutes((double) GameConfig.Current.SpyCooldown) - ServerClock.GetNow()).TotalSeconds);
+			_SpyCoolDownInvokeHandle = UpdateManager.BeginInvoke(SpyCoolDown, (float) (_MapCell.LastSpy.AddMinutes((double) GameConfig.Current.SpyRevealTime) - ServerClock.GetNow()).TotalSeconds);
 		}
 	}
 
@@ -1066,5 +1066,23 @@ public sealed partial class MapCellView : Mineria.Data.DisposableObject, IUpdata
 	{
 		internal ItemListDialog		dialog;
 		internal MapCellView		owner;
+
+		// A pick closes the list.
+		internal void HandleResult(FactionView view)
+		{
+			dialog.CloseDialog();
+		}
+
+		// The reply refreshes the cell and lists the owner's map items.
+		internal void HandleResult(ChannelResponseType response, Message channel)
+		{
+			if (Mineria.Network.BaseResponse.SUCCESS(response) && response.Cell != null && response.Owner != null)
+			{
+				MapViewCache.Instance.UpdateCellState(response.Cell, 1);
+				var items = new Mineria.Data.ObservableList<InventoryItem>();
+				items.AddRange(System.Linq.Enumerable.Where(response.Owner.Amulets, item => item.IsMapAction));
+				dialog.SetItems(items);
+			}
+		}
 	}
 }

@@ -58,6 +58,13 @@ namespace SH.Model
         public const int MAP_AREA_WARZONE = 4;
         public const int MAP_AREA_BEHIND_WALL = 8;
         public const int MAP_AREA_TEMPLE = 16;
+
+        /// <summary>The cell types under the names the cell dialog reads.</summary>
+        public static class Land
+        {
+            public const int Plot = MAP_CELL_TYPE_LAND, Village = MAP_CELL_TYPE_CITY, Monument = MAP_CELL_TYPE_NPC_MINE, CrystalMine = MAP_CELL_TYPE_CRYSTAL, MithrilMine = MAP_CELL_TYPE_MITHRIL;
+            public const int CityCenter = MAP_CELL_TYPE_TEMPLE, Relic = MAP_CELL_TYPE_NPC_BARRACK, Pyramids = MAP_CELL_TYPE_NPC_HUT, Capital = MAP_CELL_TYPE_KINGDOM, GoldMine = MAP_CELL_TYPE_GOLD;
+        }
         
         [SerializedName("ID")]
         public string MapCellID;
