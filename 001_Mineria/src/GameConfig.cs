@@ -302,11 +302,15 @@ public sealed class GameConfig
     [SerializedName("HA")] public int CitySpyExtra;
     [SerializedName("HB")] public int ArmyQueueLimit = 10;
     /// <summary>Minutes a cell shows as attacked after its last attack.</summary>
-    [SerializedName("HX")] public int AttackCooldown = 60;
+    [SerializedName("HM")] public int AttackCooldown = 60;
     /// <summary>Divisor of a mine's capacity for the load of another player's army there.</summary>
-    [SerializedName("HY")] public float ddo = 1f;
+    [SerializedName("HN")] public float ddo = 1f;
     /// <summary>Seconds a temple stays protected after it changes owner.</summary>
-    [SerializedName("HZ")] public int ddd = 24 * 60 * 60;
+    [SerializedName("HO")] public int ddd = 24 * 60 * 60;
+    /// <summary>
+    /// The size of a new layout in the layout scene, in tiles; at it the city camera has scale 1.
+    /// </summary>
+    [SerializedName("HZ")] public int DefaultCitySize = 90;
 
     #region Logical Helper Methods
 
