@@ -126,24 +126,6 @@ public sealed partial class ContinentRegistry
     }
 
     /// <summary>
-    /// The default continent for the setting: the open continent of that index, else the first
-    /// open one.
-    /// </summary>
-    public Continent igr(int setting)
-    {
-        Continent result = null;
-        if (iga != null)
-        {
-            result = Array.Find(iga, c => !c.IsSystemContinent && c.Index == setting);
-            if (result == null)
-                result = Array.Find(iga, c => !c.IsSystemContinent && !c.IsTutorial);
-            if (result == null && iga.Length > 0)
-                result = iga[0];
-        }
-        return result;
-    }
-
-    /// <summary>
     /// The temple of a section, in the continent's tiles.
     /// </summary>
     public Rectangle GetMapCellSectionTempleLocation(int sectionX, int sectionY)
