@@ -1073,10 +1073,10 @@ public sealed partial class MapCellView : Mineria.Data.DisposableObject, IUpdata
 			dialog.CloseDialog();
 		}
 
-		// The reply refreshes the cell and lists the owner's map items.
+		// The reply refreshes the cell and, while the list is open, fills it with the owner's map items.
 		internal void HandleResult(ChannelResponseType response, Message channel)
 		{
-			if (Mineria.Network.BaseResponse.SUCCESS(response) && response.Cell != null && response.Owner != null)
+			if (Mineria.Network.BaseResponse.SUCCESS(response) && response.Cell != null && response.Owner != null && !dialog.IsDisposed)
 			{
 				MapViewCache.Instance.UpdateCellState(response.Cell, 1);
 				var items = new Mineria.Data.ObservableList<InventoryItem>();
