@@ -1,6 +1,3 @@
-// Compiled once BattleContext and ArmyUnit come into the build (they wait with InventoryItem,
-// BuildingDatabase and ArmyData on Player and PlayerCity): delete this #if and its #endif then.
-#if BATTLE_IN_BUILD
 using System.Collections.Generic;
 using Mineria.Data;
 using Xunit;
@@ -26,6 +23,8 @@ public class ReplayTests
     [Fact]
     public void RecordedTroopsFightUntilOneSideIsLeft()
     {
+        // The battle may last the config's training time.
+        GameConfig.Current = new GameConfig();
         UnitStats stats = new UnitStats { HealthRaw = 100000, AttackRaw = 20000, AttackInterval = 1000, Range = 2, UnitLevel = 2, SlotCount = 1 };
         Cells cells = new Cells { Cell = new GridCell { TypeId = 1, Stats = stats, ViewInfo = new ArmyRenderData(), Power = 10 } };
         BattleContext context = new BattleContext(20, 20, 5, new ResourceStock(), BattleSettings.Current, cells, null, cells, null, 10, 0, 1f);
@@ -52,4 +51,3 @@ public class ReplayTests
         context.Dispose();
     }
 }
-#endif
