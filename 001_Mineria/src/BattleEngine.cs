@@ -120,11 +120,12 @@ public sealed class BattleEngine : DisposableObject, IUnitCollection, IUpdatable
     }
 
     /// <summary>
-    /// One update runs as many steps as the speed.
+    /// One step per update: the updates come every 0.1 s of Time.time, which the speed already
+    /// scales through Time.timeScale, so a speed of 0 alone holds the battle.
     /// </summary>
     public void OnUpdate()
     {
-        for (int i = 0; i < m_Speed && m_Running; i++)
+        if (m_Running && m_Speed > 0)
             _Step();
     }
 
