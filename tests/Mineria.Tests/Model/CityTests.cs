@@ -1,6 +1,3 @@
-// Compiled once PlayerCity and Building come into the build (they wait on MapViewCache, MainScene and
-// Byte.D): delete this #if and its #endif then.
-#if MODEL_IN_BUILD
 using System;
 using Mineria.GUI;
 using SH.Model;
@@ -154,4 +151,3 @@ public class CityTests
         Assert.False(Technology.HasFreeResearchSlot(techs));
     }
 }
-#endif
