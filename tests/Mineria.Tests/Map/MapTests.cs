@@ -1,10 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Mineria.Data;
 using SH.Model;
+using UnityEngine;
 using Xunit;
 
+[Collection("Unity")]
 public class MapTests
 {
     static readonly DateTime Now = new DateTime(2024, 1, 1, 12, 0, 0);
@@ -55,5 +58,46 @@ public class MapTests
 
         MapView.WipeCache();
         Assert.Empty(VisualBlock.Create(continent, 0, 0).Block.CellCache.Items);
+    }
+
+    [Fact]
+    public void ACityShowsItsLordsNameInTheFactionsLookAndTheOwnersColour()
+    {
+        string dir = Path.Combine(Resources.Root, "MapCellViewTests");
+        Directory.CreateDirectory(dir);
+        File.WriteAllText(Path.Combine(dir, "City.prefab"), "City\n");
+        File.WriteAllText(Path.Combine(Resources.Root, StringTable.Get2(1990628872) + ".prefab"), "Label TextMesh UISpriteArray\n");
+        try
+        {
+            Continent continent = new Continent { ffu = "K", IsWorldMap = false };
+            ContinentRegistry.Current = new ContinentRegistry { iga = new[] { continent } };
+            BuildingDatabase.Current = new BuildingDatabase { Buildings = new RecordRange[2][] };
+            TileTable.Current = new TileTable { Tiles = new MapTileInfo[2][] };
+            TileTable.Current.Tiles[1] = new[] { new MapTileInfo { typeId = 1, size = 2, level = 1, tileVisual = new ArmyRenderData { PrefabPath = "MapCellViewTests/City" } } };
+            GameConfig.Current = new GameConfig();
+            Player.Current = new Player { UserID = "K1", Faction = 2, ContinentId = "K" };
+            MapCell cell = MapCell.Create(1, 10, 10, 1, "K");
+            cell.Lord = new LordInfo { UserID = "K1", Name = "Lord", Faction = 2 };
+
+            MapCellView view = new MapCellView(cell, new GameObject("map").transform);
+            GameObject label = view.GetCellObject().GetComponentInChildren<TextMesh>().gameObject;
+            Assert.Equal(cell.Lord.NameWithShortCode, label.GetComponent<TextMesh>().text);
+            Assert.Equal(DialogRoot.Green(), label.GetComponent<TextMesh>().color);
+            Assert.Equal(2, label.GetComponent<Mineria.GUI.UISpriteArray>().Index);
+            view.Dispose();
+
+            // Another faction's city loads the prefab's variant and its name shows red.
+            File.WriteAllText(Path.Combine(dir, "City" + StringTable.Get2(1990628973) + ".prefab"), "Foreign\n");
+            cell.Lord = new LordInfo { UserID = "K2", Name = "Other", Faction = 1 };
+            view = new MapCellView(cell, new GameObject("map").transform);
+            Assert.StartsWith("City" + StringTable.Get2(1990628973), view.GetCellObject().name);
+            Assert.Equal(DialogRoot.Red(), view.GetCellObject().GetComponentInChildren<TextMesh>().color);
+            Assert.Equal(1, view.GetCellObject().GetComponentInChildren<Mineria.GUI.UISpriteArray>().Index);
+        }
+        finally
+        {
+            Directory.Delete(dir, true);
+            File.Delete(Path.Combine(Resources.Root, StringTable.Get2(1990628872) + ".prefab"));
+        }
     }
 }
