@@ -18,17 +18,16 @@ namespace Mineria.Tests.Network
     }
 
     /// <summary>
-    /// Message against a loopback WebSocket server that answers each request frame as the test says.
-    /// Message's channels are global, so these run apart from other tests.
+    /// A loopback WebSocket server that answers each request frame as the test says. Message's
+    /// channels are global, so its tests run apart from other tests.
     /// </summary>
-    [Collection("Network")]
-    public class MessageTests : IDisposable
+    public abstract class Loopback : IDisposable
     {
         /// <summary>
         /// The server end of one connection. WebSocketSharp.Server is not used: on .NET it can fail a
         /// session whose first frame arrives while it is still opening it.
         /// </summary>
-        private sealed class StandIn
+        protected sealed class StandIn
         {
             private readonly System.Net.WebSockets.WebSocket socket;
 
@@ -61,11 +60,11 @@ namespace Mineria.Tests.Network
             }
         }
 
-        private static readonly TimeSpan Wait = TimeSpan.FromSeconds(5);
+        protected static readonly TimeSpan Wait = TimeSpan.FromSeconds(5);
         private HttpListener server;
-        private string key = Guid.NewGuid().ToString();
+        protected string key = Guid.NewGuid().ToString();
 
-        private void Serve(Action<StandIn, JObject> onFrame)
+        protected string Serve(Action<StandIn, JObject> onFrame)
         {
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
@@ -97,6 +96,7 @@ namespace Mineria.Tests.Network
             Message.cvv(key, new[] { "ws://127.0.0.1:" + port + "/" });
             Message.jwk(key);
             Message.cvw(true);
+            return "ws://127.0.0.1:" + port + "/";
         }
 
         public void Dispose()
@@ -105,7 +105,14 @@ namespace Mineria.Tests.Network
             if (server != null)
                 server.Close();
         }
+    }
 
+    /// <summary>
+    /// Message against the loopback server.
+    /// </summary>
+    [Collection("Network")]
+    public class MessageTests : Loopback
+    {
         [Fact]
         public void RequestComesBackAsItsTypedResponse()
         {
