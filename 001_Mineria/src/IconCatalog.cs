@@ -75,6 +75,15 @@ public sealed class IconCatalog
         return count;
     }
 
+    // The badge counts under the names the lord dialogs call: the boost shop (kind 9) by tier.
+    public int dvq(int tier) { return GetBadgeCount(Player.Current, 9, tier); }
+    public int dvq(PlayerCity city) { return dvq(1); }
+    public int dvr(PlayerCity city) { return dvq(2); }
+    public int dvt(PlayerCity city) { return dvq(0); }
+    public int dvs(int type) { return GetBadgeCount(Player.Current, type, 0); }
+    public int jyy() { return GetCityCount(Player.Current.MainCity); }
+    public int jzc() { return GetBadgeCount(Player.Current, 1, 0); }
+
     /// <summary>
     /// Units of the item the player holds.
     /// </summary>

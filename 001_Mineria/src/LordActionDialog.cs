@@ -103,7 +103,7 @@ public sealed class LordActionDialog : GridDialogBase
             ctl.fha.btr(
                 IconCatalog
                     .Current
-                    .GetBadgeCount(Player.Current, 9, 1)
+                    .dvq(Player.Current.MainCity)
             );
             ctl.UIObject.GetEventListener().onClick = OnSuppliesClicked;
             Controls.Add(ctl);
@@ -117,7 +117,7 @@ public sealed class LordActionDialog : GridDialogBase
             ctl.fha.btr(
                 IconCatalog
                     .Current
-                    .GetBadgeCount(Player.Current, 9, 2)
+                    .dvr(Player.Current.MainCity)
             );
             ctl.UIObject.GetEventListener().onClick = OnTimingBoostsClicked;
             Controls.Add(ctl);
@@ -131,7 +131,7 @@ public sealed class LordActionDialog : GridDialogBase
             ctl.fha.btr(
                 IconCatalog
                     .Current
-                    .GetBadgeCount(Player.Current, 9, 0)
+                    .dvt(Player.Current.MainCity)
             );
             ctl.UIObject.GetEventListener().onClick = OnDamageBoostsClicked;
             Controls.Add(ctl);
@@ -144,7 +144,7 @@ public sealed class LordActionDialog : GridDialogBase
             ctl.gcf(StringTable.Get2(1990665245));
             ctl.fha.btr(
                 IconCatalog
-                    .Current.GetCityCount(Player.Current.MainCity)
+                    .Current.jyy()
             );
             ctl.UIObject.GetEventListener().onClick = OnLordInfoClicked;
             Controls.Add(ctl);
@@ -160,7 +160,7 @@ public sealed class LordActionDialog : GridDialogBase
             ctl.fha.btr(
                 IconCatalog
                 .Current
-                .GetBadgeCount(Player.Current, 2, 0)
+                .dvs(2)
             );
             ctl.UIObject.GetEventListener().onClick = OnTroopsClicked;
             Controls.Add(ctl);
@@ -171,7 +171,7 @@ public sealed class LordActionDialog : GridDialogBase
             ctl.fha.btr(
                 IconCatalog
                 .Current
-                .GetBadgeCount(Player.Current, 6, 0)
+                .dvs(6)
             );
             ctl.UIObject.GetEventListener().onClick = OnPremiumTroopsClicked;
             Controls.Add(ctl);
@@ -185,7 +185,7 @@ public sealed class LordActionDialog : GridDialogBase
             ctl.fha.btr(
                 IconCatalog
                     .Current
-                    .GetBadgeCount(Player.Current, 1, 0)
+                    .jzc()
             );
             ctl.UIObject.GetEventListener().onClick = OnHuntSkillClicked;
             Controls.Add(ctl);

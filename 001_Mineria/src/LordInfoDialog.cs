@@ -42,14 +42,14 @@ public sealed class LordInfoDialog : GridDialogBase
         // prefab's own scale.
         item.UIObject.GetComponent<UIPrefabLoader>().Scale = Vector3.one * 0.42f;
         item.gcf(StringTable.Get2(1990661549));
-        item.fha.btr(IconCatalog.Current.GetBadgeCount(Player.Current, 9, 2));
+        item.fha.btr(IconCatalog.Current.dvq(2));
         MineriaExtensions.GetEventListener(item.UIObject).onClick = _OpenFriendlist;
         Controls.Add(item);
 
         item = new ListItemControl(dialogObject);
         item.gce(Localization.Get(StringTable.Get2(1990716898)));
         item.gcf(StringTable.Get2(1990661452));
-        item.fha.btr(IconCatalog.Current.GetBadgeCount(Player.Current, 9, 0));
+        item.fha.btr(IconCatalog.Current.dvq(0));
         MineriaExtensions.GetEventListener(item.UIObject).onClick = _OpenBookmarks;
         Controls.Add(item);
 
@@ -57,7 +57,7 @@ public sealed class LordInfoDialog : GridDialogBase
         item.gce(Localization.Get(StringTable.Get2(1990716809)));
         item.UIObject.GetComponent<UIPrefabLoader>().Scale = Vector3.one * 0.45f;
         item.gcf(StringTable.Get2(1990661486));
-        item.fha.btr(IconCatalog.Current.GetBadgeCount(Player.Current, 9, 1));
+        item.fha.btr(IconCatalog.Current.dvq(1));
         MineriaExtensions.GetEventListener(item.UIObject).onClick = _OpenBlocklist;
         Controls.Add(item);
     }
