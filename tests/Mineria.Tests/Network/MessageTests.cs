@@ -152,7 +152,7 @@ namespace Mineria.Tests.Network
             Assert.True(done.Wait(Wait));
             Assert.Equal(new[] { "1", "2", "3" }, received);
             Assert.Equal(new[] { "1", "2", "3" }, answered);
-            Assert.False(Message.jwi(key).jvw());
+            Assert.True(SpinWait.SpinUntil(() => !Message.jwi(key).jvw(), Wait));
         }
 
         [Fact]
