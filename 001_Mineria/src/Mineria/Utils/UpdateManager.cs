@@ -60,6 +60,7 @@ namespace Mineria.Utils
         /// </summary>
         void Awake ()
         {
+            _LastUpdateGameTime = Time.time;
             if (s_instance == null)
             {
                 s_instance = this;
