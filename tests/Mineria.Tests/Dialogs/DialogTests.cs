@@ -68,7 +68,7 @@ public class DialogTests
         Click(Button(box, 0));
         Assert.True(box.IsDisposed);
         Assert.Equal(0, runs);
-        UnityHost.Frame();
+        UnityHost.Run(0.2f);
         Assert.Equal(1, observed);
 
         box = MessageBox.Alert("text");
