@@ -45,6 +45,6 @@ namespace SH.Model
             }
         }
 
-        public int Hash { get { return HashHelper.ComputeHash(new object[] { Crystal, Mithril, Gold }); } }
+        public int Hash { get { return MathUtils.ComputeHash(new object[] { Crystal, Mithril, Gold }); } }
     }
 }
