@@ -51,7 +51,11 @@ public sealed partial class ContinentRegistry
     [SerializedName("K")]
     public string ApiHost;
 
-    [Transient]
+    /// <summary>
+    /// The continent of a player outside the world (none, or in the tutorial): the server's
+    /// choice, kept with the list, and replaced from the cached setting when there is no player.
+    /// </summary>
+    [SerializedName("Z")]
     public Continent Default;
 
     [Transient] public Continent[] Continents { get { return iga; } }

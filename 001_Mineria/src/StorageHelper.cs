@@ -431,7 +431,9 @@ public static partial class StorageHelper
 
 	private static void _SaveData(byte[] data, string path, string uuid)
 	{
-    // FileMode.Create truncates an existing file before writing.
+    // FileMode.Create truncates an existing file before writing; a name with a folder (V5/...)
+    // gets its folder made first.
+    Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(path, uuid)));
     FileStream fsw = File.Open(Path.Combine(path, uuid), FileMode.Create);
 
     fsw.Write(data, 0, data.Length);

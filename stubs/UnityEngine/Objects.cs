@@ -59,6 +59,19 @@ namespace UnityEngine
             return null;
         }
         public static T FindObjectOfType<T>() where T : Object { return FindObjectOfType(typeof(T)) as T; }
+        public static Object[] FindObjectsOfType(Type type)
+        {
+            List<Object> l = new List<Object>();
+            foreach (GameObject go in UnityHost.Objects())
+                if (go.activeInHierarchy)
+                {
+                    if (type.IsInstanceOfType(go))
+                        l.Add(go);
+                    else if (typeof(Component).IsAssignableFrom(type))
+                        l.AddRange(go.GetComponents(type));
+                }
+            return l.ToArray();
+        }
         internal static List<T> FindObjectsOfType<T>()
         {
             List<T> l = new List<T>();

@@ -1,0 +1,189 @@
+// Stand-in for the game server's sign-in: connection (7), client config (8), login (9), account
+// creation (10), guest load (138). A new device gets an account on the tutorial continent; when it
+// creates again, its player leaves the tutorial for the home continent and signs in from then on.
+// Settings: MINERIA_SERVER_VERSION (the client version the server wants; another one is turned
+// away), MINERIA_SERVER_MAINTENANCE ("now" or "soon": the continents' maintenance).
+using System;
+using System.Linq;
+using Mineria.Network;
+using SH.Model;
+using Newtonsoft.Json.Linq;
+
+namespace GameServer
+{
+    public sealed partial class Server
+    {
+        [Code(7)]
+        private kg Connect(Call call, di request)
+        {
+            kg reply = new kg();
+            reply.cpq = new ju { cnn = World.UpdateUrl };
+            reply.cqb = new agu { goa = World.Version };
+            reply.cqj = World.TutorialContinent;
+            reply.cqk = World.DefaultFaction;
+            // A client of another version than the wanted one gets no version back: the game then
+            // asks the player to update.
+            string wanted = Setting("MINERIA_SERVER_VERSION", request.bng);
+            if (wanted == request.bng)
+                reply.cpr = wanted;
+            ContinentRegistry registry = Registry();
+            if (request.bnk != registry.ifz)
+                reply.cpt = registry;
+            return reply;
+        }
+
+        /// <summary>
+        /// The continents, each served at this server's address. The version follows the address,
+        /// so a client that kept another server's list gets this one.
+        /// </summary>
+        public ContinentRegistry Registry()
+        {
+            ContinentRegistry registry = World.Get<ContinentRegistry>(World.Continents);
+            registry.ifz = World.Version + "@" + Url;
+            registry.Default = registry.GetContinent(World.TutorialContinent);
+            string maintenance = Setting("MINERIA_SERVER_MAINTENANCE", "");
+            DateTime now = DateTime.UtcNow;
+            foreach (Continent continent in registry.iga)
+            {
+                continent.ffw = Url;
+                continent.ffv = new string[0];
+                if (maintenance == "now" || maintenance == "soon")
+                {
+                    continent.MaintenanceNotice = now.AddHours(-1);
+                    continent.MaintenanceStart = maintenance == "now" ? now.AddMinutes(-1) : now.AddMinutes(30);
+                    continent.MaintenanceEnd = continent.MaintenanceStart.AddHours(1);
+                }
+            }
+            return registry;
+        }
+
+        /// <summary>Each table goes out only when the client's copy is of another version.</summary>
+        [Code(8)]
+        private kg Configure(Call call, di request)
+        {
+            kg t = World.Get<kg>(World.Config);
+            if (request.bns == t.cpu.dng) t.cpu = null;
+            if (request.bnl == t.cps.dvg) t.cps = null;
+            if (request.bnm == t.cpv.hqi) t.cpv = null;
+            if (request.bnn == t.cpw.dtr) t.cpw = null;
+            if (request.bno == t.cpx.foi) t.cpx = null;
+            if (request.bnp == t.cpy.eyk) t.cpy = null;
+            if (request.bnq == t.cpz.ejs) t.cpz = null;
+            if (request.bnr == t.cqa.bmu) t.cqa = null;
+            if (request.bnu == t.cqc.egx) t.cqc = null;
+            if (request.bnv == t.cqd.ewv) t.cqd = null;
+            if (request.bnw == t.cqe.dtn) t.cqe = null;
+            if (request.bnx == t.cqg.bpm) t.cqg = null;
+            if (request.bny == t.cqh.ConfigName) t.cqh = null;
+            if (request.bnz == t.cqi.bpi) t.cqi = null;
+            if (request.boa == t.cql.das) t.cql = null;
+            if (request.bob == t.cqm.dqt) t.cqm = null;
+            return t;
+        }
+
+        /// <summary>
+        /// A device's first request makes its account, on the continent the client names (the
+        /// tutorial one it was given). A device that has an account gets it back; one still in the
+        /// tutorial then moves to the home continent.
+        /// </summary>
+        [Code(10)]
+        private JObject Create(Call call, PlayerRequest request)
+        {
+            if (string.IsNullOrEmpty(request.Signature2))
+                throw new ServerError(ServerErrorCode.ERROR_USER_CANNOT_CREATE);
+            Account account = State.Accounts.Find(a => a.DeviceId == request.Signature2);
+            if (account == null)
+            {
+                account = new Account { DeviceId = request.Signature2, DeviceKey = Guid.NewGuid().ToString("N") };
+                account.Player = NewPlayer(request.Platform ?? World.TutorialContinent, request.Tier, call.Time);
+                State.Accounts.Add(account);
+            }
+            else if (Registry().GetContinent(account.Player.Continent()).IsTutorial)
+                MoveCity(account.Player, World.HomeContinent);
+            return SignedIn(call, account, request);
+        }
+
+        /// <summary>AccountResponse: A the player, B the session key, C the device key, D the armies.</summary>
+        private JObject SignedIn(Call call, Account account, PlayerRequest request)
+        {
+            if (request.Payload != null)
+                account.Player["AM"] = true;
+            call.Connection.Account = account;
+            return new JObject(new JProperty("A", account.Player), new JProperty("B", ToToken(NewSession())), new JProperty("C", account.DeviceKey), new JProperty("D", Armies(account)));
+        }
+
+        /// <summary>The stored player of the id, for the device that made it.</summary>
+        [Code(9)]
+        private JObject Login(Call call, PlayerRequest request)
+        {
+            Account account = State.FindPlayer(request.Identifier);
+            if (account == null)
+                throw new ServerError(ServerErrorCode.ERROR_USER_ACCOUNT_NOT_EXISTS);
+            if (account.DeviceId != request.Signature2 && account.DeviceKey != call.Key)
+                throw new ServerError(ServerErrorCode.ERROR_USER_CANNOT_LOGIN);
+            return SignedIn(call, account, request);
+        }
+
+        /// <summary>
+        /// A guest: the account of the device key when there is one, else a new player on the
+        /// tutorial continent that is not kept.
+        /// </summary>
+        [Code(138)]
+        private JObject Guest(Call call, PlayerRequest request)
+        {
+            JObject player = call.Account != null ? call.Account.Player : NewPlayer(World.TutorialContinent, World.DefaultFaction, call.Time);
+            return new JObject(new JProperty("A", player), new JProperty("B", ToToken(NewSession())));
+        }
+
+        private static EncryptionService NewSession()
+        {
+            return new EncryptionService { Key = Convert.ToBase64String(Guid.NewGuid().ToByteArray()) };
+        }
+
+        /// <summary>The account's armies, as the login reply lists them (PlayerCity N, the city's armies).</summary>
+        private JArray Armies(Account account)
+        {
+            return Model.List(account.Player.City(), "N");
+        }
+
+        /// <summary>A new player from the world's template: its own ids, the faction asked for and a free place.</summary>
+        private JObject NewPlayer(string continent, int faction, DateTime now)
+        {
+            JObject player = (JObject)World.NewPlayer.DeepClone();
+            string id = State.NewId("P");
+            player["ID"] = player["A"] = player["B"] = id;
+            player["D"] = faction;
+            player["AB"] = now;
+            JObject city = player.City();
+            city["ID"] = State.NewId("C");
+            long building = 1;
+            foreach (JObject b in city.Buildings())
+            {
+                b["A"] = building++;
+                b["H"] = now;
+            }
+            MoveCity(player, continent);
+            return player;
+        }
+
+        /// <summary>Puts the player (M, E faction channel) and its city (B/C place, D cell id) on a free cell of the continent.</summary>
+        private void MoveCity(JObject player, string continent)
+        {
+            player["M"] = continent;
+            player["E"] = continent + "-" + (int)player["D"];
+            JObject city = player.City();
+            for (int i = 0; ; i++)
+            {
+                int x = 20 + (i % 10) * 6, y = 20 + (i / 10) * 6;
+                string cell = SH.Model.MapCell.CreateMapCellID(continent, x, y);
+                if (!State.Accounts.Any(a => a.Player != player && (string)a.Player.City()["D"] == cell))
+                {
+                    city["B"] = x;
+                    city["C"] = y;
+                    city["D"] = cell;
+                    return;
+                }
+            }
+        }
+    }
+}
