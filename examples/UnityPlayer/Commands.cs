@@ -71,9 +71,9 @@ namespace UnityPlayer
                     Environment.SetEnvironmentVariable(words[1], words.Length > 2 ? words[2] : null);
                     return words[1] + "=" + (words.Length > 2 ? words[2] : "");
                 default:
-                    Command extra;
+                    MethodInfo extra;
                     if (Extra.TryGetValue(words[0], out extra))
-                        return extra(words.Skip(1).ToArray());
+                        return (string)extra.Invoke(null, new object[] { (line.Trim() + " ").Substring(words[0].Length + 1).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries) });
                     return "unknown command: " + words[0];
             }
         }
@@ -95,10 +95,14 @@ namespace UnityPlayer
             }
         }
 
-        /// <summary>A command that a job needs beyond the common ones, by its first word.</summary>
-        public delegate string Command(string[] arguments);
-
-        public static readonly Dictionary<string, Command> Extra = new Dictionary<string, Command>();
+        /// <summary>
+        /// The commands that jobs need beyond the common ones: each static method of this program
+        /// marked [Command("word")], taking the words after it and returning what to print.
+        /// </summary>
+        static readonly Dictionary<string, MethodInfo> Extra = typeof(Commands).Assembly.GetTypes()
+            .SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+            .Where(m => m.IsDefined(typeof(CommandAttribute)))
+            .ToDictionary(m => m.GetCustomAttribute<CommandAttribute>().Word);
 
         /// <summary>The root objects of the loaded scene and of the dialogs, each active object's line.</summary>
         public string Screen()
@@ -217,5 +221,13 @@ namespace UnityPlayer
             for (int i = 0; i < go.transform.childCount; i++)
                 Collect(go.transform.GetChild(i).gameObject, path, found);
         }
+    }
+
+    /// <summary>Marks a static method string M(string[] words) as the player command of that word.</summary>
+    [AttributeUsage(AttributeTargets.Method)]
+    public sealed class CommandAttribute : Attribute
+    {
+        public readonly string Word;
+        public CommandAttribute(string word) { Word = word; }
     }
 }

@@ -1,5 +1,5 @@
-// Stand-in for the game's server, run on its own: listens on MINERIA_SERVER's address until
-// standard input closes or a line is typed.
+// Stand-in for the game's server, run on its own: listens on MINERIA_SERVER's address until its
+// standard input closes.
 using System;
 
 namespace GameServer
@@ -11,7 +11,9 @@ namespace GameServer
             using (Server server = new Server(Server.DefaultUrl))
             {
                 Console.WriteLine("game server stand-in on " + server.Url + ", state in " + server.StatePath);
-                Console.ReadLine();
+                while (Console.ReadLine() != null)
+                {
+                }
             }
             return 0;
         }
