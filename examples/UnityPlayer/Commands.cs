@@ -17,8 +17,23 @@ namespace UnityPlayer
     {
         public bool Quit;
 
-        /// <summary>Carries out one command line and returns what the player prints after it.</summary>
+        /// <summary>
+        /// Carries out one command line and returns what the player prints after it. An exception
+        /// thrown by the game's handlers is printed, as the engine logs it, and the player goes on.
+        /// </summary>
         public string Run(string line)
+        {
+            try
+            {
+                return Act(line);
+            }
+            catch (Exception e)
+            {
+                return "Exception: " + (e is TargetInvocationException && e.InnerException != null ? e.InnerException : e) + "\n" + Screen();
+            }
+        }
+
+        string Act(string line)
         {
             string[] words = (line ?? "").Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
             if (words.Length == 0 || words[0].StartsWith("#"))
@@ -60,8 +75,10 @@ namespace UnityPlayer
                     if (input == null)
                         return "type: no single input at " + words[1];
                     input.isSelected = true;
-                    // A trailing \n is the Enter key: it submits.
+                    // A trailing \n is the Enter key: it submits. Then the input is left, as a tap
+                    // elsewhere leaves it.
                     input.value = words[2].EndsWith("\\n") ? words[2].Substring(0, words[2].Length - 2) + "\n" : words[2];
+                    input.isSelected = false;
                     UnityHost.Frame();
                     return Screen();
                 case "set":
@@ -136,10 +153,13 @@ namespace UnityPlayer
             UIInput input = go.GetComponent<UIInput>();
             UIProgressBar bar = go.GetComponent<UIProgressBar>();
             SH.GUI.Control.LoadingBar loading = go.GetComponent<SH.GUI.Control.LoadingBar>();
+            bool panel = go.GetComponent<UIPanel>() != null;
             bool click = Clickable(go);
-            if (label != null || input != null || bar != null || loading != null || click)
+            if (label != null || input != null || bar != null || loading != null || click || panel)
             {
                 text.Append("  ").Append(Path(go));
+                if (panel)
+                    text.Append(" (panel)");
                 if (loading != null)
                     text.Append(string.Format(CultureInfo.InvariantCulture, " {0:0.00} of {1:0.00}", loading.Progress, loading.Target));
                 else if (bar != null)

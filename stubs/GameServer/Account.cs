@@ -2,7 +2,8 @@
 // creation (10), guest load (138). A new device gets an account on the tutorial continent; when it
 // creates again, its player leaves the tutorial for the home continent and signs in from then on.
 // Settings: MINERIA_SERVER_VERSION (the client version the server wants; another one is turned
-// away), MINERIA_SERVER_MAINTENANCE ("now" or "soon": the continents' maintenance).
+// away), MINERIA_SERVER_MAINTENANCE ("now" or "soon": the continents' maintenance, and its
+// window in the maintenance table).
 using System;
 using System.Linq;
 using Mineria.Network;
@@ -17,7 +18,7 @@ namespace GameServer
         private kg Connect(Call call, di request)
         {
             kg reply = new kg();
-            reply.cpq = new ju { cnn = World.UpdateUrl };
+            reply.cpq = new ju { cnn = new Uri(new Uri(Url.Replace("ws://", "http://")), World.UpdateUrl).ToString() };
             reply.cqb = new agu { goa = World.Version };
             reply.cqj = World.TutorialContinent;
             reply.cqk = World.DefaultFaction;
@@ -39,29 +40,55 @@ namespace GameServer
         public ContinentRegistry Registry()
         {
             ContinentRegistry registry = World.Get<ContinentRegistry>(World.Continents);
-            registry.ifz = World.Version + "@" + Url;
+            registry.ifz = World.Version + "@" + Url + "@" + (MaintenanceStart() ?? DateTime.MinValue).Ticks;
             registry.Default = registry.GetContinent(World.TutorialContinent);
-            string maintenance = Setting("MINERIA_SERVER_MAINTENANCE", "");
-            DateTime now = DateTime.UtcNow;
+            DateTime? start = MaintenanceStart();
             foreach (Continent continent in registry.iga)
             {
                 continent.ffw = Url;
                 continent.ffv = new string[0];
-                if (maintenance == "now" || maintenance == "soon")
+                if (start != null)
                 {
-                    continent.MaintenanceNotice = now.AddHours(-1);
-                    continent.MaintenanceStart = maintenance == "now" ? now.AddMinutes(-1) : now.AddMinutes(30);
-                    continent.MaintenanceEnd = continent.MaintenanceStart.AddHours(1);
+                    continent.MaintenanceNotice = start.Value.AddHours(-1);
+                    continent.MaintenanceStart = start.Value;
+                    continent.MaintenanceEnd = start.Value.AddHours(1);
                 }
             }
             return registry;
         }
 
-        /// <summary>Each table goes out only when the client's copy is of another version.</summary>
+        private string maintenance;
+        private DateTime maintenanceStart;
+
+        /// <summary>
+        /// When the maintenance that MINERIA_SERVER_MAINTENANCE asks for starts ("now": a minute ago,
+        /// "soon": in 30 minutes, from the moment the setting was first seen), or null for none.
+        /// </summary>
+        private DateTime? MaintenanceStart()
+        {
+            string asked = Setting("MINERIA_SERVER_MAINTENANCE", "");
+            if (asked != maintenance)
+            {
+                maintenance = asked;
+                maintenanceStart = DateTime.UtcNow.AddMinutes(asked == "now" ? -1 : 30);
+            }
+            return asked == "now" || asked == "soon" ? maintenanceStart : (DateTime?)null;
+        }
+
+        /// <summary>
+        /// Each table goes out only when the client's copy is of another version. The maintenance
+        /// windows (G) follow the maintenance setting.
+        /// </summary>
         [Code(8)]
         private kg Configure(Call call, di request)
         {
             kg t = World.Get<kg>(World.Config);
+            DateTime? start = MaintenanceStart();
+            if (start != null)
+            {
+                t.cpu.Windows = Registry().iga.Select(c => new MaintenanceWindow { ContinentId = c.ffu, StartTime = start.Value.ToLocalTime() }).ToArray();
+                t.cpu.dng += "@" + start.Value.Ticks;
+            }
             if (request.bns == t.cpu.dng) t.cpu = null;
             if (request.bnl == t.cps.dvg) t.cps = null;
             if (request.bnm == t.cpv.hqi) t.cpv = null;

@@ -92,6 +92,7 @@ namespace GameServer
         {
             try
             {
+                socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, null, CancellationToken.None).Wait(1000);
                 socket.Abort();
             }
             catch (Exception)

@@ -13,7 +13,7 @@ namespace GameServer
     {
         /// <summary>The version of the world data: every table the client caches carries it.</summary>
         public string Version;
-        /// <summary>Where a client whose version is turned away gets the current one (ju.cnn).</summary>
+        /// <summary>Where a client whose version is turned away gets the current one (ju.cnn), on this server's host.</summary>
         public string UpdateUrl;
         /// <summary>The continent a new device starts on, and the one its player moves to after it.</summary>
         public string TutorialContinent;

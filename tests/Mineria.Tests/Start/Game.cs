@@ -30,19 +30,62 @@ namespace Mineria.Tests.Start
         /// <summary>Starts the player, types the commands and quit, and returns what it printed.</summary>
         public string Play(params string[] commands)
         {
-            ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + typeof(UnityPlayer.Program).Assembly.Location + "\"");
-            start.RedirectStandardInput = start.RedirectStandardOutput = start.RedirectStandardError = true;
-            start.Environment["MINERIA_SERVER"] = Server.Url;
-            start.Environment["UNITY_PERSISTENT_DATA_PATH"] = Path.Combine(Folder, "player");
-            using (Process player = Process.Start(start))
+            Session player = Start();
+            foreach (string command in commands)
+                player.Run(command);
+            player.Dispose();
+            return player.Output;
+        }
+
+        /// <summary>Starts the player, to be given commands one at a time.</summary>
+        public Session Start()
+        {
+            return new Session(this);
+        }
+
+        /// <summary>One run of the player: each command waits for the screen it prints.</summary>
+        public sealed class Session : IDisposable
+        {
+            private readonly Process player;
+            private readonly System.Text.StringBuilder output = new System.Text.StringBuilder();
+            private readonly System.Threading.Tasks.Task<string> errors;
+            private int sent;
+
+            internal Session(Game game)
             {
-                System.Threading.Tasks.Task<string> errors = player.StandardError.ReadToEndAsync();
-                foreach (string command in commands)
-                    player.StandardInput.WriteLine(command);
+                ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + typeof(UnityPlayer.Program).Assembly.Location + "\"");
+                start.RedirectStandardInput = start.RedirectStandardOutput = start.RedirectStandardError = true;
+                start.Environment["MINERIA_SERVER"] = game.Server.Url;
+                start.Environment["UNITY_PERSISTENT_DATA_PATH"] = Path.Combine(game.Folder, "player");
+                player = Process.Start(start);
+                errors = player.StandardError.ReadToEndAsync();
+            }
+
+            /// <summary>All that the player printed so far.</summary>
+            public string Output { get { return output.ToString(); } }
+
+            /// <summary>Types the command and returns what the player printed after it.</summary>
+            public string Run(string command)
+            {
+                // A comment line is echoed and does nothing: its echo marks the end of the screen.
+                string mark = "# end " + (++sent);
+                player.StandardInput.WriteLine(command);
+                player.StandardInput.WriteLine(mark);
+                System.Text.StringBuilder screen = new System.Text.StringBuilder();
+                string line;
+                while ((line = player.StandardOutput.ReadLine()) != null && line != "> " + mark)
+                    screen.AppendLine(line);
+                output.Append(screen);
+                return screen.ToString();
+            }
+
+            public void Dispose()
+            {
                 player.StandardInput.WriteLine("quit");
-                string output = player.StandardOutput.ReadToEnd();
+                output.Append(player.StandardOutput.ReadToEnd());
                 player.WaitForExit();
-                return output + errors.Result;
+                output.Append(errors.Result);
+                player.Dispose();
             }
         }
 

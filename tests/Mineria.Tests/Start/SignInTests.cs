@@ -40,5 +40,92 @@ namespace Mineria.Tests.Start
                 Assert.Single(game.Server.State.Accounts, a => a.DeviceId != null);
             }
         }
+    
+        /// <summary>Runs the body with a server setting, and clears it after.</summary>
+        static void With(string setting, string value, System.Action body)
+        {
+            System.Environment.SetEnvironmentVariable(setting, value);
+            try
+            {
+                body();
+            }
+            finally
+            {
+                System.Environment.SetEnvironmentVariable(setting, null);
+            }
+        }
+
+        [Fact]
+        public void AnEmailIsBoundWithTheCodeSentToItAfterThePanelsOwnChecks()
+        {
+            using (Game game = new Game())
+            {
+                game.Play("wait 4");
+                game.Play("wait 4");
+                using (Game.Session player = game.Start())
+                {
+                    player.Run("wait 4");
+                    player.Run("click 1990684449");
+                    player.Run("click 1990666218");
+                    // The address must pass the name pattern, hidden text 1990680028.
+                    player.Run("type 1990699626 1990680028@example.org");
+                    player.Run("wait 0.5");
+                    Assert.Contains("1990700080", player.Run("click 1990700297/1990700305"));
+                    player.Run("wait 0.5");
+                    Account account = Assert.Single(game.Server.State.Accounts, a => a.DeviceId != null);
+                    Assert.Equal("1990680028@example.org", account.PendingEmail);
+                    player.Run("type 1990700334 " + account.Code);
+                    Assert.Contains("\"1990700193\"", player.Run("type 1990700337 abc"));
+                    player.Run("type 1990700337 secret1");
+                    Assert.Contains("\"1990700101\"", player.Run("type 1990700248 secret2"));
+                    player.Run("type 1990700248 secret1");
+                    player.Run("wait 0.5");
+                    player.Run("click 1990700256/1990700305");
+                    string screen = player.Run("wait 0.5");
+                    Assert.Equal("1990680028@example.org", account.Email);
+                    Assert.Equal("1990680028@example.org", (string)account.Player["Z"]);
+                    Assert.DoesNotContain("1990700392", screen);
+                }
+            }
+        }
+
+        [Fact]
+        public void ANewerVersionMaintenanceAndASlowServerShowTheirNotices()
+        {
+            using (Game game = new Game())
+            {
+                With("MINERIA_SERVER_VERSION", "9.9", () =>
+                {
+                    string screen = game.Play("wait 3", "click 1990715880(Clone)");
+                    Assert.Contains("\"ERROR_LOGIN_INVALID_VERSION\"", screen);
+                    Assert.Contains("OpenURL " + game.Server.Url.Replace("ws://", "http://") + "client", screen);
+                });
+                With("MINERIA_SERVER_MAINTENANCE", "now", () =>
+                {
+                    Assert.Contains("\"1990719009\"", game.Play("wait 3"));
+                    Assert.DoesNotContain(game.Server.State.Accounts, a => a.DeviceId != null);
+                });
+                With("MINERIA_SERVER_DELAY", "1.5", () =>
+                {
+                    // While the config request waits, its channel's busy overlay covers the scene.
+                    Assert.Contains("1990683852/1990676640T1 (panel)", game.Play("wait 3.5"));
+                });
+            }
+        }
+
+        [Fact]
+        public void ALostConnectionGoesBackThroughTheSplashAndSignsInAgain()
+        {
+            using (Game game = new Game())
+            {
+                using (Game.Session player = game.Start())
+                {
+                    With("MINERIA_SERVER_DROP", "10", () => Assert.Contains("\"1990676928\"", player.Run("wait 3")));
+                    Assert.Contains("scene 1990684171", player.Run("click 1990669468(Clone)[2]/_bottomButtonContainer/1990715880(Clone)"));
+                    Assert.Contains("\"CityIntro0\"", player.Run("wait 5"));
+                    Assert.Single(game.Server.State.Accounts, a => a.DeviceId != null);
+                }
+            }
+        }
     }
 }
