@@ -215,7 +215,7 @@ public sealed class InventoryDialog : GridDialogBase
     /// </summary>
     public static InventoryDialog Show(IHostingDialog dialog)
     {
-        var newDialog = CreateDialog<InventoryDialog>(dialog, StringTable.Get2(1990661337));
+        var newDialog = CreateDialog<InventoryDialog>(dialog, StringTable.Get2(1990661337), null);
         dialog.HostDialog(newDialog);
         return newDialog;
     }
@@ -235,6 +235,6 @@ public sealed class InventoryDialog : GridDialogBase
     /// </summary>
     private static IHostedDialog _CreateMainDialog(IHostingDialog host, IHostedDialog argument)
     {
-        return CreateDialog<InventoryDialog>(host, StringTable.Get2(1990661337));
+        return CreateDialog<InventoryDialog>(host, StringTable.Get2(1990661337), null);
     }
 }

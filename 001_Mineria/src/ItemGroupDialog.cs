@@ -3,8 +3,8 @@ using Mineria.GUI;
 using UnityEngine;
 
 /// <summary>
-/// One group of the player's items as shop tiles. A tile opens the item's info, where it can be
-/// used.
+/// One group of the player's items as shop tiles. A tile opens the item's info; its button uses
+/// the item.
 /// </summary>
 public sealed class ItemGroupDialog : GridDialogBase
 {
@@ -26,7 +26,15 @@ public sealed class ItemGroupDialog : GridDialogBase
             InventoryItem shown = item;
             ShopItemPanel panel = new ShopItemPanel(parent);
             panel.SetDisplayMode(LabeledControl.ItemPanelMode.Shop);
+            // A selected tile's button shows the owned count in place of a price, and carries
+            // out what the item allows (using it).
+            panel.SetSelected(true);
             panel.SetItem(shown.Info);
+            panel.UIObject.GetChild("Price_purchase_lbl").GetEventListener().onClick = delegate(GameObject go)
+            {
+                foreach (UnitAction action in shown.GetAllowedActions())
+                    InventoryItem.HandleAction(Player.Current, shown, action);
+            };
             panel.UIObject.GetEventListener().onClick = delegate(GameObject go)
             {
                 Vector3 p = UICamera.currentCamera.WorldToScreenPoint(go.transform.position) / StorageHelper.GetUiScale();

@@ -6,6 +6,7 @@ public sealed partial class ShopDialog : GridDialogBase, IUpdatable
 {
 	private int							_catalogVersion;
 	private GameObject					_itemParent;
+	private ErrorMessageHandler			_purchaseMessages;
 
 	public ShopDialog()
 	{
@@ -120,6 +121,8 @@ public sealed partial class ShopDialog : GridDialogBase, IUpdatable
 		BillingService.GetInstance().AddSimpleListener(new BillingService.SimpleListener(_UpdateLocalizedPrices));
 		BillingService.GetInstance().AddNotifyListener(new Action(_OnPurchaseStarted));
 		BillingService.GetInstance().AddPurchaseListener(new BillingService.PurchaseListener(_OnPurchaseFinished));
+		// Shows each purchase's result (and has a paid one's receipt checked) while the shop is open.
+		_purchaseMessages	= new ErrorMessageHandler();
 		_QueryInventory(ResourceCatalog.Current.Packages);
 
 		if (ResourceCatalog.Current.IsNewSaleAvailable || ResourceCatalog.Current.IsSyncRequired)
@@ -193,6 +196,7 @@ public sealed partial class ShopDialog : GridDialogBase, IUpdatable
 		BillingService.GetInstance().RemoveSimpleListener(new BillingService.SimpleListener(_UpdateLocalizedPrices));
 		BillingService.GetInstance().RemoveNotifyListener(new Action(_OnPurchaseStarted));
 		BillingService.GetInstance().RemovePurchaseListener(new BillingService.PurchaseListener(_OnPurchaseFinished));
+		ReferenceUtil.DestroyAndClear(ref _purchaseMessages);
 		// Clears loading in case the dialog closes while a purchase is in progress.
 		Host.IsLoading		= false;
 		Mineria.Utils.UpdateManager.UnregisterCallback(this, Mineria.Utils.UpdateManager.UpdateInterval.Normal);

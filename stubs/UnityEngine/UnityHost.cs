@@ -24,6 +24,7 @@ namespace UnityEngine
         static readonly List<GameObject> s_Objects = new List<GameObject>();
         static readonly List<Object> s_DestroyQueue = new List<Object>();
         static readonly Dictionary<string, Action> s_Scenes = new Dictionary<string, Action>();
+        static readonly Dictionary<string, Action<GameObject>> s_Prefabs = new Dictionary<string, Action<GameObject>>();
         static readonly Dictionary<string, MethodInfo> s_Methods = new Dictionary<string, MethodInfo>();
         static string s_PendingLevel;
         internal static bool s_BuildingAsset;
@@ -41,6 +42,22 @@ namespace UnityEngine
         public static void RegisterScene(string name, Action build)
         {
             s_Scenes[name] = build;
+        }
+
+        /// <summary>
+        /// Registers the code that sets a prefab's fields as the editor saved them (a layout file
+        /// can't), by resource path: it runs on the asset each time the layout file is read.
+        /// </summary>
+        public static void RegisterPrefab(string path, Action<GameObject> edit)
+        {
+            s_Prefabs[path] = edit;
+        }
+
+        internal static void PrefabRead(string path, GameObject asset)
+        {
+            Action<GameObject> edit;
+            if (s_Prefabs.TryGetValue(path, out edit))
+                edit(asset);
         }
 
         /// <summary>Runs frames until the given span of game time has passed.</summary>
