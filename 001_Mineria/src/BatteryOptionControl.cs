@@ -4,13 +4,23 @@ using Mineria.Utils;
 
 public sealed class BatteryOptionControl : UIControl {
     /// <summary>
-    /// Tapping the battery row steps the option 0, 1, 2 and round again.
+    /// Tapping the battery row steps the option 0, 1, 2 and round again. Each row with a switch
+    /// knob turns one kind of notification on or off, the kind being its place among those rows.
     /// </summary>
     public BatteryOptionControl(GameObject parent) : base("BatteryOptionControl", parent) {
         UIObject.GetEventListener(StringTable.Get2(1990717330)).onClick = delegate(GameObject go) {
             GameSettings.BatteryOption = (GameSettings.BatteryOption + 1) % 3;
             _UpdateControl();
         };
+        int kinds = 0;
+        for (int i = 0; i < UIObject.transform.childCount; i++) {
+            GameObject row = UIObject.transform.GetChild(i).gameObject;
+            if (row.GetChild(StringTable.Get2(1990720962)) != null) {
+                int kind = kinds++;
+                row.GetEventListener().onClick = delegate(GameObject go) { _SwitchButton(go, kind, false); };
+                _SwitchButton(row, Player.Current.IsNotificationEnabled(kind));
+            }
+        }
         _UpdateControl();
     }
 

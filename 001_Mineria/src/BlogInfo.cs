@@ -1,6 +1,6 @@
 /// <summary>
 /// The game blog: its address and the id of its latest post, which MainMenuDialog claims a
-/// reward for once read.
+/// reward for once read. The connection step hands it out (ju.Blog); before that it is empty.
 /// </summary>
 public sealed class BlogInfo
 {
@@ -10,5 +10,8 @@ public sealed class BlogInfo
     [fastJSON.SerializedName("B")]
     public string LatestBlog;
 
-    public static BlogInfo Current = new BlogInfo();
+    public static BlogInfo Current
+    {
+        get { return ju.Current != null && ju.Current.Blog != null ? ju.Current.Blog : new BlogInfo(); }
+    }
 }

@@ -1,6 +1,6 @@
 /// <summary>
-/// The frame rate the game asks for: high while a battle plays, low otherwise. While FPSLocked,
-/// the switches leave the rate as it is.
+/// The frame rate the game asks for (Application.targetFrameRate): high while a battle plays or
+/// the screen is touched, low otherwise. While FPSLocked, the switches leave the rate as it is.
 /// </summary>
 public static class FPSController
 {
@@ -15,12 +15,12 @@ public static class FPSController
     public static void SwitchToHighFPS()
     {
         if (!FPSLocked)
-            TargetFPS = UI_FPS_HIGH;
+            UnityEngine.Application.targetFrameRate = TargetFPS = UI_FPS_HIGH;
     }
 
     public static void SwitchToLowFPS()
     {
         if (!FPSLocked)
-            TargetFPS = UI_FPS_LOW;
+            UnityEngine.Application.targetFrameRate = TargetFPS = UI_FPS_LOW;
     }
 }

@@ -29,7 +29,10 @@ internal sealed class DelegateFactory : IVirtualizedItemFactory
 
 	public DelegateFactory(LordListItem.LordItemHandler handler) { _handler = handler; }
 
-	public IVirtualizedListItem Create(GameObject gameObject) { return new LordListItem(gameObject, _handler); }
+	/// <summary>
+	/// A list view hands its container: each row is a new row object under it.
+	/// </summary>
+	public IVirtualizedListItem Create(GameObject gameObject) { return new LordListItem(ReferenceUtil.AddChildComponent("LordListItem", gameObject), _handler); }
 }
 
 public sealed class ViewFactory : IVirtualizedItemFactory
@@ -50,7 +53,7 @@ public sealed class ListItemFactory2 : IVirtualizedItemFactory
 
 	public ListItemFactory2(bool framePanel) { _framePanel = framePanel; }
 
-	public IVirtualizedListItem Create(GameObject gameObject) { return new MemberRow(gameObject, _framePanel); }
+	public IVirtualizedListItem Create(GameObject gameObject) { return new MemberRow(ReferenceUtil.AddChildComponent("MemberRow", gameObject), _framePanel); }
 
 	private sealed class MemberRow : UIControl, IVirtualizedListItem
 	{

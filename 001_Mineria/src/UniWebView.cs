@@ -1,6 +1,7 @@
 // Stands in for the UniWebView plug-in's web view component (a native browser view laid over the
-// game): it keeps what it is given and shows nothing. It sits beside the plug-in's other files
-// that came with the game's source, since its insets are their UniWebViewEdgeInsets.
+// game): it keeps what it is given and shows nothing; the log names each page it loads. It sits
+// beside the plug-in's other files that came with the game's source, since its insets are their
+// UniWebViewEdgeInsets.
 using UnityEngine;
 
 public class UniWebView : MonoBehaviour
@@ -10,13 +11,16 @@ public class UniWebView : MonoBehaviour
     public UniWebViewEdgeInsets insets;
     private bool transparentBackground;
 
+    /// <summary>The page is not shown: its address goes to the log.</summary>
     public void Load()
     {
+        Debug.Log("UniWebView " + url);
     }
 
     public void Load(string url)
     {
         this.url = url;
+        Load();
     }
 
     public void Hide()

@@ -14,6 +14,9 @@ namespace UnityPlayer
             // The shop: an offer's list of items, the package dialog's list.
             UnityHost.RegisterPrefab("1990712704", asset => List(asset, 100f));
             UnityHost.RegisterPrefab("ItemPackageDialog", asset => List(asset, 100f));
+            // The referral page of the players brought in; the ranking.
+            UnityHost.RegisterPrefab("1990713983", asset => List(asset, 100f));
+            UnityHost.RegisterPrefab("1990669768", asset => List(asset, 100f));
         }
 
         /// <summary>

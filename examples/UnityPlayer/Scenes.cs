@@ -107,6 +107,8 @@ namespace UnityPlayer
             Child(root, "1990679481");
             Child(root, "1990698164");
             root.AddComponent<SH.GUI.Control.FullScreenEffect>();
+            // The help desk's native side calls this object's listener.
+            Child(root, "HelpshiftListener").AddComponent<SH.Controller.HelpshiftListener>();
             scene.CityRoot = View("CityRoot");
             scene.CityCamera = Camera3D("CityCamera");
             scene.MapRoot = View("MapRoot");

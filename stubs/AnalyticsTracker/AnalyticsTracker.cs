@@ -52,9 +52,10 @@ public class AnalyticsTracker
         m_Events.Add(new Dictionary<string, object>(data));
     }
 
-    // Opens the help conversation; there is no screen for it here.
+    // Opens the help conversation; there is no screen for it here, the log says it opened.
     public void fec(Dictionary<string, object> data)
     {
         m_Events.Add(new Dictionary<string, object>(data));
+        UnityEngine.Debug.Log("help desk: conversation opened (" + m_Events.Count + " events kept)");
     }
 }

@@ -17,7 +17,7 @@ namespace GameServer
         private kg Connect(Call call, di request)
         {
             kg reply = new kg();
-            reply.cpq = new ju { cnn = World.UpdateUrl };
+            reply.cpq = new ju { cnn = World.UpdateUrl, Blog = World.Get<BlogInfo>(World.Rewards["Blog"]) };
             reply.cqb = new agu { goa = World.Version };
             reply.cqj = World.TutorialContinent;
             reply.cqk = World.DefaultFaction;
@@ -152,6 +152,7 @@ namespace GameServer
             JObject player = (JObject)World.NewPlayer.DeepClone();
             string id = State.NewId("P");
             player["ID"] = player["A"] = player["B"] = id;
+            player["AA"] = player["AF"] = InviteCode(id);
             player["D"] = faction;
             player["AB"] = now;
             JObject city = player.City();

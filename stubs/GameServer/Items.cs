@@ -1,8 +1,9 @@
-// Stand-in for the game server's items, shop, referral programme, blog reward, rankings and player
-// settings: using an item (batch 605), the purchase receipt check (300), the players brought in
-// (141), an invite code (125), a milestone reward (142), the blog reward (123), the ranking list
-// (932) and the notification settings (130). The item kinds are the world's ItemDatabase (config
-// key M), the shop's offers its ResourceCatalog (config key N).
+// Stand-in for the game server's items, shop, referral programme, rewards, rankings, help desk and
+// player settings: using an item (batch 605), the purchase receipt check (300), a reward claimed
+// (123: the blog's, a gift's), an invite code (125), the players brought in (141), a milestone
+// reward (142), the notification settings (130), a help ticket (139) and the ranking (932). The
+// item kinds are the world's ItemDatabase (config key M), the shop's offers its ResourceCatalog
+// (N), the referral programme its ReferralState (V); the rewards are the world's Rewards.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -95,6 +96,129 @@ namespace GameServer
             return new JObject();
         }
 
+        /// <summary>
+        /// A reward claim (123): the blog's latest post (E) pays the world's blog gems once per post;
+        /// a gift of the player's (H: the joining reward or a referral reward) pays the world's gift
+        /// gems once. Gems reach the game as a 702 gem change (S).
+        /// </summary>
+        [Code(123)]
+        private JObject ClaimReward(Call call, ClaimRewardPayload request)
+        {
+            JObject blog = (JObject)World.Rewards["Blog"];
+            if (request.BlogId != null)
+            {
+                if (request.BlogId == (string)blog["B"] && call.Account.BlogRead != request.BlogId)
+                {
+                    call.Account.BlogRead = request.BlogId;
+                    PayGems(call, (long)blog["C"]);
+                }
+                return new JObject();
+            }
+            JObject gifts = Gifts(call.Player);
+            JToken gift = new[] { gifts["D"] }.Concat(Model.List(gifts, "B")).FirstOrDefault(g => g is JObject && (string)g["A"] == request.Id);
+            if (gift == null || (int?)gift["E"] == 2)
+                throw new ServerError(ServerErrorCode.ERROR_SHOP_NEW_USER_GIFT_CLAIMED);
+            gift["E"] = 2;
+            PayGems(call, (long)World.Rewards["Gift"]);
+            return new JObject();
+        }
+
+        private static void PayGems(Call call, long gems)
+        {
+            call.Player["K"] = ((long?)call.Player["K"] ?? 0L) + gems;
+            call.Push(702, new JObject(new JProperty("S", gems)));
+        }
+
+        /// <summary>The player's gifts (Player AZ).</summary>
+        private static JObject Gifts(JObject player)
+        {
+            if (!(player["AZ"] is JObject))
+                player["AZ"] = new JObject();
+            return (JObject)player["AZ"];
+        }
+
+        /// <summary>A player's invite code: nine characters from the id.</summary>
+        public static string InviteCode(string id)
+        {
+            return id.ToUpperInvariant().PadLeft(9, '0');
+        }
+
+        /// <summary>
+        /// An invite code entered (np, 125; C the code): its owner has brought the player in (AI
+        /// count, AJ ids), and the player is referred (AK) with a joining reward (AZ D) to claim.
+        /// The reply's player (A) carries both.
+        /// </summary>
+        [Code(125)]
+        private JObject EnterInviteCode(Call call, ClaimRewardPayload request)
+        {
+            string code = (request.eqs ?? "").ToUpperInvariant();
+            Account owner = State.Accounts.Find(a => a.Player != null && a.Player != call.Player && (string)a.Player["AF"] == code);
+            if (owner == null)
+                throw new ServerError(ServerErrorCode.ERROR_USER_REFERRER_NOT_FOUND);
+            if ((bool?)call.Player["AK"] == true)
+                throw new ServerError(ServerErrorCode.ERROR_USER_ALREADY_REFERRED);
+            owner.Player["AI"] = ((int?)owner.Player["AI"] ?? 0) + 1;
+            Model.List(owner.Player, "AJ").Add(call.Player.Id());
+            call.Player["AK"] = true;
+            Gifts(call.Player)["D"] = new JObject(new JProperty("A", State.NewId("G")), new JProperty("B", owner.Player.Id()), new JProperty("C", "Joining"), new JProperty("D", "icon_1"), new JProperty("E", 1), new JProperty("F", call.Time));
+            return new JObject(new JProperty("A", new JArray(call.Player)));
+        }
+
+        /// <summary>The players the player brought in (141): those named in its AJ, in the reply's B.</summary>
+        [Code(141)]
+        private JObject BroughtIn(Call call, ClaimRewardPayload request)
+        {
+            JArray ids = Model.List(call.Player, "AJ");
+            return new JObject(new JProperty("B", new JArray(State.Accounts.Where(a => a.Player != null && ids.Any(id => (string)id == a.Player.Id())).Select(a => a.Player))));
+        }
+
+        /// <summary>
+        /// A milestone reward of the referral programme claimed (142; F its key): once the player
+        /// has brought in its number of players (G), it becomes a referral reward (AZ B) to
+        /// claim, pushed to the game as the player's referral rewards (702 W).
+        /// </summary>
+        [Code(142)]
+        private JObject ClaimMilestone(Call call, ClaimRewardPayload request)
+        {
+            JToken milestone = ((JArray)World.Config["V"]["D"]).FirstOrDefault(m => (string)m["A"] == request.Key);
+            JArray rewards = Model.List(Gifts(call.Player), "B");
+            if (milestone == null || ((int?)call.Player["AI"] ?? 0) < (int)milestone["G"])
+                throw new ServerError(ServerErrorCode.ERROR_USER_INVALID_ACCOUNT_STATE, "milestone not reached");
+            if (rewards.Any(r => (string)r["C"] == request.Key))
+                throw new ServerError(ServerErrorCode.ERROR_SHOP_NEW_USER_GIFT_CLAIMED);
+            rewards.Add(new JObject(new JProperty("A", State.NewId("G")), new JProperty("B", call.Player.Id()), new JProperty("C", request.Key), new JProperty("D", (string)milestone["D"]), new JProperty("E", 1), new JProperty("F", call.Time)));
+            call.Push(702, new JObject(new JProperty("W", rewards)));
+            return new JObject();
+        }
+
+        /// <summary>The player's notification settings (130; I), kept as its AQ.</summary>
+        [Code(130)]
+        private JObject SetNotifications(Call call, ClaimRewardPayload request)
+        {
+            call.Player["AQ"] = request.Setting;
+            return new JObject();
+        }
+
+        /// <summary>A help-desk conversation opened (139): the reply names the player's ticket (A A).</summary>
+        [Code(139)]
+        private JObject OpenHelpTicket(Call call, JObject request)
+        {
+            string ticket = (string)call.Player["AG"] ?? (string)(call.Player["AG"] = State.NewId("T"));
+            return new JObject(new JProperty("A", new JObject(new JProperty("A", ticket))));
+        }
+
+        /// <summary>
+        /// A ranking (932): the world's players, strongest first (GuildResponse C, a Guild whose C
+        /// lists members: A name, D rank, J the power ranked by).
+        /// </summary>
+        [Code(932)]
+        private JObject Ranking(Call call, GuildJoinRequest request)
+        {
+            IEnumerable<JObject> players = State.Accounts.Where(a => a.Player != null).Select(a => a.Player).OrderByDescending(p => (long?)p["G"] ?? 0L);
+            JArray members = new JArray(players.Select(p => new JObject(new JProperty("A", p["B"]), new JProperty("D", 0), new JProperty("J", (long?)p["G"] ?? 0L))));
+            return new JObject(new JProperty("C", new JObject(new JProperty("C", members))));
+        }
+
         /// <summary>Sets the time of the buff kind in the player's buff times under the key (S start, T end, U cooldown end).</summary>
         private static void SetBuff(JObject player, string key, int kind, DateTime time)
         {
@@ -109,5 +233,13 @@ namespace GameServer
     {
         /// <summary>The store orders whose receipts were credited to this account.</summary>
         public List<string> PaidOrders;
+        /// <summary>The blog post whose reading was rewarded last.</summary>
+        public string BlogRead;
+    }
+
+    public sealed partial class World
+    {
+        /// <summary>The rewards: Blog (A address, B latest post, C gems for reading it), Gift (gems of a claimed gift).</summary>
+        public JObject Rewards;
     }
 }

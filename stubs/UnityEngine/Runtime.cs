@@ -43,6 +43,8 @@ namespace UnityEngine
         public static RuntimePlatform platform { get { return Settings.Enum("UNITY_PLATFORM", RuntimePlatform.LinuxPlayer); } }
         public static SystemLanguage systemLanguage { get { return Settings.Enum("UNITY_SYSTEM_LANGUAGE", SystemLanguage.English); } }
         public static string loadedLevelName { get { return UnityHost.LoadedLevel; } }
+        /// <summary>The frame rate the game asks for; the frames here run at UNITY_FRAME_TIME whatever it is.</summary>
+        public static int targetFrameRate = -1;
 
         /// <summary>Builds the named scene from the host's registry at the end of the frame.</summary>
         public static void LoadLevel(string name) { UnityHost.LoadLevel(name); }
