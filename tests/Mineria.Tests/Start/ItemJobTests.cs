@@ -1,0 +1,273 @@
+using System;
+using System.IO;
+using System.Linq;
+using GameServer;
+using Mineria.GUI;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Mineria.Tests.Start
+{
+    /// <summary>
+    /// The item, shop, referral, blog, ranking, help and option jobs (45-52) from the start, each
+    /// on a stored player (two starts first: the second leaves the tutorial). Jobs the start can't
+    /// reach (a purchase paid, the ranking, the gem dialog) run in this process against the server
+    /// stand-in.
+    /// </summary>
+    [Collection("Start")]
+    public class ItemJobTests
+    {
+        static Game Primed()
+        {
+            Game game = new Game();
+            game.Play("wait 3");
+            game.Play("wait 3");
+            return game;
+        }
+
+        static JObject Player(Game game)
+        {
+            return game.Server.State.Accounts.Single(a => a.DeviceId != null).Player;
+        }
+
+        static long Items(JObject player, int kind)
+        {
+            JToken stack = ((JArray)player["P"]).FirstOrDefault(i => (int)i["A"] == kind);
+            return stack == null ? 0 : (long)stack["B"];
+        }
+
+        [Fact]
+        public void InventoryItemsAreUsedAndARunningBuffIsHeldBack()
+        {
+            using (Game game = Primed())
+            {
+                string screen = game.Play("wait 3", "click 1990712622", "click ListItemControl(Clone)[3]", "click Price_purchase_lbl", "wait 0.5",
+                    "click Price_purchase_lbl", "click Back", "click ListItemControl(Clone)[5]", "click Price_purchase_lbl", "wait 0.5", "click Back",
+                    "click ListItemControl(Clone)[6]", "click Standard Shop Item Piece_2021Xmas(Clone)[2]/Price_purchase_lbl");
+                Assert.Contains("\"Item_Used\"", screen);
+                Assert.Contains("\"ERROR_BUFF_IN_COOLDOWN\"", screen);
+                Assert.Contains("\"RandomTeleportContent\"", screen);
+                JObject player = Player(game);
+                // One buff and one resource pack used: the buff runs, the crystal store holds 1000 more.
+                Assert.Equal(1, Items(player, 1));
+                Assert.Equal(2, Items(player, 2));
+                Assert.Equal(1, Items(player, 69));
+                Assert.Single((JArray)player["S"]);
+                Assert.Equal(1500, (long)player.City().Buildings().Single(b => (int)b["B"] == 3)["J"]);
+            }
+        }
+
+        [Fact]
+        public void AShopPurchaseFailsUnpaidAndShowsTheStoreMessage()
+        {
+            using (Game game = Primed())
+            {
+                string screen = game.Play("wait 3", "click 1990678558", "click ListItemControl(Clone)[1]", "click 1990712801(Clone)",
+                    "click 1990712704(Clone)", "click Purchase", "wait 0.5");
+                Assert.Contains("\"billing unavailable: gems_100\"", screen);
+                Assert.Contains("ItemPackageDialog(Clone)/Scroll View/List/1990715774(Clone)[2]/1990702797 \"Item2\"", screen);
+                Assert.Contains("\"billing unavailable: gems_pack\"", screen);
+                Assert.DoesNotContain(300, game.Server.Answered);
+                Assert.Equal(100, (long)Player(game)["K"]);
+            }
+        }
+
+        [Fact]
+        public void InviteCodeMilestoneAndPlayersBroughtIn()
+        {
+            using (Game game = Primed())
+            {
+                string screen = game.Play("wait 3", "click 1990684449", "click 1990666186", "type InvitationInput/1990721185 12345", "click 1990721212",
+                    "type InvitationInput/1990721185 0000000w1", "click 1990721212", "wait 0.5", "click 1990721212", "wait 0.5",
+                    "click 1990714281", "wait 0.5", "click ItemGridButton(Clone)[2]", "wait 0.5");
+                // A code of the wrong length is refused before it is sent.
+                Assert.Contains("\"ERROR_USER_REFERRER_NOT_FOUND\"", screen);
+                Assert.Equal(1, game.Server.Answered.Count(c => c == 125));
+                Assert.Contains("InvitationInput/1990721212/1990699542 \"1990721131\"", screen);
+                Assert.Contains("\"1990682375\"", screen);
+                Assert.Contains("LordListItem(Clone)/Lord/Name \"Rookie\"", screen);
+                JObject player = Player(game);
+                Assert.True((bool)player["AK"]);
+                Assert.Equal(2, (int)player["AZ"]["D"]["E"]);
+                Assert.Equal(150, (long)player["K"]);
+                Assert.Equal(1, (int)game.Server.State.FindPlayer("W1").Player["AI"]);
+            }
+        }
+
+        [Fact]
+        public void TheBlogOpensItsPageAndRewardsItsLatestPostOnce()
+        {
+            using (Game game = Primed())
+            {
+                string screen = game.Play("wait 3", "click 1990684449", "click 1990666125", "wait 0.5", "click Back", "click 1990666125", "wait 0.5");
+                Assert.Contains("UniWebView http://127.0.0.1:7700/blog", screen);
+                Assert.Contains("FullScreenRed(Clone)/Title \"1990665935\"", screen);
+                Assert.Equal(2, game.Server.Answered.Count(c => c == 123));
+                Assert.Equal(110, (long)Player(game)["K"]);
+            }
+        }
+
+        [Fact]
+        public void TipsAndHelpReachTheHelpDeskAndItsRepliesTheMenu()
+        {
+            using (Game game = Primed())
+            {
+                string screen = game.Play("wait 3", "click 1990684449", "click 1990666007", "click 1990666204",
+                    "helpdesk didReceiveNotificationCount 2", "helpdesk newConversationStarted", "wait 0.5");
+                Assert.Contains("help desk: conversation opened (4 events kept)", screen);
+                Assert.Contains("1990715210/1990666204/1990712244/Count \"2\"", screen);
+                Assert.NotNull((string)Player(game)["AG"]);
+            }
+        }
+
+        [Fact]
+        public void OptionsSwitchMusicBatteryNotificationsAndLanguage()
+        {
+            using (Game game = Primed())
+            {
+                string screen = game.Play("set NGUI_KNOWN_LANGUAGES en,kr,ja,ru", "wait 3", "click 1990684449", "click 1990666235", "click Music",
+                    "click Button_Fire", "click 1990717330", "click Notification1", "wait 0.5", "options",
+                    "click Button_Earthy", "click KR-Label", "wait 3", "options");
+                Assert.Contains("options: music off, sound on, language en, battery 2, frame rate 15", screen);
+                Assert.Contains("BatteryOptionControl(Clone)/1990717330/1990707545 \"1990716466\"", screen);
+                Assert.Equal(1, (long)Player(game)["AQ"]);
+                // The language change goes back through the splash and signs in again.
+                Assert.Contains("scene 1990684171", screen);
+                Assert.Contains("options: music off, sound on, language kr, battery 2, frame rate 15", screen);
+            }
+        }
+
+        // In this process: the game signed in to the server stand-in, as the start does.
+
+        static void SignedIn(Game game, Action run)
+        {
+            string server = Environment.GetEnvironmentVariable("MINERIA_SERVER"), data = Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH");
+            // The continent the server hands a new device is kept for the process's later sign-ins,
+            // the data folder from its first use: both are put back.
+            string continent = GameSettings.cachedSetting;
+            System.Reflection.FieldInfo folder = typeof(StorageHelper).GetField("mPersistentDataPath", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            object stored = folder.GetValue(null);
+            folder.SetValue(null, null);
+            Environment.SetEnvironmentVariable("MINERIA_SERVER", game.Server.Url);
+            Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(game.Folder, "here"));
+            try
+            {
+                UnityPlayer.Prefabs.Register();
+                global::Player.Current = null;
+                UIDialog.ClearAllDialogs();
+                GameObject container = new GameObject("dialogs");
+                container.transform.parent = new GameObject("ui").AddComponent<UIRoot>().transform;
+                DialogRoot.SetContainer(container);
+                Mineria.Utils.UpdateManager.BeginInvoke(delegate { });
+                bool? done = null;
+                LoginFlow flow = new LoginFlow();
+                flow.RegisterCompletion(r => done = r);
+                flow.BeginSession(true);
+                Frames(() => done != null);
+                run();
+            }
+            finally
+            {
+                Message.SetSuspended(true);
+                GameSettings.cachedSetting = continent;
+                folder.SetValue(null, stored);
+                global::Player.Current = null;
+                Environment.SetEnvironmentVariable("MINERIA_SERVER", server);
+                Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", data);
+            }
+        }
+
+        static void Frames(Func<bool> until)
+        {
+            DateTime end = DateTime.Now.AddSeconds(5);
+            while (!until() && DateTime.Now < end)
+                UnityHost.Frame();
+        }
+
+        static string Texts(GameObject root)
+        {
+            return string.Join("|", root.GetComponentsInChildren<UILabel>(true).Select(l => l.text));
+        }
+
+        [Fact]
+        public void APurchasePaidByATestIsCreditedOnceByTheReceiptCheck()
+        {
+            using (Game game = new Game())
+                SignedIn(game, () =>
+                {
+                    BillingService billing = BillingService.GetInstance();
+                    ErrorMessageHandler messages = new ErrorMessageHandler();
+                    try
+                    {
+                        billing.QueryInventory(new string[0]);
+                        GooglePurchase paid = new GooglePurchase { productId = "gems_100", orderId = "order1", signature = "signed" };
+                        GoogleIABManager.RaisePurchaseSucceeded(paid);
+                        Frames(() => global::Player.Current.Gem == 200);
+                        GoogleIABManager.RaisePurchaseSucceeded(paid);
+                        GoogleIABManager.RaisePurchaseSucceeded(new GooglePurchase { productId = "gems_100", orderId = "order2" });
+                        Frames(() => game.Server.Answered.Count(c => c == 300) == 3);
+                        UnityHost.Run(0.3f);
+                    }
+                    finally
+                    {
+                        messages.Dispose();
+                        BillingService.DestroyInstance();
+                    }
+                    Assert.Equal(200, global::Player.Current.Gem);
+                    Assert.Equal(200, (long)Player(game)["K"]);
+                    Assert.Contains(StringTable.Get2(1990699294), Texts(DialogRoot.kiu()));
+                });
+        }
+
+        [Fact]
+        public void TheRankingListsTheServersPlayersStrongestFirst()
+        {
+            using (Game game = new Game())
+                SignedIn(game, () =>
+                {
+                    RankingListDialog ranking = RankingListDialog.ShowRanking("power", "", "close", false);
+                    Frames(() => ranking.DialogObject.GetComponentsInChildren<UILabel>().Count(l => l.name == "Name") == 3);
+                    UnityHost.Run(0.2f);
+                    string[] names = ranking.DialogObject.GetComponentsInChildren<UILabel>().Where(l => l.name == "Name")
+                        .OrderByDescending(l => l.transform.localPosition.y).Select(l => l.text).ToArray();
+                    Assert.Equal(new[] { "Wardens", "Rookie", global::Player.Current.Name }, names);
+                });
+        }
+
+        [Fact]
+        public void TheGemDialogFinishesABuildingOnlyWithTheFinishingItem()
+        {
+            using (Game game = new Game())
+                SignedIn(game, () =>
+                {
+                    Building building = global::Player.Current.MainCity.Buildings[1];
+                    building.State = 0;
+                    building.UpgradeReady = ServerClock.Now().AddMinutes(5);
+                    // Opened beside the building (at 300, 200). Without the finishing item (87) the
+                    // button shows its gem price, and the game's prompt refuses.
+                    Rect beside = new Rect(300f, 200f, 100f, 50f);
+                    GemPurchaseDialog dialog = GemPurchaseDialog.Create(beside, building);
+                    Assert.Contains(StringTable.Get2(1990658978) + "|20", Texts(dialog.DialogObject));
+                    Confirm(dialog);
+                    Assert.True(dialog.IsDisposed);
+                    Assert.Contains("ERROR_NOT_ENOUGH_GEM", Texts(DialogRoot.kiu()));
+                    Assert.Equal(0, building.State);
+
+                    global::Player.Current.icn.Add(new InventoryItem { TypeId = 87, Amount = 1 });
+                    dialog = GemPurchaseDialog.Create(beside, building);
+                    Assert.Contains(StringTable.Get2(1990658885), Texts(dialog.DialogObject));
+                    Confirm(dialog);
+                    Assert.Equal(1, building.State);
+                    UnityHost.Run(0.3f);
+                    Assert.Contains(StringTable.Get2(1990673985), Texts(DialogRoot.kiu()));
+                });
+        }
+
+        static void Confirm(UIDialog dialog)
+        {
+            GameObject button = dialog.GetChildObject(StringTable.Get2(1990715880) + "(Clone)");
+            UIEventListener.Get(button).onClick(button);
+        }
+    }
+}
