@@ -18,7 +18,10 @@ namespace GameServer
         private kg Connect(Call call, di request)
         {
             kg reply = new kg();
-            reply.cpq = new ju { cnn = new Uri(new Uri(Url.Replace("ws://", "http://")), World.UpdateUrl).ToString() };
+            // The update and blog addresses are on this server's host.
+            Uri host = new Uri(Url.Replace("ws://", "http://"));
+            reply.cpq = new ju { cnn = new Uri(host, World.UpdateUrl).ToString(), Blog = World.Get<BlogInfo>(World.Rewards["Blog"]) };
+            reply.cpq.Blog.Url = new Uri(host, reply.cpq.Blog.Url).ToString();
             reply.cqb = new agu { goa = World.Version };
             reply.cqj = World.TutorialContinent;
             reply.cqk = World.DefaultFaction;
@@ -177,8 +180,10 @@ namespace GameServer
         private JObject NewPlayer(string continent, int faction, DateTime now)
         {
             JObject player = (JObject)World.NewPlayer.DeepClone();
-            string id = State.NewId("P");
+            // The game finds a lord's continent from the start of the id: the home continent's.
+            string id = State.NewId(World.HomeContinent + "P");
             player["ID"] = player["A"] = player["B"] = id;
+            player["AA"] = player["AF"] = InviteCode(id);
             player["D"] = faction;
             player["AB"] = now;
             JObject city = player.City();

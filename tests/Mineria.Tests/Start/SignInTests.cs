@@ -120,8 +120,13 @@ namespace Mineria.Tests.Start
             {
                 using (Game.Session player = game.Start())
                 {
-                    With("MINERIA_SERVER_DROP", "10", () => Assert.Contains("\"1990676928\"", player.Run("wait 3")));
-                    Assert.Contains("scene 1990684171", player.Run("click 1990669468(Clone)[2]/_bottomButtonContainer/1990715880(Clone)"));
+                    string screen = null;
+                    With("MINERIA_SERVER_DROP", "10", () => screen = player.Run("wait 3"));
+                    // The -1 notice's button, beside the failed request's error box.
+                    string notice = screen.Split('\n').Single(l => l.Contains("/_message \"1990676928\"")).Trim();
+                    notice = notice.Substring(0, notice.IndexOf("/_message"));
+                    string after = player.Run("click " + notice + "/_bottomButtonContainer/1990715880(Clone)");
+                    Assert.True(after.Contains("scene 1990684171"), screen + after);
                     Assert.Contains("\"CityIntro0\"", player.Run("wait 5"));
                     Assert.Single(game.Server.State.Accounts, a => a.DeviceId != null);
                 }
