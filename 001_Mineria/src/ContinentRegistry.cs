@@ -93,7 +93,7 @@ public sealed partial class ContinentRegistry
 
     public Continent FindById(string id)
     {
-        return GetContinent(id);
+        return FindContinent(id);
     }
 
     /// <summary>

@@ -8,8 +8,9 @@ public sealed class GiftListItem : UIControl, IVirtualizedListItem
 {
     private GiftData _gift;
 
-    public GiftListItem(GameObject gameObject, Callback<GiftListItem> callback) : base(gameObject)
+    public GiftListItem(GameObject parent, Callback<GiftListItem> callback) : base("GiftListItem", parent)
     {
+        GameObject gameObject = UIObject;
         Item = gameObject.GetComponent<UIWidget>();
         UIEventListener.Get(gameObject).onClick = (GameObject go) => callback(this);
     }

@@ -68,8 +68,10 @@ public sealed partial class GuildPanel
 	{
 		Ranking,
 		Search,
-		Applicants,
-		Invitations
+		// The guild dialog's names for the same lists: the applicants are searched for, the
+		// invited are ranked.
+		Applicants = Search,
+		Invitations = Ranking
 	}
 }
 

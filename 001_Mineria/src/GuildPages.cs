@@ -5,7 +5,8 @@ using GameHost.GUI.Dialog;
 using UnityEngine;
 
 /// <summary>
-/// The guild's info page: name and code, leader, member count and description, kept up to date.
+/// The guild's info page: name and code, leader, member count and description, kept up to date,
+/// and the button that joins it.
 /// </summary>
 public sealed class ApplicationsControl : UIControl
 {
@@ -15,6 +16,16 @@ public sealed class ApplicationsControl : UIControl
 	{
 		_guild = (dialog as GuildDialog).Data;
 		_guild.PropertyChanged += OnGuildChanged;
+		// A lord without a guild may join the one shown: an open guild at once (the dialog below,
+		// rebuilt for the new guild, then shows), another by request.
+		GameObject join = UIObject.GetChild("Join");
+		join.SetActive(Player.Current.GuildInfo == null);
+		join.GetEventListener().onClick = delegate {
+			if (_guild.JoinType == 0)
+				Guild.JoinOpenGuild(_guild, dialog.CloseDialog);
+			else
+				Guild.RequestJoin(_guild);
+		};
 		Refresh();
 	}
 

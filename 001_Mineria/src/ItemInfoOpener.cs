@@ -2,13 +2,13 @@ using GameHost.GUI.Dialog;
 using UnityEngine;
 
 /// <summary>
-/// A guild row of the guild dialog opens that guild's public profile.
+/// A guild row of the guild dialog opens the guild's popup beside the row (GuildMemberDialog): ask
+/// to join, or see the guild's public profile.
 /// </summary>
 public static class ItemInfoOpener
 {
-    public static void Show(Rect frame, Guild guild, GuildDialog dialog)
+    public static GuildMemberDialog Show(Rect frame, Guild guild, GuildDialog dialog)
     {
-        if (guild != null)
-            dialog.ShowGuildPublicProfile(guild);
+        return guild == null ? null : GuildMemberDialog.Show(frame, guild, dialog);
     }
 }

@@ -24,8 +24,9 @@ public sealed class GuildListItem : UIControl, IVirtualizedListItem
     private UIButton _allianceButton;
     private UIPrefabLoader _prefab;
 
-    public GuildListItem(GameObject gameObject, Callback<GuildListItem> callback) : base(gameObject)
+    public GuildListItem(GameObject parent, Callback<GuildListItem> callback) : base("GuildListItem", parent)
     {
+        GameObject gameObject = UIObject;
         _item = gameObject.GetComponent<UIWidget>();
         _allianceButton = gameObject.GetComponent<UIButton>();
         _current = new DualLayerPrefabView(gameObject.GetChild("Badge"));

@@ -215,7 +215,10 @@ public sealed class Player : ObservableEntity, ICellProvider
     [SerializedName("BD")]
     public long UserStatsValue;
 
-    [Transient]
+    /// <summary>
+    /// The guild of GuildInfo, as the sign-in brings it.
+    /// </summary>
+    [SerializedName("BE")]
     public Guild CurrentGuild
     {
         get { return _currentGuild; }

@@ -2,12 +2,13 @@ using GameHost.GUI.Dialog;
 using UnityEngine;
 
 /// <summary>
-/// A member row of the guild dialog opens the member's action popup beside the row.
+/// A lord row of the guild dialog's lord search opens the lord's menu beside the row
+/// (PlayerActionDialog): invite to the guild, profile, mail, mark.
 /// </summary>
 public static class PlayerInfoOpener
 {
-    public static MemberPopup Show(Rect frame, Player member, GuildDialog dialog)
+    public static PlayerActionDialog Show(Rect frame, Player lord, GuildDialog dialog)
     {
-        return member == null ? null : MemberPopup.Show(frame, member, dialog);
+        return lord == null ? null : PlayerActionDialog.Show(frame, lord, dialog);
     }
 }

@@ -25,8 +25,9 @@ public sealed class MemberListItem : UIControl, IVirtualizedListItem
 	private UILabel _valueLabel;
 	private GameObject _badges;
 
-	public MemberListItem(GameObject gameObject, Callback<ListItemEventArgs> callback) : base(gameObject)
+	public MemberListItem(GameObject parent, Callback<ListItemEventArgs> callback) : base("MemberListItem", parent)
 	{
+		GameObject gameObject = UIObject;
 		_item = gameObject.GetComponent<UIWidget>();
 		_button = gameObject.GetComponent<UIButton>();
 		_rankLabel = gameObject.GetChild<UILabel>("Rank");

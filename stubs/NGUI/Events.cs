@@ -103,6 +103,13 @@ public class UIInput : MonoBehaviour
 
 	string mValue = "";
 
+	// The label that the editor links to an input is its own child label; a layout file can't
+	// link it.
+	void Awake()
+	{
+		if (label == null) label = GetComponentInChildren<UILabel>();
+	}
+
 	// Each character passes onValidate and the character limit, as typed text does.
 	public string value
 	{

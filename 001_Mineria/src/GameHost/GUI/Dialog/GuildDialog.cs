@@ -58,14 +58,14 @@ namespace GameHost.GUI.Dialog {
 						title = Localization.Get("GuildCreateTitle"),
 						iconName = "GuildCreateTitle64",
 						iconSize = new Vector2(64f, 64f),
-						OnSelect = new Action(this.ShowSearchPage)
+						OnSelect = new Action(this.ShowCreatePage)
 					},
 					new GuildMenuItem() {
 						pageName = "GuildListingsPage",
 						title = Localization.Get("GuildListingsTitle"),
 						iconName = "GuildListingsTitle64",
 						iconSize = new Vector2(56f, 64f),
-						OnSelect = new Action(this.ShowCreatePage)
+						OnSelect = new Action(this.ShowSearchPage)
 					},
 					new GuildMenuItem() {
 						pageName = "GuildInvitesBasePage",
