@@ -290,7 +290,7 @@ namespace GameServer
 
         /// <summary>
         /// The subscription of the sender's connection to the guild's pushes (A the guild, B on or
-        /// off); the answer carries the guild's applicant count and gifts as the push does.
+        /// off); the answer carries the guild's applicant count as the push does.
         /// </summary>
         [Code(703)]
         private JObject Subscribe(Call call, ChatHistoryRequest request)
@@ -302,11 +302,7 @@ namespace GameServer
             if (!request.IncludeHistory)
                 return new JObject();
             list.Add(call.Connection);
-            GuildRecord record = Find(request.Channel);
-            JObject state = Applicants(record, 2);
-            if (record.Guild["T"] is JArray)
-                state["F"] = record.Guild["T"];
-            return state;
+            return Applicants(Find(request.Channel), 2);
         }
 
         /// <summary>
@@ -410,9 +406,11 @@ namespace GameServer
         private void Join(GuildRecord record, Account account, int rank)
         {
             string id = account.Player.Id();
-            record.Applicants.Remove(id);
             foreach (GuildRecord g in Guilds)
+            {
+                g.Applicants.Remove(id);
                 g.Invited.Remove(id);
+            }
             account.Player["AH"] = 0;
             record.Members.Add(new JObject(new JProperty("B", id), new JProperty("D", rank)));
             Sync(record);
