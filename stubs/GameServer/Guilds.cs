@@ -8,8 +8,9 @@
 // (Guild: ID id, A name, B code, C members, ...); the world's guilds come from world.json. A member's
 // player carries the guild as the game reads it: J its GuildInfo, V the rank's permission bits and
 // BE the guild itself. Changes reach the member concerned by the game-state push (702) and the
-// guild's subscribers by the guild push (703). The world's players answer a gift pass with one of
-// their own.
+// guild's subscribers by the guild push (703). The world's players act at once: those without a
+// guild ask to join each new guild of their faction, and they answer a gift pass with one of their
+// own.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -132,6 +133,9 @@ namespace GameServer
             GuildRecord record = new GuildRecord { Guild = guild };
             Guilds.Add(record);
             Join(record, call.Account, 5);
+            // The world's lords of the faction without a guild ask to join the new one.
+            foreach (Account lord in State.Accounts.Where(a => a.DeviceId == null && !(a.Player["J"] is JObject) && (int)a.Player["D"] == (int)guild["P"]))
+                record.Applicants.Add(lord.Player.Id());
             return new JObject(new JProperty("D", Public(record)));
         }
 

@@ -64,7 +64,8 @@ public class UIScrollView : MonoBehaviour
 {
 	public enum Movement { Horizontal, Vertical }
 
-	public Movement movement = Movement.Horizontal;
+	// Layout files can't set it: a scroll view of one scrolls down, as the game's lists do.
+	public Movement movement = Movement.Vertical;
 
 	public UIPanel panel { get { return GetComponent<UIPanel>(); } }
 
