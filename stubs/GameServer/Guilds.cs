@@ -110,7 +110,7 @@ namespace GameServer
         }
 
         [Code(902)]
-        private JObject CheckCode(Call call, GuildJoinRequest request)
+        private JObject CheckShortCode(Call call, GuildJoinRequest request)
         {
             if (Guilds.Any(g => string.Equals((string)g.Guild["B"], request.ShortCode, StringComparison.OrdinalIgnoreCase)))
                 throw new ServerError(ServerErrorCode.ERROR_GUILD_SHORT_CODE_ALREADY_EXISTS);
@@ -125,7 +125,7 @@ namespace GameServer
             if (string.IsNullOrEmpty(request.Name) || string.IsNullOrEmpty(request.ShortCode))
                 throw new ServerError(ServerErrorCode.ERROR_GUILD_NAME_INVALID_CHARACTER);
             CheckName(call, request);
-            CheckCode(call, request);
+            CheckShortCode(call, request);
             JObject guild = new JObject(new JProperty("ID", State.NewId(call.Player.Continent() + "G")),
                 new JProperty("A", request.Name), new JProperty("B", request.ShortCode), new JProperty("F", request.InGameType),
                 new JProperty("G", request.Language), new JProperty("I", 0), new JProperty("J", 0), new JProperty("K", ""),
