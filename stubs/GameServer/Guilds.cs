@@ -66,15 +66,16 @@ namespace GameServer
         }
 
         /// <summary>
-        /// 113 is also the e-mail code check (a code in H). The guild list goes by 930, so every
-        /// 113 is a code check; the sign-in work answers it.
+        /// 113 (GuildListRequest) is also the e-mail code check, the code in H. The guild search
+        /// panel lists by 930, so every 113 is a code check.
         /// </summary>
         [Code(113)]
-        private JObject GuildListOrCode(Call call, PlayerRequest request)
+        private JObject Answer113(Call call, PlayerRequest request)
         {
             return CheckCode(call, request);
         }
 
+        /// <summary>Refuses every code until the sign-in work answers the check in Account.cs (and drops this).</summary>
         private JObject CheckCode(Call call, PlayerRequest request)
         {
             throw new ServerError(ServerErrorCode.ERROR_USER_INVALID_VERIFICATION_CODE);
