@@ -47,7 +47,10 @@ namespace GameServer
             return new JObject();
         }
 
-        /// <summary>The code typed (PlayerRequest H) against the one sent (request 113 with H set).</summary>
+        /// <summary>
+        /// The code typed (PlayerRequest H) against the one sent: request 113, which the game sends
+        /// only as this check (the guild search lists by 930).
+        /// </summary>
         [Code(113)]
         private JObject CheckCode(Call call, PlayerRequest request)
         {

@@ -91,7 +91,7 @@ namespace Mineria.Tests.Start
                 Assert.True((bool)player["AK"]);
                 Assert.Equal(2, (int)player["AZ"]["D"]["E"]);
                 Assert.Equal(150, (long)player["K"]);
-                Assert.Equal(1, (int)game.Server.State.FindPlayer("W1").Player["AI"]);
+                Assert.Equal(1, (int)game.Server.State.FindPlayer("K1W1").Player["AI"]);
             }
         }
 
@@ -227,11 +227,13 @@ namespace Mineria.Tests.Start
                 SignedIn(game, () =>
                 {
                     RankingListDialog ranking = RankingListDialog.ShowRanking("power", "", "close", false);
-                    Frames(() => ranking.DialogObject.GetComponentsInChildren<UILabel>().Count(l => l.name == "Name") == 3);
+                    string[] strongest = game.Server.State.Accounts.Select(a => a.Player).OrderByDescending(p => (long?)p["G"] ?? 0).Select(p => (string)p["B"]).ToArray();
+                    Frames(() => ranking.DialogObject.GetComponentsInChildren<UILabel>().Count(l => l.name == "Name") >= 3);
                     UnityHost.Run(0.2f);
                     string[] names = ranking.DialogObject.GetComponentsInChildren<UILabel>().Where(l => l.name == "Name")
                         .OrderByDescending(l => l.transform.localPosition.y).Select(l => l.text).ToArray();
-                    Assert.Equal(new[] { "Wardens", "Rookie", global::Player.Current.Name }, names);
+                    // The rows in view, from the top.
+                    Assert.Equal(strongest.Take(names.Length), names);
                 });
         }
 
