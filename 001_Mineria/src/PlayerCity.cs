@@ -3749,8 +3749,14 @@ public sealed partial class PlayerCity : ObservableEntity, IUpdatable, IRecordQu
 
 	public delegate void BuildingChangedHandler(Building building);
 
+	/// <summary>
+	/// The player's own city keeps the default, Normal; the views and buttons that act only on it
+	/// (harvest, repair, fortify) read that mode under the names Own, FREE and HALLOWEEN, and the
+	/// tutorial city's under ANNIVERSARY_1YR.
+	/// </summary>
 	public enum CityMode
 	{
-		Normal, Field, Preview, Npc, Player, Layout, FieldLayout, Minified, Spy, Resource, Island, Own, Tutorial, FREE, HALLOWEEN, ANNIVERSARY_1YR
+		Normal, Field, Preview, Npc, Player, Layout, FieldLayout, Minified, Spy, Resource, Island, Tutorial,
+		Own = Normal, FREE = Normal, HALLOWEEN = Normal, ANNIVERSARY_1YR = Tutorial
 	}
 }

@@ -10,8 +10,8 @@ namespace UnityPlayer
 {
     /// <summary>
     /// The player's typed commands, one a line, and the screen printed after each: the loaded
-    /// scene, then every active object that shows text (UILabel, UIInput) or takes a click, by its
-    /// path, with its text and whether it is enabled.
+    /// scene, then every active object that shows text (UILabel, UIInput, the world's TextMesh) or
+    /// takes a click (or, in the world, a tap), by its path, with its text and whether it is enabled.
     /// </summary>
     public sealed class Commands
     {
@@ -136,8 +136,10 @@ namespace UnityPlayer
             UIInput input = go.GetComponent<UIInput>();
             UIProgressBar bar = go.GetComponent<UIProgressBar>();
             SH.GUI.Control.LoadingBar loading = go.GetComponent<SH.GUI.Control.LoadingBar>();
+            TextMesh mesh = go.GetComponent<TextMesh>();
             bool click = Clickable(go);
-            if (label != null || input != null || bar != null || loading != null || click)
+            bool tap = !click && Tappable(go);
+            if (label != null || input != null || bar != null || loading != null || mesh != null || click || tap)
             {
                 text.Append("  ").Append(Path(go));
                 if (loading != null)
@@ -148,8 +150,12 @@ namespace UnityPlayer
                     text.Append(" [").Append(input.value).Append(']');
                 else if (label != null)
                     text.Append(" \"").Append((label.text ?? "").Replace("\n", "\\n")).Append('"');
+                else if (mesh != null)
+                    text.Append(" \"").Append((mesh.text ?? "").Replace("\n", "\\n")).Append('"');
                 if (click)
                     text.Append(" (click)");
+                else if (tap)
+                    text.Append(" (tap)");
                 if (!Enabled(go))
                     text.Append(" disabled");
                 text.AppendLine();
@@ -168,6 +174,15 @@ namespace UnityPlayer
                 if (!(c is UIEventListener) && c.GetType().GetMethod("OnClick", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) != null)
                     return true;
             return false;
+        }
+
+        /// <summary>
+        /// An object of the 3D world (outside the UI) takes a tap, through the main camera, when it
+        /// has a box collider: the world's buttons. The tap command delivers it.
+        /// </summary>
+        static bool Tappable(GameObject go)
+        {
+            return go.GetComponent<BoxCollider>() != null && NGUITools.FindInParents<UIRoot>(go) == null;
         }
 
         static bool Enabled(GameObject go)

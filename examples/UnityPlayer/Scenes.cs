@@ -29,6 +29,7 @@ namespace UnityPlayer
             UnityHost.RegisterScene(Spy, BuildSpy);
             UnityHost.RegisterScene(Resource, BuildResource);
             UnityHost.RegisterScene(Store, () => Ui<WP8IAPScene>());
+            City.Register();
         }
 
         /// <summary>
@@ -107,14 +108,68 @@ namespace UnityPlayer
             Child(root, "1990698164");
             root.AddComponent<SH.GUI.Control.FullScreenEffect>();
             scene.CityRoot = View("CityRoot");
-            scene.CityCamera = Camera3D("CityCamera");
+            scene.CityCamera = CityCamera();
+            CityHud(hud);
             scene.MapRoot = View("MapRoot");
+            // The city is the view the scene opens on; the world map shows when asked for.
+            scene.MapRoot.SetActive(false);
             scene.MapCamera = View("MapCamera");
             Child(scene.MapCamera, "1990696991").AddComponent<Camera>();
             scene.MapHomelandTile = Tile();
             scene.MapWarzoneTile = Tile();
             scene.GridTile = Tile();
             scene.CityGridOverlay = Tile();
+        }
+
+        /// <summary>
+        /// The city camera's rig, looking down on the city from the side at the angle its backdrop
+        /// faces (Scenes.CityView), with the orthographic camera the scene's code finds in it: the
+        /// main camera while the city shows.
+        /// </summary>
+        static GameObject CityCamera()
+        {
+            GameObject rig = new GameObject("CityCamera");
+            GameObject lens = Child(rig, "1990696991");
+            lens.tag = "MainCamera";
+            lens.transform.localPosition = new Vector3(0, 0, -30);
+            Camera camera = lens.AddComponent<Camera>();
+            camera.isOrthoGraphic = true;
+            rig.transform.rotation = CityView;
+            return rig;
+        }
+
+        /// <summary>The direction the city camera looks in.</summary>
+        public static readonly Quaternion CityView = Quaternion.Euler(48.6f, 45f, 0f);
+
+        /// <summary>
+        /// The HUD's city parts: the owner's name, level and power by the lord button, the resource
+        /// bars (each with its amount, fill and locked share, and the button to the resource
+        /// screen) and the row of buff timers.
+        /// </summary>
+        static void CityHud(GameObject hud)
+        {
+            Child(hud, "1990678558/1990711913").AddComponent<UILabel>();
+            Child(hud, "1990678558/1990711907/1990700645").AddComponent<UILabel>();
+            Child(hud, "1990678558/_PowerRanking/1990711622").AddComponent<UILabel>();
+            GameObject bars = Child(hud, "1990698066");
+            foreach (string resource in new[] { "1990697941", "1990697981", "1990697867" })
+            {
+                SH.GUI.Control.ResourceAnimation bar = Child(bars, resource).AddComponent<SH.GUI.Control.ResourceAnimation>();
+                bar.Number = Child(bar.gameObject, "Number").AddComponent<UILabel>();
+                bar.Progress = Bar(Child(bar.gameObject, "Fill"));
+                // The locked share shows only while the city is under attack.
+                Bar(Child(bar.gameObject, "1990714373")).gameObject.SetActive(false);
+                Child(bar.gameObject, "1990712304");
+            }
+            Child(hud, "1990698083");
+        }
+
+        /// <summary>A slider with its foreground sprite.</summary>
+        public static UISlider Bar(GameObject go)
+        {
+            UISlider slider = go.AddComponent<UISlider>();
+            slider.foregroundWidget = Child(go, "Foreground").AddComponent<UISprite>();
+            return slider;
         }
 
         static void BuildReplay()

@@ -1,5 +1,5 @@
 // Stand-in for NGUI's UICamera: each frame it reads the pointer (the first touch, else the mouse)
-// from UnityEngine.Input, finds the collider under it with a ray from its camera, and sends that
+// from UnityEngine.Input, finds the UI's collider under it with a ray from its camera, and sends that
 // object OnPress(true/false), OnDrag and OnClick (and OnDoubleClick for a second click on it
 // within 0.35 s), as NGUI does. The pressed object becomes the selected one (OnSelect).
 using System.Collections.Generic;
@@ -45,6 +45,24 @@ public class UICamera : MonoBehaviour
 	GameObject mLastClicked;
 	float mLastClickTime;
 
+	// The nearest collider of the UI (under a UIRoot) that the ray hits: the UI's own layer, as
+	// NGUI's event mask is; the 3D world's colliders are not the UI camera's.
+	static GameObject Raycast(Ray ray, int mask)
+	{
+		GameObject nearest = null;
+		float distance = Mathf.Infinity;
+		foreach (BoxCollider box in Object.FindObjectsOfType(typeof(BoxCollider)))
+		{
+			RaycastHit hit;
+			if (box.enabled && (mask & (1 << box.gameObject.layer)) != 0 && NGUITools.FindInParents<UIRoot>(box.gameObject) != null && box.Raycast(ray, out hit, Mathf.Infinity) && hit.distance < distance)
+			{
+				nearest = box.gameObject;
+				distance = hit.distance;
+			}
+		}
+		return nearest;
+	}
+
 	void OnEnable() { list.Add(this); }
 	void OnDisable() { list.Remove(this); }
 
@@ -60,9 +78,7 @@ public class UICamera : MonoBehaviour
 			pos = touch.position;
 			down = touch.phase != TouchPhase.Ended && touch.phase != TouchPhase.Canceled;
 		}
-		RaycastHit hit;
-		Ray ray = cam.ScreenPointToRay(pos);
-		hoveredObject = Physics.Raycast(ray.origin, ray.direction, out hit, Mathf.Infinity, cam.cullingMask) ? hit.collider.gameObject : null;
+		hoveredObject = Raycast(cam.ScreenPointToRay(pos), cam.cullingMask);
 		if (down && mTouch == null)
 		{
 			mTouch = new MouseOrTouch { current = hoveredObject, pressed = hoveredObject, pos = pos };

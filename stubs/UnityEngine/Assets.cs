@@ -75,7 +75,10 @@ namespace UnityEngine
             {
                 string ext = Path.GetExtension(file).ToLowerInvariant();
                 if (ext == ".prefab")
+                {
                     o = Layout(File.ReadAllLines(file));
+                    UnityHost.BuildPrefab(path, (GameObject)o);
+                }
                 else if ((ext == ".png" || ext == ".jpg") && type != typeof(TextAsset))
                 {
                     Texture2D t = new Texture2D(4, 4);

@@ -24,6 +24,7 @@ namespace UnityEngine
         static readonly List<GameObject> s_Objects = new List<GameObject>();
         static readonly List<Object> s_DestroyQueue = new List<Object>();
         static readonly Dictionary<string, Action> s_Scenes = new Dictionary<string, Action>();
+        static readonly Dictionary<string, Action<GameObject>> s_Prefabs = new Dictionary<string, Action<GameObject>>();
         static readonly Dictionary<string, MethodInfo> s_Methods = new Dictionary<string, MethodInfo>();
         static string s_PendingLevel;
         internal static bool s_BuildingAsset;
@@ -41,6 +42,22 @@ namespace UnityEngine
         public static void RegisterScene(string name, Action build)
         {
             s_Scenes[name] = build;
+        }
+
+        /// <summary>
+        /// Registers the code that sets, on a prefab just read from its layout file, the fields
+        /// that Unity's editor sets (references between its parts), by prefab name.
+        /// </summary>
+        public static void RegisterPrefab(string name, Action<GameObject> build)
+        {
+            s_Prefabs[name] = build;
+        }
+
+        internal static void BuildPrefab(string name, GameObject prefab)
+        {
+            Action<GameObject> build;
+            if (s_Prefabs.TryGetValue(name, out build))
+                build(prefab);
         }
 
         /// <summary>Runs frames until the given span of game time has passed.</summary>

@@ -1,0 +1,85 @@
+using System;
+using System.Globalization;
+using Mineria.GUI;
+using UnityEngine;
+
+namespace UnityPlayer
+{
+    /// <summary>
+    /// The city's part of the player: the fields Unity's editor sets on the city's prefabs (the
+    /// backdrop's angle, the button loaders' scale, the timer bars' parts), and the tap command
+    /// that touches the city's 3D world through the main camera.
+    /// </summary>
+    public static class City
+    {
+        public static void Register()
+        {
+            UnityHost.RegisterPrefab("1990712842", backdrop => backdrop.transform.rotation = Scenes.CityView);
+            foreach (string model in new[] { "Buildings/B0", "Buildings/B1", "Buildings/B2", "Buildings/B12" })
+                UnityHost.RegisterPrefab(model, ButtonLoader);
+            foreach (string timer in new[] { "timer_bar_construction_progress", "timer_bar_upgrade_progress" })
+                UnityHost.RegisterPrefab(timer, TimerBar);
+        }
+
+        /// <summary>A building's button floats over it, at its own size.</summary>
+        static void ButtonLoader(GameObject building)
+        {
+            UIPrefabLoader loader = building.GetComponent<UIPrefabLoader>();
+            loader.Offset = new Vector3(0, 2, 0);
+            loader.Scale = Vector3.one;
+        }
+
+        /// <summary>The bar's background and fill, each a sliced sprite of three parts.</summary>
+        static void TimerBar(GameObject timer)
+        {
+            UI3DSlider slider = timer.GetChild<UI3DSlider>("1990712499");
+            slider.Background = Sliced(slider.gameObject.GetChild("Background"));
+            slider.Foreground = Sliced(slider.gameObject.GetChild("Foreground"));
+        }
+
+        static UI3DSlicedSprite Sliced(GameObject go)
+        {
+            UI3DSlicedSprite sprite = go.GetComponent<UI3DSlicedSprite>();
+            sprite.PixelToUnits = 100;
+            sprite.Left = Part(go, "Left");
+            sprite.Middle = Part(go, "Middle");
+            sprite.Right = Part(go, "Right");
+            return sprite;
+        }
+
+        static SpriteRenderer Part(GameObject go, string name)
+        {
+            SpriteRenderer part = go.GetChild<SpriteRenderer>(name);
+            part.sprite = Resources.Load<Sprite>("timer_bar_" + name);
+            return part;
+        }
+
+        /// <summary>
+        /// tap PATH: a touch on that object of the world (on its box collider's centre), seen
+        /// through the main camera; tap X Y: a touch on that screen point (pixels from the bottom
+        /// left). Pressed for one frame, released the next.
+        /// </summary>
+        [Command("tap")]
+        static string Tap(string[] words)
+        {
+            string path = string.Join(" ", words);
+            float x, y;
+            Vector3 screen;
+            if (words.Length == 2 && float.TryParse(words[0], NumberStyles.Float, CultureInfo.InvariantCulture, out x) && float.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out y))
+                screen = new Vector3(x, y, 0);
+            else
+            {
+                GameObject target = Commands.Find(path);
+                if (target == null || Camera.main == null)
+                    return "tap: no single object at " + path;
+                BoxCollider box = target.GetComponent<BoxCollider>();
+                screen = Camera.main.WorldToScreenPoint(target.transform.TransformPoint(box != null ? box.center : Vector3.zero));
+            }
+            Input.SetMouse(screen, 0, true);
+            UnityHost.Frame();
+            Input.SetMouse(screen, 0, false);
+            UnityHost.Frame();
+            return new Commands().Screen();
+        }
+    }
+}
