@@ -154,7 +154,7 @@ public sealed class MoveButton : ActionButton
 }
 
 /// <summary>
-/// Removes a building other than the city hall, after the player confirms.
+/// Takes down a building other than the city hall, with a builder, over its demolition time.
 /// </summary>
 public sealed class DemolishButton : ActionButton
 {
@@ -167,6 +167,6 @@ public sealed class DemolishButton : ActionButton
 
     protected override void OnAction()
     {
-        ResolveTarget().TryRemoveBuilding(Player.Current, GetModel(), true);
+        ResolveTarget().StartDemolition(GetModel());
     }
 }

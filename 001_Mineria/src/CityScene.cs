@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using UnityEngine;
@@ -9,7 +10,8 @@ using Mineria.Utils;
 /// <summary>
 /// The city half of the main scene: the player's city under its root, one BuildingView per
 /// building, seen through the city camera; the city's resource bars, buff timers and info cards in
-/// the scene's HUD. A tap on a building selects it and opens its dialog. The city's timers run
+/// the scene's HUD. A tap on a building selects it and opens its dialog; the info cards' add slot
+/// lists the buildings to construct. The city's timers run
 /// every second while the scene lives. With a loading screen up, the load is reported finished once
 /// the city is set up.
 /// </summary>
@@ -29,6 +31,7 @@ public sealed class CityScene : DisposableObject, IUpdatable
 	private ResourceBarsPanel _resourceBars;
 	private List<BuffTimerWidget> _buffTimers = new List<BuffTimerWidget>();
 	private List<ConstructionItem> _infoCards = new List<ConstructionItem>();
+	private List<long> _constructible = new List<long>();
 
 	public CityScene(GameObject root, GameObject camera, GameObject scene, Material gridOverlay, ILoadingProgress progress)
 	{
@@ -53,14 +56,19 @@ public sealed class CityScene : DisposableObject, IUpdatable
 				_buffTimers.Add(timer);
 			}
 		}
-		// The info cards: the builders of the city hall and the sages of an academy.
+		// The info cards: the builders of the city hall and the sages of an academy, and the add
+		// slot that opens the list of buildings to construct.
+		GameObject cards = scene.GetChild(StringTable.Get2(1990684467));
 		foreach (Building building in _city.Buildings)
 		{
 			if (building.Info.Type != ConstructionCategory.None)
 			{
-				_infoCards.Add(new ConstructionItem(scene.GetChild(StringTable.Get2(1990684467)), building.Info));
+				_infoCards.Add(new ConstructionItem(cards, building.Info));
 			}
 		}
+		ConstructionItem add = new ConstructionItem(cards, null, DateTime.MinValue, DateTime.MinValue);
+		add.UIObject.GetEventListener().onClick = OnAddClicked;
+		_infoCards.Add(add);
 
 		_city.PropertyChanged += OnCityPropertyChanged;
 		TouchGestureListener.RegisterTapHandler(10, OnTap);
@@ -121,16 +129,52 @@ public sealed class CityScene : DisposableObject, IUpdatable
 	}
 
 	/// <summary>
-	/// The selected building's view shows the selection ring; every other view drops it.
+	/// The construction list: every kind of building but the city hall, by name. The one picked
+	/// is placed on the free plot nearest the middle of the view, where the city asks to confirm
+	/// it (or refuses it, or offers to buy what it lacks).
+	/// </summary>
+	private void OnAddClicked(GameObject go)
+	{
+		List<string> names = new List<string>();
+		_constructible.Clear();
+		for (long kind = 1L; kind < BuildingDatabase.Current.Buildings.Length; kind++)
+		{
+			if (_city.GetTier(kind) > 0)
+			{
+				_constructible.Add(kind);
+				names.Add(_city.GetRecord(kind, 1L).Name);
+			}
+		}
+		OptionSelectDialog.ShowOptions(string.Empty, names.ToArray(), 600, 128, -1).OnDialogClosed += OnConstructionPicked;
+	}
+
+	private void OnConstructionPicked(UIDialog dialog)
+	{
+		int index = ((OptionSelectDialog)dialog).SelectedIndex();
+		if (!IsDisposed && 0 <= index && index < _constructible.Count)
+		{
+			Vector2 centre = CoordinateConverter.ScreenCenterTile(_viewCamera);
+			_city.TryPlaceBuilding(_constructible[index], (int)centre.x, (int)centre.y);
+		}
+	}
+
+	/// <summary>
+	/// The selected building's view shows the selection ring; every other view drops it. Once no
+	/// placed building waits for confirmation, the one just confirmed is let go.
 	/// </summary>
 	private void OnCityPropertyChanged(object sender, PropertyChangedEventArgs args)
 	{
-		if (new PropertyNameCollection(args).Contains(StringTable.Get2(1990675353)))
+		PropertyNameCollection names = new PropertyNameCollection(args);
+		if (names.Contains(StringTable.Get2(1990675353)))
 		{
 			foreach (BuildingView view in _views)
 			{
 				view.SetSelected(view.GetBuilding() == _city.SelectedBuilding);
 			}
+		}
+		if (names.Contains(StringTable.Get2(1990697916)) && !_city.HasPendingBuilding)
+		{
+			_city.SelectedBuilding = null;
 		}
 	}
 

@@ -7,7 +7,8 @@ namespace UnityPlayer
 {
     /// <summary>
     /// The city's part of the player: the fields Unity's editor sets on the city's prefabs (the
-    /// backdrop's angle, the button loaders' scale, the timer bars' parts), and the tap command
+    /// backdrop's angle, the button loaders' place and scale, the placement prompt's two buttons
+    /// side by side, the timer bars' parts), and the tap command
     /// that touches the city's 3D world through the main camera.
     /// </summary>
     public static class City
@@ -17,6 +18,11 @@ namespace UnityPlayer
             UnityHost.RegisterPrefab("1990712842", backdrop => backdrop.transform.rotation = Scenes.CityView);
             foreach (string model in new[] { "Buildings/B0", "Buildings/B1", "Buildings/B2", "Buildings/B12" })
                 UnityHost.RegisterPrefab(model, ButtonLoader);
+            UnityHost.RegisterPrefab("VerticalChoose", choice =>
+            {
+                choice.GetChild("LeftAButton").transform.localPosition = new Vector3(-1, 0, 0);
+                choice.GetChild("RightBButton").transform.localPosition = new Vector3(1, 0, 0);
+            });
             foreach (string timer in new[] { "timer_bar_construction_progress", "timer_bar_upgrade_progress" })
                 UnityHost.RegisterPrefab(timer, TimerBar);
         }
