@@ -45,7 +45,7 @@ public sealed class SpeedUpButton : ActionButton
 
     protected override void OnAction()
     {
-        ResolveTarget().TrySpeedUpBuilding(Player.Current, GetModel());
+        ResolveTarget().TryCollectBuilding(Player.Current, GetModel());
     }
 }
 

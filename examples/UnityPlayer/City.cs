@@ -27,12 +27,12 @@ namespace UnityPlayer
                 UnityHost.RegisterPrefab(timer, TimerBar);
         }
 
-        /// <summary>A building's button floats over it, at its own size.</summary>
+        /// <summary>A building's button floats over it, small beside it.</summary>
         static void ButtonLoader(GameObject building)
         {
             UIPrefabLoader loader = building.GetComponent<UIPrefabLoader>();
             loader.Offset = new Vector3(0, 2, 0);
-            loader.Scale = Vector3.one;
+            loader.Scale = Vector3.one * 0.3f;
         }
 
         /// <summary>The bar's background and fill, each a sliced sprite of three parts.</summary>
