@@ -11,9 +11,8 @@ using Mineria.Utils;
 /// The city half of the main scene: the player's city under its root, one BuildingView per
 /// building, seen through the city camera; the city's resource bars, buff timers and info cards in
 /// the scene's HUD. A tap on a building selects it and opens its dialog; the info cards' add slot
-/// lists the buildings to construct. The city's timers run
-/// every second while the scene lives. With a loading screen up, the load is reported finished once
-/// the city is set up.
+/// lists the buildings to construct. The city's timers run every second while the scene lives.
+/// With a loading screen up, the load is reported finished once the city is set up.
 /// </summary>
 public sealed class CityScene : DisposableObject, IUpdatable
 {

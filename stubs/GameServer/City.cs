@@ -105,7 +105,7 @@ namespace GameServer
             return null;
         }
 
-        /// <summary>222: a damaged building is repaired over time, for the repair's resources.</summary>
+        /// <summary>222: a damaged building is repaired over time by a builder, for the repair's resources.</summary>
         [Batch(222)]
         private object Repair(Call call, BatchCommandRequest data, DateTime time)
         {
@@ -114,6 +114,8 @@ namespace GameServer
             ResourceCost cost = RepairCost(call.Player, building);
             if (Missing(city, cost))
                 throw new ServerError(ServerErrorCode.ERROR_NOT_ENOUGH_RESOURCE);
+            if (!FreeBuilder(city))
+                throw new ServerError(ServerErrorCode.ERROR_BUILDING_QUEUE_FULL);
             Take(city, cost.Crystal, cost.Mithril, cost.Gold);
             building["C"] = 2;
             building["J"] = (long)Health(building);
@@ -171,11 +173,14 @@ namespace GameServer
             return null;
         }
 
-        /// <summary>206: a building is taken down over half the time its levels took to build.</summary>
+        /// <summary>206: a building is taken down, by a builder, over half the time its levels took to build.</summary>
         [Batch(206)]
         private object Demolish(Call call, BatchCommandRequest data, DateTime time)
         {
-            JObject building = Removable(Settled(call, time), data.BuildingId);
+            JObject city = Settled(call, time);
+            JObject building = Removable(city, data.BuildingId);
+            if (!FreeBuilder(city))
+                throw new ServerError(ServerErrorCode.ERROR_BUILDING_QUEUE_FULL);
             RecordRange info = Info(building);
             long seconds = info.Cost.Time;
             if (info.Kind != 3)

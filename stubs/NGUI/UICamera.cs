@@ -45,8 +45,8 @@ public class UICamera : MonoBehaviour
 	GameObject mLastClicked;
 	float mLastClickTime;
 
-	// The nearest collider of the UI (under a UIRoot) that the ray hits: the UI's own layer, as
-	// NGUI's event mask is; the 3D world's colliders are not the UI camera's.
+	// The nearest collider of the UI (under a UIRoot, or a widget's) that the ray hits: the UI's
+	// own layer, as NGUI's event mask is; the 3D world's colliders are not the UI camera's.
 	static GameObject Raycast(Ray ray, int mask)
 	{
 		GameObject nearest = null;
@@ -54,7 +54,7 @@ public class UICamera : MonoBehaviour
 		foreach (BoxCollider box in Object.FindObjectsOfType(typeof(BoxCollider)))
 		{
 			RaycastHit hit;
-			if (box.enabled && (mask & (1 << box.gameObject.layer)) != 0 && NGUITools.FindInParents<UIRoot>(box.gameObject) != null && box.Raycast(ray, out hit, Mathf.Infinity) && hit.distance < distance)
+			if (box.enabled && (mask & (1 << box.gameObject.layer)) != 0 && (NGUITools.FindInParents<UIRoot>(box.gameObject) != null || NGUITools.FindInParents<UIWidget>(box.gameObject) != null) && box.Raycast(ray, out hit, Mathf.Infinity) && hit.distance < distance)
 			{
 				nearest = box.gameObject;
 				distance = hit.distance;
