@@ -243,6 +243,9 @@ namespace Mineria.Tests.Start
             using (Game game = new Game())
                 SignedIn(game, () =>
                 {
+                    // A new player's bag holds one finishing item: it starts without.
+                    foreach (InventoryItem finishing in global::Player.Current.icn.Where(i => i.TypeId == 87).ToArray())
+                        global::Player.Current.icn.Remove(finishing);
                     Building building = global::Player.Current.MainCity.Buildings[1];
                     building.State = 0;
                     building.UpgradeReady = ServerClock.Now().AddMinutes(5);
