@@ -130,9 +130,14 @@ public sealed class ArmyController : ObservableEntity
 	{
 		if (this.isEnabled)
 		{
+			// fromPos is where the drag started, so the move is counted from the position then.
+			if (phase == TouchGesturePhase.Start)
+			{
+				this.dragStart = this.gridPosition;
+			}
 			Vector2 from = CoordinateConverter.ScreenToTileIndex(this.mapCamera, fromPos);
 			Vector2 to = CoordinateConverter.ScreenToTileIndex(this.mapCamera, toPos);
-			this.GridPosition = this.gridPosition + (from - to);
+			this.GridPosition = this.dragStart + (from - to);
 		}
 		return this.isEnabled;
 	}
@@ -164,6 +169,8 @@ public sealed class ArmyController : ObservableEntity
 	private Vector2 gridPosition;
 
 	private Vector2 selectedGrid;
+
+	private Vector2 dragStart;
 
 	private Rectangle viewRect = new Rectangle();
 

@@ -5,7 +5,8 @@ using UnityEngine;
 
 /// <summary>
 /// The world map's command panel: shows where the camera looks, in the player's continent's
-/// tiles, and opens or closes on a tap; listeners hear each toggle.
+/// tiles, and opens or closes on a tap; listeners hear each toggle. A tap on the coordinates
+/// opens the jump to coordinates.
 /// </summary>
 public sealed class CommandPanel : UIControl
 {
@@ -17,6 +18,9 @@ public sealed class CommandPanel : UIControl
     {
         _player = player;
         UIObject.GetEventListener().onClick = OnClick;
+        UILabel label = UIObject.GetComponentInChildren<UILabel>();
+        if (label != null)
+            label.gameObject.GetEventListener().onClick = OnCoordinatesClick;
     }
 
     public GameObject khl()
@@ -66,5 +70,10 @@ public sealed class CommandPanel : UIControl
     private void OnClick(GameObject sender)
     {
         had(!_expanded);
+    }
+
+    private void OnCoordinatesClick(GameObject sender)
+    {
+        CoordinateJumpDialog.Show(_player.Continent);
     }
 }

@@ -68,9 +68,14 @@ public sealed class MapSector : ObservableEntity, IAssignable
 		}
 	}
 
+	/// <summary>
+	/// The parts follow the formatted key too, so it stays one per sector also where the format's
+	/// text is not at hand (the stand-in string table gives its id).
+	/// </summary>
 	public static string FormatKey(Continent parent, int x, int y)
 	{
-		return string.Format(StringTable.Get2(1990686071), (parent != null) ? parent.ffx : -1, x, y);
+		int continent = (parent != null) ? parent.ffx : -1;
+		return string.Format(StringTable.Get2(1990686071), continent, x, y) + "/" + continent + "/" + x + "/" + y;
 	}
 
 	public bool IsInside(long x, long y)

@@ -64,7 +64,7 @@ public sealed class MapTileInfo {
         MapTileInfo l_Info = null;
         // Out-of-range types give null. Level is clamped to the range 1 through that type's level
         // count, so 0 gives the first level.
-        if ( 0 <= a_Type && a_Type < BuildingDatabase.Current.Buildings.Length ) {
+        if ( 0 <= a_Type && a_Type < TileTable.Current.Tiles.Length ) {
             a_Level = Math.Max( 1, Math.Min( a_Level, TileTable.Current.Tiles[a_Type].Length ) );
             l_Info = TileTable.Current.Tiles[a_Type][a_Level - 1];
         }

@@ -864,7 +864,9 @@ public sealed class MapViewCache: ObservableEntity, IUpdatable
 					MapSector y2 = GetOrCreateSector(i * 32, j * 32);
 					if (y2 != null) {
 						foreach (MapCell cell in y2.CellCache.Items) {
-							if (ViewRect.IsOverlapped(cell.MapBoundingBox)) {
+							// A big cell is also held by the sectors it reaches into; the first
+							// sector holding it (its own, when in view) gives it.
+							if (ViewRect.IsOverlapped(cell.MapBoundingBox) && !a.ContainsKey(cell.Key)) {
 								a.Add(cell.Key, cell);
 								MapViewCache.NotifyMainCityCell(cell);
 							}

@@ -4,7 +4,8 @@ using UnityEngine;
 
 /// <summary>
 /// A text shown on the map: the prefab at resPath (a TextMesh, and a UISpriteArray whose index
-/// picks the look, e.g. the owner's faction) placed under a parent.
+/// picks the look, e.g. the owner's faction, both on its root, where they are found also while
+/// the map is hidden) placed under a parent.
 /// </summary>
 public sealed class TextLabel : DisposableObject
 {
@@ -18,11 +19,11 @@ public sealed class TextLabel : DisposableObject
 
     public GameObject MeshObject() { return _mesh; }
 
-    public UISpriteArray MeshRenderer() { return _mesh.GetComponentInChildren<UISpriteArray>(); }
+    public UISpriteArray MeshRenderer() { return _mesh.GetComponent<UISpriteArray>(); }
 
-    public void SetText(string text) { _mesh.GetComponentInChildren<TextMesh>().text = text; }
+    public void SetText(string text) { _mesh.GetComponent<TextMesh>().text = text; }
 
-    public void SetColor(Color color) { _mesh.GetComponentInChildren<TextMesh>().color = color; }
+    public void SetColor(Color color) { _mesh.GetComponent<TextMesh>().color = color; }
 
     protected override void _DisposeInternal()
     {

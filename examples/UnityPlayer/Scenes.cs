@@ -111,10 +111,27 @@ namespace UnityPlayer
             scene.MapRoot = View("MapRoot");
             scene.MapCamera = View("MapCamera");
             Child(scene.MapCamera, "1990696991").AddComponent<Camera>();
+            WorldMap(scene);
             scene.MapHomelandTile = Tile();
             scene.MapWarzoneTile = Tile();
             scene.GridTile = Tile();
             scene.CityGridOverlay = Tile();
+        }
+
+        /// <summary>
+        /// The world map starts hidden, as in the scene (the map button shows it). Its camera looks
+        /// straight down on the ground from above the rig that the map moves, about 20 cells high;
+        /// the command panel has the label that shows the cell at the centre.
+        /// </summary>
+        static void WorldMap(MainScene scene)
+        {
+            scene.MapRoot.SetActive(false);
+            Camera camera = scene.MapCamera.GetComponentInChildren<Camera>();
+            camera.transform.localPosition = new Vector3(0, 10, 0);
+            camera.transform.localRotation = Quaternion.Euler(90, 0, 0);
+            camera.isOrthoGraphic = true;
+            camera.orthographicSize = 1.5f;
+            Child(scene.gameObject, "1990698164/Coordinates").AddComponent<UILabel>();
         }
 
         static void BuildReplay()

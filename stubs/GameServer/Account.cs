@@ -166,10 +166,12 @@ namespace GameServer
             return player;
         }
 
-        /// <summary>Puts the player (M, E faction channel) and its city (B/C place, D cell id) on a free cell of the continent.</summary>
+        /// <summary>Puts the player (M, its id under the continent's, E faction channel) and its city (B/C place, D cell id) on a free cell of the continent.</summary>
         private void MoveCity(JObject player, string continent)
         {
             player["M"] = continent;
+            // The game reads a player's continent from the start of its id (LordInfo.Continent).
+            player["ID"] = player["A"] = continent + "-" + ((string)player["A"]).Split('-').Last();
             player["E"] = continent + "-" + (int)player["D"];
             JObject city = player.City();
             for (int i = 0; ; i++)

@@ -40,7 +40,7 @@ public class MapTests
     {
         Continent continent = new Continent { ffu = "K", IsWorldMap = false };
         ContinentRegistry.Current = new ContinentRegistry { iga = new[] { continent } };
-        // Type 5 cells are 4×4; the catalog bounds the types by the building table.
+        // Type 5 cells are 4×4.
         BuildingDatabase.Current = new BuildingDatabase { Buildings = new RecordRange[6][] };
         TileTable.Current = new TileTable { Tiles = new MapTileInfo[6][] };
         TileTable.Current.Tiles[5] = new[] { new MapTileInfo { typeId = 5, size = 4, level = 1 } };
