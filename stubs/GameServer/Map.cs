@@ -32,7 +32,8 @@ namespace GameServer
         /// <summary>Cells of a sector side: the client fetches 32 by 32 cells at a time.</summary>
         private const int SectorSize = 32;
 
-        private readonly HashSet<Connection> gridSent = new HashSet<Connection>();
+        /// <summary>The connections that have had a continent's faction grid, by continent.</summary>
+        private readonly HashSet<Tuple<Connection, string>> gridSent = new HashSet<Tuple<Connection, string>>();
 
         /// <summary>
         /// MapSectorResponse: A the sector (A/B its place in sectors, C its cells, D its armies). A
@@ -43,7 +44,7 @@ namespace GameServer
         {
             if (Registry().GetContinent(request.ContinentId) == null)
                 throw new ServerError(ServerErrorCode.ERROR_UNKNOWN, "no continent " + request.ContinentId);
-            if (gridSent.Add(call.Connection))
+            if (gridSent.Add(Tuple.Create(call.Connection, request.ContinentId)))
                 call.Push(701, new JObject(new JProperty("C", Grid(request.ContinentId, call.Time))));
             int x0 = request.X * SectorSize, y0 = request.Y * SectorSize;
             Func<JToken, bool> inside = c => x0 <= (int)c["B"] && (int)c["B"] < x0 + SectorSize && y0 <= (int)c["C"] && (int)c["C"] < y0 + SectorSize;

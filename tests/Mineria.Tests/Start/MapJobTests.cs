@@ -63,19 +63,25 @@ namespace Mineria.Tests.Start
         }
 
         [Fact]
-        public void AJumpCentresTheMapOnTheCoordinatesTypedAndOnesOutsideTheContinentAreRefused()
+        public void AJumpCentresTheMapOnTheCoordinatesTypedRefusesOnesOutsideTheContinentAndReachesTheWorldMapWhoseHomeGoesBack()
         {
             using (Game game = Primed())
             {
                 string[] screens = Screens(game.Play("wait 3", "click 1990679001", "wait 0.5", "click Coordinates",
                     "type MSXInput 600", "type MSYInput 100", "click MSOKButton", "click _bottomButtonContainer/1990715880(Clone)",
-                    "type MSXInput 100", "click MSOKButton", "wait 0.5", "map"));
+                    "type MSXInput 100", "click MSOKButton", "wait 0.5", "map",
+                    "click Coordinates", "type MSContinentInput 3", "type MSXInput 8", "type MSYInput 8", "click MSOKButton", "wait 0.5", "click 1990684377"));
                 Assert.Contains("MSContinentInput [1]", screens[3]);
                 Assert.Contains("\"tool_need_valid_location\"", screens[6]);
                 Assert.Contains("MSXInput [600]", screens[6]);
                 Assert.DoesNotContain("MapSaveDlg", screens[9]);
                 Assert.Contains("Coordinates \"100, 100\"", screens[9]);
                 Assert.Contains("map centre 100,100", screens[11]);
+                // Continent 3 is the world map: its buttons show, and home goes back to the city.
+                Assert.Contains("1990698124/1990684377 (click)", screens[17]);
+                Assert.DoesNotContain("Coordinates", screens[17]);
+                Assert.Contains("1990697011/1990679001 (click)", screens[18]);
+                Assert.DoesNotContain("1990698124", screens[18]);
             }
         }
 
