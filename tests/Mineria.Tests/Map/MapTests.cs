@@ -67,7 +67,6 @@ public class MapTests
         string dir = Path.Combine(Resources.Root, "MapCellViewTests");
         Directory.CreateDirectory(dir);
         File.WriteAllText(Path.Combine(dir, "City.prefab"), "City\n");
-        File.WriteAllText(Path.Combine(Resources.Root, StringTable.Get2(1990628872) + ".prefab"), "Label TextMesh UISpriteArray\n");
         try
         {
             Continent continent = new Continent { ffu = "K", IsWorldMap = false };
@@ -98,20 +97,12 @@ public class MapTests
         finally
         {
             Directory.Delete(dir, true);
-            File.Delete(Path.Combine(Resources.Root, StringTable.Get2(1990628872) + ".prefab"));
         }
     }
     [Fact]
     public void AnEmptyPlotListsItsPlaceAndItsSymbolNamesTheFaction()
     {
         // A plot outside any region belongs to no faction (-1).
-        string[] files = { "Prefabs/MapCell", "Prefabs/MapCellDetailsZone", Player.iei(-1) };
-        File.WriteAllText(Path.Combine(Resources.Root, files[2] + ".prefab"), "Symbol UIWidget\n");
-        Directory.CreateDirectory(Path.Combine(Resources.Root, "Prefabs"));
-        File.WriteAllText(Path.Combine(Resources.Root, files[0] + ".prefab"), "Cell UIPanel\n  _ContentArea UISprite\n    _Title UILabel\n");
-        string label = "\n    " + StringTable.Get2(1990711622) + " UILabel\n";
-        File.WriteAllText(Path.Combine(Resources.Root, files[1] + ".prefab"), "Zone UIWidget\n  Continent" + label + "  " + StringTable.Get2(1990719520) + label
-            + "  Relationship UISprite" + label + "  _Relationship UISprite" + label + "  FactionSymbol UIPrefabLoader\n");
         UIDialog.ClearAllDialogs();
         GameObject container = new GameObject("dialogs");
         container.transform.parent = new GameObject("ui").AddComponent<UIRoot>().transform;
@@ -127,7 +118,7 @@ public class MapTests
             MapCell cell = MapCell.Create(MapCell.Land.Plot, 10, 10, 1, "K");
 
             MapCellDialog dialog = MapCellDialog.Show(cell, 0);
-            GameObject zone = dialog.DialogObject.GetChild("_ContentArea").transform.GetChild(1).gameObject;
+            GameObject zone = dialog.DialogObject.GetChild("_ContentArea", "MapCellDetailsZone(Clone)");
             Assert.Equal(cell.Coords, zone.GetChild<UILabel>(StringTable.Get2(1990719520), StringTable.Get2(1990711622)).text);
             Assert.Equal(string.Format("Zone {0}", cell.Zone), zone.GetChild<UILabel>("Relationship", StringTable.Get2(1990711622)).text);
             zone.GetEventListener("FactionSymbol").onClick(null);
@@ -136,10 +127,6 @@ public class MapTests
         finally
         {
             UIDialog.ClearAllDialogs();
-            foreach (string file in files)
-                File.Delete(Path.Combine(Resources.Root, file + ".prefab"));
-            if (Directory.GetFileSystemEntries(Path.Combine(Resources.Root, "Prefabs")).Length == 0)
-                Directory.Delete(Path.Combine(Resources.Root, "Prefabs"));
         }
     }
 }
