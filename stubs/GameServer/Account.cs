@@ -180,8 +180,8 @@ namespace GameServer
         private JObject NewPlayer(string continent, int faction, DateTime now)
         {
             JObject player = (JObject)World.NewPlayer.DeepClone();
-            // The game finds a lord's continent from the start of the id: the home continent's.
-            string id = State.NewId(World.HomeContinent + "P");
+            // MoveCity puts the continent's id before it.
+            string id = State.NewId("P");
             player["ID"] = player["A"] = player["B"] = id;
             player["AA"] = player["AF"] = InviteCode(id);
             player["D"] = faction;
@@ -198,10 +198,12 @@ namespace GameServer
             return player;
         }
 
-        /// <summary>Puts the player (M, E faction channel) and its city (B/C place, D cell id) on a free cell of the continent.</summary>
+        /// <summary>Puts the player (M, its id under the continent's, E faction channel) and its city (B/C place, D cell id) on a free cell of the continent.</summary>
         private void MoveCity(JObject player, string continent)
         {
             player["M"] = continent;
+            // The game reads a player's continent from the start of its id (LordInfo.Continent).
+            player["ID"] = player["A"] = continent + "-" + ((string)player["A"]).Split('-').Last();
             player["E"] = continent + "-" + (int)player["D"];
             JObject city = player.City();
             for (int i = 0; ; i++)

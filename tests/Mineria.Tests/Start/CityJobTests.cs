@@ -44,7 +44,7 @@ namespace Mineria.Tests.Start
             using (Game game = new Game())
             {
                 string screen = PlayCity(game);
-                string name = game.Server.State.Accounts.Single(a => a.DeviceId != null).Player.Id();
+                string name = (string)game.Server.State.Accounts.Single(a => a.DeviceId != null).Player["B"];
                 Assert.Contains("CityRoot/" + Hall + " \"1\"", screen);
                 Assert.Contains("CityRoot/B1(Clone)/sprite_button_harvest_crystals(Clone) (tap)", screen);
                 Assert.Contains("1990678558/1990711913 \"" + name + "\"", screen);

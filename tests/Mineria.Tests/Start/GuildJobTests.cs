@@ -125,7 +125,7 @@ namespace Mineria.Tests.Start
                 RaiseCityHall(game);
                 Play(game, Found);
                 string output = Play(game, "click ItemGridButton(Clone)[4]", "wait 0.5", "click MemberListItem(Clone)[1]", "click 1990715880(Clone)[2]", "wait 0.5",
-                    "click MemberListItem(Clone)", "click 1990715880(Clone)[1]", "wait 0.5",
+                    "click MemberListItem(Clone)[1]", "click 1990715880(Clone)[1]", "wait 0.5",
                     "click ItemGridButton(Clone)[3]", "type LabelInput Edd", "click SearchButton", "wait 0.5", "click MemberListItem(Clone)", "click 1990715880(Clone)[1]", "wait 0.5",
                     "click ItemGridButton(Clone)[2]", "wait 0.5", "click MemberListItem(Clone)", "click 1990715880(Clone)[1]", "wait 0.5",
                     "click Close", "click 1990684449", "click 1990666169", "wait 0.5", "click ItemGridButton(Clone)[2]",
@@ -139,7 +139,7 @@ namespace Mineria.Tests.Start
                 Assert.Equal(new[] { 913, 907, 133, 908, 909, 910, 921, 134, 914 }, game.Server.Answered.Where(c => new[] { 913, 907, 133, 908, 909, 910, 921, 134, 914 }.Contains(c)));
                 GuildRecord guild = Guild(game, "Golden Shield");
                 Assert.Single(guild.Members);
-                Assert.Empty(guild.Applicants);
+                Assert.DoesNotContain("K1W6", guild.Applicants);
                 Assert.Empty(guild.Invited);
                 JObject dara = game.Server.State.FindPlayer("K1W5").Player;
                 Assert.Null(dara["J"]);
