@@ -113,7 +113,18 @@ public class ItemGrid : DisposableObject
 		}
 	}
 
-	public void SetSelection(string key) { SelectPage(key); }
+	/// <summary>
+	/// Shows the entry as selected without telling the selection handlers (they call it).
+	/// </summary>
+	public void SetSelection(string key)
+	{
+		ListItem item = Find(key);
+		if (item != null)
+		{
+			_Mark(item);
+		}
+	}
+
 	public void SetSelected(string key) { SelectPage(key); }
 	public void ChangeSelection(string key) { SelectPage(key); }
 
@@ -136,6 +147,15 @@ public class ItemGrid : DisposableObject
 
 	private void _Select(ListItem item)
 	{
+		_Mark(item);
+		if (_onSelected != null)
+		{
+			_onSelected(this, item, true);
+		}
+	}
+
+	private void _Mark(ListItem item)
+	{
 		_selected = item;
 		for (int i = 0; i < _buttons.Count; i++)
 		{
@@ -144,10 +164,6 @@ public class ItemGrid : DisposableObject
 			{
 				mark.SetActive(_Current.items[i] == item);
 			}
-		}
-		if (_onSelected != null)
-		{
-			_onSelected(this, item, true);
 		}
 	}
 

@@ -22,12 +22,14 @@ public static class MailService
     }
 
     /// <summary>
-    /// The mail opens as a reply to the lord, so it goes to them.
+    /// The mail opens as a reply to the lord, so it goes to them. It has no subject or text of its
+    /// own.
     /// </summary>
     public static MailReplyDialog fth(IHostingDialog host, LordInfo lord)
     {
         MailItem mail = new MailItem();
         mail.Sender = lord;
+        mail.Subject = mail.Body = string.Empty;
         return MailReplyDialog.Show(mail);
     }
 }

@@ -17,7 +17,7 @@ public sealed class MsgDialog : GridDialogBase
         Layout = LayoutMode.Vertical;
         ArrangeVertically = true;
         ShowCityStats = false;
-        foreach (MailItem mail in MailboxState.GetInstance().inboxMails)
+        foreach (MailItem mail in Player.Current.Mail.inboxMails)
         {
             MailItem shown = mail;
             ListItemControl item = new ListItemControl(parent);
@@ -25,7 +25,7 @@ public sealed class MsgDialog : GridDialogBase
             item.Badge.SetCount(shown.IsRead ? 0 : 1);
             item.UIObject.GetEventListener().onClick = delegate(GameObject go)
             {
-                MailboxState.GetInstance().MarkAsRead(shown);
+                Player.Current.Mail.MarkAsRead(shown);
                 MailReplyDialog.Show(shown);
             };
             Controls.Add(item);
@@ -34,12 +34,12 @@ public sealed class MsgDialog : GridDialogBase
 
     private IHostedDialog CreateBackDialog(IHostingDialog host, IHostedDialog child)
     {
-        return CreateDialog<MsgDialog>(host, StringTable.Get2(1990661337));
+        return CreateDialog<MsgDialog>(host, StringTable.Get2(1990661337), null);
     }
 
     public static MsgDialog ShowMsgDialog(IHostingDialog host)
     {
-        MsgDialog dialog = CreateDialog<MsgDialog>(host, StringTable.Get2(1990661337));
+        MsgDialog dialog = CreateDialog<MsgDialog>(host, StringTable.Get2(1990661337), null);
         host.HostDialog(dialog);
         return dialog;
     }

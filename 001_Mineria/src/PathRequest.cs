@@ -305,7 +305,11 @@ public sealed class HelpRequestItem: UIControl,IVirtualizedListItem2 {
     private bool _canHelp;
     private int _width;
 
-    public HelpRequestItem(GameObject gameObject,Callback<HelpRequestItem> callback):base(gameObject) {
+    /// <summary>
+    /// The row is a new child of the list's container, from the row layout.
+    /// </summary>
+    public HelpRequestItem(GameObject container,Callback<HelpRequestItem> callback):base(RowPrefab,container) {
+        GameObject gameObject=UIObject;
         _item=gameObject.GetComponent<UIWidget>();
         _button=gameObject.GetChild<UIButton>("Button");
         _background=_button.GetComponent<UISprite>();
@@ -317,6 +321,8 @@ public sealed class HelpRequestItem: UIControl,IVirtualizedListItem2 {
         _helpButton.gameObject.GetEventListener().onClick=(GameObject go) => OnItemClick();
         _button.gameObject.GetEventListener().onClick=(GameObject go) => callback(this);
     }
+
+    private const string RowPrefab="HelpRequestItem";
 
     public void MeasureSize(object data) {
         if(data is ChatLogs) {

@@ -273,7 +273,11 @@ public sealed class Player : ObservableEntity, ICellProvider
     [Transient] public bool IsChatBanned { get { return ChatBan > ServerClock.GetUtcNow(); } }
     [Transient] public bool ShopDisabled { get { return GameConfig.Current.ShopDisabled; } }
     [Transient] public ObservableList<InventoryItem> Amulets { get { return icn; } }
-    [Transient] public MailboxState Mail { get { return MailboxState.GetInstance(); } }
+    /// <summary>
+    /// The mailbox, read once: its mail lists are kept only in memory.
+    /// </summary>
+    [Transient] public MailboxState Mail { get { return _mail ?? (_mail = MailboxState.GetInstance()); } }
+    [Transient] private MailboxState _mail;
 
     [Transient]
     public Continent Continent

@@ -29,6 +29,7 @@ namespace UnityPlayer
             UnityHost.RegisterScene(Spy, BuildSpy);
             UnityHost.RegisterScene(Resource, BuildResource);
             UnityHost.RegisterScene(Store, () => Ui<WP8IAPScene>());
+            Resources.PrefabRead = Prefabs.SetEditorFields;
         }
 
         /// <summary>

@@ -20,6 +20,12 @@ namespace UnityEngine
         static readonly Dictionary<string, Object> s_Cache = new Dictionary<string, Object>();
         static string s_Root;
 
+        /// <summary>
+        /// Called with each prefab read from its layout file, before it is kept: there the host
+        /// sets the fields that Unity's editor keeps in a prefab, which a layout file can't hold.
+        /// </summary>
+        public static Action<string, GameObject> PrefabRead;
+
         public static string Root
         {
             get
@@ -75,7 +81,11 @@ namespace UnityEngine
             {
                 string ext = Path.GetExtension(file).ToLowerInvariant();
                 if (ext == ".prefab")
+                {
                     o = Layout(File.ReadAllLines(file));
+                    if (PrefabRead != null && o != null)
+                        PrefabRead(path, (GameObject)o);
+                }
                 else if ((ext == ".png" || ext == ".jpg") && type != typeof(TextAsset))
                 {
                     Texture2D t = new Texture2D(4, 4);
