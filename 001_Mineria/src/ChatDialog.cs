@@ -28,8 +28,12 @@ internal sealed class LordListItem : Mineria.GUI.UIControl, IUpdatable, Mineria.
 		}
 	}
 
-	public LordListItem(GameObject gameObject, LordItemHandler handler) : base(gameObject)
+	/// <summary>
+	/// The row is a new child of the list's container, from the row layout.
+	/// </summary>
+	public LordListItem(GameObject container, LordItemHandler handler) : base(RowPrefab, container)
 	{
+		GameObject gameObject	= UIObject;
 		_widget			= gameObject.GetComponent<UIWidget>();
 		_messageButton	= gameObject.GetComponent<UIButton>();
 		_lordInfo		= new AttachmentView(gameObject.GetChild("Lord"));
@@ -161,6 +165,8 @@ internal sealed class LordListItem : Mineria.GUI.UIControl, IUpdatable, Mineria.
 	}
 
 	public delegate void LordItemHandler(LordListItem o_item);
+
+	private const string		RowPrefab	= "LordListItem";
 
 	private UIWidget			_widget;
 	private object				_data;

@@ -6,14 +6,18 @@ namespace UnityPlayer
     /// <summary>
     /// The fields that Unity's editor keeps in the game's prefabs, which a layout file can't hold:
     /// a list view's parts (VirtualizedListView, VirtualizedListView2) are the scroll view below
-    /// it, which scrolls vertically, that scroll view's panel, and the container widget below it.
+    /// it, which scrolls vertically, that scroll view's panel, and the container widget below it;
+    /// the rows of a VirtualizedListView are 100 units high.
     /// </summary>
     public static class Prefabs
     {
         public static void SetEditorFields(string path, GameObject prefab)
         {
             foreach (VirtualizedListView list in prefab.GetComponentsInChildren<VirtualizedListView>(true))
+            {
                 list.ScrollView = Scroll(list, out list.Panel, out list.Container);
+                list.ItemHeight = 100f;
+            }
             foreach (VirtualizedListView2 list in prefab.GetComponentsInChildren<VirtualizedListView2>(true))
                 list.ScrollView = Scroll(list, out list.Panel, out list.Container);
         }

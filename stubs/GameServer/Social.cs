@@ -1,9 +1,10 @@
-// Stand-in for the game server's chat, mail and help: the chat channels (a faction's, "K1-1", and a
-// guild's, its id) with their lines (704 history, 706 world line, 707 guild line), the guild
-// members' help requests (228, 236), the mailboxes (800 send, 801 read, 802 delete, 803 star) and
-// the chat lines' attached messages (1002). What one player sends reaches the others: a line is
-// pushed (704) to every member of its channel, a mail (702) to its recipient. A player's mail and
-// guild chat are brought to it when it subscribes to its faction channel at the start.
+// Stand-in for the game server's chat, mail and friends: the chat channels (a faction's, "K1-1",
+// and a guild's, its id) with their lines (704 history, 706 world line, 707 guild line), the guild
+// members' help requests (228, 236), the mailboxes (800 send, 801 read, 802 delete, 803 star), the
+// chat lines' attached map markers (1002) and the players one brought in (141). What one player
+// sends reaches the others: a line is pushed (704) to every member of its channel, a mail (702) to
+// its recipient. A player's mail and guild chat are brought to it when it subscribes to its
+// faction channel at the start.
 // Settings: MINERIA_SERVER_ANSWER (a text: the world's other players answer with it, a line in the
 // same channel, a mail back to its sender), MINERIA_SERVER_GUILD (a guild id: a player without a
 // guild is made a member of that guild of the world's players).
@@ -146,6 +147,20 @@ namespace GameServer
                             return new JObject();
                         }
             throw new ServerError(ServerErrorCode.ERROR_UNKNOWN, "no message " + message["ID"]);
+        }
+
+        /// <summary>ClaimRewardResponse B: the players the player brought in (its AJ), without their cities.</summary>
+        [Code(141)]
+        private JObject BroughtIn(Call call, JObject request)
+        {
+            JArray players = new JArray();
+            foreach (JToken id in Model.List(call.Player, "AJ"))
+            {
+                JObject player = (JObject)State.FindPlayer((string)id).Player.DeepClone();
+                player.Remove("N");
+                players.Add(player);
+            }
+            return new JObject(new JProperty("B", players));
         }
 
         /// <summary>With MINERIA_SERVER_GUILD set, the players without a guild join it.</summary>

@@ -120,6 +120,24 @@ namespace Mineria.Tests.Start
         }
 
         [Fact]
+        public void FriendsListThePlayersBroughtInWhoAreWrittenToAndBlocked()
+        {
+            using (Game game = new Game())
+            {
+                string menu = "1990660116(Clone)/1990715880(Clone)";
+                string screen = Play(game, "click 1990684449", "click 1990666155", "click MainMenuGrid/ItemGridButton(Clone)[2]", "wait 0.5",
+                    "click LordListItem(Clone)", "click " + menu + "[3]", "type 1990662288 Hello friend", "click 1990662325", "wait 0.5",
+                    "click LordListItem(Clone)", "click " + menu + "[4]", "click LordListItem(Clone)");
+                Assert.Contains("LordListItem(Clone)/Lord/LordName \"Wren\"", screen);
+                Assert.Contains("LordListItem(Clone)/Level \"4\"", screen);
+                Assert.Contains(game.Server.State.FindPlayer("K1W2").Mails, m => (string)m["C"] == "Hello friend");
+                // Blocking turns the menu's block entry into the unblock one.
+                Assert.Contains(menu + "[4]/1990699542 \"1990657551\"", screen);
+                Assert.Contains(menu + "[4]/1990699542 \"1990662401\"", screen.Substring(screen.LastIndexOf("> click LordListItem(Clone)")));
+            }
+        }
+
+        [Fact]
         public void TheLordsAndAnotherPlayersProfilesOpen()
         {
             using (Game game = new Game())
