@@ -6,7 +6,7 @@ using Mineria.Data;
 /// <summary>
 /// A row of tab buttons under a root object. A list set with a parent key opens below the list
 /// that holds that key, and Back returns to it. Selecting an entry, by tap or by key, tells the
-/// selection handlers.
+/// selection handlers; SetSelection only shows an entry as selected.
 /// </summary>
 public class ItemGrid : DisposableObject
 {
@@ -114,7 +114,7 @@ public class ItemGrid : DisposableObject
 	}
 
 	/// <summary>
-	/// Shows the entry as selected without telling the selection handlers (they call it).
+	/// Shows the entry as selected without telling the selection handlers, which call it.
 	/// </summary>
 	public void SetSelection(string key)
 	{
