@@ -29,10 +29,7 @@ internal sealed class DelegateFactory : IVirtualizedItemFactory
 
 	public DelegateFactory(LordListItem.LordItemHandler handler) { _handler = handler; }
 
-	/// <summary>
-	/// A list view hands its container: each row is a new row object under it.
-	/// </summary>
-	public IVirtualizedListItem Create(GameObject gameObject) { return new LordListItem(ReferenceUtil.AddChildComponent("LordListItem", gameObject), _handler); }
+	public IVirtualizedListItem Create(GameObject gameObject) { return new LordListItem(gameObject, _handler); }
 }
 
 public sealed class ViewFactory : IVirtualizedItemFactory

@@ -5,7 +5,9 @@ namespace UnityPlayer
 {
     /// <summary>
     /// The fields that Unity's editor saved in the game's prefabs and a layout file can't hold: each
-    /// list view's panel, scroll view, container and row size.
+    /// list view's panel, scroll view, container and row size. A list view that sits under its
+    /// scroll view takes them from there (the prefabs named below); one that has its scroll view
+    /// below it, with the container below that, from below (every other prefab).
     /// </summary>
     public static class Prefabs
     {
@@ -17,6 +19,29 @@ namespace UnityPlayer
             // The referral page of the players brought in; the ranking.
             UnityHost.RegisterPrefab("1990713983", asset => List(asset, 100f));
             UnityHost.RegisterPrefab("1990669768", asset => List(asset, 100f));
+            UnityHost.RegisterPrefab("*", ListsWithTheirScrollViewBelow);
+        }
+
+        static void ListsWithTheirScrollViewBelow(GameObject prefab)
+        {
+            foreach (VirtualizedListView list in prefab.GetComponentsInChildren<VirtualizedListView>(true))
+                if (list.ScrollView == null && list.GetComponentsInChildren<UIScrollView>(true).Length > 0)
+                {
+                    list.ScrollView = Scroll(list, out list.Panel, out list.Container);
+                    list.ItemHeight = 100f;
+                }
+            foreach (VirtualizedListView2 list in prefab.GetComponentsInChildren<VirtualizedListView2>(true))
+                if (list.ScrollView == null && list.GetComponentsInChildren<UIScrollView>(true).Length > 0)
+                    list.ScrollView = Scroll(list, out list.Panel, out list.Container);
+        }
+
+        static UIScrollView Scroll(MonoBehaviour list, out UIPanel panel, out UIWidget container)
+        {
+            UIScrollView scroll = list.GetComponentsInChildren<UIScrollView>(true)[0];
+            scroll.movement = UIScrollView.Movement.Vertical;
+            panel = scroll.panel;
+            container = scroll.GetComponentsInChildren<UIWidget>(true)[0];
+            return scroll;
         }
 
         /// <summary>

@@ -46,7 +46,8 @@ namespace UnityEngine
 
         /// <summary>
         /// Registers the code that sets a prefab's fields as the editor saved them (a layout file
-        /// can't), by resource path: it runs on the asset each time the layout file is read.
+        /// can't), by resource path: it runs on the asset each time the layout file is read. The
+        /// path "*" is every prefab's, run after the prefab's own.
         /// </summary>
         public static void RegisterPrefab(string path, Action<GameObject> edit)
         {
@@ -57,6 +58,8 @@ namespace UnityEngine
         {
             Action<GameObject> edit;
             if (s_Prefabs.TryGetValue(path, out edit))
+                edit(asset);
+            if (s_Prefabs.TryGetValue("*", out edit))
                 edit(asset);
         }
 

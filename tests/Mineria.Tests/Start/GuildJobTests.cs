@@ -62,7 +62,7 @@ namespace Mineria.Tests.Start
             {
                 string output = Play(game, "click ItemGridButton(Clone)[3]", "wait 0.5", "type 1990707318 Ir", "click 1990707207",
                     "type 1990707318 Iron", "click 1990707207", "wait 0.5", "click GuildListItem(Clone)", "click 1990715880(Clone)[2]", "wait 0.5");
-                Assert.Contains("Subtitle \"WAR POINTS: Aldric. MEMBERS: 2/50. TIER: 1\"", output);
+                Assert.Contains("Subtitle \"WAR POINTS: Aldric. MEMBERS: 3/50. TIER: 1\"", output);
                 Assert.DoesNotContain("WAR POINTS: Wardens", output);
                 Assert.Contains("\"ERROR_SEARCH_TERM_TOO_SHORT\"", output);
                 string shown = Last(output);
@@ -107,13 +107,13 @@ namespace Mineria.Tests.Start
                 Assert.Contains("\"ERROR_GUILD_ALREADY_APPLIED\"", output);
                 // Joined: the dialog below is rebuilt for the guild, which the player subscribes to.
                 Assert.Contains("ItemGridButton(Clone)[6]/Label \"GuildRanksTitle\"", Last(output));
-                Assert.Contains("GuildInfoPanel(Clone)/Members \"3/50\"", Last(output));
+                Assert.Contains("GuildInfoPanel(Clone)/Members \"4/50\"", Last(output));
                 Assert.Contains(703, game.Server.Answered);
                 Assert.Empty(Guild(game, "Iron Pact").Applicants);
                 output = Play(game, "click ItemGridButton(Clone)[6]", "click 1990708721", "click _bottomButtonContainer/1990715880(Clone)[1]", "wait 0.5");
                 Assert.Contains("\"1990708309\"", Last(output));
                 Assert.Null(Player(game)["J"]);
-                Assert.Equal(2, Guild(game, "Silver Hand").Members.Count);
+                Assert.Equal(3, Guild(game, "Silver Hand").Members.Count);
             }
         }
 

@@ -86,7 +86,7 @@ namespace Mineria.Tests.Start
                 Assert.Equal(1, game.Server.Answered.Count(c => c == 125));
                 Assert.Contains("InvitationInput/1990721212/1990699542 \"1990721131\"", screen);
                 Assert.Contains("\"1990682375\"", screen);
-                Assert.Contains("LordListItem(Clone)/Lord/Name \"Rookie\"", screen);
+                Assert.Contains("LordListItem(Clone)[1]/Lord/LordName \"Rookie\"", screen);
                 JObject player = Player(game);
                 Assert.True((bool)player["AK"]);
                 Assert.Equal(2, (int)player["AZ"]["D"]["E"]);
