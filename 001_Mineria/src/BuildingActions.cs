@@ -16,6 +16,6 @@ public static class BuildingActions
     /// </summary>
     public static TroopHealingDialog eek(PlayerCity city, Building building)
     {
-        return TroopHealingDialog.Create(city, building, city.woundedTroops, building.troops, 0);
+        return TroopHealingDialog.Create(city, building, building.troops, city.woundedTroops, 0);
     }
 }

@@ -130,11 +130,11 @@ public sealed partial class TroopTrainingDialog
 			Troop troop = new Troop { Type = slot.GetTroopData().TypeId, Amount = Math.Abs(delta) };
 			if (delta > 0)
 			{
-				owner._city.TrainTroop(owner._building, troop);
+				owner._city.SpyTroop(owner._building, troop);
 			}
 			else if (delta < 0)
 			{
-				owner._city.RemoveTroopFromBuilding(owner._building, troop);
+				owner._city.AddTroopToBuilding(owner._building, troop);
 			}
 		}
 

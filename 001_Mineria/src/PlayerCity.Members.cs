@@ -89,11 +89,12 @@ public sealed partial class PlayerCity
 	private sealed partial class SpyQueueContext
 	{
 		/// <summary>
-		/// Trains the troops again once a sage is free.
+		/// Finishes the training that holds the sage for the gems the dialog showed, then trains
+		/// the troops again once a sage is free.
 		/// </summary>
 		internal void Retry()
 		{
-			timer.GetRemaining(ServerClock.Now());
+			((WorkClockAdapter)timer).ConsumeActiveTime(ServerClock.Now());
 			if (city.AvailableSageCount > 0)
 			{
 				city.TrainTroops(assignment.building, assignment.troops);

@@ -3380,11 +3380,12 @@ public sealed partial class PlayerCity : ObservableEntity, IUpdatable, IRecordQu
 		internal PlayerCity city;
 
 		/// <summary>
-		/// Re-runs SpyTroops with every check, only once a sage is free.
+		/// The training that holds the sage is finished for the gems the dialog showed; SpyTroops
+		/// then runs again with every check, only once a sage is free.
 		/// </summary>
 		internal void Retry()
 		{
-			timer.GetRemaining(ServerClock.Now());
+			((WorkClockAdapter)timer).ConsumeActiveTime(ServerClock.Now());
 			if (city.AvailableSageCount > 0)
 			{
 				city.SpyTroops(spy.building, spy.troops);
@@ -3413,7 +3414,7 @@ public sealed partial class PlayerCity : ObservableEntity, IUpdatable, IRecordQu
 		{
 			if (technology.IsResearching)
 			{
-				city.TryFinishBuildingJob(Player.Current, research.building, technology.Level);
+				city.TryFinishBuildingJob(Player.Current, research.building, technology.Index);
 			}
 			if (Technology.HasFreeResearchSlot(Player.Current.Technologies))
 			{

@@ -11,11 +11,15 @@ public sealed class Technology : ObservableEntity
     [SerializedName("A")]
     public int Index;
 
+    /// <summary>
+    /// Level and State changes are told under their plain names (TechnologyDialog) and under the
+    /// string table's (ResearchSlot), as the research time's are.
+    /// </summary>
     [SerializedName("B")]
     public int Level
     {
         get { return _level; }
-        set { _SetProperty("Level", ref _level, value); }
+        set { if (_level != value) { _SetProperty("Level", ref _level, value); _NotifyPropertyChanged(StringTable.Get2(1990702876)); } }
     }
     [Transient]
     private int _level;
@@ -24,7 +28,7 @@ public sealed class Technology : ObservableEntity
     public int State
     {
         get { return _state; }
-        set { _SetProperty("State", ref _state, value); }
+        set { if (_state != value) { _SetProperty("State", ref _state, value); _NotifyPropertyChanged(StringTable.Get2(1990711486)); } }
     }
     [Transient]
     private int _state;
@@ -126,6 +130,7 @@ public sealed class Technology : ObservableEntity
             _researchTime = remaining;
             _NotifyPropertyChanged("ResearchTime");
             _NotifyPropertyChanged("ResearchProgress");
+            _NotifyPropertyChanged(StringTable.Get2(1990716165));
         }
     }
 

@@ -170,8 +170,7 @@ public sealed partial class TroopTrainingDialog : DialogBase2
                                 Troop troop = new Troop();
                                 troop.Type = troopType.TypeId;
                                 troop.Amount = amount;
-                                Troop.AddTroop(_troops, troop);
-                                added = true;
+                                added = _city.SpyTroop(_building, troop);
                             }
                             else
                             {

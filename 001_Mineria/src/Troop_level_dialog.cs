@@ -178,17 +178,11 @@ public sealed class TroopHealingDialog : DialogBase2
                     {
                         if (troopDialog.GoldAvailable >= _troopCost.GoldCost)
                         {
-                            _SH.Troop.AddTroop(troopList, new _SH.Troop()
+                            isLeveled = troopDialog.TrainTroop(troopData, new _SH.Troop()
                             {
                                 Type = _resultedInform.Type,
                                 Amount = _resultedLevelAmount
                             });
-                            _SH.Troop.RemoveTroop(healingList, new _SH.Troop()
-                            {
-                                Type = _resultedInform.Type,
-                                Amount = _resultedLevelAmount
-                            }, false);
-                            isLeveled = true;
                         }
                         else
                         {

@@ -23,7 +23,7 @@ namespace UnityPlayer
                 choice.GetChild("LeftAButton").transform.localPosition = new Vector3(-1, 0, 0);
                 choice.GetChild("RightBButton").transform.localPosition = new Vector3(1, 0, 0);
             });
-            foreach (string timer in new[] { "timer_bar_construction_progress", "timer_bar_upgrade_progress" })
+            foreach (string timer in new[] { "timer_bar_construction_progress", "timer_bar_upgrade_progress", "icon_queue", "icon_queue_2", "icon_world_queue" })
                 UnityHost.RegisterPrefab(timer, TimerBar);
         }
 

@@ -30,6 +30,7 @@ namespace UnityPlayer
             UnityHost.RegisterScene(Resource, BuildResource);
             UnityHost.RegisterScene(Store, () => Ui<WP8IAPScene>());
             City.Register();
+            Troops.Register();
         }
 
         /// <summary>

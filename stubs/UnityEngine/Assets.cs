@@ -12,7 +12,8 @@ namespace UnityEngine
     /// Loads from the folder of setting UNITY_RESOURCES_PATH (default: the nearest
     /// 001_Mineria/Resources above the program or the working directory). A path names a file
     /// without extension: .prefab is a layout (one object a line, indented two spaces per level:
-    /// name, then component type names; a leading '-' on the name makes it inactive); .png/.jpg
+    /// name, then component type names; a leading '-' on the name makes it inactive; a name with
+    /// spaces is written in double quotes); .png/.jpg
     /// a Texture2D; any other file a TextAsset. Missing art of a requested type is a blank one.
     /// </summary>
     public static class Resources
@@ -111,7 +112,17 @@ namespace UnityEngine
                         continue;
                     int depth = (line.Length - line.TrimStart().Length) / 2;
                     bool inactive = parts[0].StartsWith("-");
-                    GameObject go = new GameObject(inactive ? parts[0].Substring(1) : parts[0]);
+                    string name = inactive ? parts[0].Substring(1) : parts[0];
+                    // A quoted name may hold spaces: the name is then up to the closing quote.
+                    if (name.StartsWith("\""))
+                    {
+                        string rest = line.Trim().Substring(inactive ? 2 : 1);
+                        name = rest.Substring(0, rest.IndexOf('"'));
+                        List<string> named = new List<string> { name };
+                        named.AddRange(rest.Substring(name.Length + 1).Split((char[])null, StringSplitOptions.RemoveEmptyEntries));
+                        parts = named.ToArray();
+                    }
+                    GameObject go = new GameObject(name);
                     go.m_ActiveSelf = !inactive;
                     for (int i = 1; i < parts.Length; i++)
                         go.AddComponent(ComponentType(parts[i]));
