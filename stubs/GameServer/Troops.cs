@@ -280,8 +280,8 @@ namespace GameServer
             bool changed = false;
             foreach (JObject building in city.Buildings().Cast<JObject>())
             {
-                JArray queue = Queue(building);
-                while (queue.Count > 0)
+                JArray queue = building["I"] as JArray;
+                while (queue != null && queue.Count > 0)
                 {
                     JObject head = (JObject)queue[0];
                     double unit = UnitSeconds(building, (int)head["A"]);
@@ -303,7 +303,7 @@ namespace GameServer
         private bool SettleResearch(JObject player, DateTime now)
         {
             bool changed = false;
-            foreach (JObject tech in Researches(player))
+            foreach (JObject tech in (player["O"] as JArray ?? new JArray()).Cast<JObject>())
             {
                 if ((int?)tech["C"] == 1 && Date(tech["D"]) < now)
                 {
