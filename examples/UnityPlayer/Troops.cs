@@ -18,7 +18,7 @@ namespace UnityPlayer
             {
                 UIPrefabLoader loader = building.GetComponent<UIPrefabLoader>();
                 loader.Offset = new Vector3(0, 2, 0);
-                loader.Scale = Vector3.one;
+                loader.Scale = Vector3.one * 0.3f;
             });
             UnityHost.RegisterPrefab("1990705899", tile =>
             {
