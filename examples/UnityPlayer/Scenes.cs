@@ -31,6 +31,7 @@ namespace UnityPlayer
             UnityHost.RegisterScene(Store, () => Ui<WP8IAPScene>());
             Prefabs.Register();
             City.Register();
+            Troops.Register();
         }
 
         /// <summary>
