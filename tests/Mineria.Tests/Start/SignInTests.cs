@@ -56,6 +56,26 @@ namespace Mineria.Tests.Start
         }
 
         [Fact]
+        public void TheStoresReturnSignsInAgainAsAGuestShowsTheUnpaidResultAndGoesBack()
+        {
+            using (Game game = new Game())
+            {
+                using (Game.Session player = game.Start())
+                {
+                    player.Run("wait 4");
+                    game.Server.Answered.Clear();
+                    player.Run("store gems_100");
+                    string shown = player.Run("wait 1");
+                    Assert.Contains("scene 1990627727 WP8IAPScene", shown);
+                    Assert.Contains("_message \"billing unavailable: gems_100\"", shown);
+                    Assert.Equal(new[] { 7, 8, 138 }, game.Server.Answered.Take(3));
+                    Assert.Contains("scene 1990683766 MainScene", player.Run("wait 4"));
+                    Assert.Single(game.Server.State.Accounts, a => a.DeviceId != null);
+                }
+            }
+        }
+
+        [Fact]
         public void AnEmailIsBoundWithTheCodeSentToItAfterThePanelsOwnChecks()
         {
             using (Game game = new Game())
