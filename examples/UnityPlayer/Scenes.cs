@@ -191,11 +191,40 @@ namespace UnityPlayer
             Child(scene.gameObject, "1990698164/Coordinates").AddComponent<UILabel>();
         }
 
+        /// <summary>
+        /// The replay: the camera rig with its camera, the HUD with the battle's countdown and
+        /// troop count, the two lords' panels (portrait, name, faction), the return and close
+        /// buttons, and the speed buttons that the editor wires to the scene's ReplaySpeed (x1,
+        /// x2, x4).
+        /// </summary>
         static void BuildReplay()
         {
             ReplayScene scene = Ui<ReplayScene>();
-            scene.CameraController = Camera3D("CameraController");
+            GameObject root = scene.gameObject;
+            scene.CameraController = View("CameraController");
+            Camera camera = Child(scene.CameraController, "1990696991").AddComponent<Camera>();
+            camera.isOrthoGraphic = true;
             scene.CityGridOverlay = Tile();
+            root.AddComponent<SH.GUI.Control.FullScreenEffect>();
+            GameObject hud = Child(root, "1990697011");
+            Child(hud, "SHBattleComponent/Labels/CountDownLabel").AddComponent<UILabel>();
+            GameObject count = Child(hud, "SHBattleComponent/Labels/AliveUnitCountLabel");
+            count.AddComponent<UILabel>();
+            count.AddComponent<TweenScale>();
+            Child(hud, "1990697142");
+            Child(hud, "1990697025");
+            foreach (string side in new[] { "1990662583", "1990662470" })
+            {
+                GameObject panel = Child(root, "1990669363/" + side);
+                panel.AddComponent<Mineria.GUI.UIPrefabLoader>();
+                Child(panel, "1990713186").AddComponent<Mineria.GUI.UIPrefabLoader>();
+                Child(panel, "1990702797").AddComponent<UILabel>();
+            }
+            Child(root, "1990679423");
+            Child(root, "1990684289");
+            System.Reflection.MethodInfo speed = typeof(ReplayScene).GetMethod("ReplaySpeed", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            foreach (int times in new[] { 1, 2, 4 })
+                UIEventListener.Get(Child(hud, "Speed" + times)).onClick = go => speed.Invoke(scene, new object[] { times });
         }
 
         static void BuildSpy()

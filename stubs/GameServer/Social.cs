@@ -52,6 +52,7 @@ namespace GameServer
                     call.Push(704, new JObject(new JProperty("A", Channel(guild)), new JProperty("B", guild)));
                 foreach (JObject mail in Mailbox(call.Account))
                     call.Push(702, new JObject(new JProperty("Q", mail)));
+                PushReports(call);
             }
             return new JObject(new JProperty("A", request.IncludeHistory ? Channel(request.Channel) : null), new JProperty("B", request.Channel));
         }

@@ -1,0 +1,105 @@
+using System;
+using System.Linq;
+using System.Threading;
+using GameServer;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Mineria.Tests.Start
+{
+    /// <summary>
+    /// The report and replay jobs (30, 31) from the start: a stored player on K1 (two starts first)
+    /// whose troops attack Raider (K1-R1) on the server's clock (MINERIA_SERVER_ATTACK).
+    /// </summary>
+    [Collection("Start")]
+    public class ReportJobTests : IDisposable
+    {
+        static readonly string[] Reports = { "click 1990684449", "click 1990666139", "wait 0.5" };
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("MINERIA_SERVER_ATTACK", null);
+        }
+
+        /// <summary>The fight of the setting's value, once the server's clock has kept its record.</summary>
+        static JObject Fight(Game game, string value)
+        {
+            Environment.SetEnvironmentVariable("MINERIA_SERVER_ATTACK", value);
+            for (int i = 0; i < 30; i++)
+            {
+                lock (game.Server.State)
+                    if (game.Server.State.Attacked == value)
+                        return (JObject)game.Server.State.Records.Properties().Last().Value;
+                Thread.Sleep(100);
+            }
+            throw new TimeoutException(value);
+        }
+
+        static string Run(Game.Session player, params string[] commands)
+        {
+            return string.Concat(commands.Select(player.Run));
+        }
+
+        static Game Primed()
+        {
+            Game game = new Game();
+            game.Play("wait 4");
+            game.Play("wait 4");
+            Fight(game, "K1-P1 K1-R1");
+            return game;
+        }
+
+        [Fact]
+        public void AFightsReportIsReadItsArmyMarkedReadAndTheReportKeptOverARestart()
+        {
+            using (Game game = Primed())
+            {
+                Game.Session player = game.Start();
+                string screen = Run(player, new[] { "wait 4" }.Concat(Reports).ToArray());
+                Assert.Contains("ListItemControl(Clone)[2]/Label \"BattleResult1 Raider\"", screen);
+                // The overview's tile counts the army come back from the fight, unread.
+                Assert.Contains("ListItemControl(Clone)[1]/Badge/Count \"1\"", screen);
+                screen = player.Run("click ListItemControl(Clone)[2]");
+                Assert.Contains("FullScreenRed(Clone)/Title \"BattleResult1\"", screen);
+                Assert.Contains("Right_Container/LocationEntry(Clone)/Background/Name \"Raider\"", screen);
+                Assert.Contains("Left_Container/TroopEntry(Clone)[2]/Title \"Current_Troops_Lost\"", screen);
+                Assert.Contains("Scroll View/CityPoints/Title \"35\"", screen);
+                screen = Run(player, "click Back", "click ListItemControl(Clone)[1]", "click 1990711445(Clone)", "wait 0.5");
+                player.Dispose();
+                Assert.Contains(530, game.Server.Answered);
+                Assert.Contains(527, game.Server.Answered);
+                JObject me = game.Server.State.Accounts.Single(a => a.DeviceId != null).Player;
+                Assert.True((bool)Model.List(me.City(), "N").Single()["N"]);
+                screen = game.Play(new[] { "wait 4" }.Concat(Reports).ToArray());
+                Assert.Contains("ListItemControl(Clone)[2]/Label \"BattleResult1 Raider\"", screen);
+                Assert.DoesNotContain("ListItemControl(Clone)[1]/Badge/Count \"1\"", screen);
+            }
+        }
+
+        [Fact]
+        public void AReportsBattleIsReplayedToItsEndAndAnotherEnginesRecordRefused()
+        {
+            using (Game game = Primed())
+            {
+                Game.Session player = game.Start();
+                string screen = Run(player, new[] { "wait 4" }.Concat(Reports).Concat(new[] { "click ListItemControl(Clone)[2]/Icon", "wait 4.5", "click Speed4" }).ToArray());
+                Assert.Contains("1990669363/1990662470/1990702797 \"Raider\"", screen);
+                for (int i = 0; i < 15 && !screen.Contains("1990719329 \"BattleResult1\""); i++)
+                    screen = player.Run("wait 1");
+                Assert.Contains("1990719329 \"BattleResult1\"", screen);
+                Assert.Contains("scene 1990683766 MainScene", Run(player, "click 1990679403", "wait 1"));
+                // Played again from the stored record, without asking.
+                Assert.Contains("scene 1990684335 ReplayScene", Run(player, Reports.Concat(new[] { "click ListItemControl(Clone)[2]/Icon", "wait 1" }).ToArray()));
+                Assert.Single(game.Server.Answered, 503);
+                // Raider's answer, whose record another engine made.
+                JObject record = Fight(game, "K1-R1 K1-P1");
+                lock (game.Server.State)
+                    record["B"]["G"] = "0";
+                screen = Run(player, "click 1990684289", "wait 1.5", "click 1990684449", "click 1990666139", "click ListItemControl(Clone)[2]/Icon", "wait 1");
+                Assert.Contains("_message \"1990684348\"", screen);
+                Assert.Contains("scene 1990683766 MainScene", Run(player, "click 1990669468(Clone)/_bottomButtonContainer/1990715880(Clone)", "wait 1.5"));
+                player.Dispose();
+            }
+        }
+    }
+}
