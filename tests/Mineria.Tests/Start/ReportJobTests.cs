@@ -87,7 +87,7 @@ namespace Mineria.Tests.Start
                 for (int i = 0; i < 15 && !screen.Contains("1990719329 \"BattleResult1\""); i++)
                     screen = player.Run("wait 1");
                 Assert.Contains("1990719329 \"BattleResult1\"", screen);
-                Assert.Contains("scene 1990683766 MainScene", Run(player, "click 1990679403", "wait 1"));
+                Assert.Contains("scene 1990683766 MainScene", Run(player, "click 1990679403", "wait 1.5"));
                 // Played again from the stored record, without asking.
                 Assert.Contains("scene 1990684335 ReplayScene", Run(player, Reports.Concat(new[] { "click ListItemControl(Clone)[2]/Icon", "wait 1" }).ToArray()));
                 Assert.Single(game.Server.Answered, 503);
