@@ -6,9 +6,12 @@ using SH.Model;
 
 public sealed class ArmyListItem : UIControl, IVirtualizedListItem
 {
-    public ArmyListItem(GameObject gameObject, Callback<ArmyListItem> callback) : base(gameObject)
+    /// <summary>
+    /// The row is a new child of the list's container, from the row layout.
+    /// </summary>
+    public ArmyListItem(GameObject container, Callback<ArmyListItem> callback) : base("ArmyListItem", container)
     {
-        UIEventListener.Get(gameObject).onClick = (GameObject go) => callback(this);
+        UIEventListener.Get(UIObject).onClick = (GameObject go) => callback(this);
     }
 
     private UIWidget item = null;

@@ -72,11 +72,22 @@ public sealed class PlayerReport
     }
 
     /// <summary>
-    /// Drops an army that has left the report (dismissed).
+    /// Keeps an own army as the server reports it (a march's reply or a later change): the army of
+    /// its id takes the new state, a new one joins the list; a dismissed one then leaves it.
     /// </summary>
     public void hwj(Army army)
     {
-        Armies.Remove(army);
+        Army kept = null;
+        foreach (Army a in Armies)
+        {
+            if (a.ArmyID == army.ArmyID)
+                kept = a;
+        }
+        if (kept == null)
+            Armies.Add(army);
+        else if (kept != army)
+            kept.Assign(army);
+        Refresh();
     }
 
     public void AddReport(FortressInfo report)

@@ -373,14 +373,14 @@ public sealed partial class TroopSelectionDialog : UIDialog, ITimestamped
 	/// </summary>
 	public static void ShowRoute(Vector2 from, Vector2 to)
 	{
-		MapViewCache.Instance.AddCell(from, 11, 2, null);
-		MapViewCache.Instance.AddCell(to, 11, 2, null);
+		MapViewCache.Instance.AddCell(from, 11, 2, StringTable.Get2(1990674672));
+		MapViewCache.Instance.AddCell(to, 11, 2, StringTable.Get2(1990674672));
 	}
 
 	public static void ClearRoute(Vector2 from, Vector2 to)
 	{
-		MapViewCache.Instance.AddTimedCell(from, 11, 2, null);
-		MapViewCache.Instance.AddTimedCell(to, 11, 2, null);
+		MapViewCache.Instance.AddTimedCell(from, 11, 2, StringTable.Get2(1990674672));
+		MapViewCache.Instance.AddTimedCell(to, 11, 2, StringTable.Get2(1990674672));
 	}
 
 	/// <summary>

@@ -106,7 +106,9 @@ namespace UnityPlayer
             foreach (string path in new[] { "1990684449/1990712244", "1990678558/1990712244", "1990712622/1990712244", "1990679001", "1990665418", "1990698124/1990684377", "1990698124/1990684399", "1990698124/1990698140", "1990698124/1990698145", "1990677096/1990684406", "1990697933", "1990698050", "1990698066", "1990698083" })
                 Child(hud, path);
             Child(root, "1990684467");
-            Child(root, "1990679481");
+            // The invasion banner and the owner panel's alert show only while armies march on the player.
+            Child(root, "1990679481").SetActive(false);
+            Child(hud, "InvasionAlert").SetActive(false);
             Child(root, "1990698164");
             root.AddComponent<SH.GUI.Control.FullScreenEffect>();
             // The help desk's native side calls this object's listener.

@@ -80,7 +80,7 @@ namespace GameServer
             long troops = State.Accounts.Where(a => a.Player != null && a.Player.City() != null)
                 .SelectMany(a => Model.List(a.Player.City(), "N"))
                 .Where(army => (int?)army["B"] == 0 && army["E"] is JObject && (string)army["E"]["ID"] == (string)cell["ID"])
-                .SelectMany(army => Model.List((JObject)army, "C")).Sum(troop => (long?)troop["C"] ?? 0);
+                .SelectMany(army => Model.List((JObject)army, "C")).Sum(troop => (long?)troop["B"] ?? 0);
             return new JObject(new JProperty("A", cell), new JProperty("E", troops));
         }
 
@@ -157,7 +157,7 @@ namespace GameServer
         {
             JObject city = player.City();
             JToken hall = city.Buildings().FirstOrDefault(b => (int?)b["B"] == 0);
-            JObject lord = new JObject(new JProperty("A", player["B"]), new JProperty("B", player.Id()), new JProperty("F", player["D"] ?? 0));
+            JObject lord = new JObject(new JProperty("A", player["B"]), new JProperty("B", player.Id()), new JProperty("D", player["J"]), new JProperty("F", player["D"] ?? 0));
             return new JObject(new JProperty("ID", city["D"]), new JProperty("A", SH.Model.MapCell.MAP_CELL_TYPE_CITY), new JProperty("B", city["B"]), new JProperty("C", city["C"]),
                 new JProperty("D", hall == null ? 1 : (int)hall["D"]), new JProperty("E", lord), new JProperty("F", city["ID"]), new JProperty("G", now));
         }
