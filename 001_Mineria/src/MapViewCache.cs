@@ -762,29 +762,30 @@ public sealed class MapViewCache: ObservableEntity, IUpdatable
 					// otherwise they get none.
 					if (army.IsOwnedBy(Player.Current) || (army == trackingArmy)) {
 						MapCell cell = MapCell.Create(13, army.Source.X, army.Source.Y, 1, visibleContinents[i].ID);
-						// The LastUpdate ticks in the ID give a changed march a new key, so its
-						// old marker is replaced.
-						cell.MapCellID += string.Format(StringTable.Get2(1990686719), army.ArmyID, army.LastUpdate.Ticks);
+						// The army and LastUpdate ticks in the ID give each march its own key and a
+						// changed march a new one, so its old marker is replaced; they follow the
+						// formatted part too, which the stand-in string table leaves without them.
+						cell.MapCellID += string.Format(StringTable.Get2(1990686719), army.ArmyID, army.LastUpdate.Ticks) + "/" + army.ArmyID + "/" + army.LastUpdate.Ticks;
 						cell.Army = army;
 						a.Add(cell.MapCellID, cell);
 						set.Add(army.ArmyID);
 					} else if (viewRect.Contains(army.Source.MapLocation)) {
 						if (viewRect.Contains(army.Target.MapLocation)) {
 							MapCell info2 = MapCell.Create(13, army.Source.X, army.Source.Y, 1, visibleContinents[i].ID);
-							info2.MapCellID += string.Format(StringTable.Get2(1990686719), army.ArmyID, army.LastUpdate.Ticks);
+							info2.MapCellID += string.Format(StringTable.Get2(1990686719), army.ArmyID, army.LastUpdate.Ticks) + "/" + army.ArmyID + "/" + army.LastUpdate.Ticks;
 							info2.Army = army;
 							a.Add(info2.MapCellID, info2);
 							set.Add(army.ArmyID);
 						} else {
 							MapCell info3 = MapCell.Create(13, army.Source.X, army.Source.Y, 2, visibleContinents[i].ID);
-							info3.MapCellID += string.Format(StringTable.Get2(1990686719), army.ArmyID, army.LastUpdate.Ticks);
+							info3.MapCellID += string.Format(StringTable.Get2(1990686719), army.ArmyID, army.LastUpdate.Ticks) + "/" + army.ArmyID + "/" + army.LastUpdate.Ticks;
 							info3.Army = army;
 							a.Add(info3.MapCellID, info3);
 							set.Add(army.ArmyID);
 						}
 					} else if (viewRect.Contains(army.Target.MapLocation)) {
 						MapCell info4 = MapCell.Create(13, army.Target.X, army.Target.Y, 3, visibleContinents[i].ID);
-						info4.MapCellID += string.Format(StringTable.Get2(1990686719), army.ArmyID, army.LastUpdate.Ticks);
+						info4.MapCellID += string.Format(StringTable.Get2(1990686719), army.ArmyID, army.LastUpdate.Ticks) + "/" + army.ArmyID + "/" + army.LastUpdate.Ticks;
 						info4.Army = army;
 						a.Add(info4.MapCellID, info4);
 						set.Add(army.ArmyID);

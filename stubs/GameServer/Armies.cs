@@ -11,8 +11,8 @@
 // RecordName or SpyNetString). Also here: the bonuses (6), a resource tile's or temple's view
 // (408), a live spy's end (428), the city's moves (402 to a random place, 414 and 422 to a cell,
 // 420 an army to a cell) and an army's report read (527).
-// Setting MINERIA_SERVER_INVADE ("<player id>"): on the server's next tick that player (one of the
-// world's) sends an army at each signed-in player's city of its continent that it isn't marching on.
+// Setting MINERIA_SERVER_INVADE ("<player id>", one of the world's): that player sends its troops,
+// once, at the city of each player of its continent who has been online for 3 seconds.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -348,19 +348,29 @@ namespace GameServer
 
         /// <summary>The players the invader has marched on, by the setting's value.</summary>
         private readonly HashSet<string> invaded = new HashSet<string>();
+        /// <summary>When each signed-in player was first seen online.</summary>
+        private readonly Dictionary<Account, DateTime> online = new Dictionary<Account, DateTime>();
 
-        /// <summary>The invader (MINERIA_SERVER_INVADE) marches once with its troops on each city of its continent's signed-in players.</summary>
+        /// <summary>
+        /// The invader (MINERIA_SERVER_INVADE) marches once with its troops on each city of its
+        /// continent's players that have been online for 3 seconds (in their main scene by then).
+        /// </summary>
         private void Invade(DateTime now)
         {
+            List<Account> signedIn;
+            lock (connections)
+                signedIn = connections.Where(c => c.IsOpen && c.Account != null).Select(c => c.Account).Distinct().ToList();
+            foreach (Account gone in online.Keys.Except(signedIn).ToList())
+                online.Remove(gone);
+            foreach (Account account in signedIn)
+                if (!online.ContainsKey(account))
+                    online[account] = now;
             string setting = Setting("MINERIA_SERVER_INVADE", "");
             Account invader = State.FindPlayer(setting);
             if (invader == null || invader.DeviceId != null)
                 return;
             JObject city = invader.Player.City();
-            List<Account> online;
-            lock (connections)
-                online = connections.Where(c => c.IsOpen && c.Account != null).Select(c => c.Account).Distinct().ToList();
-            foreach (Account target in online.Where(a => a.Player.Continent() == invader.Player.Continent()))
+            foreach (Account target in signedIn.Where(a => a.Player.Continent() == invader.Player.Continent() && (now - online[a]).TotalSeconds >= 3))
             {
                 if (city.Troops().Count == 0 || !invaded.Add(setting + " " + target.Player.Id()))
                     continue;

@@ -1,0 +1,177 @@
+using System;
+using System.Linq;
+using GameServer;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Mineria.Tests.Start
+{
+    /// <summary>
+    /// The army jobs (23-29) from the start: marches from the world map that the server stand-in
+    /// moves on its clock, the army overview and march dialog, the city's moves, and another
+    /// player's army marching on the player's city.
+    /// </summary>
+    [Collection("Start")]
+    public class ArmyJobTests
+    {
+        private const string Map = "click 1990679001";
+        private const string Drag = "drag 640 360 496 216";
+        private const string Marcher = "tap 244 108";
+        private const string Mine = "tap 676 54";
+        private const string OneTroop = "click 1990657898(Clone)/Content/1990705899(Clone)[1]";
+        private const string Ok = "click 1990669468(Clone)/_bottomButtonContainer/1990715880(Clone)";
+        private const string Occupy = "click 1990669468(Clone)/_bottomButtonContainer/1990715880(Clone)[1]";
+
+        /// <summary>A game whose device has a player on K1 (the city path): two starts made it.</summary>
+        static Game Primed()
+        {
+            Game game = new Game();
+            game.Play("wait 4");
+            game.Play("wait 4");
+            game.Server.Answered.Clear();
+            return game;
+        }
+
+        static string[] Screens(string output)
+        {
+            return output.Split(new[] { "\n> " }, StringSplitOptions.None).Skip(1).ToArray();
+        }
+
+        static JObject Player(Game game, string id = null)
+        {
+            return game.Server.State.Accounts.Single(a => id == null ? a.DeviceId != null : a.Player.Id() == id).Player;
+        }
+
+        static long Amount(JArray troops, int type)
+        {
+            return troops.Cast<JObject>().Where(t => (int)t["A"] == type).Sum(t => (long)t["B"]);
+        }
+
+        [Fact]
+        public void MarchesLeaveForTheMineAndTheNeighbourAndTheAttackComesHomeWithItsReport()
+        {
+            using (Game game = Primed())
+            {
+                string[] screens = Screens(game.Play("wait 3", Map, "wait 0.5", Drag, "wait 0.5", Mine, "wait 0.5", "click GatherAction(Clone)", "wait 0.5",
+                    "click StartButton", Ok, OneTroop, "click StartButton", "wait 0.3", Marcher, "wait 0.5", "click AttackAction(Clone)", "wait 0.5",
+                    "click ForceExit", "click StartButton", Occupy, "wait 0.5", "map", "wait 6", "map", Mine, "wait 0.5"));
+                // A march of no troops is refused once; then one troop gathers and the rest attack.
+                Assert.Contains("_message \"QuickStart_NoTroopsAlertMsg\"", screens[9]);
+                Assert.Equal(new[] { 522, 520 }, game.Server.Answered.Where(c => c >= 500 && c < 600));
+                Assert.Contains("March(Clone) cell 20.5,20.5", screens[22]);
+                Assert.Contains("Unit(Clone)", screens[22]);
+                Assert.DoesNotContain("March(Clone)", screens[24].Split(new[] { "scene " }, StringSplitOptions.None)[0]);
+                // The camp at the mine fills its load (10 crystal) and holds the mine.
+                Assert.Contains("Mine(Clone)/1990628493(Clone) (tap)", screens[24]);
+                Assert.Contains("1990665175/1990711633 \"4,990\"", screens[26]);
+                Assert.Contains("LordName/Kingdom \"(" + Player(game)["B"] + ")\"", screens[26]);
+                // The attack won against Marcher's 2 units, lost a share of its own and came home.
+                JObject report = (JObject)game.Server.State.Accounts.Single(a => a.DeviceId != null).BattleReports.Single()["B"];
+                Assert.True((bool)report["AA"]);
+                Assert.NotNull(game.Server.State.BattleRecords[(string)report["A"]]);
+                Assert.Empty(Player(game, "K1-W2").City().Troops());
+                JArray home = Player(game).City().Troops();
+                Assert.Equal(5 - Amount((JArray)report["K"], 0), Amount(home, 0));
+                Assert.Equal(2 - Amount((JArray)report["K"], 1), Amount(home, 1));
+                Assert.Single(Model.List(Player(game).City(), "N"));
+            }
+        }
+
+        [Fact]
+        public void TheArmyOverviewListsAMarchWhoseDialogCountsDownAndTakesTheMapToItsTarget()
+        {
+            using (Game game = Primed())
+            {
+                string[] screens = Screens(game.Play("wait 3", Map, "wait 0.5", Drag, "wait 0.5", Marcher, "wait 0.5", "click AttackAction(Clone)", "wait 0.5",
+                    "click ForceExit", "click StartButton", Occupy, "wait 0.3", "click 1990684449", "click 1990666139", "wait 0.3",
+                    "click 1990711445(Clone)", "wait 0.3", "click 1990714735", "wait 6", "click 1990684449", "click 1990666139"));
+                // The overview's row: the army's name and its march under way.
+                Assert.Matches("1990711445\\(Clone\\)/1990702797 \"[A-Z][1-9]\"", screens[14]);
+                Assert.Contains("1990711445(Clone)/1990711370 0.", screens[14]);
+                // Its row opens the army's march dialog (527 marks it read): the time left and the button to its target.
+                Assert.Contains(527, game.Server.Answered);
+                Assert.Contains("1990660906(Clone)/1990660947/1990660965/1990711370/1990711633 \"1990661025\"", screens[17]);
+                Assert.Contains("1990714735 (click)", screens[17]);
+                Assert.Contains("Coordinates \"12, 16\"", screens[18]);
+                // Home again, the army has left the overview.
+                Assert.Contains("1990660846(Clone)/1990660802", screens[21]);
+                Assert.DoesNotContain("1990711445(Clone)", screens[21]);
+            }
+        }
+
+        [Fact]
+        public void FortifyingTheWornTowerRepairsIt()
+        {
+            using (Game game = Primed())
+            {
+                string[] screens = Screens(game.Play("wait 3.5", "tap B12(Clone)", "wait 0.3", "click 1990711255(Clone)", "wait 0.3", "click 1990662707", "wait 0.5",
+                    "click 1990669468(Clone)[2]/_bottomButtonContainer/1990715880(Clone)", "wait 0.5"));
+                // The tower's dialog offers to fortify it; that opens the repair view, whose button
+                // repairs (batch 222) and says so (1990674148).
+                Assert.Contains("1990663106(Clone)/1990660476/Content/1990711255(Clone) (click)", screens[2]);
+                Assert.Contains("1990662666(Clone)/1990662707 (click)", screens[4]);
+                Assert.Contains("_message \"1990674148\"", screens[6]);
+                Assert.Equal(2, (int)Player(game).City().Buildings().Cast<JObject>().Single(b => (int)b["B"] == 12)["C"]);
+            }
+        }
+
+        [Fact]
+        public void TheCityMovesToAPlotForTheRelocationItemRejoiningItsChannelThenAtRandomForTheTeleport()
+        {
+            using (Game game = Primed())
+            {
+                string[] screens = Screens(game.Play("wait 3", Map, "wait 0.5", Drag, "wait 0.5", "tap 442 450", "wait 0.5", "click BuildAction(Clone)", "wait 1", "map"));
+                JObject city = Player(game).City();
+                Assert.Equal(new[] { 18, 26 }, new[] { (int)city["B"], (int)city["C"] });
+                Assert.Contains("City(Clone) cell 19,27", screens[9]);
+                // The faction channel is left and joined again (704), and the relocation item (50) is used.
+                Assert.Equal(new[] { 414, 704, 704 }, game.Server.Answered.SkipWhile(c => c != 414).Take(3));
+                Assert.DoesNotContain(Model.List(Player(game), "P").Cast<JObject>(), i => (int)i["A"] == 50);
+
+                // With the relocation item gone, the random teleport (69) heads the group of the teleports.
+                game.Play("wait 3", "click 1990712622", "click ListItemControl(Clone)[6]", "click Standard Shop Item Piece_2021Xmas(Clone)[1]/Price_purchase_lbl",
+                    "click 1990669468(Clone)[2]/_bottomButtonContainer/1990715880(Clone)[1]", "wait 1");
+                Assert.Contains(402, game.Server.Answered);
+                Assert.NotEqual(new[] { 18, 26 }, new[] { (int)city["B"], (int)city["C"] });
+                Assert.DoesNotContain(Model.List(Player(game), "P").Cast<JObject>(), i => (int)i["A"] == 69);
+            }
+        }
+
+        [Fact]
+        public void AnotherPlayersArmyMarchingOnTheCityRaisesTheAlertWhoseIconListsIt()
+        {
+            using (Game game = Primed())
+            {
+                Environment.SetEnvironmentVariable("MINERIA_SERVER_INVADE", "K1-W2");
+                string[] screens = new string[4];
+                try
+                {
+                    using (Game.Session player = game.Start())
+                    {
+                        // Marcher sets off a few seconds after the player came online.
+                        for (int i = 0; i < 10 && Model.List(Player(game, "K1-W2").City(), "N").Count == 0; i++)
+                            player.Run("wait 1");
+                        screens[0] = player.Run("wait 0.3");
+                        screens[1] = player.Run("click InvasionAlert");
+                        screens[2] = player.Run("wait 5");
+                    }
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("MINERIA_SERVER_INVADE", null);
+                }
+                // Marcher's army (700) raises the message of an attack on the player's own city and the alert.
+                Assert.Contains("_message \"1990679372\"", screens[0]);
+                Assert.Contains("1990697011/InvasionAlert (click)", screens[0]);
+                Assert.Contains("ArmyListItem(Clone)/Artwork/Name \"Marcher\"", screens[1]);
+                Assert.Contains("ArmyListItem(Clone)/Units \"2\"", screens[1]);
+                // Its troops are hidden below spy level 6.
+                Assert.Contains("_message \"1990698907\"", screens[1]);
+                // The city's troops beat it: both sides have the report, and the alert goes.
+                Assert.False((bool)game.Server.State.Accounts.Single(a => a.DeviceId != null).BattleReports.Single()["B"]["AA"]);
+                Assert.Single(game.Server.State.FindPlayer("K1-W2").BattleReports);
+                Assert.DoesNotContain("InvasionAlert", screens[2]);
+            }
+        }
+    }
+}
