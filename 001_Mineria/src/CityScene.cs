@@ -12,7 +12,7 @@ using Mineria.Utils;
 /// building, seen through the city camera; the city's resource bars, buff timers and info cards in
 /// the scene's HUD. A tap on a building selects it and opens its dialog; the info cards' add slot
 /// lists the buildings to construct. The city's timers run every second while the scene lives.
-/// With a loading screen up, the load is reported finished once the city is set up.
+/// With a loading screen up, its tile layer reports the load finished once the buildings are up.
 /// </summary>
 public sealed class CityScene : DisposableObject, IUpdatable
 {
@@ -73,11 +73,6 @@ public sealed class CityScene : DisposableObject, IUpdatable
 		TouchGestureListener.RegisterTapHandler(10, OnTap);
 		UpdateManager.RegisterCallback(this);
 		UpdateManager.RegisterCallback(_city);
-		if (progress != null)
-		{
-			progress.Target = 1f;
-			UpdateManager.BeginInvoke(progress.FinishLoading);
-		}
 	}
 
 	public bool Active()

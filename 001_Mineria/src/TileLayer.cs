@@ -5,7 +5,8 @@ using UnityEngine;
 
 /// <summary>
 /// The buildings of a city shown under a root object, one BuildingView each, following the
-/// city's building list. An overlay material, when given, is laid over the city's grid.
+/// city's building list. An overlay material, when given, is laid over the city's grid. A scene's
+/// loading, when given, ends once the buildings are up.
 /// </summary>
 public sealed class TileLayer : DisposableObject
 {
@@ -23,6 +24,11 @@ public sealed class TileLayer : DisposableObject
 		}
 		this.city.Buildings.CollectionChanged += this.OnBuildingsChanged;
 		this.Refresh();
+		if (progress != null)
+		{
+			progress.Target = 1f;
+			Mineria.Utils.UpdateManager.BeginInvoke(progress.FinishLoading);
+		}
 	}
 
 	public PlayerCity GetCity()

@@ -206,6 +206,7 @@ namespace UnityPlayer
             scene.ViewRoot = View("ViewRoot");
             scene.ViewCamera = Camera3D("ViewCamera");
             scene.CityCloudOverlay = Tile();
+            Armies.ViewParts(scene.gameObject, scene.ViewCamera);
         }
 
         static void BuildResource()
@@ -213,6 +214,7 @@ namespace UnityPlayer
             ResourceScene scene = Ui<ResourceScene>();
             scene.ViewRoot = View("ViewRoot");
             scene.ViewCamera = Camera3D("ViewCamera");
+            Armies.ViewParts(scene.gameObject, scene.ViewCamera);
         }
     }
 }

@@ -89,8 +89,6 @@ namespace SH.Scene
                 _overlay.SetGrid(city.Grid);
                 _overlay.SetVisible(true);
                 city.AddSizeChangedHandler(OnCitySizeChanged);
-                if (progress != null)
-                    progress.FinishLoading();
             }
 
             private void OnCitySizeChanged(object sender, EventArgs e)
