@@ -98,6 +98,7 @@ namespace GameServer
                 new JProperty("I", LordOf(call.Player)));
             March(call.Player, army, CityCell(call.Player, call.Time), target, state, call.Time);
             Model.List(city, "N").Add(army);
+            Tell(army);
             return new JObject(new JProperty("A", army));
         }
 

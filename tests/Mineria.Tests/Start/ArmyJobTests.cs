@@ -158,7 +158,8 @@ namespace Mineria.Tests.Start
                             player.Run("wait 1");
                         screens[0] = player.Run("wait 0.3");
                         screens[1] = player.Run("click InvasionAlert");
-                        screens[2] = player.Run("wait 5");
+                        screens[2] = player.Run("click 1990669468(Clone)[2]/_bottomButtonContainer/1990715880(Clone)") + player.Run("wait 0.3");
+                        screens[3] = player.Run("wait 5");
                     }
                 }
                 finally
@@ -175,7 +176,9 @@ namespace Mineria.Tests.Start
                 // The city's troops beat it: both sides have the report, and the alert goes.
                 Assert.False((bool)game.Server.State.Accounts.Single(a => a.DeviceId != null).BattleReports.Single()["B"]["AA"]);
                 Assert.Single(game.Server.State.FindPlayer("K1-W2").BattleReports);
-                Assert.DoesNotContain("InvasionAlert", screens[2]);
+                // Its message's button shows the army on the map.
+                Assert.Contains("MainScene/1990698164/Coordinates", screens[2]);
+                Assert.DoesNotContain("InvasionAlert", screens[3]);
             }
         }
 
