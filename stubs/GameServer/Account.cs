@@ -43,9 +43,9 @@ namespace GameServer
         public ContinentRegistry Registry()
         {
             ContinentRegistry registry = World.Get<ContinentRegistry>(World.Continents);
-            registry.ifz = World.Version + "@" + Url + "@" + (MaintenanceStart() ?? DateTime.MinValue).Ticks;
-            registry.Default = registry.GetContinent(World.TutorialContinent);
             DateTime? start = MaintenanceStart();
+            registry.ifz = World.Version + "@" + Url + "@" + (start ?? DateTime.MinValue).Ticks;
+            registry.Default = registry.GetContinent(World.TutorialContinent);
             foreach (Continent continent in registry.iga)
             {
                 continent.ffw = Url;
@@ -133,13 +133,13 @@ namespace GameServer
             return SignedIn(call, account, request);
         }
 
-        /// <summary>AccountResponse: A the player, B the session key, C the device key, D the armies.</summary>
+        /// <summary>AccountResponse: A the player, B the session key, C the device key, D the armies (PlayerCity N).</summary>
         private JObject SignedIn(Call call, Account account, PlayerRequest request)
         {
             if (request.Payload != null)
                 account.Player["AM"] = true;
             call.Connection.Account = account;
-            return new JObject(new JProperty("A", account.Player), new JProperty("B", ToToken(NewSession())), new JProperty("C", account.DeviceKey), new JProperty("D", Armies(account)));
+            return new JObject(new JProperty("A", account.Player), new JProperty("B", ToToken(NewSession())), new JProperty("C", account.DeviceKey), new JProperty("D", Model.List(account.Player.City(), "N")));
         }
 
         /// <summary>The stored player of the id, for the device that made it.</summary>
@@ -170,12 +170,6 @@ namespace GameServer
             return new EncryptionService { Key = Convert.ToBase64String(Guid.NewGuid().ToByteArray()) };
         }
 
-        /// <summary>The account's armies, as the login reply lists them (PlayerCity N, the city's armies).</summary>
-        private JArray Armies(Account account)
-        {
-            return Model.List(account.Player.City(), "N");
-        }
-
         /// <summary>A new player from the world's template: its own ids, the faction asked for and a free place.</summary>
         private JObject NewPlayer(string continent, int faction, DateTime now)
         {
@@ -203,7 +197,7 @@ namespace GameServer
         {
             player["M"] = continent;
             // The game reads a player's continent from the start of its id (LordInfo.Continent).
-            player["ID"] = player["A"] = continent + "-" + ((string)player["A"]).Split('-').Last();
+            player["ID"] = player["A"] = continent + "-" + player.Id().Split('-').Last();
             player["E"] = continent + "-" + (int)player["D"];
             JObject city = player.City();
             for (int i = 0; ; i++)

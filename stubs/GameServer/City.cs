@@ -83,12 +83,9 @@ namespace GameServer
         {
             JObject city = Settled(call, time);
             JObject building = Running(city, data.BuildingId, time);
-            GameItem item = ItemTable.GetItem(data.ItemId);
-            ItemAttribute seconds = item == null ? null : item.GetAttribute(17);
-            if (seconds == null)
-                throw new ServerError(ServerErrorCode.ERROR_UNKNOWN);
+            long seconds = SpeedSeconds(data.ItemId);
             UseItem(call.Player, data.ItemId);
-            building["G"] = Date(building["G"]).AddSeconds(-seconds.Amount);
+            building["G"] = Date(building["G"]).AddSeconds(-seconds);
             Settle(city, time);
             return null;
         }
@@ -202,9 +199,8 @@ namespace GameServer
             JObject city = Settled(call, time);
             JObject building = Removable(city, data.BuildingId);
             UseItem(call.Player, data.ItemId);
-            building["C"] = 0;
             building["O"] = ((int?)building["O"] ?? 0) | 1;
-            building["G"] = time.AddSeconds(-1);
+            Finish(building, 0, time);
             Settle(city, time);
             return null;
         }
@@ -278,9 +274,7 @@ namespace GameServer
             ResourceLoot wanted = data.Resources ?? new ResourceLoot();
             GameConfig config = ConfigTable;
             Pay(call.Player, (long)Math.Ceiling(MathUtils.EvaluateCurve(config.CrystalRestoreCost, wanted.Crystal) + MathUtils.EvaluateCurve(config.MithrilRestoreCost, wanted.Mithril) + MathUtils.EvaluateCurve(config.GoldRestoreCost, wanted.Gold)));
-            Store(city, 3, Stored(city, 3, null) + wanted.Crystal);
-            Store(city, 4, Stored(city, 4, null) + wanted.Mithril);
-            Store(city, 18, Stored(city, 18, null) + wanted.Gold);
+            Take(city, -wanted.Crystal, -wanted.Mithril, -wanted.Gold);
             return null;
         }
 
@@ -453,9 +447,7 @@ namespace GameServer
             JObject stack = Model.List(player, "P").Cast<JObject>().FirstOrDefault(i => (int?)i["A"] == type);
             if (stack == null || (int)stack["B"] < 1)
                 throw new ServerError(ServerErrorCode.ERROR_UNKNOWN, "no item " + type);
-            stack["B"] = (int)stack["B"] - 1;
-            if ((int)stack["B"] == 0)
-                stack.Remove();
+            AddItems(player, type, -1);
         }
 
         private static bool MeetsRequirement(JObject player, long kind, long level)

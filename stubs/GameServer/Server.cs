@@ -40,7 +40,6 @@ namespace GameServer
     public sealed class Call
     {
         public int Code;
-        public string Endpoint;
         /// <summary>The device key the frame carries (null before sign-in).</summary>
         public string Key;
         public Account Account;
@@ -248,7 +247,7 @@ namespace GameServer
             lock (State)
             {
                 Answered.Add(code);
-                Call call = new Call { Code = code, Endpoint = (string)frame["endpoint"], Connection = connection, Time = DateTime.Now };
+                Call call = new Call { Code = code, Connection = connection, Time = DateTime.Now };
                 call.Key = (string)frame["key"];
                 call.Account = call.Key == null ? null : State.Accounts.Find(a => a.DeviceKey == call.Key);
                 if (call.Account != null)
@@ -326,11 +325,6 @@ namespace GameServer
         {
             MethodInfo read = typeof(fastJSON.JSON).GetMethod("FromJson").MakeGenericMethod(type);
             return read.Invoke(null, new object[] { token.ToString(Newtonsoft.Json.Formatting.None) });
-        }
-
-        public static T Copy<T>(T value)
-        {
-            return fastJSON.JSON.FromJson<T>(fastJSON.JSON.ToJson(value));
         }
 
         /// <summary>Pushes to the connection that the account last used.</summary>

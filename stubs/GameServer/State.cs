@@ -22,7 +22,7 @@ namespace GameServer
 
         public Account FindPlayer(string playerId)
         {
-            return Accounts.Find(a => a.Player != null && (string)a.Player["A"] == playerId);
+            return Accounts.Find(a => a.Player != null && a.Player.Id() == playerId);
         }
 
         public static State Load(string path)

@@ -141,8 +141,7 @@ namespace GameServer
         private object Research(Call call, BatchCommandRequest data, DateTime time)
         {
             JObject city = TroopsSettled(call, time);
-            JObject tech = Researchable(call.Player, data.TechnologyIndex);
-            RequirementSpec next = ResearchTable.exa(data.TechnologyIndex, (int)tech["B"] + 1);
+            JObject tech = Researchable(call.Player, data.TechnologyIndex, out RequirementSpec next);
             if (Researches(call.Player).Any(t => (int?)t["C"] == 1))
                 throw new ServerError(ServerErrorCode.ERROR_TECH_QUEUE_FULL);
             if (Missing(city, next.Cost))
@@ -158,8 +157,7 @@ namespace GameServer
         private object BuyResearch(Call call, BatchCommandRequest data, DateTime time)
         {
             JObject city = TroopsSettled(call, time);
-            JObject tech = Researchable(call.Player, data.TechnologyIndex);
-            RequirementSpec next = ResearchTable.exa(data.TechnologyIndex, (int)tech["B"] + 1);
+            JObject tech = Researchable(call.Player, data.TechnologyIndex, out RequirementSpec next);
             Pay(call.Player, (long)Math.Ceiling(GemCost(city, next.Cost)));
             TakeAvailable(city, next.Cost);
             tech["C"] = 1;
@@ -315,13 +313,13 @@ namespace GameServer
             return changed;
         }
 
-        /// <summary>A research that may start its next level: idle, with one, and what it needs built and researched.</summary>
-        private JObject Researchable(JObject player, int id)
+        /// <summary>A research that may start its next level, which it hands out: idle, with one, and what it needs built and researched.</summary>
+        private JObject Researchable(JObject player, int id, out RequirementSpec next)
         {
             JObject tech = Research(player, id);
             if ((int?)tech["C"] == 1)
                 throw new ServerError(ServerErrorCode.ERROR_TECH_NOT_READY);
-            RequirementSpec next = ResearchTable.exa(id, (int)tech["B"] + 1);
+            next = ResearchTable.exa(id, (int)tech["B"] + 1);
             if (next == null)
                 throw new ServerError(ServerErrorCode.ERROR_TECH_LEVEL_MAX_OUT);
             if (!MeetsRequirement(player, next.Cost.RequiredKind, next.Cost.RequiredLevel) || (next.Requirements ?? new TechRequirement[0]).Any(r => (int)Research(player, r.gdk)["B"] < r.gdl))
