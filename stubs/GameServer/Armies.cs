@@ -81,7 +81,7 @@ namespace GameServer
                 Remove(city.Troops(), troop.Type, troop.Amount);
             JObject army = new JObject(new JProperty("ID", State.NewId(call.Player.Continent() + "-A")), new JProperty("A", request.Name),
                 new JProperty("C", JArray.FromObject(troops.Select(t => new JObject(new JProperty("A", t.Type), new JProperty("B", t.Amount))))),
-                new JProperty("I", LordOf(call.Player)));
+                new JProperty("I", LordInfo(call.Player)));
             March(call.Player, army, CityCell(call.Player, call.Time), target, state, call.Time);
             Model.List(city, "N").Add(army);
             Tell(army);
@@ -105,6 +105,18 @@ namespace GameServer
             if (army == null)
                 throw new ServerError(ServerErrorCode.ERROR_INVALID_TROOP_OPERATION_SOURCE);
             return army;
+        }
+
+        /// <summary>The armies of every player's city (PlayerCity N), but those of the account left out.</summary>
+        private IEnumerable<JObject> AllArmies(Account except = null)
+        {
+            return State.Accounts.Where(a => a != except && a.Player != null && a.Player.City() != null).SelectMany(a => Model.List(a.Player.City(), "N").Cast<JObject>());
+        }
+
+        /// <summary>Those armies stationed on the cell of the id.</summary>
+        private IEnumerable<JObject> StationedOn(string cell, Account except = null)
+        {
+            return AllArmies(except).Where(a => (int)a["B"] == Army.ARMY_STATE_STATION && (string)a["E"]["ID"] == cell);
         }
 
         /// <summary>The cell at x, y of the continent, or the plain land there.</summary>
@@ -135,12 +147,6 @@ namespace GameServer
         private double Centre(JObject cell, string axis)
         {
             return (int)cell[axis] + ((int?)World.Config["I"]["B"][(int)cell["A"]][0]["B"] ?? 1) / 2.0;
-        }
-
-        /// <summary>A player as the lord of a cell or an army (LordInfo: A name, B id, D guild, E power, F faction).</summary>
-        private static JObject LordOf(JObject player)
-        {
-            return new JObject(new JProperty("A", player["B"]), new JProperty("B", player.Id()), new JProperty("D", player["J"]), new JProperty("E", player["G"] ?? 0), new JProperty("F", player["D"] ?? 0));
         }
 
         /// <summary>The armies that have reached their target go on with what they came for.</summary>
@@ -191,7 +197,7 @@ namespace GameServer
             JObject city = account.Player.City();
             JArray troops = (JArray)city.Troops().DeepClone();
             city.Troops().Clear();
-            JObject army = new JObject(new JProperty("ID", State.NewId(account.Player.Continent() + "-A")), new JProperty("A", Army.GetRandomName()), new JProperty("C", troops), new JProperty("I", LordOf(account.Player)));
+            JObject army = new JObject(new JProperty("ID", State.NewId(account.Player.Continent() + "-A")), new JProperty("A", Army.GetRandomName()), new JProperty("C", troops), new JProperty("I", LordInfo(account.Player)));
             March(account.Player, army, CityCell(account.Player, now), target, Army.ARMY_STATE_ATTACK, now);
             Model.List(city, "N").Add(army);
             return army;
@@ -216,7 +222,7 @@ namespace GameServer
             long taken = Math.Max(0, Math.Min(load, (long)held["M"]["A"]));
             held["M"]["A"] = (long)held["M"]["A"] - taken;
             held["M"]["C"] = now;
-            held["E"] = LordOf(account.Player);
+            held["E"] = LordInfo(account.Player);
             army[key] = ((long?)army[key] ?? 0) + taken;
             army["E"] = held.DeepClone();
             PushCell(MapCellContinent(held), held, MapCell.MAP_CELL_CHANGE_UPDATE);
@@ -274,9 +280,7 @@ namespace GameServer
             JObject target = (JObject)army["E"];
             Account defender = target["E"] == null ? null : State.FindPlayer((string)target["E"]["B"]);
             JObject city = defender != null && (int)target["A"] == MapCell.MAP_CELL_TYPE_CITY ? defender.Player.City() : null;
-            List<JArray> sides = State.Accounts.Where(a => a != attacker && a.Player != null && a.Player.City() != null)
-                .SelectMany(a => Model.List(a.Player.City(), "N").Cast<JObject>())
-                .Where(a => (int)a["B"] == Army.ARMY_STATE_STATION && (string)a["E"]["ID"] == (string)target["ID"]).Select(a => Model.List(a, "C")).ToList();
+            List<JArray> sides = StationedOn((string)target["ID"], attacker).Select(a => Model.List(a, "C")).ToList();
             if (city != null)
                 sides.Insert(0, city.Troops());
             // The game keeps a record it has had in its temporary folder by this name, which no other
@@ -294,7 +298,7 @@ namespace GameServer
                 new JProperty("B", new JObject(new JProperty("D", name), new JProperty("E", new Random().Next()), new JProperty("F", fastJSON.JSON.ToJson(commands.ToArray())), new JProperty("G", ArmyUnit.BATTLE_ENGINE_VERSION))),
                 new JProperty("C", new JObject(new JProperty("A", target.DeepClone()), new JProperty("B", city == null ? new JObject() : city.DeepClone()), new JProperty("C", defender == null ? null : defender.Player.DeepClone()))),
                 new JProperty("D", 20), new JProperty("F", stock), new JProperty("M", 50), new JProperty("O", 10), new JProperty("Q", 1));
-            JObject report = new JObject(new JProperty("B", army["I"]), new JProperty("C", defender == null ? null : LordOf(defender.Player)), new JProperty("D", target),
+            JObject report = new JObject(new JProperty("B", army["I"]), new JProperty("C", defender == null ? null : LordInfo(defender.Player)), new JProperty("D", target),
                 new JProperty("E", target), new JProperty("F", army["I"]), new JProperty("G", target["ID"]), new JProperty("H", army["D"]["ID"]), new JProperty("AC", target));
             if (scout)
                 report["AB"] = name;
@@ -407,10 +411,9 @@ namespace GameServer
             if (cell == null || cell["E"] == null || !((string)cell["E"]["B"] == call.Player.Id() || guild != null && (int)cell["A"] == MapCell.MAP_CELL_TYPE_TEMPLE && (string)cell["E"]["D"]?["A"] == guild))
                 throw new ServerError(ServerErrorCode.ERROR_NO_PERMISSION);
             JArray troops = new JArray();
-            foreach (JObject army in State.Accounts.Where(a => a.Player != null && a.Player.City() != null).SelectMany(a => Model.List(a.Player.City(), "N").Cast<JObject>()))
-                if ((int)army["B"] == Army.ARMY_STATE_STATION && (string)army["E"]["ID"] == (string)cell["ID"])
-                    foreach (JObject troop in Model.List(army, "C").Cast<JObject>())
-                        Add(troops, (int)troop["A"], (long)troop["B"]);
+            foreach (JObject army in StationedOn((string)cell["ID"]))
+                foreach (JObject troop in Model.List(army, "C").Cast<JObject>())
+                    Add(troops, (int)troop["A"], (long)troop["B"]);
             JObject city = new JObject(new JProperty("ID", cell["ID"]), new JProperty("B", cell["B"]), new JProperty("C", cell["C"]), new JProperty("D", cell["ID"]),
                 new JProperty("G", new JArray()), new JProperty("H", troops), new JProperty("J", 40));
             return new JObject(new JProperty("A", cell), new JProperty("B", city));
@@ -463,15 +466,8 @@ namespace GameServer
         private JObject MoveTo(Call call, int item, string continent, int x, int y)
         {
             UseItem(call.Player, item);
-            JObject city = call.Player.City();
-            JObject gone = CityCell(call.Player, call.Time);
-            city["B"] = x;
-            city["C"] = y;
-            city["D"] = MapCell.CreateMapCellID(continent, x, y);
-            PushCell(MapCellContinent(gone), gone, MapCell.MAP_CELL_CHANGE_REMOVE);
-            JObject cell = CityCell(call.Player, call.Time);
-            PushCell(continent, cell, MapCell.MAP_CELL_CHANGE_NEW);
-            return new JObject(new JProperty("A", cell), new JProperty("B", new JObject(new JProperty("ID", city["ID"]))), new JProperty("C", call.Player));
+            JObject cell = Relocate(call.Player, continent, x, y, call.Time);
+            return new JObject(new JProperty("A", cell), new JProperty("B", new JObject(new JProperty("ID", call.Player.City()["ID"]))), new JProperty("C", call.Player));
         }
     }
 }

@@ -301,7 +301,7 @@ namespace GameServer
         [Code(134)]
         private JObject GiftPass(Call call, ClaimRewardPayload request)
         {
-            GuildRecord record = Find((string)call.Player["J"]?["A"]);
+            GuildRecord record = Find(GuildOf(call.Player));
             Account member = State.FindPlayer(request.eqm);
             if (MemberOf(record, member.Player) == null)
                 throw new ServerError(ServerErrorCode.ERROR_UNKNOWN, "not a member");
@@ -487,11 +487,11 @@ namespace GameServer
                 new JProperty("D", rank), new JProperty("E", record.Guild["F"]));
         }
 
-        /// <summary>What others see of a lord (Player): id, name, portrait, faction, level, power, honour, guild.</summary>
+        /// <summary>What others see of a lord (Player): id, name, portrait, faction, level, power, honour, title, guild, continent.</summary>
         private static JObject Lord(JObject player)
         {
             JObject lord = new JObject();
-            foreach (string key in new[] { "ID", "A", "B", "C", "D", "F", "G", "H", "J", "M" })
+            foreach (string key in new[] { "ID", "A", "B", "C", "D", "F", "G", "H", "I", "J", "M" })
                 if (player[key] != null)
                     lord[key] = player[key];
             return lord;
@@ -514,9 +514,7 @@ namespace GameServer
         /// <summary>Player AZ A: the player's friend gifts (GiftData).</summary>
         private static JArray FriendGifts(JObject player)
         {
-            if (!(player["AZ"] is JObject))
-                player["AZ"] = new JObject();
-            return Model.List((JObject)player["AZ"], "A");
+            return Model.List(Gifts(player), "A");
         }
 
         /// <summary>GiftData: A id, B sender, C the reward's key, F when.</summary>

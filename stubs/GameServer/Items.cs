@@ -14,23 +14,13 @@ namespace GameServer
 {
     public sealed partial class Server
     {
-        /// <summary>The item kind of the id in the world's ItemDatabase, or null.</summary>
-        private GameItem ItemKind(int id)
-        {
-            JToken kind = ((JArray)World.Config["M"]["B"]).FirstOrDefault(i => (int)i["A"] == id);
-            return World.Get<GameItem>(kind);
-        }
-
         /// <summary>Adds (or takes, when negative) items of the kind to the player's bag (Player P).</summary>
         private static void AddItems(JObject player, int kind, long amount)
         {
-            JArray bag = Model.List(player, "P");
-            JToken stack = bag.FirstOrDefault(i => (int)i["A"] == kind);
-            if (stack == null)
-                bag.Add(stack = new JObject(new JProperty("A", kind), new JProperty("B", 0)));
-            stack["B"] = (long)stack["B"] + amount;
-            if ((long)stack["B"] <= 0)
-                stack.Remove();
+            if (amount > 0)
+                Add(Model.List(player, "P"), kind, amount);
+            else
+                Remove(Model.List(player, "P"), kind, -amount);
         }
 
         /// <summary>
@@ -42,9 +32,8 @@ namespace GameServer
         [Batch(605)]
         private object UseItem(Call call, BatchCommandRequest data, DateTime time)
         {
-            GameItem item = ItemKind(data.ItemId);
-            JToken stack = Model.List(call.Player, "P").FirstOrDefault(i => (int)i["A"] == data.ItemId);
-            if (item == null || stack == null || (long)stack["B"] < 1)
+            GameItem item = ItemTable.GetItem(data.ItemId);
+            if (item == null || Count(Model.List(call.Player, "P"), data.ItemId) < 1)
                 throw new ServerError(ServerErrorCode.ERROR_BAG_NOT_ENOUGH_AMOUNT);
             AddItems(call.Player, item.Id, -1);
             switch (item.AttributeType)
@@ -88,11 +77,9 @@ namespace GameServer
             if (call.Account == null || request.count != 2 || string.IsNullOrEmpty(order) || string.IsNullOrEmpty((string)purchase["signature"]) || State.Accounts.Any(a => a.PaidOrders != null && a.PaidOrders.Contains(order)))
                 throw new ServerError(ServerErrorCode.ERROR_PAYMENT_INVALID);
             (call.Account.PaidOrders = call.Account.PaidOrders ?? new List<string>()).Add(order);
-            long gems = (long?)offer["J"] ?? 0L;
-            call.Player["K"] = ((long?)call.Player["K"] ?? 0L) + gems;
+            PayGems(call, (long?)offer["J"] ?? 0L);
             foreach (JToken item in (JArray)offer.SelectToken("L.B") ?? new JArray())
                 AddItems(call.Player, (int)item["A"], (long)item["B"]);
-            call.Push(702, new JObject(new JProperty("S", gems)));
             return new JObject();
         }
 

@@ -49,8 +49,7 @@ namespace GameServer
             int x0 = request.X * SectorSize, y0 = request.Y * SectorSize;
             Func<JToken, bool> inside = c => x0 <= (int)c["B"] && (int)c["B"] < x0 + SectorSize && y0 <= (int)c["C"] && (int)c["C"] < y0 + SectorSize;
             JArray cells = new JArray(Cells(request.ContinentId, call.Time).Where(inside));
-            JArray armies = new JArray(State.Accounts.Where(a => a.Player != null && a.Player.City() != null)
-                .SelectMany(a => Model.List(a.Player.City(), "N"))
+            JArray armies = new JArray(AllArmies()
                 .Where(army => (int?)army["B"] == 0 && army["E"] is JObject && MapCellContinent((JObject)army["E"]) == request.ContinentId && inside(army["E"])));
             return new JObject(new JProperty("A", new JObject(new JProperty("A", request.X), new JProperty("B", request.Y), new JProperty("C", cells), new JProperty("D", armies))));
         }
@@ -63,11 +62,7 @@ namespace GameServer
             Account owner = cell == null || cell["E"] == null ? null : State.FindPlayer((string)cell["E"]["B"]);
             if (owner == null)
                 throw new ServerError(ServerErrorCode.ERROR_USER_ACCOUNT_NOT_EXISTS);
-            JObject profile = new JObject();
-            foreach (string key in new[] { "ID", "A", "B", "C", "D", "F", "G", "H", "I", "J", "M" })
-                if (owner.Player[key] != null)
-                    profile[key] = owner.Player[key];
-            return new JObject(new JProperty("A", cell), new JProperty("C", profile));
+            return new JObject(new JProperty("A", cell), new JProperty("C", Lord(owner.Player)));
         }
 
         /// <summary>ChannelResponseType: A the temple's cell, E the troops stationed there.</summary>
@@ -77,10 +72,7 @@ namespace GameServer
             JObject cell = CellAt(request.gyj, request.gyk, request.gyl, call.Time);
             if (cell == null || (int)cell["A"] != SH.Model.MapCell.MAP_CELL_TYPE_TEMPLE)
                 throw new ServerError(ServerErrorCode.ERROR_UNKNOWN, "no temple there");
-            long troops = State.Accounts.Where(a => a.Player != null && a.Player.City() != null)
-                .SelectMany(a => Model.List(a.Player.City(), "N"))
-                .Where(army => (int?)army["B"] == 0 && army["E"] is JObject && (string)army["E"]["ID"] == (string)cell["ID"])
-                .SelectMany(army => Model.List((JObject)army, "C")).Sum(troop => (long?)troop["B"] ?? 0);
+            long troops = StationedOn((string)cell["ID"]).SelectMany(army => Model.List(army, "C")).Sum(troop => (long?)troop["B"] ?? 0);
             return new JObject(new JProperty("A", cell), new JProperty("E", troops));
         }
 
@@ -108,13 +100,22 @@ namespace GameServer
             string continent = account.Player.Continent();
             if ((int)city["B"] == x && (int)city["C"] == y || CellAt(continent, x, y, now) != null)
                 return;
-            JObject gone = CityCell(account.Player, now);
+            Relocate(account.Player, continent, x, y, now);
+            State.Save(StatePath);
+        }
+
+        /// <summary>The player's city moves to x, y of the continent, and the players hear of it (701); its new cell.</summary>
+        private JObject Relocate(JObject player, string continent, int x, int y, DateTime now)
+        {
+            JObject city = player.City();
+            JObject gone = CityCell(player, now);
             city["B"] = x;
             city["C"] = y;
             city["D"] = SH.Model.MapCell.CreateMapCellID(continent, x, y);
-            PushCell(continent, gone, SH.Model.MapCell.MAP_CELL_CHANGE_REMOVE);
-            PushCell(continent, CityCell(account.Player, now), SH.Model.MapCell.MAP_CELL_CHANGE_NEW);
-            State.Save(StatePath);
+            PushCell(MapCellContinent(gone), gone, SH.Model.MapCell.MAP_CELL_CHANGE_REMOVE);
+            JObject cell = CityCell(player, now);
+            PushCell(continent, cell, SH.Model.MapCell.MAP_CELL_CHANGE_NEW);
+            return cell;
         }
 
         /// <summary>

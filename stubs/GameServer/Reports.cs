@@ -50,8 +50,7 @@ namespace GameServer
         {
             string home = (string)call.Player.City()["D"];
             List<JObject> own = Model.List(call.Player.City(), "N").Cast<JObject>().ToList();
-            List<JObject> others = State.Accounts.Where(a => a != call.Account && a.Player != null && a.Player.City() != null)
-                .SelectMany(a => Model.List(a.Player.City(), "N").Cast<JObject>()).ToList();
+            List<JObject> others = AllArmies(call.Account).ToList();
             Func<JObject, bool> atMine = a => a["E"] is JObject && new[] { 6, 7, 17 }.Contains((int?)a["E"]["A"] ?? -1);
             Func<JObject, bool> atHome = a => a["E"] is JObject && (string)a["E"]["ID"] == home;
             return new JObject(new JProperty("A", new JArray(own.Where(a => (int?)a["B"] == 0 && atMine(a)))),
