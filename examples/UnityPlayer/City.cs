@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using Mineria.GUI;
 using UnityEngine;
 
@@ -16,7 +15,7 @@ namespace UnityPlayer
         public static void Register()
         {
             UnityHost.RegisterPrefab("1990712842", backdrop => backdrop.transform.rotation = Scenes.CityView);
-            foreach (string model in new[] { "Buildings/B0", "Buildings/B1", "Buildings/B2", "Buildings/B12" })
+            foreach (string model in new[] { "Buildings/B0", "Buildings/B1", "Buildings/B2", "Buildings/B12", "Buildings/B17" })
                 UnityHost.RegisterPrefab(model, ButtonLoader);
             UnityHost.RegisterPrefab("VerticalChoose", choice =>
             {
@@ -69,10 +68,10 @@ namespace UnityPlayer
         static string Tap(string[] words)
         {
             string path = string.Join(" ", words);
-            float x, y;
+            float[] point = words.Length == 2 ? MapCommands.Numbers(words, 2) : null;
             Vector3 screen;
-            if (words.Length == 2 && float.TryParse(words[0], NumberStyles.Float, CultureInfo.InvariantCulture, out x) && float.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out y))
-                screen = new Vector3(x, y, 0);
+            if (point != null)
+                screen = new Vector3(point[0], point[1], 0);
             else
             {
                 GameObject target = Commands.Find(path);

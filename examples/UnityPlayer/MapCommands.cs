@@ -86,7 +86,7 @@ namespace UnityPlayer
             return text + new Commands().Screen();
         }
 
-        static float[] Numbers(string[] words, int count)
+        internal static float[] Numbers(string[] words, int count)
         {
             float[] numbers = new float[count];
             for (int i = 0; i < count; i++)

@@ -14,11 +14,11 @@ namespace UnityPlayer
         public static void Register()
         {
             // The shop: an offer's list of items, the package dialog's list.
-            UnityHost.RegisterPrefab("1990712704", asset => List(asset, 100f));
-            UnityHost.RegisterPrefab("ItemPackageDialog", asset => List(asset, 100f));
+            UnityHost.RegisterPrefab("1990712704", List);
+            UnityHost.RegisterPrefab("ItemPackageDialog", List);
             // The referral page of the players brought in; the ranking.
-            UnityHost.RegisterPrefab("1990713983", asset => List(asset, 100f));
-            UnityHost.RegisterPrefab("1990669768", asset => List(asset, 100f));
+            UnityHost.RegisterPrefab("1990713983", List);
+            UnityHost.RegisterPrefab("1990669768", List);
             UnityHost.RegisterPrefab("*", ListsWithTheirScrollViewBelow);
         }
 
@@ -38,7 +38,6 @@ namespace UnityPlayer
         static UIScrollView Scroll(MonoBehaviour list, out UIPanel panel, out UIWidget container)
         {
             UIScrollView scroll = list.GetComponentsInChildren<UIScrollView>(true)[0];
-            scroll.movement = UIScrollView.Movement.Vertical;
             panel = scroll.panel;
             container = scroll.GetComponentsInChildren<UIWidget>(true)[0];
             return scroll;
@@ -48,15 +47,14 @@ namespace UnityPlayer
         /// The prefab's vertical list views: each one's scroll view and panel are the object it sits
         /// under, its container its own widget.
         /// </summary>
-        static void List(GameObject asset, float rowHeight)
+        static void List(GameObject asset)
         {
             foreach (VirtualizedListView list in asset.GetComponentsInChildren<VirtualizedListView>(true))
             {
                 list.ScrollView = list.transform.parent.GetComponent<UIScrollView>();
-                list.ScrollView.movement = UIScrollView.Movement.Vertical;
                 list.Panel = list.ScrollView.GetComponent<UIPanel>();
                 list.Container = list.GetComponent<UIWidget>();
-                list.ItemHeight = rowHeight;
+                list.ItemHeight = 100f;
             }
         }
     }

@@ -79,8 +79,7 @@ namespace UnityPlayer
         /// <summary>A 3D view's root or camera, outside the UI.</summary>
         static GameObject View(string name)
         {
-            GameObject go = new GameObject(name);
-            return go;
+            return new GameObject(name);
         }
 
         static GameObject Camera3D(string name)

@@ -6,20 +6,13 @@ using UnityEngine;
 namespace UnityPlayer
 {
     /// <summary>
-    /// The troops' part of the player: the fields Unity's editor sets on the troop prefabs (the
-    /// hospital's button loader, the troop tile's press and hold), and the commands that hold a
-    /// button down and that move a slider.
+    /// The troops' part of the player: the field Unity's editor sets on the troop tile (its press
+    /// and hold), and the commands that hold a button down and that move a slider.
     /// </summary>
     public static class Troops
     {
         public static void Register()
         {
-            UnityHost.RegisterPrefab("Buildings/B17", building =>
-            {
-                UIPrefabLoader loader = building.GetComponent<UIPrefabLoader>();
-                loader.Offset = new Vector3(0, 2, 0);
-                loader.Scale = Vector3.one * 0.3f;
-            });
             UnityHost.RegisterPrefab("1990705899", tile =>
             {
                 PressAndHold hold = tile.GetComponent<PressAndHold>();

@@ -45,22 +45,11 @@ public class UICamera : MonoBehaviour
 	GameObject mLastClicked;
 	float mLastClickTime;
 
-	// The nearest collider of the UI (under a UIRoot, or a widget's) that the ray hits: the UI's
-	// own layer, as NGUI's event mask is; the 3D world's colliders are not the UI camera's.
-	static GameObject Raycast(Ray ray, int mask)
+	// A collider of the UI (under a UIRoot, or a widget's): the UI's own layer, as NGUI's event
+	// mask is; the 3D world's colliders are not the UI camera's.
+	static bool InUI(GameObject go)
 	{
-		GameObject nearest = null;
-		float distance = Mathf.Infinity;
-		foreach (BoxCollider box in Object.FindObjectsOfType(typeof(BoxCollider)))
-		{
-			RaycastHit hit;
-			if (box.enabled && (mask & (1 << box.gameObject.layer)) != 0 && (NGUITools.FindInParents<UIRoot>(box.gameObject) != null || NGUITools.FindInParents<UIWidget>(box.gameObject) != null) && box.Raycast(ray, out hit, Mathf.Infinity) && hit.distance < distance)
-			{
-				nearest = box.gameObject;
-				distance = hit.distance;
-			}
-		}
-		return nearest;
+		return NGUITools.FindInParents<UIRoot>(go) != null || NGUITools.FindInParents<UIWidget>(go) != null;
 	}
 
 	void OnEnable() { list.Add(this); }
@@ -78,7 +67,9 @@ public class UICamera : MonoBehaviour
 			pos = touch.position;
 			down = touch.phase != TouchPhase.Ended && touch.phase != TouchPhase.Canceled;
 		}
-		hoveredObject = Raycast(cam.ScreenPointToRay(pos), cam.cullingMask);
+		RaycastHit hit;
+		Ray ray = cam.ScreenPointToRay(pos);
+		hoveredObject = Physics.Raycast(ray.origin, ray.direction, out hit, Mathf.Infinity, cam.cullingMask, InUI) ? hit.collider.gameObject : null;
 		if (down && mTouch == null)
 		{
 			mTouch = new MouseOrTouch { current = hoveredObject, pressed = hoveredObject, pos = pos };

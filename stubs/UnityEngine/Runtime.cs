@@ -222,13 +222,19 @@ namespace UnityEngine
         /// <summary>Nearest enabled BoxCollider in the layer mask hit by the ray.</summary>
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask)
         {
+            return Raycast(origin, direction, out hitInfo, maxDistance, layerMask, null);
+        }
+
+        /// <summary>The same among the colliders of the objects that the filter takes (all, without one).</summary>
+        internal static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask, Predicate<GameObject> filter)
+        {
             Ray ray = new Ray(origin, direction);
             hitInfo = new RaycastHit();
             bool found = false;
             foreach (BoxCollider box in Object.FindObjectsOfType<BoxCollider>())
             {
                 RaycastHit h;
-                if (box.enabled && (layerMask & (1 << box.gameObject.layer)) != 0 && box.Raycast(ray, out h, maxDistance) && (!found || h.distance < hitInfo.distance))
+                if (box.enabled && (layerMask & (1 << box.gameObject.layer)) != 0 && (filter == null || filter(box.gameObject)) && box.Raycast(ray, out h, maxDistance) && (!found || h.distance < hitInfo.distance))
                 {
                     hitInfo = h;
                     found = true;

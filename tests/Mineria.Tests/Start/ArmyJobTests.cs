@@ -27,37 +27,12 @@ namespace Mineria.Tests.Start
         private const string Ok = "click 1990669468(Clone)/_bottomButtonContainer/1990715880(Clone)";
         private const string Occupy = "click 1990669468(Clone)/_bottomButtonContainer/1990715880(Clone)[1]";
 
-        /// <summary>A game whose device has a player on K1 (the city path): two starts made it.</summary>
-        static Game Primed()
-        {
-            Game game = new Game();
-            game.Play("wait 4");
-            game.Play("wait 4");
-            game.Server.Answered.Clear();
-            return game;
-        }
-
-        static string[] Screens(string output)
-        {
-            return output.Split(new[] { "\n> " }, StringSplitOptions.None).Skip(1).ToArray();
-        }
-
-        static JObject Player(Game game, string id = null)
-        {
-            return game.Server.State.Accounts.Single(a => id == null ? a.DeviceId != null : a.Player.Id() == id).Player;
-        }
-
-        static long Amount(JArray troops, int type)
-        {
-            return troops.Cast<JObject>().Where(t => (int)t["A"] == type).Sum(t => (long)t["B"]);
-        }
-
         [Fact]
         public void MarchesLeaveForTheMineAndTheNeighbourAndTheAttackComesHomeWithItsReport()
         {
-            using (Game game = Primed())
+            using (Game game = Game.Primed())
             {
-                string[] screens = Screens(game.Play("wait 3", Map, "wait 0.5", Drag, "wait 0.5", Mine, "wait 0.5", "click GatherAction(Clone)", "wait 0.5",
+                string[] screens = Game.Screens(game.Play("wait 3", Map, "wait 0.5", Drag, "wait 0.5", Mine, "wait 0.5", "click GatherAction(Clone)", "wait 0.5",
                     "click StartButton", Ok, OneTroop, "click StartButton", "wait 0.3", Marcher, "wait 0.5", "click AttackAction(Clone)", "wait 0.5",
                     "click ForceExit", "click StartButton", Occupy, "wait 0.5", "map", "wait 6", "map", Mine, "wait 0.5"));
                 // A march of no troops is refused once; then one troop gathers and the rest attack.
@@ -69,25 +44,25 @@ namespace Mineria.Tests.Start
                 // The camp at the mine fills its load (10 crystal) and holds the mine.
                 Assert.Contains("Mine(Clone)/1990628493(Clone) (tap)", screens[24]);
                 Assert.Contains("1990665175/1990711633 \"4,990\"", screens[26]);
-                Assert.Contains("LordName/Kingdom \"(" + Player(game)["B"] + ")\"", screens[26]);
+                Assert.Contains("LordName/Kingdom \"(" + game.Player()["B"] + ")\"", screens[26]);
                 // The attack won against Marcher's 2 units, lost a share of its own and came home.
-                JObject report = (JObject)Model.List(game.Server.State.Reports, Player(game).Id()).Single();
+                JObject report = (JObject)Model.List(game.Server.State.Reports, game.Player().Id()).Single();
                 Assert.True((bool)report["AA"]);
                 Assert.NotNull(game.Server.State.Records[(string)report["A"]]);
-                Assert.Empty(Player(game, "K1-W2").City().Troops());
-                JArray home = Player(game).City().Troops();
-                Assert.Equal(5 - Amount((JArray)report["K"], 0), Amount(home, 0));
-                Assert.Equal(2 - Amount((JArray)report["K"], 1), Amount(home, 1));
-                Assert.Single(Model.List(Player(game).City(), "N"));
+                Assert.Empty(game.Player("K1-W2").City().Troops());
+                JArray home = game.Player().City().Troops();
+                Assert.Equal(5 - Game.Amount((JArray)report["K"], 0), Game.Amount(home, 0));
+                Assert.Equal(2 - Game.Amount((JArray)report["K"], 1), Game.Amount(home, 1));
+                Assert.Single(Model.List(game.Player().City(), "N"));
             }
         }
 
         [Fact]
         public void TheArmyOverviewListsAMarchWhoseDialogCountsDownAndTakesTheMapToItsTarget()
         {
-            using (Game game = Primed())
+            using (Game game = Game.Primed())
             {
-                string[] screens = Screens(game.Play("wait 3", Map, "wait 0.5", Drag, "wait 0.5", Marcher, "wait 0.5", "click AttackAction(Clone)", "wait 0.5",
+                string[] screens = Game.Screens(game.Play("wait 3", Map, "wait 0.5", Drag, "wait 0.5", Marcher, "wait 0.5", "click AttackAction(Clone)", "wait 0.5",
                     "click ForceExit", "click StartButton", Occupy, "wait 0.3", "click 1990684449", "click 1990666139", "click ListItemControl(Clone)", "wait 0.3",
                     "click 1990711445(Clone)", "wait 0.3", "click 1990714735", "wait 6", "click 1990684449", "click 1990666139", "click ListItemControl(Clone)[1]"));
                 // The reports' tile (the attack's report is yet to come) opens the overview; its row: the army's name and its march under way.
@@ -107,65 +82,60 @@ namespace Mineria.Tests.Start
         [Fact]
         public void FortifyingTheWornTowerRepairsIt()
         {
-            using (Game game = Primed())
+            using (Game game = Game.Primed())
             {
-                string[] screens = Screens(game.Play("wait 3.5", "tap B12(Clone)", "wait 0.3", "click 1990711255(Clone)", "wait 0.3", "click 1990662707", "wait 0.5",
+                string[] screens = Game.Screens(game.Play("wait 3.5", "tap B12(Clone)", "wait 0.3", "click 1990711255(Clone)", "wait 0.3", "click 1990662707", "wait 0.5",
                     "click 1990669468(Clone)[2]/_bottomButtonContainer/1990715880(Clone)", "wait 0.5"));
                 // The tower's dialog offers to fortify it; that opens the repair view, whose button
                 // repairs (batch 222) and says so (1990674148).
                 Assert.Contains("1990663106(Clone)/1990660476/Content/1990711255(Clone) (click)", screens[2]);
                 Assert.Contains("1990662666(Clone)/1990662707 (click)", screens[4]);
                 Assert.Contains("_message \"1990674148\"", screens[6]);
-                Assert.Equal(2, (int)Player(game).City().Buildings().Cast<JObject>().Single(b => (int)b["B"] == 12)["C"]);
+                Assert.Equal(2, (int)game.Player().City().Buildings().Cast<JObject>().Single(b => (int)b["B"] == 12)["C"]);
             }
         }
 
         [Fact]
         public void TheCityMovesToAPlotForTheRelocationItemRejoiningItsChannelThenAtRandomForTheTeleport()
         {
-            using (Game game = Primed())
+            using (Game game = Game.Primed())
             {
-                string[] screens = Screens(game.Play("wait 3", Map, "wait 0.5", Drag, "wait 0.5", "tap 442 450", "wait 0.5", "click BuildAction(Clone)", "wait 1", "map"));
-                JObject city = Player(game).City();
+                string[] screens = Game.Screens(game.Play("wait 3", Map, "wait 0.5", Drag, "wait 0.5", "tap 442 450", "wait 0.5", "click BuildAction(Clone)", "wait 1", "map"));
+                JObject city = game.Player().City();
                 Assert.Equal(new[] { 18, 26 }, new[] { (int)city["B"], (int)city["C"] });
                 Assert.Contains("City(Clone) cell 19,27", screens[9]);
                 // The faction channel is left and joined again (704), and the relocation item (50) is used.
                 Assert.Equal(new[] { 414, 704, 704 }, game.Server.Answered.SkipWhile(c => c != 414).Take(3));
-                Assert.DoesNotContain(Model.List(Player(game), "P").Cast<JObject>(), i => (int)i["A"] == 50);
+                Assert.DoesNotContain(Model.List(game.Player(), "P").Cast<JObject>(), i => (int)i["A"] == 50);
 
                 // With the relocation item gone, the random teleport (69) heads the group of the teleports.
                 game.Play("wait 3", "click 1990712622", "click ListItemControl(Clone)[6]", "click Standard Shop Item Piece_2021Xmas(Clone)[1]/Price_purchase_lbl",
                     "click 1990669468(Clone)[2]/_bottomButtonContainer/1990715880(Clone)[1]", "wait 1");
                 Assert.Contains(402, game.Server.Answered);
                 Assert.NotEqual(new[] { 18, 26 }, new[] { (int)city["B"], (int)city["C"] });
-                Assert.DoesNotContain(Model.List(Player(game), "P").Cast<JObject>(), i => (int)i["A"] == 69);
+                Assert.DoesNotContain(Model.List(game.Player(), "P").Cast<JObject>(), i => (int)i["A"] == 69);
             }
         }
 
         [Fact]
         public void AnotherPlayersArmyMarchingOnTheCityRaisesTheAlertWhoseIconListsIt()
         {
-            using (Game game = Primed())
+            using (Game game = Game.Primed())
             {
-                Environment.SetEnvironmentVariable("MINERIA_SERVER_INVADE", "K1-W2");
                 string[] screens = new string[4];
-                try
+                Game.With("MINERIA_SERVER_INVADE", "K1-W2", () =>
                 {
                     using (Game.Session player = game.Start())
                     {
                         // Marcher sets off a few seconds after the player came online.
-                        for (int i = 0; i < 10 && Model.List(Player(game, "K1-W2").City(), "N").Count == 0; i++)
+                        for (int i = 0; i < 10 && Model.List(game.Player("K1-W2").City(), "N").Count == 0; i++)
                             player.Run("wait 1");
                         screens[0] = player.Run("wait 0.3");
                         screens[1] = player.Run("click InvasionAlert");
                         screens[2] = player.Run("click 1990669468(Clone)[2]/_bottomButtonContainer/1990715880(Clone)") + player.Run("wait 0.3");
                         screens[3] = player.Run("wait 5");
                     }
-                }
-                finally
-                {
-                    Environment.SetEnvironmentVariable("MINERIA_SERVER_INVADE", null);
-                }
+                });
                 // Marcher's army (700) raises the message of an attack on the player's own city and the alert.
                 Assert.Contains("_message \"1990679372\"", screens[0]);
                 Assert.Contains("1990697011/InvasionAlert (click)", screens[0]);
@@ -174,7 +144,7 @@ namespace Mineria.Tests.Start
                 // Its troops are hidden below spy level 6.
                 Assert.Contains("_message \"1990698907\"", screens[1]);
                 // The city's troops beat it: both sides have the report, and the alert goes.
-                Assert.False((bool)Model.List(game.Server.State.Reports, Player(game).Id()).Single()["AA"]);
+                Assert.False((bool)Model.List(game.Server.State.Reports, game.Player().Id()).Single()["AA"]);
                 Assert.Single(Model.List(game.Server.State.Reports, "K1-W2"));
                 // Its message's button shows the army on the map.
                 Assert.Contains("MainScene/1990698164/Coordinates", screens[2]);
@@ -227,7 +197,7 @@ namespace Mineria.Tests.Start
         [Fact]
         public void ASpyShowsTheCityLiveWithItsCountdownAndReleasesItOnTheWayBackThenFromItsReport()
         {
-            using (Game game = Primed())
+            using (Game game = Game.Primed())
             {
                 game.Play("wait 3", Map, "wait 0.5", Drag, "wait 0.5", Marcher, "wait 0.5", "click AttackAction(Clone)", "wait 0.5",
                     "click ForceExit", "click StartButton", Occupy, "wait 3");
@@ -261,7 +231,7 @@ namespace Mineria.Tests.Start
         [Fact]
         public void TheOwnMineShowsItsCampedArmyAndAForeignTempleIsRefused()
         {
-            using (Game game = Primed())
+            using (Game game = Game.Primed())
             {
                 game.Play("wait 3", Map, "wait 0.5", Drag, "wait 0.5", Mine, "wait 0.5", "click GatherAction(Clone)", "wait 0.5",
                     "click ForceExit", "click StartButton", "wait 3");

@@ -14,18 +14,9 @@ namespace Mineria.Tests.Start
     {
         private const string Hall = "B0(Clone)/PixBase_Archer4(Clone)/1990702876";
 
-        /// <summary>Primes a new device (its first start, on the tutorial continent), then plays the city.</summary>
-        private static string PlayCity(Game game, params string[] commands)
-        {
-            game.Play("wait 4");
-            string screen = game.Play(new[] { "wait 3.5" }.Concat(commands).ToArray());
-            Assert.DoesNotContain("Exception", screen);
-            return screen;
-        }
-
         private static JObject City(Game game)
         {
-            return game.Server.State.Accounts.Single(a => a.DeviceId != null).Player.City();
+            return game.Player().City();
         }
 
         private static JObject Building(Game game, long kind)
@@ -35,7 +26,7 @@ namespace Mineria.Tests.Start
 
         private static long Gems(Game game)
         {
-            return (long)game.Server.State.Accounts.Single(a => a.DeviceId != null).Player["K"];
+            return (long)game.Player()["K"];
         }
 
         [Fact]
@@ -43,8 +34,8 @@ namespace Mineria.Tests.Start
         {
             using (Game game = new Game())
             {
-                string screen = PlayCity(game);
-                string name = (string)game.Server.State.Accounts.Single(a => a.DeviceId != null).Player["B"];
+                string screen = game.PlayCity();
+                string name = (string)game.Player()["B"];
                 Assert.Contains("CityRoot/" + Hall + " \"1\"", screen);
                 Assert.Contains("CityRoot/B1(Clone)/sprite_button_harvest_crystals(Clone) (tap)", screen);
                 Assert.Contains("1990678558/1990711913 \"" + name + "\"", screen);
@@ -60,7 +51,7 @@ namespace Mineria.Tests.Start
         {
             using (Game game = new Game())
             {
-                string screen = PlayCity(game, "click 1990712639(Clone)[2]", "click 1990670053(Clone)[1]", "wait 0.3", "tap LeftAButton", "wait 0.3", "screen", "wait 4.5");
+                string screen = game.PlayCity("click 1990712639(Clone)[2]", "click 1990670053(Clone)[1]", "wait 0.3", "tap LeftAButton", "wait 0.3", "screen", "wait 4.5");
                 Assert.Contains("CityRoot/timer_bar_construction_progress(Clone)", screen);
                 Assert.Contains("CityRoot/B1(Clone)[2]/PixBase_Archer4(Clone)/1990702876 \"1\"", screen.Substring(screen.LastIndexOf("> wait 4.5")));
                 Assert.Equal(2, City(game).Buildings().Count(b => (long)b["B"] == 1 && (long)b["D"] == 1));
@@ -74,7 +65,7 @@ namespace Mineria.Tests.Start
             using (Game game = new Game())
             {
                 game.Play("wait 4");
-                game.Server.State.Accounts.Single(a => a.DeviceId != null).Player["AS"] = true;
+                game.Player()["AS"] = true;
                 string screen = game.Play("wait 3.5", "tap " + Hall, "wait 0.3", "click UpgradeButton(Clone)", "click 1990662707", "wait 0.5", "click 1990711285(Clone)", "wait 0.5", "click CollectButton(Clone)", "wait 0.5");
                 Assert.DoesNotContain("Exception", screen);
                 Assert.Contains("CityRoot/" + Hall + " \"2\"", screen.Substring(screen.LastIndexOf("> click CollectButton")));
@@ -91,7 +82,7 @@ namespace Mineria.Tests.Start
         {
             using (Game game = new Game())
             {
-                string screen = PlayCity(game, "tap sprite_button_upgrade_defense(Clone)", "wait 0.3", "click 1990662707", "wait 0.5", "click _bottomButtonContainer/1990715880(Clone)", "tap B12(Clone)", "wait 0.3", "click SpeedUpButton(Clone)", "wait 0.5");
+                string screen = game.PlayCity("tap sprite_button_upgrade_defense(Clone)", "wait 0.3", "click 1990662707", "wait 0.5", "click _bottomButtonContainer/1990715880(Clone)", "tap B12(Clone)", "wait 0.3", "click SpeedUpButton(Clone)", "wait 0.5");
                 Assert.Contains("CityRoot/timer_bar_upgrade_progress(Clone)", screen);
                 Assert.DoesNotContain("sprite_button_upgrade_defense(Clone) (tap)", screen.Substring(screen.LastIndexOf("> click SpeedUpButton")));
                 JObject tower = Building(game, 12);
@@ -107,7 +98,7 @@ namespace Mineria.Tests.Start
         {
             using (Game game = new Game())
             {
-                string screen = PlayCity(game, "tap B1(Clone)/PixBase_Archer4(Clone)/1990702876", "wait 0.3", "click DemolishButton(Clone)", "wait 2.5");
+                string screen = game.PlayCity("tap B1(Clone)/PixBase_Archer4(Clone)/1990702876", "wait 0.3", "click DemolishButton(Clone)", "wait 2.5");
                 Assert.DoesNotContain("CityRoot/B1(Clone)", screen.Substring(screen.LastIndexOf("> wait 2.5")));
                 Assert.Null(Building(game, 1));
             }
@@ -118,7 +109,7 @@ namespace Mineria.Tests.Start
         {
             using (Game game = new Game())
             {
-                string screen = PlayCity(game, "tap sprite_button_harvest_crystals(Clone)", "wait 1.5");
+                string screen = game.PlayCity("tap sprite_button_harvest_crystals(Clone)", "wait 1.5");
                 long stored = (long)Building(game, 3)["J"];
                 Assert.InRange(stored, 520, 1000);
                 Assert.Contains("CityRoot/B1(Clone)/MessageCrystalHarvested(Clone) \"+" + (stored - 500) + "\"", screen);
@@ -131,7 +122,7 @@ namespace Mineria.Tests.Start
         {
             using (Game game = new Game())
             {
-                string screen = PlayCity(game, "click 1990712639(Clone)[2]", "click 1990670053(Clone)[2]", "wait 0.3", "click 1990657801", "wait 0.3", "tap LeftAButton", "wait 4.5");
+                string screen = game.PlayCity("click 1990712639(Clone)[2]", "click 1990670053(Clone)[2]", "wait 0.3", "click 1990657801", "wait 0.3", "tap LeftAButton", "wait 4.5");
                 Assert.Contains("CityRoot/B2(Clone)/PixBase_Archer4(Clone)/1990702876 \"1\"", screen.Substring(screen.LastIndexOf("> wait 4.5")));
                 Assert.Contains("1990698066/1990697981/Number \"0\"", screen.Substring(screen.LastIndexOf("> wait 4.5")));
                 Assert.Equal(90, Gems(game));

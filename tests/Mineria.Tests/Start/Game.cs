@@ -1,9 +1,12 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using GameServer;
+using Newtonsoft.Json.Linq;
+using Xunit;
 
 namespace Mineria.Tests.Start
 {
@@ -35,6 +38,57 @@ namespace Mineria.Tests.Start
                 player.Run(command);
             player.Dispose();
             return player.Output;
+        }
+
+        /// <summary>A game whose device has a player on K1 (the city path): two starts made it.</summary>
+        public static Game Primed()
+        {
+            Game game = new Game();
+            game.Play("wait 4");
+            game.Play("wait 4");
+            game.Server.Answered.Clear();
+            return game;
+        }
+
+        /// <summary>Primes a new device (its first start, on the tutorial continent), then plays the city.</summary>
+        public string PlayCity(params string[] commands)
+        {
+            Play("wait 4");
+            string screen = Play(new[] { "wait 3.5" }.Concat(commands).ToArray());
+            Assert.DoesNotContain("Exception", screen);
+            return screen;
+        }
+
+        /// <summary>What the player printed after each of the commands, in order.</summary>
+        public static string[] Screens(string output)
+        {
+            return output.Split(new[] { "\n> " }, StringSplitOptions.None).Skip(1).ToArray();
+        }
+
+        /// <summary>The device's player as the server keeps it, or the world's player of that id.</summary>
+        public JObject Player(string id = null)
+        {
+            return Server.State.Accounts.Single(a => id == null ? a.DeviceId != null : a.Player.Id() == id).Player;
+        }
+
+        /// <summary>How many troops of the type the list holds.</summary>
+        public static long Amount(JArray troops, int type)
+        {
+            return troops.Cast<JObject>().Where(t => (int)t["A"] == type).Sum(t => (long)t["B"]);
+        }
+
+        /// <summary>Runs the body with a server setting, and clears it after.</summary>
+        public static void With(string setting, string value, Action body)
+        {
+            Environment.SetEnvironmentVariable(setting, value);
+            try
+            {
+                body();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable(setting, null);
+            }
         }
 
         /// <summary>Starts the player, to be given commands one at a time.</summary>

@@ -12,15 +12,6 @@ namespace Mineria.Tests.Start
         /// <summary>Signs in a stored player on the city path and opens the guild dialog from the main menu.</summary>
         static readonly string[] OpenGuild = { "wait 4", "click 1990684449", "click 1990666169", "wait 0.5" };
 
-        /// <summary>The player's first two starts: it then signs in on K1 with the HUD.</summary>
-        static Game Primed()
-        {
-            Game game = new Game();
-            game.Play("wait 4");
-            game.Play("wait 4");
-            return game;
-        }
-
         static string Play(Game game, params string[] commands)
         {
             return game.Play(OpenGuild.Concat(commands).ToArray());
@@ -34,11 +25,6 @@ namespace Mineria.Tests.Start
             return output.Substring(last, quit - last);
         }
 
-        static JObject Player(Game game)
-        {
-            return game.Server.State.Accounts.Single(a => a.DeviceId != null).Player;
-        }
-
         static GuildRecord Guild(Game game, string name)
         {
             return game.Server.State.Guilds.SingleOrDefault(g => (string)g.Guild["A"] == name);
@@ -48,7 +34,7 @@ namespace Mineria.Tests.Start
         static void RaiseCityHall(Game game)
         {
             lock (game.Server.State)
-                Player(game).City().Buildings().First(b => (int)b["B"] == 0)["D"] = 5;
+                game.Player().City().Buildings().First(b => (int)b["B"] == 0)["D"] = 5;
         }
 
         static readonly string[] Found = { "click ItemGridButton(Clone)[2]", "type _nameInput Golden Shield", "type _shortNameInput GLD", "deselect _shortNameInput", "wait 0.5", "click _globalResourceTypeView/_iconAndValue", "click 1990657801", "wait 0.5" };
@@ -58,7 +44,7 @@ namespace Mineria.Tests.Start
         [Fact]
         public void GuildsOfTheFactionAreListedSearchedAndShown()
         {
-            using (Game game = Primed())
+            using (Game game = Game.Primed())
             {
                 string output = Play(game, "click ItemGridButton(Clone)[3]", "wait 0.5", "type 1990707318 Ir", "click 1990707207",
                     "type 1990707318 Iron", "click 1990707207", "wait 0.5", "click GuildListItem(Clone)", "click 1990715880(Clone)[2]", "wait 0.5");
@@ -76,7 +62,7 @@ namespace Mineria.Tests.Start
         [Fact]
         public void AGuildIsFoundedWithItsBannerAndThePlayerLeadsIt()
         {
-            using (Game game = Primed())
+            using (Game game = Game.Primed())
             {
                 RaiseCityHall(game);
                 string output = Play(game, "click ItemGridButton(Clone)[2]", "click 1990707194/_iconAndValue", "click 1990658627/1990712750/1990658668(Clone)[2]", "click 1990658566",
@@ -90,15 +76,15 @@ namespace Mineria.Tests.Start
                 Assert.Contains("GuildInfoPanel(Clone)/Name \"Golden Shield [GLD]\"", Last(output));
                 GuildRecord guild = Guild(game, "Golden Shield");
                 Assert.Equal(65536, (int)guild.Guild["F"]);
-                Assert.Equal(5, (int)Player(game)["J"]["D"]);
-                Assert.Equal(guild.Id, (string)Player(game)["J"]["A"]);
+                Assert.Equal(5, (int)game.Player()["J"]["D"]);
+                Assert.Equal(guild.Id, (string)game.Player()["J"]["A"]);
             }
         }
 
         [Fact]
         public void APlayerAsksToJoinJoinsAnOpenGuildAndLeavesIt()
         {
-            using (Game game = Primed())
+            using (Game game = Game.Primed())
             {
                 string output = Play(game, "click ItemGridButton(Clone)[3]", "wait 0.5", "click GuildListItem(Clone)[2]", "click 1990715880(Clone)[1]", "wait 0.5",
                     "click GuildListItem(Clone)[2]", "click 1990715880(Clone)[2]", "wait 0.5", "click Join", "wait 0.5", "click Back", "wait 0.2",
@@ -112,7 +98,7 @@ namespace Mineria.Tests.Start
                 Assert.Empty(Guild(game, "Iron Pact").Applicants);
                 output = Play(game, "click ItemGridButton(Clone)[6]", "click 1990708721", "click _bottomButtonContainer/1990715880(Clone)[1]", "wait 0.5");
                 Assert.Contains("\"1990708309\"", Last(output));
-                Assert.Null(Player(game)["J"]);
+                Assert.Null(game.Player()["J"]);
                 Assert.Equal(3, Guild(game, "Silver Hand").Members.Count);
             }
         }
@@ -120,7 +106,7 @@ namespace Mineria.Tests.Start
         [Fact]
         public void TheLeaderAdmitsInvitesRanksGivesAndKicks()
         {
-            using (Game game = Primed())
+            using (Game game = Game.Primed())
             {
                 RaiseCityHall(game);
                 Play(game, Found);
@@ -150,7 +136,7 @@ namespace Mineria.Tests.Start
         [Fact]
         public void TheLeaderSetsJoinTypeLowestLevelAndDescription()
         {
-            using (Game game = Primed())
+            using (Game game = Game.Primed())
             {
                 RaiseCityHall(game);
                 Play(game, Found);
@@ -167,7 +153,7 @@ namespace Mineria.Tests.Start
         [Fact]
         public void AGiftPassBringsGiftsThatTheGiftPageClaims()
         {
-            using (Game game = Primed())
+            using (Game game = Game.Primed())
             {
                 string output = Play(game, JoinSilverHand.Concat(new[] { "click ItemGridButton(Clone)[2]", "click GuildMemberRow(Clone)[1]", "click 1990715880(Clone)[1]", "wait 0.5",
                     "click ItemGridButton(Clone)[3]", "wait 0.2" }).ToArray());
@@ -178,14 +164,14 @@ namespace Mineria.Tests.Start
                 Assert.Single((JArray)Guild(game, "Silver Hand").Guild["T"]);
                 output = game.Play(OpenGuild.Concat(new[] { "click ItemGridButton(Clone)[3]", "wait 0.2", "click GiftListItem(Clone)", "wait 0.5" }).ToArray());
                 Assert.DoesNotContain("GiftListItem", Last(output));
-                Assert.Empty((JArray)Player(game)["AZ"]["A"]);
+                Assert.Empty((JArray)game.Player()["AZ"]["A"]);
             }
         }
 
         [Fact]
         public void LordsOfTheFactionAreFoundAndAMemberMayNotInviteThem()
         {
-            using (Game game = Primed())
+            using (Game game = Game.Primed())
             {
                 string output = Play(game, JoinSilverHand.Concat(new[] { "click ItemGridButton(Clone)[4]", "click ItemGridButton(Clone)[3]", "type LabelInput Al", "click SearchButton",
                     "type LabelInput Ald", "click SearchButton", "wait 0.5", "click MemberListItem(Clone)", "click 1990715880(Clone)[1]", "wait 0.2" }).ToArray());

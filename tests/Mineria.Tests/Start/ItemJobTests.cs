@@ -18,19 +18,6 @@ namespace Mineria.Tests.Start
     [Collection("Start")]
     public class ItemJobTests
     {
-        static Game Primed()
-        {
-            Game game = new Game();
-            game.Play("wait 3");
-            game.Play("wait 3");
-            return game;
-        }
-
-        static JObject Player(Game game)
-        {
-            return game.Server.State.Accounts.Single(a => a.DeviceId != null).Player;
-        }
-
         static long Items(JObject player, int kind)
         {
             JToken stack = ((JArray)player["P"]).FirstOrDefault(i => (int)i["A"] == kind);
@@ -40,7 +27,7 @@ namespace Mineria.Tests.Start
         [Fact]
         public void InventoryItemsAreUsedAndARunningBuffIsHeldBack()
         {
-            using (Game game = Primed())
+            using (Game game = Game.Primed())
             {
                 string screen = game.Play("wait 3", "click 1990712622", "click ListItemControl(Clone)[3]", "click Price_purchase_lbl", "wait 0.5",
                     "click Price_purchase_lbl", "click Back", "click ListItemControl(Clone)[5]", "click Price_purchase_lbl", "wait 0.5", "click Back",
@@ -48,7 +35,7 @@ namespace Mineria.Tests.Start
                 Assert.Contains("\"Item_Used\"", screen);
                 Assert.Contains("\"ERROR_BUFF_IN_COOLDOWN\"", screen);
                 Assert.Contains("\"RandomTeleportContent\"", screen);
-                JObject player = Player(game);
+                JObject player = game.Player();
                 // One buff and one resource pack used: the buff runs, the crystal store holds 1000 more.
                 Assert.Equal(1, Items(player, 1));
                 Assert.Equal(2, Items(player, 2));
@@ -61,7 +48,7 @@ namespace Mineria.Tests.Start
         [Fact]
         public void AShopPurchaseFailsUnpaidAndShowsTheStoreMessage()
         {
-            using (Game game = Primed())
+            using (Game game = Game.Primed())
             {
                 string screen = game.Play("wait 3", "click 1990678558", "click ListItemControl(Clone)[1]", "click 1990712801(Clone)",
                     "click 1990712704(Clone)", "click Purchase", "wait 0.5");
@@ -69,14 +56,14 @@ namespace Mineria.Tests.Start
                 Assert.Contains("ItemPackageDialog(Clone)/Scroll View/List/1990715774(Clone)[2]/1990702797 \"Item2\"", screen);
                 Assert.Contains("\"billing unavailable: gems_pack\"", screen);
                 Assert.DoesNotContain(300, game.Server.Answered);
-                Assert.Equal(100, (long)Player(game)["K"]);
+                Assert.Equal(100, (long)game.Player()["K"]);
             }
         }
 
         [Fact]
         public void InviteCodeMilestoneAndPlayersBroughtIn()
         {
-            using (Game game = Primed())
+            using (Game game = Game.Primed())
             {
                 string screen = game.Play("wait 3", "click 1990684449", "click 1990666186", "type InvitationInput/1990721185 12345", "click 1990721212",
                     "type InvitationInput/1990721185 0000000w1", "click 1990721212", "wait 0.5", "click 1990721212", "wait 0.5",
@@ -87,7 +74,7 @@ namespace Mineria.Tests.Start
                 Assert.Contains("InvitationInput/1990721212/1990699542 \"1990721131\"", screen);
                 Assert.Contains("\"1990682375\"", screen);
                 Assert.Contains("LordListItem(Clone)[1]/Lord/LordName \"Rookie\"", screen);
-                JObject player = Player(game);
+                JObject player = game.Player();
                 Assert.True((bool)player["AK"]);
                 Assert.Equal(2, (int)player["AZ"]["D"]["E"]);
                 Assert.Equal(150, (long)player["K"]);
@@ -98,40 +85,40 @@ namespace Mineria.Tests.Start
         [Fact]
         public void TheBlogOpensItsPageAndRewardsItsLatestPostOnce()
         {
-            using (Game game = Primed())
+            using (Game game = Game.Primed())
             {
                 string screen = game.Play("wait 3", "click 1990684449", "click 1990666125", "wait 0.5", "click Back", "click 1990666125", "wait 0.5");
                 Assert.Contains("UniWebView " + game.Server.Url.Replace("ws://", "http://") + "blog", screen);
                 Assert.Contains("FullScreenRed(Clone)/Title \"1990665935\"", screen);
                 Assert.Equal(2, game.Server.Answered.Count(c => c == 123));
-                Assert.Equal(110, (long)Player(game)["K"]);
+                Assert.Equal(110, (long)game.Player()["K"]);
             }
         }
 
         [Fact]
         public void TipsAndHelpReachTheHelpDeskAndItsRepliesTheMenu()
         {
-            using (Game game = Primed())
+            using (Game game = Game.Primed())
             {
                 string screen = game.Play("wait 3", "click 1990684449", "click 1990666007", "click 1990666204",
                     "helpdesk didReceiveNotificationCount 2", "helpdesk newConversationStarted", "wait 0.5");
                 Assert.Contains("help desk: conversation opened (4 events kept)", screen);
                 Assert.Contains("1990715210/1990666204/1990712244/Count \"2\"", screen);
-                Assert.NotNull((string)Player(game)["AG"]);
+                Assert.NotNull((string)game.Player()["AG"]);
             }
         }
 
         [Fact]
         public void OptionsSwitchMusicBatteryNotificationsAndLanguage()
         {
-            using (Game game = Primed())
+            using (Game game = Game.Primed())
             {
                 string screen = game.Play("set NGUI_KNOWN_LANGUAGES en,kr,ja,ru", "wait 3", "click 1990684449", "click 1990666235", "click Music",
                     "click Button_Fire", "click 1990717330", "click Notification1", "wait 0.5", "options",
                     "click Button_Earthy", "click KR-Label", "wait 3", "options");
                 Assert.Contains("options: music off, sound on, language en, battery 2, frame rate 15", screen);
                 Assert.Contains("BatteryOptionControl(Clone)/1990717330/1990707545 \"1990716466\"", screen);
-                Assert.Equal(1, (long)Player(game)["AQ"]);
+                Assert.Equal(1, (long)game.Player()["AQ"]);
                 // The language change goes back through the splash and signs in again.
                 Assert.Contains("scene 1990684171", screen);
                 Assert.Contains("options: music off, sound on, language kr, battery 2, frame rate 15", screen);
@@ -215,7 +202,7 @@ namespace Mineria.Tests.Start
                         BillingService.DestroyInstance();
                     }
                     Assert.Equal(200, global::Player.Current.Gem);
-                    Assert.Equal(200, (long)Player(game)["K"]);
+                    Assert.Equal(200, (long)game.Player()["K"]);
                     Assert.Contains(StringTable.Get2(1990699294), Texts(DialogRoot.kiu()));
                 });
         }

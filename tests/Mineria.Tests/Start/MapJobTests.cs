@@ -10,42 +10,18 @@ namespace Mineria.Tests.Start
     [Collection("Start")]
     public class MapJobTests
     {
-        /// <summary>A game whose device has a player on K1 (the city path): two starts made it.</summary>
-        static Game Primed()
-        {
-            Game game = new Game();
-            game.Play("wait 4");
-            game.Play("wait 4");
-            game.Server.Answered.Clear();
-            return game;
-        }
-
-        /// <summary>What the player printed after each of the commands, in order.</summary>
-        static string[] Screens(string output)
-        {
-            return output.Split(new[] { "\n> " }, StringSplitOptions.None).Skip(1).ToArray();
-        }
-
         [Fact]
         public void TheMapOpensAroundTheCityFetchesWhatADragBringsInShowsAnotherPlayersMoveAndGoesBack()
         {
-            using (Game game = Primed())
+            using (Game game = Game.Primed())
             {
                 string[] commands = { "wait 3", "click 1990679001", "wait 0.5", "drag 640 360 496 216", "wait 2.5", "map", "click 1990665418" };
                 Task<string> play = Task.Run(() => game.Play(commands));
                 // Once the drag has fetched the sectors it brought in, the neighbour moves its city.
                 while (!play.IsCompleted && game.Server.Answered.Count(c => c == 416) < 4)
                     Thread.Sleep(50);
-                Environment.SetEnvironmentVariable("MINERIA_SERVER_MOVE", "K1-W2 26,26");
-                string[] screens;
-                try
-                {
-                    screens = Screens(play.Result);
-                }
-                finally
-                {
-                    Environment.SetEnvironmentVariable("MINERIA_SERVER_MOVE", null);
-                }
+                string[] screens = null;
+                Game.With("MINERIA_SERVER_MOVE", "K1-W2 26,26", () => screens = Game.Screens(play.Result));
                 Assert.Contains("Coordinates \"20, 20\"", screens[1]);
                 Assert.Contains("map centre 24,24", screens[3]);
                 Assert.Contains("City(Clone) cell 13,17 at 244 108 \"3\" \"Marcher\"", screens[3]);
@@ -65,9 +41,9 @@ namespace Mineria.Tests.Start
         [Fact]
         public void AJumpCentresTheMapOnTheCoordinatesTypedRefusesOnesOutsideTheContinentAndReachesTheWorldMapWhoseHomeGoesBack()
         {
-            using (Game game = Primed())
+            using (Game game = Game.Primed())
             {
-                string[] screens = Screens(game.Play("wait 3", "click 1990679001", "wait 0.5", "click Coordinates",
+                string[] screens = Game.Screens(game.Play("wait 3", "click 1990679001", "wait 0.5", "click Coordinates",
                     "type MSXInput 600", "type MSYInput 100", "click MSOKButton", "click _bottomButtonContainer/1990715880(Clone)",
                     "type MSXInput 100", "click MSOKButton", "wait 0.5", "map",
                     "click Coordinates", "type MSContinentInput 3", "type MSXInput 8", "type MSYInput 8", "click MSOKButton", "wait 0.5", "click 1990684377"));
@@ -88,9 +64,9 @@ namespace Mineria.Tests.Start
         [Fact]
         public void TheNewsFeedShowsTheContinentsFactionRegionsZoomsOutAndInAndGoesBackToTheMenu()
         {
-            using (Game game = Primed())
+            using (Game game = Game.Primed())
             {
-                string[] screens = Screens(game.Play("wait 3", "click 1990684449", "click 1990666059", "wait 0.5", "map",
+                string[] screens = Game.Screens(game.Play("wait 3", "click 1990684449", "click 1990666059", "wait 0.5", "map",
                     "click 1990670158/1990660734/1990711622", "wait 0.5", "map", "click 1990670271/1990711622", "wait 0.5", "map", "click 1990659163"));
                 Assert.Contains("continent K1 zoom 0.70", screens[4]);
                 Assert.Contains("  sections 000..111\n  sections 000..111\n  sections 000..111\n  sections ........\n", screens[4].Replace("\r", ""));
@@ -108,9 +84,9 @@ namespace Mineria.Tests.Start
         [Fact]
         public void ACellShowsTheLordOfACityAMinesStockATemplesStoryAMonumentsLootAndAPlotsPlace()
         {
-            using (Game game = Primed())
+            using (Game game = Game.Primed())
             {
-                string[] screens = Screens(game.Play("wait 3", "click 1990679001", "wait 0.5", "drag 640 360 496 216", "wait 0.5",
+                string[] screens = Game.Screens(game.Play("wait 3", "click 1990679001", "wait 0.5", "drag 640 360 496 216", "wait 0.5",
                     "tap 244 108", "wait 0.5", "tap 676 54", "wait 0.5", "tap 928 648", "wait 0.5", "tap 316 396", "wait 0.5",
                     "tap 442 450", "wait 0.5", "click FactionSymbol"));
                 // The lord's profile (power, honor) comes with request 426.

@@ -42,9 +42,7 @@ namespace Mineria.Tests.Start
 
         static Game Primed()
         {
-            Game game = new Game();
-            game.Play("wait 4");
-            game.Play("wait 4");
+            Game game = Game.Primed();
             Fight(game, "K1-P1 K1-R1");
             return game;
         }
@@ -68,8 +66,7 @@ namespace Mineria.Tests.Start
                 player.Dispose();
                 Assert.Contains(530, game.Server.Answered);
                 Assert.Contains(527, game.Server.Answered);
-                JObject me = game.Server.State.Accounts.Single(a => a.DeviceId != null).Player;
-                Assert.True((bool)Model.List(me.City(), "N").Single()["N"]);
+                Assert.True((bool)Model.List(game.Player().City(), "N").Single()["N"]);
                 screen = game.Play(new[] { "wait 4" }.Concat(Reports).ToArray());
                 Assert.Contains("ListItemControl(Clone)[2]/Label \"BattleResult1 Raider\"", screen);
                 Assert.DoesNotContain("ListItemControl(Clone)[1]/Badge/Count \"1\"", screen);

@@ -41,20 +41,6 @@ namespace Mineria.Tests.Start
             }
         }
     
-        /// <summary>Runs the body with a server setting, and clears it after.</summary>
-        static void With(string setting, string value, System.Action body)
-        {
-            System.Environment.SetEnvironmentVariable(setting, value);
-            try
-            {
-                body();
-            }
-            finally
-            {
-                System.Environment.SetEnvironmentVariable(setting, null);
-            }
-        }
-
         [Fact]
         public void TheStoresReturnSignsInAgainAsAGuestShowsTheUnpaidResultAndGoesBack()
         {
@@ -114,18 +100,18 @@ namespace Mineria.Tests.Start
         {
             using (Game game = new Game())
             {
-                With("MINERIA_SERVER_VERSION", "9.9", () =>
+                Game.With("MINERIA_SERVER_VERSION", "9.9", () =>
                 {
                     string screen = game.Play("wait 3", "click 1990715880(Clone)");
                     Assert.Contains("\"ERROR_LOGIN_INVALID_VERSION\"", screen);
                     Assert.Contains("OpenURL " + game.Server.Url.Replace("ws://", "http://") + "client", screen);
                 });
-                With("MINERIA_SERVER_MAINTENANCE", "now", () =>
+                Game.With("MINERIA_SERVER_MAINTENANCE", "now", () =>
                 {
                     Assert.Contains("\"1990719009\"", game.Play("wait 3"));
                     Assert.DoesNotContain(game.Server.State.Accounts, a => a.DeviceId != null);
                 });
-                With("MINERIA_SERVER_DELAY", "1.5", () =>
+                Game.With("MINERIA_SERVER_DELAY", "1.5", () =>
                 {
                     // While the config request waits, its channel's busy overlay covers the scene.
                     Assert.Contains("1990683852/1990676640T1 (panel)", game.Play("wait 3.5"));
@@ -141,7 +127,7 @@ namespace Mineria.Tests.Start
                 using (Game.Session player = game.Start())
                 {
                     string screen = null;
-                    With("MINERIA_SERVER_DROP", "10", () => screen = player.Run("wait 3"));
+                    Game.With("MINERIA_SERVER_DROP", "10", () => screen = player.Run("wait 3"));
                     // The -1 notice's button, beside the failed request's error box.
                     string notice = screen.Split('\n').Single(l => l.Contains("/_message \"1990676928\"")).Trim();
                     notice = notice.Substring(0, notice.IndexOf("/_message"));

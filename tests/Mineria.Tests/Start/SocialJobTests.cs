@@ -29,24 +29,16 @@ namespace Mineria.Tests.Start
             Environment.SetEnvironmentVariable("MINERIA_SERVER_GUILD", null);
         }
 
-        /// <summary>Two starts make the stored K1 player; then the job's commands, after the start.</summary>
+        /// <summary>The job's commands, after the start (a command may hold several lines).</summary>
         static string Play(Game game, params string[] commands)
         {
-            game.Play("wait 4");
-            game.Play("wait 4");
-            game.Server.Answered.Clear();
             return game.Play(new[] { "wait 4" }.Concat(commands.SelectMany(c => c.Split('\n'))).ToArray());
-        }
-
-        static JObject Me(Game game)
-        {
-            return game.Server.State.Accounts.Single(a => a.DeviceId != null).Player;
         }
 
         [Fact]
         public void ChatShowsTheHistoryAndSendsOnEachChannel()
         {
-            using (Game game = new Game())
+            using (Game game = Game.Primed())
             {
                 string screen = Play(game, Chat, Send, "type 1990707318 hello", Send, "wait 0.5",
                     "click ItemGridButton(Clone)[2]", "type 1990707318 guild hello", Send, "wait 0.5");
@@ -57,14 +49,14 @@ namespace Mineria.Tests.Start
                 // The empty input sent nothing.
                 Assert.Single(game.Server.Answered, 706);
                 Assert.Single(game.Server.Answered, 707);
-                Assert.Contains(game.Server.State.Chats["K1GW1"], l => (string)l["B"] == "guild hello" && (string)l.SelectToken("D.B") == Me(game).Id());
+                Assert.Contains(game.Server.State.Chats["K1GW1"], l => (string)l["B"] == "guild hello" && (string)l.SelectToken("D.B") == game.Player().Id());
             }
         }
 
         [Fact]
         public void AChatAuthorIsBlockedWrittenToAndItsMarkerDescribed()
         {
-            using (Game game = new Game())
+            using (Game game = Game.Primed())
             {
                 string row = "click HelpRequestItem(Clone)[1]/Button";
                 string screen = Play(game, Chat, "click HelpRequestItem(Clone)/Button", "click 1990715880(Clone)[6]",
@@ -86,7 +78,7 @@ namespace Mineria.Tests.Start
         [Fact]
         public void AGuildMembersHelpRequestIsHelpedOnce()
         {
-            using (Game game = new Game())
+            using (Game game = Game.Primed())
             {
                 string screen = Play(game, Chat, "click ItemGridButton(Clone)[2]", "click Help", "wait 0.5", "click Help", "wait 0.5");
                 Assert.Contains("Button/Message \"Help me build\"", screen);
@@ -94,14 +86,14 @@ namespace Mineria.Tests.Start
                 Assert.Single(game.Server.Answered, 228);
                 JToken help = game.Server.State.Chats["K1GW1"].Single(l => (string)l["B"] == "Help me build")["F"];
                 Assert.Equal(1, (int)help["A"]);
-                Assert.Equal(new[] { Me(game).Id() }, help["D"].Values<string>());
+                Assert.Equal(new[] { game.Player().Id() }, help["D"].Values<string>());
             }
         }
 
         [Fact]
         public void AMailIsReadAnsweredStarredAndDeleted()
         {
-            using (Game game = new Game())
+            using (Game game = Game.Primed())
             {
                 string screen = Play(game, "click 1990684449", "click 1990666090", "click ListItemControl(Clone)",
                     "type 1990662288 Thanks", "click 1990662325", "wait 0.5",
@@ -122,7 +114,7 @@ namespace Mineria.Tests.Start
         [Fact]
         public void FriendsListThePlayersBroughtInWhoAreWrittenToAndBlocked()
         {
-            using (Game game = new Game())
+            using (Game game = Game.Primed())
             {
                 string menu = "1990660116(Clone)/1990715880(Clone)";
                 string screen = Play(game, "click 1990684449", "click 1990666155", "click MainMenuGrid/ItemGridButton(Clone)[2]", "wait 0.5",
@@ -140,7 +132,7 @@ namespace Mineria.Tests.Start
         [Fact]
         public void TheLordsAndAnotherPlayersProfilesOpen()
         {
-            using (Game game = new Game())
+            using (Game game = Game.Primed())
             {
                 string screen = Play(game, "click 1990678558", "click ListItemControl(Clone)[5]", "wait 0.3", "click Close",
                     Chat, "click HelpRequestItem(Clone)/Button", "click 1990715880(Clone)[3]", "wait 0.3");

@@ -16,28 +16,9 @@ namespace Mineria.Tests.Start
         private const string TroopTile = "1990705899(Clone)";
         private const string CountSlider = "1990677351(Clone)/1990709959";
 
-        /// <summary>Primes a new device (its first start, on the tutorial continent), then plays the city.</summary>
-        private static string PlayCity(Game game, params string[] commands)
-        {
-            game.Play("wait 4");
-            string screen = game.Play(new[] { "wait 3.5" }.Concat(commands).ToArray());
-            Assert.DoesNotContain("Exception", screen);
-            return screen;
-        }
-
-        private static JObject Player(Game game)
-        {
-            return game.Server.State.Accounts.Single(a => a.DeviceId != null).Player;
-        }
-
-        private static long Amount(JArray troops, int type)
-        {
-            return troops.Cast<JObject>().Where(t => (int)t["A"] == type).Sum(t => (long)t["B"]);
-        }
-
         private static JArray Queue(Game game, long kind)
         {
-            return Model.List(Player(game).City().Buildings().Cast<JObject>().Single(b => (long)b["B"] == kind), "I");
+            return Model.List(game.Player().City().Buildings().Cast<JObject>().Single(b => (long)b["B"] == kind), "I");
         }
 
         [Fact]
@@ -45,7 +26,7 @@ namespace Mineria.Tests.Start
         {
             using (Game game = new Game())
             {
-                string screen = PlayCity(game, "tap B7(Clone)", "wait 0.3", "click TrainButton(Clone)", "wait 0.3",
+                string screen = game.PlayCity("tap B7(Clone)", "wait 0.3", "click TrainButton(Clone)", "wait 0.3",
                     "click " + TroopTile + "[1]", "wait 0.3", "hold " + TroopTile + "[1] 0.7",
                     "slide " + CountSlider + " 0.4", "wait 0.3", "slide " + CountSlider + " 0.2", "wait 0.3",
                     "click " + TroopTile + "[2]", "wait 0.3", "click " + TroopTile + "[2]", "wait 0.3");
@@ -54,13 +35,13 @@ namespace Mineria.Tests.Start
                 // The second archer of 60 gold is more than the city's 100 gold allow.
                 Assert.Contains("_message \"1990657158\"", screen);
                 JArray queue = Queue(game, 7);
-                Assert.Equal(1, Amount(queue, 1));
-                Assert.InRange(Amount(queue, 0) + Amount(Player(game).City().Troops(), 0), 8, 18);
+                Assert.Equal(1, Game.Amount(queue, 1));
+                Assert.InRange(Game.Amount(queue, 0) + Game.Amount(game.Player().City().Troops(), 0), 8, 18);
 
                 screen = game.Play("wait 4", "tap B9(Clone)", "wait 0.3");
-                long troops = Amount(Player(game).City().Troops(), 0) + Amount(Player(game).City().Troops(), 1);
+                long troops = Game.Amount(game.Player().City().Troops(), 0) + Game.Amount(game.Player().City().Troops(), 1);
                 Assert.Empty(Queue(game, 7));
-                Assert.Equal(3, Amount(Player(game).City().Troops(), 1));
+                Assert.Equal(3, Game.Amount(game.Player().City().Troops(), 1));
                 Assert.True(troops > 9);
                 Assert.Contains("1990664095/1990711633 \"" + troops.ToString("1990700658") + "\"", screen);
             }
@@ -71,12 +52,12 @@ namespace Mineria.Tests.Start
         {
             using (Game game = new Game())
             {
-                string screen = PlayCity(game, "tap sprite_button_heal(Clone)", "wait 0.3", "click " + TroopTile, "wait 0.3", "click " + TroopTile, "wait 0.3");
+                string screen = game.PlayCity("tap sprite_button_heal(Clone)", "wait 0.3", "click " + TroopTile, "wait 0.3", "click " + TroopTile, "wait 0.3");
                 Assert.Contains("CityRoot/icon_queue_2(Clone)/1990712296", screen);
-                Assert.Equal(2, Amount(Model.List(Player(game).City(), "O"), 0));
+                Assert.Equal(2, Game.Amount(Model.List(game.Player().City(), "O"), 0));
                 screen = game.Play("wait 3");
                 Assert.Empty(Queue(game, 17));
-                Assert.Equal(8, Amount(Player(game).City().Troops(), 0));
+                Assert.Equal(8, Game.Amount(game.Player().City().Troops(), 0));
                 Assert.DoesNotContain("icon_queue_2", screen);
             }
         }
@@ -86,7 +67,7 @@ namespace Mineria.Tests.Start
         {
             using (Game game = new Game())
             {
-                string screen = PlayCity(game, "tap B7(Clone)", "wait 0.3", "click TrainButton(Clone)", "wait 0.3",
+                string screen = game.PlayCity("tap B7(Clone)", "wait 0.3", "click TrainButton(Clone)", "wait 0.3",
                     "click " + TroopTile + "[1]", "wait 0.3", "click " + TroopTile + "[1]", "click " + TroopTile + "[1]",
                     "tap sprite_button_heal(Clone)", "tap sprite_button_heal(Clone)", "wait 0.3",
                     "click Dialog_Troop_Level_Select(Clone)/Content/" + TroopTile, "wait 0.3",
@@ -94,9 +75,9 @@ namespace Mineria.Tests.Start
                 Assert.Contains("1990660056(Clone)/1990719329 \"1990675113\"", screen);
                 // The barracks' queue ended at once, for its gems, and its sage took the hospital's.
                 Assert.Empty(Queue(game, 7));
-                Assert.True((long)Player(game)["K"] < 100);
-                Assert.InRange(Amount(Player(game).City().Troops(), 0), 9, 10);
-                Assert.Equal(3, Amount(Model.List(Player(game).City(), "O"), 0));
+                Assert.True((long)game.Player()["K"] < 100);
+                Assert.InRange(Game.Amount(game.Player().City().Troops(), 0), 9, 10);
+                Assert.Equal(3, Game.Amount(Model.List(game.Player().City(), "O"), 0));
             }
         }
 
@@ -106,16 +87,16 @@ namespace Mineria.Tests.Start
             using (Game game = new Game())
             {
                 const string Popup = "UpgradePanel/";
-                string screen = PlayCity(game, "click 1990684449", "wait 0.3", "click 1990666104", "wait 0.3",
+                string screen = game.PlayCity("click 1990684449", "wait 0.3", "click 1990666104", "wait 0.3",
                     "click TechnologyButton(Clone)[1]", "wait 0.3", "click Information/Upgrade Text", "wait 0.3",
                     "click 1990716337(Clone)[1]", "click Information/Upgrade Text", "wait 0.3",
                     "click 1990660056(Clone)/1990663617", "wait 2", "click Information/Upgrade Text", "wait 0.3");
                 // R1 ran first; R0 waited for it, which ended it for gems (213) to run itself.
                 Assert.Contains(Popup + "BonusInfo/Label \"R0 1/2\"", screen);
                 Assert.Contains(Popup + "Information/Text_UpgradeInfo \"R0 Lv. 2\"", screen);
-                JArray researches = Model.List(Player(game), "O");
+                JArray researches = Model.List(game.Player(), "O");
                 Assert.Equal(new[] { 1, 1 }, researches.Select(t => (int)t["B"]));
-                Assert.Equal(99, (long)Player(game)["K"]);
+                Assert.Equal(99, (long)game.Player()["K"]);
                 // R0's second level needs R1 at level 2.
                 Assert.Contains("_message \"ERROR_BUILDING_DEPENDENCY_MISSING\"", screen.Substring(screen.LastIndexOf("> click Information/Upgrade Text")));
             }
