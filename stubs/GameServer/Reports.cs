@@ -99,9 +99,7 @@ namespace GameServer
 
         private void PushReport(Account account, JObject report)
         {
-            Connection connection;
-            lock (connections)
-                connection = connections.LastOrDefault(c => c.Account == account && c.IsOpen);
+            Connection connection = ConnectionOf(account);
             if (connection == null || !reportsSent.Add(Tuple.Create(connection, (string)(report["A"] ?? report["AB"]))))
                 return;
             JObject city = account.Player.City();

@@ -330,11 +330,16 @@ namespace GameServer
         /// <summary>Pushes to the connection that the account last used.</summary>
         public void PushTo(Account account, int code, object body)
         {
-            Connection target = null;
-            lock (connections)
-                target = connections.LastOrDefault(c => c.Account == account && c.IsOpen);
+            Connection target = ConnectionOf(account);
             if (target != null)
                 target.Push(code, body);
+        }
+
+        /// <summary>The player's connection, its last open one, or null.</summary>
+        private Connection ConnectionOf(Account account)
+        {
+            lock (connections)
+                return connections.LastOrDefault(c => c.Account == account && c.IsOpen);
         }
 
         /// <summary>Runs each second: the work the server does on its own clock.</summary>
