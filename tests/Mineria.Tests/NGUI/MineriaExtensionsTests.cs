@@ -13,6 +13,11 @@ public class MineriaExtensionsTests
     [Fact]
     public void PointerPressAndClickReachTheListenersHandlers()
     {
+        // A level of its own: what earlier tests left (the start's UI camera among it) goes.
+        UnityHost.RegisterScene("pointer", delegate { });
+        Application.LoadLevel("pointer");
+        UnityHost.Frame();
+
         // An orthographic UI camera of half height 360 maps the 1280x720 screen one to one.
         GameObject cam = new GameObject("ui camera");
         cam.AddComponent<Camera>().isOrthoGraphic = true;
