@@ -186,6 +186,11 @@ namespace Mineria.Tests.Start
             finally
             {
                 Message.SetSuspended(true);
+                // The next test finds neither this start's scene nor its objects.
+                SceneManager.RegisterCurrent(null);
+                UnityEngine.UnityHost.RegisterScene("none", delegate { });
+                UnityEngine.Application.LoadLevel("none");
+                UnityEngine.UnityHost.Frame();
                 folder.SetValue(null, stored);
                 key.SetValue(null, kept);
                 global::Player.Current = null;
