@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 using Mineria.GUI;
 
@@ -38,6 +39,8 @@ public class DialogBase3 : UIDialog
 	}
 
 	private UILabel _header;
+	// The buttons' wrappers, by the dialog object that holds them, live as long as that dialog.
+	private static readonly Dictionary<GameObject, List<StyledButton>> s_buttons = new Dictionary<GameObject, List<StyledButton>>();
 
 	public DialogBase3()
 	{
@@ -53,6 +56,12 @@ public class DialogBase3 : UIDialog
 		{
 			DialogButton definition = buttons[i];
 			StyledButton button = StyledButton.Create(StyledButton.CreateOption(Localization.Get(definition.dut), StyledButton.ButtonStyle.Normal), parent);
+			List<StyledButton> held;
+			if (!s_buttons.TryGetValue(parent, out held))
+			{
+				s_buttons[parent] = held = new List<StyledButton>();
+			}
+			held.Add(button);
 			GameObject obj = button.UIObject;
 			if (definition.duv != null)
 			{
@@ -186,6 +195,17 @@ public class DialogBase3 : UIDialog
 	protected Rect _InitializeContent(Rect anchor, UIWidget[] buttons, float paddingX, float paddingY, float headerGap, float spacing, ButtonLayout layout)
 	{
 		return dum(anchor, buttons, paddingX, paddingY, headerGap, spacing, layout);
+	}
+
+	protected override void _DestroyDialog()
+	{
+		List<StyledButton> held;
+		if (s_buttons.TryGetValue(DialogObject, out held))
+		{
+			s_buttons.Remove(DialogObject);
+			held.ForEach(button => button.Dispose());
+		}
+		base._DestroyDialog();
 	}
 
 	private const string HeaderName = "Header";

@@ -145,4 +145,26 @@ public class DialogTests
         Assert.Equal(2, grid.GetCount());
         Assert.Equal(new[] { "b", "b1", "b" }, selected);
     }
+
+    sealed class Popup : DialogBase3
+    {
+        public int Clicks;
+        protected override void _InitializeDialog()
+        {
+            dum(DialogObject, new[] { new DialogButton { dut = "ok", duv = () => Clicks++ } });
+        }
+    }
+
+    [Fact]
+    public void PopupButtonOutlivesAGarbageCollection()
+    {
+        Popup popup = UIDialog.CreateDialog<Popup>(DialogRoot.kiu(), "1990660116");
+        System.GC.Collect();
+        System.GC.WaitForPendingFinalizers();
+        UnityHost.Frame();
+        GameObject button = popup.DialogObject.FindChildByName("1990715880(Clone)");
+        Assert.True(button != null);
+        Click(button);
+        Assert.Equal(1, popup.Clicks);
+    }
 }
