@@ -685,7 +685,7 @@ public sealed class ArmyUnit : ObservableEntity, IComparable<IUnitState>, INotif
     {
       // Travel time is rounded up to a tenth, with 0.1 added. Example: distance 5 at level 2 gives
       // 2.5, so arrival is the current time plus 2.6.
-      _SetProperty(StringTable.Get2(1990673362), ref arrivalTime, ServerClock.GameTime() + 0.1f + (float) Mineria.Data.Fix64.Ceiling(Mineria.Data.Fix64Point.Distance(Position, Target.Position) / (Mineria.Data.Fix64) armyUnitInfo.UnitLevel * (Mineria.Data.Fix64) 10) / 10.0f);
+      _SetProperty(StringTable.Get2(1990673362), ref arrivalTime, ServerClock.jxh() + 0.1f + (float) Mineria.Data.Fix64.Ceiling(Mineria.Data.Fix64Point.Distance(Position, Target.Position) / (Mineria.Data.Fix64) armyUnitInfo.UnitLevel * (Mineria.Data.Fix64) 10) / 10.0f);
     }
   }
 

@@ -78,7 +78,7 @@ public sealed class BattleContext : DisposableObject, IBattleContext, IUnitInfoP
 
     public bool CanDeployAt(int x, int y)
     {
-        return m_AttackerGrid.HasCell(x + ViewOffsetX, y + ViewOffsetY);
+        return m_AttackerGrid.IsWalkable(x + ViewOffsetX, y + ViewOffsetY);
     }
 
     public RecordRange GetUnitRecord(int unitType, int level, int team)
@@ -116,7 +116,7 @@ public sealed class BattleContext : DisposableObject, IBattleContext, IUnitInfoP
     public bool __n0f52892d88b7cd93d526ed12(object request)
     {
         PathRequest path = (PathRequest)request;
-        bool found = m_DefenderGrid.HasCell((int)path.Target.X + ViewOffsetX, (int)path.Target.Y + ViewOffsetY);
+        bool found = m_DefenderGrid.IsWalkable((int)path.Target.X + ViewOffsetX, (int)path.Target.Y + ViewOffsetY);
         List<Fix64Point> points = new List<Fix64Point>();
         if (found)
             points.Add(path.Target);

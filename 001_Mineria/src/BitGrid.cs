@@ -32,7 +32,7 @@ public sealed class BitGrid: DisposableObject, IGridSize {
 	public bool this[int x, int y] {
 		get {
 			bool res = false;
-			// Out-of-range reads return false and writes are ignored. HasCell instead reports
+			// Out-of-range reads return false and writes are ignored. IsWalkable instead reports
 			// out-of-range tiles as not walkable.
 			if( MathUtils.IsInBounds( x, y, _width, _height ) ) {
 				res = _board[y * _width + x];
@@ -51,7 +51,7 @@ public sealed class BitGrid: DisposableObject, IGridSize {
 		_board.SetAll( false );
 	}
 
-	public bool HasCell(int x, int y) {
+	public bool IsWalkable(int x, int y) {
 		bool res = false;
 		if( MathUtils.IsInBounds( x, y, _width, _height ) ) {
 			res = !_board[y * _width + x];
@@ -61,7 +61,11 @@ public sealed class BitGrid: DisposableObject, IGridSize {
 
 	public int GetTile(int x, int y) {
 		// Blocked or out-of-range tiles report 255.
-		return HasCell( x, y ) ? 0 : byte.MaxValue;
+		return IsWalkable( x, y ) ? 0 : byte.MaxValue;
+	}
+
+	bool IGridSize.HasCell(int x, int y) {
+		return IsWalkable( x, y );
 	}
 
 	int IGridSize.GetCellValue(int x, int y) {

@@ -26,6 +26,10 @@ public sealed class CachedMapGrid : DisposableObject, IGridSize
         return _source.GetCellValue(x, y);
     }
 
+    public bool IsWalkable(int x, int y) { return HasCell(x, y); }
+    public bool CanAccess(int x, int y) { return HasCell(x, y); }
+    public int GetAccessValue(int x, int y) { return GetCellValue(x, y); }
+
     /// <summary>
     /// Out-of-bounds coordinates give null. Tiles are keyed by y * Columns + x, so with 10 columns
     /// (3, 2) is key 23. Repeated calls return the same tile.

@@ -284,6 +284,7 @@ public sealed class GameConfig
     [SerializedName("EL")] public int FirstTrainingTroopShowGuideSpace;
     [SerializedName("EM")] public int CombatLockTime;
     [SerializedName("EN")] public int SpyRevealTime;
+    [Transient] public int SpyCooldown { get { return SpyRevealTime; } }
     [SerializedName("EO")] public int ExemptRelocationCityHallLevel;
     [SerializedName("EP")] public float DefenseRecoverRate;
     [SerializedName("EQ")] public int ReferralGiftDuration;
@@ -378,6 +379,8 @@ public sealed class GameConfig
     {
         return (ServerClock.Now() - a).TotalSeconds >= Find(DmgPurchaseValueCoefs, b);
     }
+
+    public bool CanHarvest(System.DateTime a, int b) { return Passed(a, b); }
 
     /// <summary>
     /// Scales NotifyResumeReferenceTime by FortressMineDynamicHoldingTimes[a][b] and truncates

@@ -30,7 +30,7 @@ public sealed partial class GuildMemberDialog2 : DialogBase3
     private void ChangeRank()
     {
         // If this user has permission to change ranks and we outrank them
-        if (self != null && Player.Current.HasGuildPermission(guildDialog.Data, 8) && self.GuildRank > member.GuildRank)
+        if (self != null && Player.Current.ief(guildDialog.Data, 8) && self.GuildRank > member.GuildRank)
         {
             RankSelectContext context = new RankSelectContext();
             context.owner = this;
@@ -94,7 +94,7 @@ public sealed partial class GuildMemberDialog2 : DialogBase3
 
         // Uses the same ief check with 4, and the same outranking rule, that decide whether the
         // kick button is shown.
-        if (self != null && Player.Current.HasGuildPermission(guildDialog.Data, 4) && self.GuildRank > member.GuildRank)
+        if (self != null && Player.Current.ief(guildDialog.Data, 4) && self.GuildRank > member.GuildRank)
         {
             ConfirmDialog.fzp(Localization.Get(StringTable.Get2(1990668939)), string.Format(Localization.Get(StringTable.Get2(1990668957)), member.Name)).fzp(OnKickConfirmed);
         }
@@ -195,7 +195,7 @@ public sealed partial class GuildMemberDialog2 : DialogBase3
         {
             // If we may change ranks and outrank the member then provide
             // the option to change their rank.
-            if (self != null && Player.Current.HasGuildPermission(guildDialog.Data, 8) && self.GuildRank > member.GuildRank)
+            if (self != null && Player.Current.ief(guildDialog.Data, 8) && self.GuildRank > member.GuildRank)
             {
                 // Rank-5 members never reach here, so this menu never offers to re-rank or kick
                 // them.
@@ -210,7 +210,7 @@ public sealed partial class GuildMemberDialog2 : DialogBase3
 
             // If we may kick and outrank the member then provide
             // the option to kick them.
-            if (self != null && Player.Current.HasGuildPermission(guildDialog.Data, 4) && self.GuildRank > member.GuildRank)
+            if (self != null && Player.Current.ief(guildDialog.Data, 4) && self.GuildRank > member.GuildRank)
             {
                 buttons.Add(
                     new DialogButton()

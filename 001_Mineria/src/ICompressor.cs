@@ -1,9 +1,9 @@
 /// <summary>
-/// Init chooses encoding or decoding.
+/// Initialize chooses encoding or decoding.
 /// </summary>
 public interface ICompressor {
     /// <summary>
-    /// Call Init before any encode or decode call.
+    /// Call Initialize before any encode or decode call.
     /// </summary>
     void Init(bool forEncoding, EncodingOptions options);
     int GetProcessSize(int value);

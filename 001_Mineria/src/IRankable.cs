@@ -7,13 +7,21 @@ public interface IRankable : IComparable<IRankable> {
     int GetId();
     int Priority();
     int Level();
-    void SetCost(int value);
+    void Apply(int value);
     int Weight();
     void SetId(int id);
+    void Apply(NodeState state);
+    void Apply(IRankable other);
+    void SetCost(int value);
     void SetState(NodeState state);
     void SetParent(IRankable other);
     int GetX();
     int GetY();
     NodeState GetState();
     IRankable GetParent();
+    int G { set; }
+    NodeState Status { get; set; }
+    IRankable Last { get; set; }
+    int X { get; }
+    int Y { get; }
 }

@@ -2,7 +2,7 @@ using Mineria.GUI;
 using UnityEngine;
 
 /// <summary>
-/// Makes an ArmyListItem in the list's container for each row; all items share the one callback.
+/// Wraps each recycled list GameObject in an ArmyListItem; all items share the one callback.
 /// </summary>
 public sealed class ItemFactory : IVirtualizedItemFactory
 {

@@ -93,7 +93,7 @@ public sealed partial class MapCellView : Mineria.Data.DisposableObject, IUpdata
 	{
 		if (_LordText != null)
 		{
-			_LordText.SetColor(GetCellTextColor());
+			_LordText.SetTextColor(GetCellTextColor());
 		}
 
 		if (_TempleInfo2 != null)
@@ -648,7 +648,7 @@ public sealed partial class MapCellView : Mineria.Data.DisposableObject, IUpdata
 
 			if (resource != null)
 			{
-				var isReady = GameConfig.Current.Passed(_MapCell.Resource.LastHarvest, _MapCell.Level);
+				var isReady = GameConfig.Current.CanHarvest(_MapCell.Resource.LastHarvest, _MapCell.Level);
 				// The readiness result is written back into the report so the report view shows
 				// the same state as the map.
 				if (reportResource != null)
@@ -746,15 +746,15 @@ public sealed partial class MapCellView : Mineria.Data.DisposableObject, IUpdata
 	private	void CreateSpyCoolDown()
 	{
 		// Same pattern as the attack cooldown, in minutes. The timer fires at LastSpy +
-		// SpyRevealTime, and that rebuild finds no cooldown and loads no icon.
+		// SpyCooldown, and that rebuild finds no cooldown and loads no icon.
 		Mineria.Utils.UpdateManager.CancelInvoke(_SpyCoolDownInvokeHandle);
 		_SpyCoolDownInvokeHandle = null;
 
 		var timeElapsed = ServerClock.GetNow() - _MapCell.LastSpy;
-		if (timeElapsed.TotalMinutes < GameConfig.Current.SpyRevealTime)
+		if (timeElapsed.TotalMinutes < GameConfig.Current.SpyCooldown)
 		{
 			_SpyCooldownIcon = ReferenceUtil.LoadPrefab(StringTable.Get2(1990629644));
-			_SpyCoolDownInvokeHandle = UpdateManager.BeginInvoke(SpyCoolDown, (float) (_MapCell.LastSpy.AddMinutes((double) GameConfig.Current.SpyRevealTime) - ServerClock.GetNow()).TotalSeconds);
+			_SpyCoolDownInvokeHandle = UpdateManager.BeginInvoke(SpyCoolDown, (float) (_MapCell.LastSpy.AddMinutes((double) GameConfig.Current.SpyCooldown) - ServerClock.GetNow()).TotalSeconds);
 		}
 	}
 

@@ -107,6 +107,15 @@ public sealed class MapTile : IRankable, IHeapIndex
 		this.parent = other;
 	}
 
+	public void Apply(int value) { SetCost(value); }
+	public void Apply(NodeState value) { SetState(value); }
+	public void Apply(IRankable other) { SetParent(other); }
+	public int G { set { this.cost = value; } }
+	public NodeState Status { get { return this.state; } set { this.state = value; } }
+	public IRankable Last { get { return this.parent; } set { this.parent = value; } }
+	public int X { get { return this.x; } }
+	public int Y { get { return this.y; } }
+
 	/// <summary>
 	/// Lower total first; on a tie the node nearer the target.
 	/// </summary>

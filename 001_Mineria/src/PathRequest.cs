@@ -157,53 +157,53 @@ public sealed class PathRequest:DisposableObject,IAsyncResult,IAsyncOperation {
             int dx=(x-node.GetParent().GetX())/Math.Max(Math.Abs(x-node.GetParent().GetX()),1);
             int dy=(y-node.GetParent().GetY())/Math.Max(Math.Abs(y-node.GetParent().GetY()),1);
             if(dx!=0&&dy!=0) {
-                if(_grid.HasCell(x,y+dy)) {
+                if(_grid.IsWalkable(x,y+dy)) {
                     AddNeighbor(x,y+dy);
-                    if(_grid.HasCell(x-dx,y+dy)&&!_grid.HasCell(x-dx,y))
+                    if(_grid.IsWalkable(x-dx,y+dy)&&!_grid.IsWalkable(x-dx,y))
                         AddNeighbor(x-dx,y+dy);
                 }
-                if(_grid.HasCell(x+dx,y)) {
+                if(_grid.IsWalkable(x+dx,y)) {
                     AddNeighbor(x+dx,y);
-                    if(_grid.HasCell(x+dx,y-dy)&&!_grid.HasCell(x,y-dy))
+                    if(_grid.IsWalkable(x+dx,y-dy)&&!_grid.IsWalkable(x,y-dy))
                         AddNeighbor(x+dx,y-dy);
                 }
-                if(_grid.HasCell(x+dx,y+dy)) {
+                if(_grid.IsWalkable(x+dx,y+dy)) {
                     // A diagonal step needs at least one of its two straight side cells open, so
                     // the path never squeezes between two blocked corners.
-                    if(_grid.HasCell(x,y+dy)||_grid.HasCell(x+dx,y))
+                    if(_grid.IsWalkable(x,y+dy)||_grid.IsWalkable(x+dx,y))
                         AddNeighbor(x+dx,y+dy);
                 }
             } else if(dx==0) {
-                if(_grid.HasCell(x,y+dy)) {
+                if(_grid.IsWalkable(x,y+dy)) {
                     AddNeighbor(x,y+dy);
-                    if(!_grid.HasCell(x+1,y))
+                    if(!_grid.IsWalkable(x+1,y))
                         AddNeighbor(x+1,y+dy);
-                    if(!_grid.HasCell(x-1,y))
+                    if(!_grid.IsWalkable(x-1,y))
                         AddNeighbor(x-1,y+dy);
                 }
-            } else if(_grid.HasCell(x+dx,y)) {
+            } else if(_grid.IsWalkable(x+dx,y)) {
                 AddNeighbor(x+dx,y);
-                if(!_grid.HasCell(x,y+1))
+                if(!_grid.IsWalkable(x,y+1))
                     AddNeighbor(x+dx,y+1);
-                if(!_grid.HasCell(x,y-1))
+                if(!_grid.IsWalkable(x,y-1))
                     AddNeighbor(x+dx,y-1);
             }
         } else {
-            if(_grid.HasCell(x+1,y))
+            if(_grid.IsWalkable(x+1,y))
                 AddNeighbor(x+1,y);
-            if(_grid.HasCell(x-1,y))
+            if(_grid.IsWalkable(x-1,y))
                 AddNeighbor(x-1,y);
-            if(_grid.HasCell(x,y+1))
+            if(_grid.IsWalkable(x,y+1))
                 AddNeighbor(x,y+1);
-            if(_grid.HasCell(x,y-1))
+            if(_grid.IsWalkable(x,y-1))
                 AddNeighbor(x,y-1);
-            if(_grid.HasCell(x+1,y-1))
+            if(_grid.IsWalkable(x+1,y-1))
                 AddNeighbor(x+1,y-1);
-            if(_grid.HasCell(x-1,y-1))
+            if(_grid.IsWalkable(x-1,y-1))
                 AddNeighbor(x-1,y-1);
-            if(_grid.HasCell(x+1,y+1))
+            if(_grid.IsWalkable(x+1,y+1))
                 AddNeighbor(x+1,y+1);
-            if(_grid.HasCell(x-1,y+1))
+            if(_grid.IsWalkable(x-1,y+1))
                 AddNeighbor(x-1,y+1);
         }
     }
@@ -217,18 +217,18 @@ public sealed class PathRequest:DisposableObject,IAsyncResult,IAsyncOperation {
         Point result=null;
         int dx=(x-fromX)/Math.Max(Math.Abs(x-fromX),1);
         int dy=(y-fromY)/Math.Max(Math.Abs(y-fromY),1);
-        if(_grid.HasCell(x,y)) {
+        if(_grid.IsWalkable(x,y)) {
             Point point=new Point { X=x,Y=y };
             if(_target.Contains(point))
                 result=point;
             else {
                 if(dx!=0&&dy!=0) {
-                    if(_grid.HasCell(x-dx,y+dy)&&!_grid.HasCell(x-dx,y)||_grid.HasCell(x+dx,y-dy)&&!_grid.HasCell(x,y-dy))
+                    if(_grid.IsWalkable(x-dx,y+dy)&&!_grid.IsWalkable(x-dx,y)||_grid.IsWalkable(x+dx,y-dy)&&!_grid.IsWalkable(x,y-dy))
                         result=point;
                 } else if(dx!=0) {
-                    if(_grid.HasCell(x+dx,y+1)&&!_grid.HasCell(x,y+1)||_grid.HasCell(x+dx,y-1)&&!_grid.HasCell(x,y-1))
+                    if(_grid.IsWalkable(x+dx,y+1)&&!_grid.IsWalkable(x,y+1)||_grid.IsWalkable(x+dx,y-1)&&!_grid.IsWalkable(x,y-1))
                         result=point;
-                } else if(_grid.HasCell(x+1,y+dy)&&!_grid.HasCell(x+1,y)||_grid.HasCell(x-1,y+dy)&&!_grid.HasCell(x-1,y))
+                } else if(_grid.IsWalkable(x+1,y+dy)&&!_grid.IsWalkable(x+1,y)||_grid.IsWalkable(x-1,y+dy)&&!_grid.IsWalkable(x-1,y))
                     result=point;
                 if(result==null) {
                     if(dx!=0&&dy!=0) {
@@ -237,8 +237,8 @@ public sealed class PathRequest:DisposableObject,IAsyncResult,IAsyncOperation {
                     }
                     // On a straight run, one of the two corner terms is the current tile, which is
                     // walkable here. The check therefore only limits diagonal runs.
-                    if(result==null&&_grid.HasCell(x+dx,y+dy)) {
-                        if(_grid.HasCell(x+dx,y)||_grid.HasCell(x,y+dy))
+                    if(result==null&&_grid.IsWalkable(x+dx,y+dy)) {
+                        if(_grid.IsWalkable(x+dx,y)||_grid.IsWalkable(x,y+dy))
                             result=Jump(x+dx,y+dy,x,y);
                     }
                 }

@@ -61,10 +61,10 @@ public sealed class PathfindingRequest : DisposableObject, IAsyncResult, IAsyncO
 
         _result = null;
         IRankable node = _rectMap.GetTile(fromX, fromY);
-        node.SetCost(0);
+        node.G = 0;
         // The start has cost 0 and is ranked by its distance to the end rectangle.
         node.SetId(GoalCost(node));
-        node.SetState(NodeState.Open);
+        node.Status = NodeState.Open;
 
         _closedList.Insert(node);
     }
@@ -80,8 +80,8 @@ public sealed class PathfindingRequest : DisposableObject, IAsyncResult, IAsyncO
 
                 Rectangle searchRect = _endRect;
                 Point pt = new Point();
-                pt.X = node.GetX();
-                pt.Y = node.GetY();
+                pt.X = node.X;
+                pt.Y = node.Y;
 
                 // Any tile the rectangle contains ends the search, not only (toX, toY).
                 if (searchRect.Contains(pt))
@@ -117,10 +117,12 @@ public sealed class PathfindingRequest : DisposableObject, IAsyncResult, IAsyncO
 
 
 
-    public List<Point> GetPath()
+    public List<Point> End()
     {
         return _result;
     }
+
+    public List<Point> GetPath() { return End(); }
 
 
 
@@ -162,26 +164,26 @@ public sealed class PathfindingRequest : DisposableObject, IAsyncResult, IAsyncO
             int extra = 0;
             // dir8 holds absolute tile coordinates, not offsets. CanInside may return a tile
             // several steps further along the same line, and extra collects the cost of the walk.
-            Point adjFormula = CanInside((int)dir8[i].X, (int)dir8[i].Y, node.GetX(), node.GetY(), ref extra);
+            Point adjFormula = CanInside((int)dir8[i].X, (int)dir8[i].Y, node.X, node.Y, ref extra);
 
             if (adjFormula != null)
             {
                 IRankable adjNode = _rectMap.GetTile((int)adjFormula.X, (int)adjFormula.Y);
 
                 // Closed nodes are never reopened.
-                if (adjNode.GetState() != NodeState.Close)
+                if (adjNode.Status != NodeState.Close)
                 {
                     // A new node, or one reached more cheaply, gets a new cost, rank and parent.
-                    if (adjNode.GetState() == NodeState.None || node.Level() + extra < adjNode.Level())
+                    if (adjNode.Status == NodeState.None || node.Level() + extra < adjNode.Level())
                     {
-                        adjNode.SetCost(node.Level() + extra);
+                        adjNode.G = node.Level() + extra;
                         adjNode.SetId(GoalCost(adjNode));
-                        adjNode.SetParent(node);
+                        adjNode.Last = node;
 
-                        switch (adjNode.GetState())
+                        switch (adjNode.Status)
                         {
                             case NodeState.None:
-                                adjNode.SetState(NodeState.Open);
+                                adjNode.Status = NodeState.Open;
                                 _closedList.Insert(adjNode);
                                 break;
                             case NodeState.Open:
@@ -218,39 +220,39 @@ public sealed class PathfindingRequest : DisposableObject, IAsyncResult, IAsyncO
     {
         _dir8Count = 0;
 
-        int X = node.GetX();
-        int Y = node.GetY();
+        int X = node.X;
+        int Y = node.Y;
 
-        if (node.GetParent() != null)      //有上一点
+        if (node.Last != null)      //有上一点
         {
             // Normalises to -1, 0 or 1; Max(..., 1) avoids dividing by zero on an unchanged axis.
             // Parent (2,5) to node (6,5) gives dirX 4/4 = 1 and dirY 0/1 = 0.
-            int dirX = (X - node.GetParent().GetX()) / System.Math.Max(System.Math.Abs(X - node.GetParent().GetX()), 1);
-            int dirY = (Y - node.GetParent().GetY()) / System.Math.Max(System.Math.Abs(Y - node.GetParent().GetY()), 1);
+            int dirX = (X - node.Last.X) / System.Math.Max(System.Math.Abs(X - node.Last.X), 1);
+            int dirY = (Y - node.Last.Y) / System.Math.Max(System.Math.Abs(Y - node.Last.Y), 1);
 
             if (dirX != 0 && dirY != 0)
             {
-                if (_rectMap.HasCell(X, Y + dirY))
+                if (_rectMap.CanAccess(X, Y + dirY))
                 {
                     AddNeighbour(X, Y + dirY);
-                    if (_rectMap.HasCell(X - dirX, Y + dirY) && _rectMap.GetCellValue(X - dirX, Y) > _rectMap.GetCellValue(X, Y))
+                    if (_rectMap.CanAccess(X - dirX, Y + dirY) && _rectMap.GetAccessValue(X - dirX, Y) > _rectMap.GetAccessValue(X, Y))
                     {
                         AddNeighbour(X - dirX, Y + dirY);
                     }
                 }
-                if (_rectMap.HasCell(X + dirX, Y))
+                if (_rectMap.CanAccess(X + dirX, Y))
                 {
                     AddNeighbour(X + dirX, Y);
-                    if (_rectMap.HasCell(X + dirX, Y - dirY) && _rectMap.GetCellValue(X, Y - dirY) > _rectMap.GetCellValue(X, Y))
+                    if (_rectMap.CanAccess(X + dirX, Y - dirY) && _rectMap.GetAccessValue(X, Y - dirY) > _rectMap.GetAccessValue(X, Y))
                     {
                         AddNeighbour(X + dirX, Y - dirY);
                     }
                 }
-                if (_rectMap.HasCell(X + dirX, Y + dirY))
+                if (_rectMap.CanAccess(X + dirX, Y + dirY))
                 {
                     // A diagonal is taken only if one of its two orthogonal tiles is open, so
                     // paths never pass between two blocked corners.
-                    if (_rectMap.HasCell(X, Y + dirY) || _rectMap.HasCell(X + dirX, Y))
+                    if (_rectMap.CanAccess(X, Y + dirY) || _rectMap.CanAccess(X + dirX, Y))
                     {
                         AddNeighbour(X + dirX, Y + dirY);
                     }
@@ -258,50 +260,50 @@ public sealed class PathfindingRequest : DisposableObject, IAsyncResult, IAsyncO
             }
             else if (dirX == 0)
             {
-                if (_rectMap.HasCell(X, Y + dirY))
+                if (_rectMap.CanAccess(X, Y + dirY))
                 {
                     AddNeighbour(X, Y + dirY);
                     // These diagonals are not checked for access here. CanInside returns null for
                     // them if they are blocked.
-                    if (_rectMap.GetCellValue(X + 1, Y) > _rectMap.GetCellValue(X, Y))
+                    if (_rectMap.GetAccessValue(X + 1, Y) > _rectMap.GetAccessValue(X, Y))
                         AddNeighbour(X + 1, Y + dirY);
-                    if (_rectMap.GetCellValue(X - 1, Y) > _rectMap.GetCellValue(X, Y))
+                    if (_rectMap.GetAccessValue(X - 1, Y) > _rectMap.GetAccessValue(X, Y))
                         AddNeighbour(X - 1, Y + dirY);
                 }
             }
             else
             {
-                if (_rectMap.HasCell(X + dirX, Y))
+                if (_rectMap.CanAccess(X + dirX, Y))
                 {
                     AddNeighbour(X + dirX, Y);
-                    if (_rectMap.GetCellValue(X, Y + 1) > _rectMap.GetCellValue(X, Y)) AddNeighbour(X + dirX, Y + 1);
-                    if (_rectMap.GetCellValue(X, Y - 1) > _rectMap.GetCellValue(X, Y)) AddNeighbour(X + dirX, Y - 1);
+                    if (_rectMap.GetAccessValue(X, Y + 1) > _rectMap.GetAccessValue(X, Y)) AddNeighbour(X + dirX, Y + 1);
+                    if (_rectMap.GetAccessValue(X, Y - 1) > _rectMap.GetAccessValue(X, Y)) AddNeighbour(X + dirX, Y - 1);
                 }
             }
         }
         else    //无上一点
         {
-            if (_rectMap.HasCell(X + 1, Y))
+            if (_rectMap.CanAccess(X + 1, Y))
                 AddNeighbour(X + 1, Y);
 
-            if (_rectMap.HasCell(X - 1, Y))
+            if (_rectMap.CanAccess(X - 1, Y))
                 AddNeighbour(X - 1, Y);
 
-            if (_rectMap.HasCell(X, Y + 1))
+            if (_rectMap.CanAccess(X, Y + 1))
                 AddNeighbour(X, Y + 1);
 
-            if (_rectMap.HasCell(X, Y - 1))
+            if (_rectMap.CanAccess(X, Y - 1))
                 AddNeighbour(X, Y - 1);
 
-            if (_rectMap.HasCell(X + 1, Y - 1))
+            if (_rectMap.CanAccess(X + 1, Y - 1))
                 AddNeighbour(X + 1, Y - 1);
 
-            if (_rectMap.HasCell(X - 1, Y - 1))
+            if (_rectMap.CanAccess(X - 1, Y - 1))
                 AddNeighbour(X - 1, Y - 1);
 
-            if (_rectMap.HasCell(X + 1, Y + 1))
+            if (_rectMap.CanAccess(X + 1, Y + 1))
                 AddNeighbour(X + 1, Y + 1);
-            if (_rectMap.HasCell(X - 1, Y + 1))
+            if (_rectMap.CanAccess(X - 1, Y + 1))
                 AddNeighbour(X - 1, Y + 1);
         }
     }
@@ -325,14 +327,14 @@ public sealed class PathfindingRequest : DisposableObject, IAsyncResult, IAsyncO
         int dx = x - fromX;
         int dy = y - fromY;
 
-        if (_rectMap.HasCell(x, y))
+        if (_rectMap.CanAccess(x, y))
         {
             Point pt = new Point();
             pt.X = x;
             pt.Y = y;
 
             // A step from (3,3) to (4,4) onto a tile with access value 2 adds max(1, 1) + 2 = 3.
-            extraCost += System.Math.Max(System.Math.Abs(dx), System.Math.Abs(dy)) + _rectMap.GetCellValue(x, y);
+            extraCost += System.Math.Max(System.Math.Abs(dx), System.Math.Abs(dy)) + _rectMap.GetAccessValue(x, y);
             if (_endRect.Contains(pt))
             {
                 ret = pt;
@@ -341,20 +343,20 @@ public sealed class PathfindingRequest : DisposableObject, IAsyncResult, IAsyncO
             {
                 if (dx != 0 && dy != 0)
                 {
-                    if (_rectMap.HasCell(x - dx, y + dy) && _rectMap.GetCellValue(x - dx, y) > _rectMap.GetCellValue(x, y) ||
-                        _rectMap.HasCell(x + dx, y - dy) && _rectMap.GetCellValue(x, y - dy) > _rectMap.GetCellValue(x, y))
+                    if (_rectMap.CanAccess(x - dx, y + dy) && _rectMap.GetAccessValue(x - dx, y) > _rectMap.GetAccessValue(x, y) ||
+                        _rectMap.CanAccess(x + dx, y - dy) && _rectMap.GetAccessValue(x, y - dy) > _rectMap.GetAccessValue(x, y))
                         ret = pt;
                 }
                 else if (dx != 0)
                 {
-                    if (_rectMap.HasCell(x + dx, y + 1) && _rectMap.GetCellValue(x, y + 1) > _rectMap.GetCellValue(x, y) ||
-                        _rectMap.HasCell(x + dx, y - 1) && _rectMap.GetCellValue(x, y - 1) > _rectMap.GetCellValue(x, y))
+                    if (_rectMap.CanAccess(x + dx, y + 1) && _rectMap.GetAccessValue(x, y + 1) > _rectMap.GetAccessValue(x, y) ||
+                        _rectMap.CanAccess(x + dx, y - 1) && _rectMap.GetAccessValue(x, y - 1) > _rectMap.GetAccessValue(x, y))
                         ret = pt;
                 }
                 else
                 {
-                    if (_rectMap.HasCell(x + 1, y + dy) && _rectMap.GetCellValue(x + 1, y) > _rectMap.GetCellValue(x, y) ||
-                        _rectMap.HasCell(x - 1, y + dy) && _rectMap.GetCellValue(x - 1, y) > _rectMap.GetCellValue(x, y))
+                    if (_rectMap.CanAccess(x + 1, y + dy) && _rectMap.GetAccessValue(x + 1, y) > _rectMap.GetAccessValue(x, y) ||
+                        _rectMap.CanAccess(x - 1, y + dy) && _rectMap.GetAccessValue(x - 1, y) > _rectMap.GetAccessValue(x, y))
                         ret = pt;
                 }
 
@@ -374,11 +376,11 @@ public sealed class PathfindingRequest : DisposableObject, IAsyncResult, IAsyncO
                     if (ret == null)
                     {
                         //确认能继续深入且当前点没被挡
-                        if (_rectMap.HasCell(x, y) == _rectMap.HasCell(x + dx, y + dy))
+                        if (_rectMap.CanAccess(x, y) == _rectMap.CanAccess(x + dx, y + dy))
                         {
-                            if (_rectMap.HasCell(x + dx, y + dy))
+                            if (_rectMap.CanAccess(x + dx, y + dy))
                             {
-                                if (_rectMap.HasCell(x + dx, y) || _rectMap.HasCell(x, y + dy))
+                                if (_rectMap.CanAccess(x + dx, y) || _rectMap.CanAccess(x, y + dy))
                                 {
                                     // Recurses once per tile, so stack depth grows with the length
                                     // of a straight open run.
@@ -407,16 +409,16 @@ public sealed class PathfindingRequest : DisposableObject, IAsyncResult, IAsyncO
     private int GoalCost(IRankable node)
     {
         int dx = 0;
-        if (node.GetX() < _endRect.xMin)
-            dx = (int)(_endRect.xMin - node.GetX());
-        else if (node.GetX() > _endRect.xMax)
-            dx = (int)(node.GetX() - _endRect.xMax);
+        if (node.X < _endRect.xMin)
+            dx = (int)(_endRect.xMin - node.X);
+        else if (node.X > _endRect.xMax)
+            dx = (int)(node.X - _endRect.xMax);
 
         int dy = 0;
-        if (node.GetY() < _endRect.yMin)
-            dy = (int)(_endRect.yMin - node.GetY());
-        else if (node.GetY() > _endRect.yMax)
-            dy = (int)(node.GetY() - _endRect.yMax);
+        if (node.Y < _endRect.yMin)
+            dy = (int)(_endRect.yMin - node.Y);
+        else if (node.Y > _endRect.yMax)
+            dy = (int)(node.Y - _endRect.yMax);
 
         return System.Math.Max(dx, dy);
     }
@@ -432,8 +434,8 @@ public sealed class PathfindingRequest : DisposableObject, IAsyncResult, IAsyncO
         {
             // Inserting at the front orders the list from start to end. Neighbouring entries can
             // be several tiles apart where the search jumped.
-            points.Insert(0, new Point { X = p.GetX(), Y = p.GetY() });
-            p = p.GetParent();
+            points.Insert(0, new Point { X = p.X, Y = p.Y });
+            p = p.Last;
         }
 
         return points;

@@ -578,6 +578,11 @@ public sealed class Player : ObservableEntity, ICellProvider
         return HasGuildPermission(guild, permission);
     }
 
+    public bool ief(Guild guild, int permission)
+    {
+        return HasGuildPermission(guild, permission);
+    }
+
     public bool GetPermission(Guild guild, GuildDetails.PerMissions permission)
     {
         return HasGuildPermission(guild, (int)permission);

@@ -77,14 +77,14 @@ public class RequestBase<T0, T1> : DisposableObject, IMessageHandler where T0 : 
         // Cleared after one call, so a later response does not call it again.
         this.SetSuccessHandler(null);
       }
-        UpdateManager.BeginInvoke(() => {
-            // Checked inside the deferred call: a reply can come in before Send's caller has set
-            // the handler, and the handler can be cleared before it runs.
-            if(this.GetMainThreadHandler() != null) {
-              this.GetMainThreadHandler().Invoke(this.response, a);
-              this.SetMainThreadHandler(null);
-            }
-        });
+      UpdateManager.BeginInvoke(() => {
+          // Checked inside the deferred call: a reply can come in before Send's caller has set
+          // the handler, and the handler can be cleared before it runs.
+          if(this.GetMainThreadHandler() != null) {
+            this.GetMainThreadHandler().Invoke(this.response, a);
+            this.SetMainThreadHandler(null);
+          }
+      });
     }
 
     public int RequestId { get { return this.requestId; } }

@@ -38,6 +38,8 @@ public sealed class ServerClock
         return UpdateManager.GameTime;
     }
 
+    public static float jxh() { return GameTime(); }
+
     /// <summary>
     /// 获取应用内统一的对服务器进行校准后的时间.
     /// </summary>
@@ -49,7 +51,6 @@ public sealed class ServerClock
     // The names other files call Now() by.
     public static System.DateTime GetNow() { return Now(); }
     public static System.DateTime jxi() { return Now(); }
-    public static System.DateTime jxh() { return Now(); }
     public static System.DateTime GetTime() { return Now(); }
     public static System.DateTime GetCityTime() { return Now(); }
     public static System.DateTime GetServerTime() { return Now(); }

@@ -24,6 +24,7 @@ public sealed class TextLabel : DisposableObject
     public void SetText(string text) { _mesh.GetComponent<TextMesh>().text = text; }
 
     public void SetColor(Color color) { _mesh.GetComponent<TextMesh>().color = color; }
+    public void SetTextColor(Color color) { SetColor(color); }
 
     protected override void _DisposeInternal()
     {

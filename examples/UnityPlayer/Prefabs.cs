@@ -25,11 +25,16 @@ namespace UnityPlayer
         static void ListsWithTheirScrollViewBelow(GameObject prefab)
         {
             foreach (VirtualizedListView list in prefab.GetComponentsInChildren<VirtualizedListView>(true))
+            {
                 if (list.ScrollView == null && list.GetComponentsInChildren<UIScrollView>(true).Length > 0)
                 {
                     list.ScrollView = Scroll(list, out list.Panel, out list.Container);
                     list.ItemHeight = 100f;
                 }
+                // A list whose control hands it the scroll view (the gift list) has its rows' container below it.
+                if (list.Container == null && list.transform.childCount > 0)
+                    list.Container = list.transform.GetChild(0).GetComponent<UIWidget>();
+            }
             foreach (VirtualizedListView2 list in prefab.GetComponentsInChildren<VirtualizedListView2>(true))
                 if (list.ScrollView == null && list.GetComponentsInChildren<UIScrollView>(true).Length > 0)
                     list.ScrollView = Scroll(list, out list.Panel, out list.Container);

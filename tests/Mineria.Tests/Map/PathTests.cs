@@ -28,7 +28,7 @@ public class PathTests
             {
                 x += System.Math.Sign(path[i].X - x);
                 y += System.Math.Sign(path[i].Y - y);
-                Assert.True(grid.HasCell((int)x, (int)y));
+                Assert.True(grid.IsWalkable((int)x, (int)y));
                 passedGap |= x == 3 && y == 4;
             }
         }

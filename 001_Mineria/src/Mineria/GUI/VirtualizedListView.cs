@@ -247,20 +247,6 @@ namespace Mineria.GUI
             }
         }
 
-        /// <summary>
-        /// Parts that the prefab leaves unset are the list's own: the clipping panel and the
-        /// scroll view on its object, and its first child as the container.
-        /// </summary>
-        private void Awake()
-        {
-            if (Panel == null)
-                Panel = GetComponent<UIPanel>();
-            if (ScrollView == null)
-                ScrollView = GetComponent<UIScrollView>();
-            if (Container == null && transform.childCount > 0)
-                Container = transform.GetChild(0).GetComponent<UIWidget>();
-        }
-
         private void Start()
         {
             ViewSize = new Vector2(Panel.width, Panel.height);
