@@ -85,7 +85,9 @@ public sealed class ContinentMapView : UIControl
 
 	public float GetMaximumZoom()
 	{
-		return this.referenceZoom * 4f;
+		// The dialog scales the reference zoom by the reference size in pixels: taken per section
+		// (128 px), the maximum is four times it.
+		return this.referenceZoom * 4f / 128f;
 	}
 
 	public float GetOverviewZoom()

@@ -22,7 +22,7 @@ namespace UnityPlayer
                 choice.GetChild("LeftAButton").transform.localPosition = new Vector3(-1, 0, 0);
                 choice.GetChild("RightBButton").transform.localPosition = new Vector3(1, 0, 0);
             });
-            foreach (string timer in new[] { "timer_bar_construction_progress", "timer_bar_upgrade_progress", "icon_queue", "icon_queue_2", "icon_world_queue" })
+            foreach (string timer in new[] { "timer_bar_construction_progress", "timer_bar_upgrade_progress", "icon_queue", "icon_queue_2", "icon_world_queue", "1990718378" })
                 UnityHost.RegisterPrefab(timer, TimerBar);
         }
 
@@ -37,7 +37,8 @@ namespace UnityPlayer
         /// <summary>The bar's background and fill, each a sliced sprite of three parts.</summary>
         static void TimerBar(GameObject timer)
         {
-            UI3DSlider slider = timer.GetChild<UI3DSlider>("1990712499");
+            // The health bar (1990718378) is the slider itself.
+            UI3DSlider slider = timer.GetComponent<UI3DSlider>() ?? timer.GetChild<UI3DSlider>("1990712499");
             slider.Background = Sliced(slider.gameObject.GetChild("Background"));
             slider.Foreground = Sliced(slider.gameObject.GetChild("Foreground"));
         }

@@ -108,8 +108,12 @@ namespace UnityPlayer
             // The invasion banner and the owner panel's alert show only while armies march on the player.
             Child(root, "1990679481").SetActive(false);
             Child(hud, "InvasionAlert").SetActive(false);
+            // The maintenance countdown shows only while the continent's maintenance is near.
+            Child(hud, "MaintenanceNotice/1990702965").AddComponent<UILabel>();
+            Child(hud, "MaintenanceNotice").SetActive(false);
             Child(root, "1990698164");
-            root.AddComponent<SH.GUI.Control.FullScreenEffect>();
+            // Without hardware blur a blurring dialog shows the blur background in front of the main camera.
+            root.AddComponent<SH.GUI.Control.FullScreenEffect>().BlurTexturePath = "BlurBackground";
             // The help desk's native side calls this object's listener.
             Child(root, "HelpshiftListener").AddComponent<SH.Controller.HelpshiftListener>();
             scene.CityRoot = View("CityRoot");
@@ -185,6 +189,8 @@ namespace UnityPlayer
         {
             scene.MapRoot.SetActive(false);
             Camera camera = scene.MapCamera.GetComponentInChildren<Camera>();
+            // The main camera while the map shows, as the city's is while the city does.
+            camera.tag = "MainCamera";
             camera.transform.localPosition = new Vector3(0, 10, 0);
             camera.transform.localRotation = Quaternion.Euler(90, 0, 0);
             camera.isOrthoGraphic = true;

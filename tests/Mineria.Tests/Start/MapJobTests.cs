@@ -66,8 +66,9 @@ namespace Mineria.Tests.Start
         {
             using (Game game = Game.Primed())
             {
-                string[] screens = Game.Screens(game.Play("wait 3", "click 1990684449", "click 1990666059", "wait 0.5", "map",
-                    "click 1990670158/1990660734/1990711622", "wait 0.5", "map", "click 1990670271/1990711622", "wait 0.5", "map", "click 1990659163"));
+                string output = game.Play("wait 3", "click 1990684449", "click 1990666059", "wait 0.5", "map",
+                    "click 1990670158/1990660734/1990711622", "wait 0.5", "map", "click 1990670271/1990711622", "wait 0.5", "map", "click 1990659163");
+                string[] screens = Game.Screens(output);
                 Assert.Contains("continent K1 zoom 0.70", screens[4]);
                 Assert.Contains("  sections 000..111\n  sections 000..111\n  sections 000..111\n  sections ........\n", screens[4].Replace("\r", ""));
                 Assert.Contains("  sections 33....22\n", screens[4].Replace("\r", ""));
@@ -75,7 +76,9 @@ namespace Mineria.Tests.Start
                 Assert.Contains("continent K1 zoom 0.50", screens[7]);
                 Assert.Contains("ContinentOverview/1990718023/T1 (click)", screens[7]);
                 float zoomed = float.Parse(screens[10].Split(new[] { "zoom " }, StringSplitOptions.None)[1].Split('\n')[0], System.Globalization.CultureInfo.InvariantCulture);
-                Assert.True(zoomed > 0.7f);
+                // Up to the view's maximum: four times the reference zoom, 16 times the default 0.70 here.
+                Assert.InRange(zoomed, 0.71f, 11.25f);
+                Assert.DoesNotContain("Exception", output);
                 Assert.DoesNotContain("1990670140", screens[11]);
                 Assert.Contains("1990666023(Clone)/1990715210/1990666059 (click)", screens[11]);
             }
@@ -86,9 +89,10 @@ namespace Mineria.Tests.Start
         {
             using (Game game = Game.Primed())
             {
-                string[] screens = Game.Screens(game.Play("wait 3", "click 1990679001", "wait 0.5", "drag 640 360 496 216", "wait 0.5",
+                string output = game.Play("wait 3", "click 1990679001", "wait 0.5", "drag 640 360 496 216", "wait 0.5",
                     "tap 244 108", "wait 0.5", "tap 676 54", "wait 0.5", "tap 928 648", "wait 0.5", "tap 316 396", "wait 0.5",
-                    "tap 442 450", "wait 0.5", "click FactionSymbol"));
+                    "tap 442 450", "wait 0.5", "click FactionSymbol");
+                string[] screens = Game.Screens(output);
                 // The lord's profile (power, honor) comes with request 426.
                 Assert.Contains("_Title \"TILE_CITY\"", screens[6]);
                 Assert.Contains("LordName/Kingdom \"(Marcher)\"", screens[6]);
@@ -102,7 +106,9 @@ namespace Mineria.Tests.Start
                 Assert.Contains("Gold/1990711633 \"100\"", screens[12]);
                 Assert.Contains("_Title \"TILE_LAND\"", screens[14]);
                 Assert.Contains("MapCellDetailsZone(Clone)/Relationship/1990711622 \"Zone 1\"", screens[14]);
-                Assert.Contains("_message \"Faction_-1\"", screens[15]);
+                // The plot's zone lies in a region of faction 0 (world.json's K1 regions, as its sections).
+                Assert.Contains("_message \"Faction_0\"", screens[15]);
+                Assert.DoesNotContain("Exception", output);
             }
         }
     }

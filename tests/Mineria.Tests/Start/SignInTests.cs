@@ -116,6 +116,12 @@ namespace Mineria.Tests.Start
                     // While the config request waits, its channel's busy overlay covers the scene.
                     Assert.Contains("1990683852/1990676640T1 (panel)", game.Play("wait 3.5"));
                 });
+                Game.With("MINERIA_SERVER_MAINTENANCE", "soon", () =>
+                {
+                    // Signed in on K1 (a start more leaves the tutorial), the main screen counts down.
+                    game.Play("wait 4");
+                    Assert.Matches("1990697011/MaintenanceNotice/1990702965 \"\\d+\"", game.Play("wait 4"));
+                });
             }
         }
 

@@ -80,6 +80,8 @@ namespace SH.Scene
 
         private AnimatedAlphaWidget invadingAlert;
 
+        private MaintenanceNotice maintenanceNotice;
+
         /// <summary>
         /// Stays a zero vector until SelectContinentAt accepts a location.
         /// </summary>
@@ -430,6 +432,7 @@ namespace SH.Scene
                 StringTable.Get2(1990677096),
                 StringTable.Get2(1990684406)
             }));
+            this.maintenanceNotice = new MaintenanceNotice(sceneRoot.GetChild("MaintenanceNotice"));
             // Subscribed only after ownerPanel and invadingBanner exist, because the handler uses
             // both.
             Player.Current.Report.InvadingArmies.CollectionChanged += new EventHandler<CollectionChangedEventArgs>(this.OnInvadingArmiesChanged);
@@ -597,6 +600,7 @@ namespace SH.Scene
             IconCatalog.Current.RemoveChangeHandler(new EventHandler(this.OnCatalogChanged));
             ReferenceUtil.DestroyAndClear<InfoCardListManager>(ref this.infoCardListManager);
             ReferenceUtil.DestroyAndClear<AnimatedAlphaWidget>(ref this.invadingAlert);
+            ReferenceUtil.DestroyAndClear<MaintenanceNotice>(ref this.maintenanceNotice);
             ReferenceUtil.DestroyAndClear<VariantPrefabHolder>(ref this.prefabHolder);
             ReferenceUtil.DestroyAndClear<EffectIconView>(ref this.menuAlert);
             ReferenceUtil.DestroyAndClear<EffectIconView>(ref this.lordAlert);
