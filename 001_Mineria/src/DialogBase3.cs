@@ -53,6 +53,8 @@ public class DialogBase3 : UIDialog
 		{
 			DialogButton definition = buttons[i];
 			StyledButton button = StyledButton.Create(StyledButton.CreateOption(Localization.Get(definition.dut), StyledButton.ButtonStyle.Normal), parent);
+			// Nothing keeps the wrapper: its finalizer must not destroy the button, which goes with the popup.
+			GC.SuppressFinalize(button);
 			GameObject obj = button.UIObject;
 			if (definition.duv != null)
 			{

@@ -3,8 +3,8 @@ using UnityEngine;
 using Mineria.GUI;
 
 /// <summary>
-/// Keeps the dialogs opened inside a window's region after the handle is made, so the window can
-/// close them with itself.
+/// Keeps the dialogs opened within a window's region (wholly inside it) after the handle is made,
+/// so the window can close them with itself.
 /// </summary>
 public class DialogHandle
 {
@@ -21,8 +21,8 @@ public class DialogHandle
 
 	private void OnDialogCreated(UIDialog dialog)
 	{
-		Vector3 position = dialog.DialogObject.transform.localPosition;
-		if (position.x >= _region.xMin && position.x <= _region.xMax && position.y >= _region.yMin && position.y <= _region.yMax)
+		Bounds bounds = NGUIMath.CalculateRelativeWidgetBounds(dialog.DialogObject.transform.parent, dialog.DialogObject.transform);
+		if (bounds.min.x >= _region.xMin && bounds.max.x <= _region.xMax && bounds.min.y >= _region.yMin && bounds.max.y <= _region.yMax)
 		{
 			_dialogs.Add(dialog);
 		}

@@ -207,7 +207,8 @@ public sealed class SearchAction : MapCellActionControl
 }
 
 /// <summary>
-/// Shows what is known of the cell.
+/// Shows what is known of the cell: the resource of an own camp, and a temple not the player's
+/// (refused unless a guild member holds it), in the resource view; any other cell in its dialog.
 /// </summary>
 public sealed class InfoAction : MapCellActionControl
 {
@@ -222,7 +223,13 @@ public sealed class InfoAction : MapCellActionControl
 
 	protected override void OnAction(MapCell cell)
 	{
-		owner.ShowInfo();
+		Army camp = Player.Current.Report.GetResourceReportFrom(cell.Continent.Index, cell.X, cell.Y, true);
+		if (camp != null)
+			SH.Scene.ResourceScene.OpenWithArmy(cell, camp);
+		else if (cell.Type == MapCell.MAP_CELL_TYPE_TEMPLE && !cell.IsOwnedBy(Player.Current))
+			SH.Scene.ResourceScene.OpenForGuildMember(cell);
+		else
+			owner.ShowInfo();
 	}
 
 	/// <summary>

@@ -74,7 +74,8 @@ public sealed class AttackAction : MapCellActionControl
 }
 
 /// <summary>
-/// Scouts a foreign lord's city.
+/// Spies on a foreign lord's city: the server's look at it (503 with the cell) opens the live spy
+/// view.
 /// </summary>
 public sealed class ScoutAction : MapCellActionControl
 {
@@ -89,7 +90,11 @@ public sealed class ScoutAction : MapCellActionControl
 
 	protected override void OnAction(MapCell cell)
 	{
-		March(cell, false);
+		BattleRequest query = new BattleRequest();
+		query.Location = cell;
+		new NonStreamingRequest()
+			.Send(query)
+			.SetMainThreadHandler(new RequestBase<BattleRequest, SpyResponse>.ResponseHandler((response, reply) => SH.Scene.SpyScene.OpenWithSpyInfo(cell, response)));
 	}
 }
 

@@ -416,9 +416,19 @@ public sealed class Player : ObservableEntity, ICellProvider
         return GetItemCount(typeId) >= amount;
     }
 
+    /// <summary>
+    /// Takes amount of the item from the bag or, where it holds too few, buys them at the item's
+    /// gem price; false (nothing taken) when the gems fall short.
+    /// </summary>
     public bool ieg(int typeId, int amount)
     {
-        return HasItem(typeId, amount);
+        if (R_Use_Item(typeId, amount))
+            return true;
+        long price = ItemDatabase.Current.ejw(typeId).Price * amount;
+        if (Gem < price)
+            return false;
+        Gem -= price;
+        return true;
     }
 
     /// <summary>

@@ -205,7 +205,10 @@ namespace GameServer
             return null;
         }
 
-        /// <summary>207: the running construction stops: the building stands at its level, a new one goes.</summary>
+        /// <summary>
+        /// 207: the running construction stops, for the item 87 (or, where the player has none, its
+        /// gem price): the building stands at its level, a new one goes.
+        /// </summary>
         [Batch(207)]
         private object BuyConstruction(Call call, BatchCommandRequest data, DateTime time)
         {
@@ -213,6 +216,10 @@ namespace GameServer
             JObject building = Find(city, data.BuildingId);
             if ((long)building["C"] != 0)
                 throw new ServerError(ServerErrorCode.ERROR_BUILDING_NOT_READY);
+            if (Count(Model.List(call.Player, "P"), 87) > 0)
+                UseItem(call.Player, 87);
+            else
+                Pay(call.Player, ItemTable.ejw(87).Price);
             building["C"] = 1;
             building["O"] = ((int?)building["O"] ?? 0) & -2;
             building["M"] = Level(building);

@@ -31,14 +31,28 @@ namespace GameServer
         /// <summary>The reports each connection has had.</summary>
         private readonly HashSet<Tuple<Connection, string>> reportsSent = new HashSet<Tuple<Connection, string>>();
 
-        /// <summary>SpyResponse: A the stored record of the name asked (BattleRequest A).</summary>
+        /// <summary>
+        /// SpyResponse: A the stored record of the name asked (BattleRequest A), or of a live spy on
+        /// the city of the cell (B), whose report the player gets as a scout's.
+        /// </summary>
         [Code(503)]
         private JObject Record(Call call, JObject request)
         {
+            if (request["B"] is JObject spied)
+                request["A"] = Spy(call, CellAt(MapCellContinent(spied), (int)spied["B"], (int)spied["C"], call.Time));
             JToken record = State.Records[(string)request["A"] ?? ""];
             if (record == null)
                 throw new ServerError(ServerErrorCode.ERROR_UNKNOWN, "no record " + request["A"]);
             return new JObject(new JProperty("A", record));
+        }
+
+        /// <summary>A live spy on another lord's city: a scout's look at it (Fight) from the player's city; its record's name.</summary>
+        private string Spy(Call call, JObject city)
+        {
+            if (city == null || (int)city["A"] != SH.Model.MapCell.MAP_CELL_TYPE_CITY || (string)city["E"]["B"] == call.Player.Id())
+                throw new ServerError(ServerErrorCode.ERROR_INVALID_TROOP_OPERATION_TARGET);
+            Fight(call.Account, new JObject(new JProperty("C", new JArray()), new JProperty("D", CityCell(call.Player, call.Time)), new JProperty("E", city), new JProperty("I", LordInfo(call.Player))), true, call.Time);
+            return (string)Model.List(State.Reports, call.Player.Id()).Last()["AB"];
         }
 
         /// <summary>

@@ -1,12 +1,7 @@
 using System;
-using System.IO;
 using System.Linq;
 using GameServer;
-using Mineria.GUI;
 using Newtonsoft.Json.Linq;
-using SH.Model;
-using SH.Scene;
-using UnityPlayer;
 using Xunit;
 
 namespace Mineria.Tests.Start
@@ -152,112 +147,42 @@ namespace Mineria.Tests.Start
             }
         }
 
-        /// <summary>
-        /// The player started in this process on the game's device (its data folder), signed in
-        /// and in the main scene: for the scenes nothing in the game opens (SpyScene,
-        /// ResourceScene), which the test opens itself.
-        /// </summary>
-        static void InProcess(Game game, Action<Commands> run)
+        [Fact]
+        public void TheScoutActionShowsTheCityLiveWithItsCountdownAndReleasesItOnTheWayBackThenFromItsReport()
         {
-            string server = Environment.GetEnvironmentVariable("MINERIA_SERVER"), data = Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH");
-            System.Reflection.FieldInfo folder = typeof(StorageHelper).GetField("mPersistentDataPath", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
-            object stored = folder.GetValue(null);
-            folder.SetValue(null, null);
-            // The device key is read once from the data folder, then kept: the game's device is read again.
-            System.Reflection.FieldInfo key = typeof(GameSettings).GetField("_deviceKey", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
-            object kept = key.GetValue(null);
-            key.SetValue(null, null);
-            Environment.SetEnvironmentVariable("MINERIA_SERVER", game.Server.Url);
-            Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(game.Folder, "player"));
-            try
+            using (Game game = Game.Primed())
             {
-                global::Player.Current = null;
-                // An update manager left by an earlier run counts delays from its last update: one first.
-                UnityEngine.UnityHost.Run(0.2f);
-                UnityPlayer.Program.Start();
-                // The splash takes a second; then the sign-in, then the main scene.
-                Commands commands = new Commands();
-                commands.Run("wait 1.2");
-                for (int i = 0; i < 20 && !(SceneManager.CurrentScene is MainScene); i++)
-                    commands.Run("wait 0.5");
-                commands.Run("wait 1");
-                run(commands);
-            }
-            finally
-            {
-                Message.SetSuspended(true);
-                // The next test finds neither this start's scene nor its objects.
-                SceneManager.RegisterCurrent(null);
-                UnityEngine.UnityHost.RegisterScene("none", delegate { });
-                UnityEngine.Application.LoadLevel("none");
-                UnityEngine.UnityHost.Frame();
-                folder.SetValue(null, stored);
-                key.SetValue(null, kept);
-                global::Player.Current = null;
-                Environment.SetEnvironmentVariable("MINERIA_SERVER", server);
-                Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", data);
+                string[] screens = Game.Screens(game.Play("wait 3", Map, "wait 0.5", Drag, "wait 0.5", Marcher, "wait 0.5", "click ScoutAction(Clone)", "wait 1",
+                    "click 1990679423", "wait 1", "click 1990684449", "click 1990666139", "wait 0.5", "click ListItemControl(Clone)[2]", "wait 1", "click 1990679423", "wait 1"));
+                // The server's look at Marcher's city (503): its lord, its countdown and its stores, after the bonuses (6).
+                Assert.Contains("scene 1990627799 SpyScene", screens[8]);
+                Assert.Contains("SpyScene/1990697011/1990711913 \"Marcher\"", screens[8]);
+                Assert.Contains("SpyScene/1990684218/1990702965 \"1990680067\"", screens[8]);
+                Assert.Contains("scene 1990683766 MainScene", screens[10]);
+                // The scout's report, kept with its record, opens the view with its age instead, and no release (428) follows.
+                JObject report = (JObject)Model.List(game.Server.State.Reports, game.Player().Id()).Single();
+                Assert.NotNull(game.Server.State.Records[(string)report["AB"]]);
+                Assert.Contains("SpyScene/1990684218/1990702965 \"1990684214\"", screens[15]);
+                Assert.Equal(new[] { 503, 6, 428, 6 }, game.Server.Answered.Where(c => c == 503 || c == 6 || c == 428));
             }
         }
 
         [Fact]
-        public void ASpyShowsTheCityLiveWithItsCountdownAndReleasesItOnTheWayBackThenFromItsReport()
+        public void TheOwnCampsMineShowsItsArmyAndAForeignTempleIsRefused()
         {
             using (Game game = Game.Primed())
             {
-                game.Play("wait 3", Map, "wait 0.5", Drag, "wait 0.5", Marcher, "wait 0.5", "click AttackAction(Clone)", "wait 0.5",
-                    "click ForceExit", "click StartButton", Occupy, "wait 3");
-                JProperty record = game.Server.State.Records.Properties().Single();
-                InProcess(game, commands =>
-                {
-                    StoredRecord spied = World.Get<StoredRecord>(record.Value);
-                    SpyScene.OpenWithSpyInfo(spied.Kind.Cell, new SpyResponse { Record = spied });
-                    string screen = commands.Run("wait 1");
-                    // The spied city's lord, its countdown (GameConfig HA minutes) and its stores, after the bonuses (6).
-                    Assert.Contains("scene 1990627799 SpyScene", screen);
-                    Assert.Contains("SpyScene/1990697011/1990711913 \"Marcher\"", screen);
-                    Assert.Contains("SpyScene/1990684218/1990702965 \"1990680067\"", screen);
-                    Assert.Contains(6, game.Server.Answered);
-                    screen = commands.Run("click 1990679423") + commands.Run("wait 1");
-                    Assert.Contains("scene 1990683766 MainScene", screen);
-                    Assert.Contains(428, game.Server.Answered);
-
-                    // The report's record was kept: it opens without a countdown or a release.
-                    game.Server.Answered.Clear();
-                    SpyScene.OpenWithReport(new ItemDisplayInfo { SpyNetString = record.Name, Cell = spied.Kind.Cell });
-                    screen = commands.Run("wait 1");
-                    Assert.Contains("SpyScene/1990684218/1990702965 \"1990684214\"", screen);
-                    commands.Run("click 1990679423");
-                    commands.Run("wait 1");
-                    Assert.DoesNotContain(428, game.Server.Answered);
-                });
-            }
-        }
-
-        [Fact]
-        public void TheOwnMineShowsItsCampedArmyAndAForeignTempleIsRefused()
-        {
-            using (Game game = Game.Primed())
-            {
-                game.Play("wait 3", Map, "wait 0.5", Drag, "wait 0.5", Mine, "wait 0.5", "click GatherAction(Clone)", "wait 0.5",
-                    "click ForceExit", "click StartButton", "wait 3");
-                InProcess(game, commands =>
-                {
-                    Army army = global::Player.Current.Report.Armies.Single(a => a.IsCamping);
-                    ResourceScene.OpenWithArmy(army.Target, army);
-                    string screen = commands.Run("wait 1");
-                    // The view (408) under the player's header, with the camp's troops.
-                    Assert.Contains(408, game.Server.Answered);
-                    Assert.Contains("scene 1990697025 ResourceScene", screen);
-                    Assert.Contains("ResourceScene/1990697011/1990711913 \"" + global::Player.Current.Name + "\"", screen);
-                    Assert.Equal(2, screen.Split('\n').Count(l => l.Contains("1990697025/1990705899(Clone)") && l.EndsWith("(click)")));
-                    screen = commands.Run("click 1990679423") + commands.Run("wait 1");
-                    Assert.Contains("scene 1990683766 MainScene", screen);
-
-                    // The temple is no guild member's.
-                    MapCell temple = World.Get<MapCell>(game.Server.CellAt("K1", 30, 30, DateTime.Now));
-                    ResourceScene.OpenForGuildMember(temple);
-                    Assert.Contains("ERROR_NO_PERMISSION", commands.Run("wait 0.3"));
-                });
+                string[] screens = Game.Screens(game.Play("wait 3", Map, "wait 0.5", Drag, "wait 0.5", Mine, "wait 0.5", "click GatherAction(Clone)", "wait 0.5",
+                    "click ForceExit", "click StartButton", "wait 0.3", "tap 928 648", "wait 0.5", "click InfoAction(Clone)", "wait 3", Ok,
+                    Mine, "wait 0.5", "click InfoAction(Clone)", "wait 1", "click 1990679423", "wait 1"));
+                // The temple is no guild member's.
+                Assert.Contains("_message \"ERROR_NO_PERMISSION\"", screens[14]);
+                // The camp's mine: the view (408) under the player's header, with the camp's troops, and back.
+                Assert.Equal(1, game.Server.Answered.Count(c => c == 408));
+                Assert.Contains("scene 1990697025 ResourceScene", screens[20]);
+                Assert.Contains("ResourceScene/1990697011/1990711913 \"" + game.Player()["B"] + "\"", screens[20]);
+                Assert.Equal(2, screens[20].Split('\n').Count(l => l.Contains("1990697025/1990705899(Clone)") && l.EndsWith("(click)")));
+                Assert.Contains("scene 1990683766 MainScene", screens[22]);
             }
         }
     }

@@ -12,8 +12,7 @@ namespace Mineria.Tests.Start
     /// <summary>
     /// The item, shop, referral, blog, ranking, help and option jobs (45-52) from the start, each
     /// on a stored player (two starts first: the second leaves the tutorial). Jobs the start can't
-    /// reach (a purchase paid, the ranking, the gem dialog) run in this process against the server
-    /// stand-in.
+    /// reach (a purchase paid, the ranking) run in this process against the server stand-in.
     /// </summary>
     [Collection("Start")]
     public class ItemJobTests
@@ -225,41 +224,30 @@ namespace Mineria.Tests.Start
         }
 
         [Fact]
-        public void TheGemDialogFinishesABuildingOnlyWithTheFinishingItem()
+        public void TheBoostButtonsGemDialogTakesTheFinishingItemOrItsGemPriceAndRefusesTooFewGems()
         {
-            using (Game game = new Game())
-                SignedIn(game, () =>
-                {
-                    // A new player's bag holds one finishing item: it starts without.
-                    foreach (InventoryItem finishing in global::Player.Current.icn.Where(i => i.TypeId == 87).ToArray())
-                        global::Player.Current.icn.Remove(finishing);
-                    Building building = global::Player.Current.MainCity.Buildings[1];
-                    building.State = 0;
-                    building.UpgradeReady = ServerClock.Now().AddMinutes(5);
-                    // Opened beside the building (at 300, 200). Without the finishing item (87) the
-                    // button shows its gem price, and the game's prompt refuses.
-                    Rect beside = new Rect(300f, 200f, 100f, 50f);
-                    GemPurchaseDialog dialog = GemPurchaseDialog.Create(beside, building);
-                    Assert.Contains(StringTable.Get2(1990658978) + "|20", Texts(dialog.DialogObject));
-                    Confirm(dialog);
-                    Assert.True(dialog.IsDisposed);
-                    Assert.Contains("ERROR_NOT_ENOUGH_GEM", Texts(DialogRoot.kiu()));
-                    Assert.Equal(0, building.State);
+            using (Game game = Game.Primed())
+            {
+                // A new crystal mine under construction, its dialog's boost button and the gem dialog's button.
+                string[] boost = { "click 1990712639(Clone)[2]", "click 1990670053(Clone)[1]", "wait 0.3", "tap LeftAButton", "wait 0.5", "tap B1(Clone)[2]", "wait 0.3",
+                    "click BoostButton(Clone)", "wait 0.3", "click 1990660116(Clone)/1990715880(Clone)", "wait 0.5" };
+                string[] screens = Game.Screens(game.Play(new[] { "wait 4" }.Concat(boost).Concat(boost).ToArray()));
+                // The new player's finishing item (87) ends the construction (207: the new mine goes), then its price, 20 of the 100 gems.
+                Assert.Contains("1990660116(Clone)/1990715880(Clone)/1990699542 \"1990658885\"", screens[8]);
+                Assert.Contains("_message \"1990673985\"", screens[10]);
+                Assert.Contains("1990660116(Clone)/1990715880(Clone)/1990699542 \"1990658978\"", screens[19]);
+                JObject player = game.Player();
+                Assert.Equal(0, Items(player, 87));
+                Assert.Equal(80, (long)player["K"]);
+                Assert.Single(player.City().Buildings().Cast<JObject>(), b => (int)b["B"] == 1);
 
-                    global::Player.Current.icn.Add(new InventoryItem { TypeId = 87, Amount = 1 });
-                    dialog = GemPurchaseDialog.Create(beside, building);
-                    Assert.Contains(StringTable.Get2(1990658885), Texts(dialog.DialogObject));
-                    Confirm(dialog);
-                    Assert.Equal(1, building.State);
-                    UnityHost.Run(0.3f);
-                    Assert.Contains(StringTable.Get2(1990673985), Texts(DialogRoot.kiu()));
-                });
-        }
-
-        static void Confirm(UIDialog dialog)
-        {
-            GameObject button = dialog.GetChildObject(StringTable.Get2(1990715880) + "(Clone)");
-            UIEventListener.Get(button).onClick(button);
+                // With 10 gems the price is refused, on screen, and the new mine stays.
+                player["K"] = 10;
+                screens = Game.Screens(game.Play(new[] { "wait 4" }.Concat(boost).ToArray()));
+                Assert.Contains("_message \"ERROR_NOT_ENOUGH_GEM\"", screens[10]);
+                Assert.Equal(10, (long)player["K"]);
+                Assert.Equal(2, player.City().Buildings().Cast<JObject>().Count(b => (int)b["B"] == 1));
+            }
         }
     }
 }
