@@ -106,10 +106,13 @@ public sealed class GameStateResponseHandler : RequestBase<ChatHistoryRequest, M
             }
 
             // Healthy and wounded troops are replaced together, keeping the two arrays from one
-            // snapshot.
+            // snapshot; the stores take the snapshot's resources.
             if (response.Army != null) {
                 Player.Current.MainCity.TroopsArray = response.Army.TroopsArray;
                 Player.Current.MainCity.WoundedTroopsArray = response.Army.WoundedTroopsArray;
+                Player.Current.MainCity.Crystal = response.Army.Crystal;
+                Player.Current.MainCity.Mithril = response.Army.Mithril;
+                Player.Current.MainCity.Gold = response.Army.Gold;
             }
 
             // This runs after the cell message above, so one event can both show that message and

@@ -139,6 +139,7 @@ namespace GameServer
             if (request.Payload != null)
                 account.Player["AM"] = true;
             call.Connection.Account = account;
+            CountPower(account);
             return new JObject(new JProperty("A", account.Player), new JProperty("B", ToToken(NewSession())), new JProperty("C", account.DeviceKey), new JProperty("D", Model.List(account.Player.City(), "N")));
         }
 
@@ -192,12 +193,22 @@ namespace GameServer
             return player;
         }
 
-        /// <summary>Puts the player (M, its id under the continent's, E faction channel) and its city (B/C place, D cell id) on a free cell of the continent.</summary>
+        /// <summary>
+        /// Puts the player (M, its id under the continent's, E faction channel; its guild's member
+        /// row takes the new id) and its city (B/C place, D cell id) on a free cell of the continent.
+        /// </summary>
         private void MoveCity(JObject player, string continent)
         {
             player["M"] = continent;
+            GuildRecord guild = Guilds.Find(g => MemberOf(g, player) != null);
+            JObject member = guild == null ? null : MemberOf(guild, player);
             // The game reads a player's continent from the start of its id (LordInfo.Continent).
             player["ID"] = player["A"] = continent + "-" + player.Id().Split('-').Last();
+            if (guild != null)
+            {
+                member["B"] = player.Id();
+                Sync(guild);
+            }
             player["E"] = continent + "-" + (int)player["D"];
             JObject city = player.City();
             for (int i = 0; ; i++)

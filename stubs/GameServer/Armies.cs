@@ -228,7 +228,7 @@ namespace GameServer
             PushCell(MapCellContinent(held), held, MapCell.MAP_CELL_CHANGE_UPDATE);
         }
 
-        /// <summary>Back home the army's troops join the city's and its load the city's stores; it is dismissed.</summary>
+        /// <summary>Back home the army's troops join the city's and its load the city's stores; it is dismissed, and the city goes to the game (702 O).</summary>
         private void Home(Account account, JObject army, DateTime now)
         {
             JObject city = account.Player.City();
@@ -236,7 +236,7 @@ namespace GameServer
                 Add(city.Troops(), (int)troop["A"], (long)troop["B"]);
             Take(city, -((long?)army["K"] ?? 0), -((long?)army["L"] ?? 0), -((long?)army["M"] ?? 0));
             Dismiss(account, army);
-            PushTo(account, 702, new JObject(new JProperty("O", new JObject(new JProperty("H", city.Troops()), new JProperty("O", Model.List(city, "O"))))));
+            PushTo(account, 702, new JObject(new JProperty("O", city)));
         }
 
         private static void Dismiss(Account account, JObject army)
@@ -315,7 +315,7 @@ namespace GameServer
                 report["N"] = new JArray();
                 report["AA"] = won;
                 if (won)
-                    Loot(army, city, target, report);
+                    Loot(army, city, city != null ? target : CellAt(MapCellContinent(target), (int)target["B"], (int)target["C"], now) ?? target, report);
             }
             AddReport(report, record, new[] { attacker, scout ? null : defender }.Where(a => a != null).ToArray());
         }
@@ -340,7 +340,10 @@ namespace GameServer
             return lost;
         }
 
-        /// <summary>The winner's load (K, L, M) out of the city's stores or the monument's loot (K A, B, C); the report's R, S, U and W.</summary>
+        /// <summary>
+        /// The winner's load (K, L, M) out of the city's stores or the stored monument's loot (K A, B,
+        /// C), whose change its continent hears of (701); the report's R, S, U and W.
+        /// </summary>
         private void Loot(JObject army, JObject city, JObject target, JObject report)
         {
             long room = Troop.CalculateResourceLoad(Troops(army), TroopTable), goldRoom = Troop.CalculateGoldLoad(Troops(army), TroopTable);
@@ -350,6 +353,13 @@ namespace GameServer
             long gold = Math.Min(goldRoom, city != null ? Stored(city, 18, null) : (long?)(held ?? new JObject())["C"] ?? 0);
             if (city != null)
                 Take(city, crystal, mithril, gold);
+            else if (held != null)
+            {
+                held["A"] = ((long?)held["A"] ?? 0) - crystal;
+                held["B"] = ((long?)held["B"] ?? 0) - mithril;
+                held["C"] = ((long?)held["C"] ?? 0) - gold;
+                PushCell(MapCellContinent(target), target, MapCell.MAP_CELL_CHANGE_UPDATE);
+            }
             army["K"] = crystal;
             army["L"] = mithril;
             army["M"] = gold;

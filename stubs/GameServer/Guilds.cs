@@ -102,7 +102,7 @@ namespace GameServer
             return new JObject();
         }
 
-        /// <summary>A new guild of the sender's faction on its continent, with the sender as its leader.</summary>
+        /// <summary>A new guild of the sender's faction on its continent, with the sender as its leader, for the founding price's gold (GameConfig GA).</summary>
         [Code(903)]
         private JObject Found(Call call, GuildJoinRequest request)
         {
@@ -111,6 +111,9 @@ namespace GameServer
                 throw new ServerError(ServerErrorCode.ERROR_GUILD_NAME_INVALID_CHARACTER);
             CheckName(call, request);
             CheckShortCode(call, request);
+            if (Stored(call.Player.City(), 18, null) < ConfigTable.guild_foundation_price)
+                throw new ServerError(ServerErrorCode.ERROR_NOT_ENOUGH_RESOURCE);
+            Take(call.Player.City(), 0, 0, ConfigTable.guild_foundation_price);
             JObject guild = new JObject(new JProperty("ID", State.NewId(call.Player.Continent() + "G")),
                 new JProperty("A", request.Name), new JProperty("B", request.ShortCode), new JProperty("F", request.InGameType),
                 new JProperty("G", request.Language), new JProperty("I", 0), new JProperty("J", 0), new JProperty("K", ""),
@@ -315,7 +318,7 @@ namespace GameServer
             return new JObject();
         }
 
-        /// <summary>Claims one of the sender's gifts (H).</summary>
+        /// <summary>Claims one of the sender's gifts (H): it pays the world's gift gems, as a claimed reward does (123).</summary>
         [Code(129)]
         private JObject ClaimGift(Call call, ClaimRewardPayload request)
         {
@@ -324,6 +327,7 @@ namespace GameServer
             if (gift == null)
                 throw new ServerError(ServerErrorCode.ERROR_UNKNOWN, "no such gift");
             gift.Remove();
+            PayGems(call, (long)World.Rewards["Gift"]);
             return new JObject();
         }
 

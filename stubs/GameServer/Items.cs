@@ -27,7 +27,7 @@ namespace GameServer
         /// Uses one item of the player's (batch 605), as the game does on its side: a buff (type 9)
         /// starts now for its seconds (attribute 5) and cools down as long again, a bag (1) gives its
         /// ingredients, a resource (2) fills the city's storage of its kind (attribute 19) by its
-        /// amount (attribute 20).
+        /// amount (attribute 20), and the city goes to the game (702 O).
         /// </summary>
         [Batch(605)]
         private object UseItem(Call call, BatchCommandRequest data, DateTime time)
@@ -53,6 +53,7 @@ namespace GameServer
                     JToken storage = call.Player.City().Buildings().FirstOrDefault(b => (long)b["B"] == item.GetAttributeValue(19));
                     if (storage != null)
                         storage["J"] = ((long?)storage["J"] ?? 0L) + item.GetAttributeValue(20);
+                    call.Push(702, new JObject(new JProperty("O", call.Player.City())));
                     break;
             }
             return null;

@@ -78,7 +78,7 @@ namespace GameServer
         /// <summary>
         /// Keeps a fight's or a scout's report (ItemDisplayInfo) for each player given and its
         /// record (StoredRecord) under its name (the report's RecordName or SpyNetString); a
-        /// connected player gets the report (702 P) with its city's troops (O) at once.
+        /// connected player gets the report (702 P) with its city (O: its troops and stores) at once.
         /// </summary>
         public void AddReport(JObject report, JObject record, params Account[] players)
         {
@@ -102,9 +102,7 @@ namespace GameServer
             Connection connection = ConnectionOf(account);
             if (connection == null || !reportsSent.Add(Tuple.Create(connection, (string)(report["A"] ?? report["AB"]))))
                 return;
-            JObject city = account.Player.City();
-            connection.Push(702, new JObject(new JProperty("P", new JObject(new JProperty("A", 1), new JProperty("B", report))),
-                new JProperty("O", new JObject(new JProperty("H", city.Troops()), new JProperty("O", Model.List(city, "O"))))));
+            connection.Push(702, new JObject(new JProperty("P", new JObject(new JProperty("A", 1), new JProperty("B", report))), new JProperty("O", account.Player.City())));
         }
     }
 }

@@ -216,9 +216,23 @@ namespace GameServer
             bool changed = false;
             foreach (Account account in State.Accounts)
                 if (account.Player != null && account.Player.City() != null)
-                    changed |= SettleTroops(account.Player.City(), now) | SettleResearch(account.Player, now);
+                    changed |= SettleTroops(account.Player.City(), now) | SettleResearch(account.Player, now) | CountPower(account);
             if (changed)
                 State.Save(StatePath);
+        }
+
+        /// <summary>
+        /// A device's player's power (Player G) as the game counts an army's (Army.CalculatePower):
+        /// of its troops at home and in its armies; whether it changed. The world's players keep theirs.
+        /// </summary>
+        private bool CountPower(Account account)
+        {
+            JObject city = account.Player.City();
+            long power = Power(city.Troops()) + Model.List(city, "N").Sum(a => Power(Model.List((JObject)a, "C")));
+            if (account.DeviceId == null || (long?)account.Player["G"] == power)
+                return false;
+            account.Player["G"] = power;
+            return true;
         }
 
         private JObject TroopsSettled(Call call, DateTime time)

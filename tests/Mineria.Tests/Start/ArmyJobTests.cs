@@ -23,6 +23,7 @@ namespace Mineria.Tests.Start
         private const string Drag = "drag 640 360 496 216";
         private const string Marcher = "tap 244 108";
         private const string Mine = "tap 676 54";
+        private const string Monument = "tap 316 396";
         private const string OneTroop = "click 1990657898(Clone)/Content/1990705899(Clone)[1]";
         private const string Ok = "click 1990669468(Clone)/_bottomButtonContainer/1990715880(Clone)";
         private const string Occupy = "click 1990669468(Clone)/_bottomButtonContainer/1990715880(Clone)[1]";
@@ -34,10 +35,11 @@ namespace Mineria.Tests.Start
             {
                 string[] screens = Game.Screens(game.Play("wait 3", Map, "wait 0.5", Drag, "wait 0.5", Mine, "wait 0.5", "click GatherAction(Clone)", "wait 0.5",
                     "click StartButton", Ok, OneTroop, "click StartButton", "wait 0.3", Marcher, "wait 0.5", "click AttackAction(Clone)", "wait 0.5",
-                    "click ForceExit", "click StartButton", Occupy, "wait 0.5", "map", "wait 6", "map", Mine, "wait 0.5"));
+                    "click ForceExit", "click StartButton", Occupy, "wait 0.5", "map", "wait 6", "map", Mine, "wait 0.5",
+                    Monument, "wait 0.5", "click AttackAction(Clone)", "wait 0.5", "click ForceExit", "click StartButton", "wait 7", Monument, "wait 0.5"));
                 // A march of no troops is refused once; then one troop gathers and the rest attack.
                 Assert.Contains("_message \"QuickStart_NoTroopsAlertMsg\"", screens[9]);
-                Assert.Equal(new[] { 522, 520 }, game.Server.Answered.Where(c => c >= 500 && c < 600));
+                Assert.Equal(new[] { 522, 520, 520 }, game.Server.Answered.Where(c => c >= 500 && c < 600));
                 Assert.Contains("March(Clone) cell 20.5,20.5", screens[22]);
                 Assert.Contains("Unit(Clone)", screens[22]);
                 Assert.DoesNotContain("March(Clone)", screens[24].Split(new[] { "scene " }, StringSplitOptions.None)[0]);
@@ -46,7 +48,7 @@ namespace Mineria.Tests.Start
                 Assert.Contains("1990665175/1990711633 \"4,990\"", screens[26]);
                 Assert.Contains("LordName/Kingdom \"(" + game.Player()["B"] + ")\"", screens[26]);
                 // The attack won against Marcher's 2 units, lost a share of its own and came home.
-                JObject report = (JObject)Model.List(game.Server.State.Reports, game.Player().Id()).Single();
+                JObject report = (JObject)Model.List(game.Server.State.Reports, game.Player().Id()).First();
                 Assert.True((bool)report["AA"]);
                 Assert.NotNull(game.Server.State.Records[(string)report["A"]]);
                 Assert.Empty(game.Player("K1-W2").City().Troops());
@@ -54,6 +56,12 @@ namespace Mineria.Tests.Start
                 Assert.Equal(5 - Game.Amount((JArray)report["K"], 0), Game.Amount(home, 0));
                 Assert.Equal(2 - Game.Amount((JArray)report["K"], 1), Game.Amount(home, 1));
                 Assert.Single(Model.List(game.Player().City(), "N"));
+                // The raid on the monument takes of its loot, which its cell and dialog show less of, to the city's crystal and its bar.
+                long taken = (long)Model.List(game.Server.State.Reports, game.Player().Id()).Last()["R"];
+                Assert.True(taken > 0);
+                Assert.Equal(300 - taken, (long)Model.List(game.Server.State.MapCells, "K1").Single(c => (int)c["A"] == 5)["K"]["A"]);
+                Assert.Contains("Crystal/1990711633 \"" + (300 - taken) + "\"", screens[35]);
+                Assert.Contains("1990697941/Number \"" + (500 + taken) + "\"", screens[35]);
             }
         }
 

@@ -39,6 +39,7 @@ namespace Mineria.Tests.Start
                 Assert.Contains("CityRoot/" + Hall + " \"1\"", screen);
                 Assert.Contains("CityRoot/B1(Clone)/sprite_button_harvest_crystals(Clone) (tap)", screen);
                 Assert.Contains("1990678558/1990711913 \"" + name + "\"", screen);
+                Assert.Contains("1990678558/_PowerRanking/1990711622 \"100\"", screen);
                 Assert.Contains("1990698066/1990697941/Number \"500\"", screen);
                 Assert.Contains("1990698066/1990697941/Fill 0.25", screen);
                 Assert.Contains("1990698083/1990712217(Clone)/1990699542 \"U0\"", screen);

@@ -78,6 +78,8 @@ namespace Mineria.Tests.Start
                 Assert.Equal(65536, (int)guild.Guild["F"]);
                 Assert.Equal(5, (int)game.Player()["J"]["D"]);
                 Assert.Equal(guild.Id, (string)game.Player()["J"]["A"]);
+                // The gold bought up to the founding price (500) went on it.
+                Assert.Equal(0, (long)game.Player().City().Buildings().Single(b => (int)b["B"] == 18)["J"]);
             }
         }
 
@@ -165,6 +167,7 @@ namespace Mineria.Tests.Start
                 output = game.Play(OpenGuild.Concat(new[] { "click ItemGridButton(Clone)[3]", "wait 0.2", "click GiftListItem(Clone)", "wait 0.5" }).ToArray());
                 Assert.DoesNotContain("GiftListItem", Last(output));
                 Assert.Empty((JArray)game.Player()["AZ"]["A"]);
+                Assert.Equal(150, (long)game.Player()["K"]);
             }
         }
 

@@ -30,7 +30,7 @@ namespace Mineria.Tests.Start
             using (Game game = Game.Primed())
             {
                 string screen = game.Play("wait 3", "click 1990712622", "click ListItemControl(Clone)[3]", "click Price_purchase_lbl", "wait 0.5",
-                    "click Price_purchase_lbl", "click Back", "click ListItemControl(Clone)[5]", "click Price_purchase_lbl", "wait 0.5", "click Back",
+                    "click Price_purchase_lbl", "click Back", "click ListItemControl(Clone)[5]", "click Price_purchase_lbl", "wait 1.2", "click Back",
                     "click ListItemControl(Clone)[6]", "click Standard Shop Item Piece_2021Xmas(Clone)[2]/Price_purchase_lbl");
                 Assert.Contains("\"Item_Used\"", screen);
                 Assert.Contains("\"ERROR_BUFF_IN_COOLDOWN\"", screen);
@@ -42,6 +42,7 @@ namespace Mineria.Tests.Start
                 Assert.Equal(1, Items(player, 69));
                 Assert.Single((JArray)player["S"]);
                 Assert.Equal(1500, (long)player.City().Buildings().Single(b => (int)b["B"] == 3)["J"]);
+                Assert.Contains("1990698066/1990697941/Number \"1,500\"", screen);
             }
         }
 

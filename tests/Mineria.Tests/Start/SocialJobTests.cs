@@ -50,6 +50,8 @@ namespace Mineria.Tests.Start
                 Assert.Single(game.Server.Answered, 706);
                 Assert.Single(game.Server.Answered, 707);
                 Assert.Contains(game.Server.State.Chats["K1GW1"], l => (string)l["B"] == "guild hello" && (string)l.SelectToken("D.B") == game.Player().Id());
+                // The player joined on the tutorial continent; its member row followed its city to K1.
+                Assert.Equal(game.Player().Id(), (string)game.Server.State.Guilds.Single(g => g.Id == "K1GW1").Members.Last()["B"]);
             }
         }
 

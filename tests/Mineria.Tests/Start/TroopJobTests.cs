@@ -43,6 +43,8 @@ namespace Mineria.Tests.Start
                 Assert.Empty(Queue(game, 7));
                 Assert.Equal(3, Game.Amount(game.Player().City().Troops(), 1));
                 Assert.True(troops > 9);
+                // The lord's power is its troops' (10 a T0, 20 a T1).
+                Assert.Equal(10 * Game.Amount(game.Player().City().Troops(), 0) + 60, (long)game.Player()["G"]);
                 Assert.Contains("1990664095/1990711633 \"" + troops.ToString("1990700658") + "\"", screen);
             }
         }
