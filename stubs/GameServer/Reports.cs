@@ -31,14 +31,28 @@ namespace GameServer
         /// <summary>The reports each connection has had.</summary>
         private readonly HashSet<Tuple<Connection, string>> reportsSent = new HashSet<Tuple<Connection, string>>();
 
-        /// <summary>SpyResponse: A the stored record of the name asked (BattleRequest A).</summary>
+        /// <summary>
+        /// SpyResponse: A the stored record of the name asked (BattleRequest A), or of a live spy on
+        /// the city of the cell (B), whose report the player gets as a scout's.
+        /// </summary>
         [Code(503)]
         private JObject Record(Call call, JObject request)
         {
+            if (request["B"] is JObject spied)
+                request["A"] = Spy(call, CellAt(MapCellContinent(spied), (int)spied["B"], (int)spied["C"], call.Time));
             JToken record = State.Records[(string)request["A"] ?? ""];
             if (record == null)
                 throw new ServerError(ServerErrorCode.ERROR_UNKNOWN, "no record " + request["A"]);
             return new JObject(new JProperty("A", record));
+        }
+
+        /// <summary>A live spy on another lord's city: a scout's look at it (Fight) from the player's city; its record's name.</summary>
+        private string Spy(Call call, JObject city)
+        {
+            if (city == null || (int)city["A"] != SH.Model.MapCell.MAP_CELL_TYPE_CITY || (string)city["E"]["B"] == call.Player.Id())
+                throw new ServerError(ServerErrorCode.ERROR_INVALID_TROOP_OPERATION_TARGET);
+            Fight(call.Account, new JObject(new JProperty("C", new JArray()), new JProperty("D", CityCell(call.Player, call.Time)), new JProperty("E", city), new JProperty("I", LordInfo(call.Player))), true, call.Time);
+            return (string)Model.List(State.Reports, call.Player.Id()).Last()["AB"];
         }
 
         /// <summary>
@@ -78,7 +92,7 @@ namespace GameServer
         /// <summary>
         /// Keeps a fight's or a scout's report (ItemDisplayInfo) for each player given and its
         /// record (StoredRecord) under its name (the report's RecordName or SpyNetString); a
-        /// connected player gets the report (702 P) with its city's troops (O) at once.
+        /// connected player gets the report (702 P) with its city (O: its troops and stores) at once.
         /// </summary>
         public void AddReport(JObject report, JObject record, params Account[] players)
         {
@@ -102,9 +116,7 @@ namespace GameServer
             Connection connection = ConnectionOf(account);
             if (connection == null || !reportsSent.Add(Tuple.Create(connection, (string)(report["A"] ?? report["AB"]))))
                 return;
-            JObject city = account.Player.City();
-            connection.Push(702, new JObject(new JProperty("P", new JObject(new JProperty("A", 1), new JProperty("B", report))),
-                new JProperty("O", new JObject(new JProperty("H", city.Troops()), new JProperty("O", Model.List(city, "O"))))));
+            connection.Push(702, new JObject(new JProperty("P", new JObject(new JProperty("A", 1), new JProperty("B", report))), new JProperty("O", account.Player.City())));
         }
     }
 }
