@@ -1,12 +1,9 @@
 /// <summary>
-/// Generation of the alchemy view's cached data; a player change wipes it.
+/// The alchemy view's cached data, which a player change wipes; the game's code keeps none.
 /// </summary>
 public static class AlchemyView
 {
-    public static int Generation;
-
     public static void WipeCache()
     {
-        Generation++;
     }
 }

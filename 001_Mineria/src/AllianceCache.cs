@@ -1,13 +1,9 @@
 /// <summary>
-/// Generation of the cached per-Alliance data; a faction change resets it, so views holding
-/// data of an older generation fetch again.
+/// The cached per-Alliance data, which a faction change resets; the game's code keeps none.
 /// </summary>
 public static class AllianceCache
 {
-    public static int Generation;
-
     public static void Reset()
     {
-        Generation++;
     }
 }

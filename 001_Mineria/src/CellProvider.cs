@@ -1,13 +1,12 @@
 /// <summary>
 /// One battle side's troop cells: the catalog that side fought with (the current one when the
-/// record holds none) and the side's stat values by stat id.
+/// record holds none).
 /// </summary>
 public sealed class CellProvider : ICellProvider
 {
 	public CellProvider(GameCatalog catalog, int[] stats)
 	{
 		this.catalog = catalog;
-		this.stats = stats;
 	}
 
 	public GridCell GetCell(int type, int level)
@@ -15,15 +14,5 @@ public sealed class CellProvider : ICellProvider
 		return ((this.catalog != null) ? this.catalog : GameCatalog.Current).GetCell(type, level);
 	}
 
-	/// <summary>
-	/// 0 for a stat the side does not have.
-	/// </summary>
-	public int GetStat(int id)
-	{
-		return acp.kel(id, this.stats);
-	}
-
 	private GameCatalog catalog;
-
-	private int[] stats;
 }

@@ -70,15 +70,11 @@ public sealed class ChatLogs : ObservableEntity, IComparable<ChatLogs>
     /// </summary>
     public static ObservableList<ChatLogs> GuildChat { get { return GuildChatOrigin; } }
 
-    [Transient]
-    public static int ThanksGiven;
-
     /// <summary>
-    /// Counts a help the player has just given.
+    /// A help the player has just given; the game's code counts none.
     /// </summary>
     public static void SayThanks()
     {
-        ThanksGiven++;
     }
 
     /// <summary>

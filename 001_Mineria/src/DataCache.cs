@@ -1,21 +1,16 @@
-using System;
-
 /// <summary>
-/// A snapshot taken when a request is sent (the server time then), handed with the request to
-/// the code that handles its reply.
+/// A token made when a request is sent, handed with the request to the code that handles its
+/// reply.
 /// </summary>
 public sealed class DataCache
 {
-    public readonly DateTime CapturedAt;
-
-    private DataCache(DateTime time)
+    private DataCache()
     {
-        CapturedAt = time;
     }
 
     public static DataCache Create()
     {
-        return new DataCache(ServerClock.Now());
+        return new DataCache();
     }
 
     public static DataCache Capture()

@@ -10,17 +10,15 @@ public static class FPSController
 
     public static bool FPSLocked;
 
-    public static int TargetFPS = UI_FPS_LOW;
-
     public static void SwitchToHighFPS()
     {
         if (!FPSLocked)
-            UnityEngine.Application.targetFrameRate = TargetFPS = UI_FPS_HIGH;
+            UnityEngine.Application.targetFrameRate = UI_FPS_HIGH;
     }
 
     public static void SwitchToLowFPS()
     {
         if (!FPSLocked)
-            UnityEngine.Application.targetFrameRate = TargetFPS = UI_FPS_LOW;
+            UnityEngine.Application.targetFrameRate = UI_FPS_LOW;
     }
 }

@@ -1,13 +1,9 @@
 /// <summary>
-/// Generation of the cached per-Faction data; a faction change resets it, so views holding
-/// data of an older generation fetch again.
+/// The cached per-Faction data, which a faction change resets; the game's code keeps none.
 /// </summary>
 public static class FactionCache
 {
-    public static int Generation;
-
     public static void Reset()
     {
-        Generation++;
     }
 }

@@ -21,7 +21,7 @@ public sealed class LocalizedProductStore : ObservableEntity
 
     public void AddProduct(string productId, string currencyCode, string amount, string price)
     {
-        products[productId] = new LocalizedProductText { ProductId = productId, CurrencyCode = currencyCode, Amount = amount, Price = price };
+        products[productId] = new LocalizedProductText { ProductId = productId, Amount = amount, Price = price };
         _NotifyPropertyChanged(productId);
     }
 

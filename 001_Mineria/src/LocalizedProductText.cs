@@ -4,7 +4,6 @@
 public class LocalizedProductText
 {
     public string ProductId;
-    public string CurrencyCode;
     public string Amount;
     public string Price;
 }

@@ -197,9 +197,6 @@ public sealed class Player : ObservableEntity, ICellProvider
     [SerializedName("AX")]
     public long[][] Counters;
 
-    [SerializedName("AY")]
-    public bool IsFirstTrainingGuideShown;
-
     [SerializedName("AZ")]
     public PlayerGifts Gifts = new PlayerGifts();
 
@@ -717,10 +714,11 @@ public sealed class Player : ObservableEntity, ICellProvider
         }
     }
 
+    /// <summary>
+    /// The troop training guide, which the game's code doesn't have, is due.
+    /// </summary>
     public void MarkFirstTrainingTroopShowGuide()
     {
-        IsFirstTrainingGuideShown = true;
-        Save();
     }
 
     #endregion

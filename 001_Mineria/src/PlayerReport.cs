@@ -13,8 +13,6 @@ public sealed class PlayerReport
 
     public ObservableList<Army> InvadingArmies = new ObservableList<Army>();
 
-    public byte[] MarketData;
-
     public ObservableList<FortressInfo> Reports = new ObservableList<FortressInfo>();
 
     [fastJSON.Transient]
@@ -95,9 +93,11 @@ public sealed class PlayerReport
         Reports.Add(report);
     }
 
+    /// <summary>
+    /// The market's data, which nothing in the game's code reads.
+    /// </summary>
     public void AddMarketData(byte[] data)
     {
-        MarketData = data;
     }
 
     public void Invalidate()

@@ -9,8 +9,6 @@ public sealed class PlayerView : DisposableObject
 {
     public PlayerView(ResourceStock status, GameObject cityPanel, IBattleContext context, bool watching)
     {
-        m_Panel = cityPanel;
-        m_Watching = watching;
         if (status != null)
             AddResource(status.Crystal, status.Mithril, status.Gold);
     }
@@ -28,11 +26,8 @@ public sealed class PlayerView : DisposableObject
 
     protected override void _DisposeInternal()
     {
-        m_Panel = null;
     }
 
-    private GameObject m_Panel;
-    private bool m_Watching;
     private long m_Crystal;
     private long m_Mithril;
     private long m_Gold;

@@ -15,7 +15,6 @@ public sealed class SelectableUnit : DisposableObject, IVectorPair, IUpdatable
 		this.unit = unit;
 		this.view = view;
 		this.offset = offset;
-		this.isDefender = isDefender;
 		this.armyObject = ReferenceUtil.AddChildComponent(unit.ArmyViewInfo.PrefabPath, parent.gameObject);
 		this.armyObject.transform.localScale = this.armyObject.transform.localScale * unit.ArmyViewInfo.ViewScale;
 		this.armyObject.transform.localPosition = this.ToLocal(unit.Position);
@@ -49,11 +48,6 @@ public sealed class SelectableUnit : DisposableObject, IVectorPair, IUpdatable
 	public GameObject GetArmyObject()
 	{
 		return this.armyObject;
-	}
-
-	public bool IsDefender()
-	{
-		return this.isDefender;
 	}
 
 	public Vector3 StartPosition
@@ -108,8 +102,6 @@ public sealed class SelectableUnit : DisposableObject, IVectorPair, IUpdatable
 	private GameObject armyObject;
 
 	private Vector3 offset;
-
-	private bool isDefender;
 
 	private float lastUpdate;
 }

@@ -48,11 +48,6 @@ public sealed class VisualBlock : DisposableObject
 		this.idle = idle;
 	}
 
-	public bool IsIdle()
-	{
-		return this.idle;
-	}
-
 	public void AddCellHandler(EventHandler<CollectionChangedEventArgs> handler)
 	{
 		((INotifyCollectionChanged)this.Block.CellCache).CollectionChanged += handler;

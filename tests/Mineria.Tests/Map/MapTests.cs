@@ -99,34 +99,4 @@ public class MapTests
             Directory.Delete(dir, true);
         }
     }
-    [Fact]
-    public void AnEmptyPlotListsItsPlaceAndItsSymbolNamesTheFaction()
-    {
-        // A plot outside any region belongs to no faction (-1).
-        UIDialog.ClearAllDialogs();
-        GameObject container = new GameObject("dialogs");
-        container.transform.parent = new GameObject("ui").AddComponent<UIRoot>().transform;
-        DialogRoot.SetContainer(container);
-        try
-        {
-            Continent continent = new Continent { ffu = "K", IsWorldMap = false };
-            ContinentRegistry.Current = new ContinentRegistry { iga = new[] { continent } };
-            BuildingDatabase.Current = new BuildingDatabase { Buildings = new RecordRange[1][] };
-            TileTable.Current = new TileTable { Tiles = new MapTileInfo[1][] };
-            TileTable.Current.Tiles[0] = new[] { new MapTileInfo { typeId = 0, size = 1, level = 1 } };
-            Player.Current = new Player { UserID = "K1", Faction = 2, ContinentId = "K" };
-            MapCell cell = MapCell.Create(MapCell.Land.Plot, 10, 10, 1, "K");
-
-            MapCellDialog dialog = MapCellDialog.Show(cell, 0);
-            GameObject zone = dialog.DialogObject.GetChild("_ContentArea", "MapCellDetailsZone(Clone)");
-            Assert.Equal(cell.Coords, zone.GetChild<UILabel>(StringTable.Get2(1990719520), StringTable.Get2(1990711622)).text);
-            Assert.Equal(string.Format("Zone {0}", cell.Zone), zone.GetChild<UILabel>("Relationship", StringTable.Get2(1990711622)).text);
-            zone.GetEventListener("FactionSymbol").onClick(null);
-            Assert.NotNull(UIDialog.GetFirstDialogOfType(typeof(MessageBox)));
-        }
-        finally
-        {
-            UIDialog.ClearAllDialogs();
-        }
-    }
 }

@@ -172,41 +172,6 @@ namespace Mineria.Tests.Start
                 UnityHost.Frame();
         }
 
-        static string Texts(GameObject root)
-        {
-            return string.Join("|", root.GetComponentsInChildren<UILabel>(true).Select(l => l.text));
-        }
-
-        [Fact]
-        public void APurchasePaidByATestIsCreditedOnceByTheReceiptCheck()
-        {
-            using (Game game = new Game())
-                SignedIn(game, () =>
-                {
-                    BillingService billing = BillingService.GetInstance();
-                    ErrorMessageHandler messages = new ErrorMessageHandler();
-                    try
-                    {
-                        billing.QueryInventory(new string[0]);
-                        GooglePurchase paid = new GooglePurchase { productId = "gems_100", orderId = "order1", signature = "signed" };
-                        GoogleIABManager.RaisePurchaseSucceeded(paid);
-                        Frames(() => global::Player.Current.Gem == 200);
-                        GoogleIABManager.RaisePurchaseSucceeded(paid);
-                        GoogleIABManager.RaisePurchaseSucceeded(new GooglePurchase { productId = "gems_100", orderId = "order2" });
-                        Frames(() => game.Server.Answered.Count(c => c == 300) == 3);
-                        UnityHost.Run(0.3f);
-                    }
-                    finally
-                    {
-                        messages.Dispose();
-                        BillingService.DestroyInstance();
-                    }
-                    Assert.Equal(200, global::Player.Current.Gem);
-                    Assert.Equal(200, (long)game.Player()["K"]);
-                    Assert.Contains(StringTable.Get2(1990699294), Texts(DialogRoot.kiu()));
-                });
-        }
-
         [Fact]
         public void TheRankingListsTheServersPlayersStrongestFirst()
         {

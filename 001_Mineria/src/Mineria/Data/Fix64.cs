@@ -23,16 +23,6 @@ namespace Mineria.Data
             m_RawValue = rawValue;
         }
 
-        public long RawValue
-        {
-            get { return m_RawValue; }
-        }
-
-        public static Fix64 FromRaw(long rawValue)
-        {
-            return new Fix64(rawValue);
-        }
-
         /// <summary>
         /// Smallest whole number not below the value: 1.25 gives 2, -1.25 gives -1.
         /// </summary>
