@@ -50,28 +50,65 @@ public sealed class ApplicationsControl : UIControl
 }
 
 /// <summary>
-/// The guild's members, one row each with name and rank; a tap opens the member's menu.
+/// The guild's members, one row each with name and rank; a tap opens the member's menu. The rows
+/// follow the member list, which is fetched again (905) when the guild's push marks it changed.
 /// </summary>
 public sealed class RankControl : UIControl
 {
 	private GuildDialog _dialog;
+	private UIGrid _grid;
+	private System.Collections.Generic.List<GameObject> _rows = new System.Collections.Generic.List<GameObject>();
 
 	public RankControl(GameObject parent, UIDialog dialog) : base("GuildMembersPanel", parent)
 	{
 		_dialog = dialog as GuildDialog;
-		UIGrid grid = UIObject.GetChild<UIGrid>("Grid");
+		_grid = UIObject.GetChild<UIGrid>("Grid");
+		_dialog.Data.PropertyChanged += OnGuildChanged;
+		_dialog.Data.members.CollectionChanged += OnMembersChanged;
+		OnMembersChanged(null, null);
+	}
+
+	protected override void _DisposeInternal()
+	{
+		_dialog.Data.PropertyChanged -= OnGuildChanged;
+		_dialog.Data.members.CollectionChanged -= OnMembersChanged;
+		base._DisposeInternal();
+	}
+
+	private void OnGuildChanged(object sender, PropertyChangedEventArgs e)
+	{
+		if (new Mineria.Data.PropertyNameCollection(e).Contains(StringTable.Get2(1990708243)))
+		{
+			GuildJoinRequest query = new GuildJoinRequest();
+			query.GuildId = _dialog.Data.Id;
+			new CommandRequest905().Send(query).SetMainThreadHandler(OnGuild);
+		}
+	}
+
+	private void OnGuild(GuildResponse response, Message message)
+	{
+		if (!_isDisposed && BaseResponse.SUCCESS(response))
+			_dialog.Data.Assign(response.GuildData);
+	}
+
+	private void OnMembersChanged(object sender, System.EventArgs e)
+	{
+		foreach (GameObject old in _rows)
+			ReferenceUtil.DestroySafely(old);
+		_rows.Clear();
 		for (int i = 0; i < _dialog.Data.members.Count; i++)
 		{
 			GuildMember member = _dialog.Data.members[i];
-			GameObject row = ReferenceUtil.AddChildComponent("GuildMemberRow", grid.gameObject);
+			GameObject row = ReferenceUtil.AddChildComponent("GuildMemberRow", _grid.gameObject);
 			row.GetChild<UILabel>("Name").text = member.Name;
 			row.GetChild<UILabel>("Rank").text = Guild.GetRankName(member.GuildRank);
 			row.GetEventListener().onClick = delegate(GameObject go) {
 				Vector3 point = UICamera.current.camera.WorldToScreenPoint(go.transform.position) / StorageHelper.GetUiScale();
 				GuildMemberDialog2.Show(new Rect(point.x, point.y, 0f, 0f), member, _dialog);
 			};
+			_rows.Add(row);
 		}
-		grid.Reposition();
+		_grid.Reposition();
 	}
 }
 

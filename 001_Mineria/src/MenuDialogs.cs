@@ -2,11 +2,13 @@ using Mineria.GUI;
 using UnityEngine;
 
 /// <summary>
-/// The inbox: one tile per mail, newest first as the mailbox keeps them. A tile marks its mail
-/// read and opens it.
+/// The inbox: one tile per mail, newest first as the mailbox keeps them, built again as mails
+/// come and go. A tile marks its mail read and opens it.
 /// </summary>
 public sealed class MsgDialog : GridDialogBase
 {
+    private GameObject _tiles;
+
     public override IHostedDialogBackAction BackAction
     {
         get { return new SimpleGoBackAction(CreateBackDialog, GetType()); }
@@ -14,6 +16,11 @@ public sealed class MsgDialog : GridDialogBase
 
     protected override void BuildControls(GameObject parent, object data)
     {
+        if (_tiles == null)
+        {
+            _tiles = parent;
+            Player.Current.Mail.inboxMails.CollectionChanged += OnMailboxChanged;
+        }
         Layout = LayoutMode.Vertical;
         ArrangeVertically = true;
         ShowCityStats = false;
@@ -25,11 +32,28 @@ public sealed class MsgDialog : GridDialogBase
             item.Badge.SetCount(shown.IsRead ? 0 : 1);
             item.UIObject.GetEventListener().onClick = delegate(GameObject go)
             {
+                if (!shown.IsRead)
+                    item.Badge.SetCount(0);
                 Player.Current.Mail.MarkAsRead(shown);
                 MailReplyDialog.Show(shown);
             };
             Controls.Add(item);
         }
+    }
+
+    private void OnMailboxChanged(object sender, System.EventArgs e)
+    {
+        foreach (UIControl control in Controls)
+            control.Dispose();
+        Controls.Clear();
+        BuildControls(_tiles, null);
+        RequestRelayout();
+    }
+
+    protected override void _DestroyDialog()
+    {
+        Player.Current.Mail.inboxMails.CollectionChanged -= OnMailboxChanged;
+        base._DestroyDialog();
     }
 
     private IHostedDialog CreateBackDialog(IHostingDialog host, IHostedDialog child)

@@ -221,8 +221,10 @@ public sealed class Message
             {
                 sent = false;
             }
-            // A connection lost during the send has already failed the request.
-            if (!sent && this.pending.Remove(id))
+            // A connection lost during the send fails the request with the others when its loss
+            // is heard (OnLost, -1): one loss, one notice. Only a send refused on an open
+            // connection fails here (-4).
+            if (!sent && ws.ReadyState == WebSocketState.Open && this.pending.Remove(id))
             {
                 if (request == this.queuedInFlight)
                     this.queuedInFlight = null;

@@ -604,13 +604,13 @@ public sealed class Player : ObservableEntity, ICellProvider
 
     public bool kkx(string userId)
     {
-        return IsUserIdBlocked(userId);
+        return !IsUserIdBlocked(userId);
     }
 
     /// <summary>
     /// Blocks the user's chat.
     /// </summary>
-    public void ief(string name, string userId)
+    public void ieg(string name, string userId)
     {
         if (!IsUserIdBlocked(userId))
         {
@@ -624,7 +624,7 @@ public sealed class Player : ObservableEntity, ICellProvider
     /// <summary>
     /// Unblocks the user's chat.
     /// </summary>
-    public void ieg(string name, string userId)
+    public void ief(string name, string userId)
     {
         if (IsUserIdBlocked(userId))
         {

@@ -1,12 +1,14 @@
 public sealed partial class ProfileActionDialog {
     private sealed partial class SystemMessageContext {
         internal void ayt() {
+            Mineria.GUI.UIDialog.CloseDialogOfType(typeof(ProfileActionDialog));
             DescriptionDialog.Show(message);
         }
     }
 
     private sealed partial class MessageContext {
         internal void ayv() {
+            Mineria.GUI.UIDialog.CloseDialogOfType(typeof(ProfileActionDialog));
             DescriptionDialog.Show(message);
         }
 

@@ -19,6 +19,7 @@ public sealed class ReportDialog : GridDialogBase
 
     protected override void BuildControls(GameObject parent, object data)
     {
+        SetTitle(Localization.Get(StringTable.Get2(1990665272)));
         Layout = LayoutMode.Vertical;
         ArrangeVertically = true;
         ShowCityStats = false;

@@ -68,10 +68,12 @@ public sealed class SelectableUnit : DisposableObject, IVectorPair, IUpdatable
 
 	/// <summary>
 	/// A walking unit covers the part of the way that its remaining time allows; any other unit
-	/// stands at its position.
+	/// stands at its position. A unit disposed during an update pass still gets that pass's call.
 	/// </summary>
 	public void OnUpdate()
 	{
+		if (IsDisposed)
+			return;
 		Vector3 position = this.armyObject.transform.localPosition;
 		float now = ServerClock.GameTime();
 		float elapsed = now - this.lastUpdate;

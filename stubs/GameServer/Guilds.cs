@@ -200,7 +200,10 @@ namespace GameServer
             if (member != null)
                 SetRank(record, target, Math.Max((int)member["D"] - 1, 0));
             else if (record.Invited.Remove(request.TargetPlayerID))
+            {
                 PushTo(target, 702, new JObject(new JProperty("F", (int)Event.FBET_TEAM_CANCEL)));
+                PushGuild(record, Applicants(record, 1));
+            }
             else
                 throw new ServerError(ServerErrorCode.ERROR_UNKNOWN, "not invited");
             return new JObject();

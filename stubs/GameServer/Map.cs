@@ -54,11 +54,12 @@ namespace GameServer
             return new JObject(new JProperty("A", new JObject(new JProperty("A", request.X), new JProperty("B", request.Y), new JProperty("C", cells), new JProperty("D", armies))));
         }
 
-        /// <summary>ChannelResponseType: A the city's cell, C its lord as a player's public profile.</summary>
+        /// <summary>ChannelResponseType: A the city's cell (the lord's, asked with no cell), C its lord as a player's public profile.</summary>
         [Code(426)]
         private JObject Lord(Call call, ChannelRequestType request)
         {
-            JObject cell = CellAt(request.gyj, request.gyk, request.gyl, call.Time);
+            Account asked = request.gyj == null && request.gyn != null ? State.FindPlayer(request.gyn.UserID) : null;
+            JObject cell = asked != null ? CityCell(asked.Player, call.Time) : CellAt(request.gyj, request.gyk, request.gyl, call.Time);
             Account owner = cell == null || cell["E"] == null ? null : State.FindPlayer((string)cell["E"]["B"]);
             if (owner == null)
                 throw new ServerError(ServerErrorCode.ERROR_USER_ACCOUNT_NOT_EXISTS);

@@ -122,7 +122,14 @@ namespace Mineria.Tests.Start
                 Assert.Contains("\"SH.GrowlMessages.ChangeGuildMemberLevelSuccess.003\"", output);
                 Assert.Contains("\"GUILD_MEMBER_KICKED\"", output);
                 Assert.Contains("\"1990668822\"", Last(output));
-                Assert.Equal(new[] { 913, 907, 133, 908, 909, 910, 921, 134, 914 }, game.Server.Answered.Where(c => new[] { 913, 907, 133, 908, 909, 910, 921, 134, 914 }.Contains(c)));
+                // The open pages follow: the invitation withdrawn leaves its list, Dara's row takes
+                // her new rank, and she leaves the members when kicked.
+                string[] screens = Game.Screens(output);
+                Assert.Contains("Rows/MemberListItem(Clone)", screens[22]);
+                Assert.DoesNotContain("MemberListItem(Clone)", screens[23]);
+                Assert.Contains("GuildMemberRow(Clone)[2]/Rank \"1990719653\"", screens[32]);
+                Assert.DoesNotContain("GuildMemberRow(Clone)[2]", Last(output));
+                Assert.Equal(new[] { 913, 907, 133, 908, 909, 910, 909, 921, 134, 914 }, game.Server.Answered.Where(c => new[] { 913, 907, 133, 908, 909, 910, 921, 134, 914 }.Contains(c)));
                 GuildRecord guild = Guild(game, "Golden Shield");
                 Assert.Single(guild.Members);
                 Assert.DoesNotContain("K1W6", guild.Applicants);

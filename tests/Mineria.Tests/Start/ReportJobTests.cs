@@ -62,7 +62,9 @@ namespace Mineria.Tests.Start
                 Assert.Contains("Right_Container/LocationEntry(Clone)/Background/Name \"Raider\"", screen);
                 Assert.Contains("Left_Container/TroopEntry(Clone)[2]/Title \"Current_Troops_Lost\"", screen);
                 Assert.Contains("Scroll View/CityPoints/Title \"35\"", screen);
-                screen = Run(player, "click Back", "click ListItemControl(Clone)[1]", "click 1990711445(Clone)", "wait 0.5");
+                // Back from the report, the list has its own title again.
+                Assert.Contains("FullScreenRed(Clone)/Title \"1990665272\"", player.Run("click Back"));
+                screen = Run(player, "click ListItemControl(Clone)[1]", "click 1990711445(Clone)", "wait 0.5");
                 player.Dispose();
                 Assert.Contains(530, game.Server.Answered);
                 Assert.Contains(527, game.Server.Answered);
@@ -97,6 +99,8 @@ namespace Mineria.Tests.Start
                 Assert.Contains("_message \"1990684348\"", screen);
                 Assert.Contains("scene 1990683766 MainScene", Run(player, "click 1990669468(Clone)/_bottomButtonContainer/1990715880(Clone)", "wait 1.5"));
                 player.Dispose();
+                // Neither the battle's views nor leaving it ran into a disposed view.
+                Assert.DoesNotMatch("at (SelectableUnit|UnitSelectionView)\\.", player.Output);
             }
         }
     }

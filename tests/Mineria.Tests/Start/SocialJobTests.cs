@@ -64,7 +64,10 @@ namespace Mineria.Tests.Start
                     row, "click 1990715880(Clone)[4]", "type 1990662288 Hello Wren", "click 1990662325", "wait 0.5",
                     row, "click 1990715880(Clone)[5]", "type 1990702797 Wren's keep", "click 1990659467", "wait 0.5");
                 Assert.Contains("dialog_guild_find_info(Clone)/Header \"UI_GUILD_FIND_INFOMATION\"", screen);
-                Assert.Contains("1990699542 \"UI_PVP_LADDER_DIALOG_BLOCK\"", screen);
+                // The popup offers to block Wren, then, Wren blocked, to unblock; each action closes it.
+                Assert.Contains("1990715880(Clone)[6]/1990699542 \"UI_PVP_LADDER_DIALOG_BLOCK\"", screen.Substring(0, screen.IndexOf("> click 1990715880(Clone)[6]")));
+                Assert.Contains("1990715880(Clone)[6]/1990699542 \"UI_PVP_LADDER_DIALOG_UNBLOCK\"", screen.Substring(screen.LastIndexOf("> " + row)));
+                Assert.DoesNotContain("dialog_guild_find_info", screen.Substring(screen.LastIndexOf("> click 1990715880(Clone)[5]")));
                 // Wren, blocked, answered the line; the answer is left out.
                 Assert.Contains(game.Server.State.Chats["K1-1"], l => (string)l["B"] == "Hi there");
                 Assert.DoesNotContain("\"Hi there\"", screen);
@@ -97,10 +100,17 @@ namespace Mineria.Tests.Start
             {
                 string screen = Play(game, "click 1990684449", "click 1990666090", "click ListItemControl(Clone)",
                     "type 1990662288 Thanks", "click 1990662325", "wait 0.5",
-                    "click ListItemControl(Clone)", "click 1990659163", "click 1990715880(Clone)[3]", "wait 0.5",
-                    "click ListItemControl(Clone)", "click 1990659163", "click 1990715880(Clone)[2]", "wait 0.5");
-                Assert.Contains("ListItemControl(Clone)/Label \"Welcome\"", screen);
-                Assert.Contains("ListItemControl(Clone)/Badge/Count \"1\"", screen);
+                    "click ListItemControl(Clone)[2]", "click 1990659163", "click 1990715880(Clone)[3]", "wait 0.5",
+                    "click ListItemControl(Clone)[2]", "click 1990659163", "click 1990715880(Clone)[2]", "wait 0.5");
+                string[] screens = Game.Screens(screen);
+                Assert.Contains("ListItemControl(Clone)/Label \"Welcome\"", screens[2]);
+                Assert.Contains("ListItemControl(Clone)/Badge/Count \"1\"", screens[2]);
+                // The open inbox follows the mailbox: the mail read loses its badge, Wren's answer
+                // comes in unread, the deleted mail goes.
+                Assert.DoesNotContain("Badge/Count", screens[3]);
+                Assert.Contains("ListItemControl(Clone)[1]/Badge/Count \"1\"", screens[6]);
+                Assert.Contains("ListItemControl(Clone)[2]/Label \"Welcome\"", screens[6]);
+                Assert.DoesNotContain("\"Welcome\"", screens[14]);
                 Assert.Contains("_message \"Write back when you settle in.\"", screen);
                 Assert.Contains("_message \"1990686112\"", screen);
                 Assert.Equal(new[] { 801, 800, 803, 803, 802 }, game.Server.Answered.Where(c => c >= 800 && c < 900));
@@ -124,8 +134,8 @@ namespace Mineria.Tests.Start
                 Assert.Contains("LordListItem(Clone)[2]/Level \"4\"", screen);
                 Assert.Contains(game.Server.State.FindPlayer("K1W8").Mails, m => (string)m["C"] == "Hello friend");
                 // Blocking turns the menu's block entry into the unblock one.
-                Assert.Contains(menu + "[4]/1990699542 \"1990657551\"", screen);
-                Assert.Contains(menu + "[4]/1990699542 \"1990662401\"", screen.Substring(screen.LastIndexOf("> click LordListItem(Clone)[2]")));
+                Assert.Contains(menu + "[4]/1990699542 \"1990662401\"", screen);
+                Assert.Contains(menu + "[4]/1990699542 \"1990657551\"", screen.Substring(screen.LastIndexOf("> click LordListItem(Clone)[2]")));
             }
         }
 
@@ -141,8 +151,11 @@ namespace Mineria.Tests.Start
                 int close = screen.IndexOf("> click Close"), wren = screen.IndexOf("> click 1990715880(Clone)[3]");
                 Assert.Contains(lord, screen.Substring(0, close));
                 Assert.Contains(info, screen.Substring(0, close));
-                Assert.DoesNotContain(info, screen.Substring(close, wren - close));
-                Assert.Contains(info, screen.Substring(wren));
+                // Wren's profile: the lord panel of Wren's city, whose name, power and guild come with 426.
+                Assert.DoesNotContain(info, screen.Substring(close));
+                Assert.Contains("1990664957(Clone)/LordInfo/LordName/Kingdom \"(Wren)\"", screen.Substring(wren));
+                Assert.Contains("1990664957(Clone)/_PowerRanking/1990711622 \"Power 1,200\"", screen.Substring(wren));
+                Assert.Contains("1990664957(Clone)/1990718266/1990711622 \"Silver Hand\"", screen.Substring(wren));
             }
         }
     }

@@ -8,11 +8,12 @@ namespace SH.Scene
 		private sealed partial class ReplayUserContext
 		{
 			/// <summary>
-			/// The replay is left once its result is closed, on a later update.
+			/// The replay is left once its result is closed, at once: left inside an update, the
+			/// battle's views disposed with the scene would still get that update's callbacks.
 			/// </summary>
 			internal void OnResultClosed()
 			{
-				UpdateManager.BeginInvoke(new Action(ReplayScene.LeaveReplay));
+				ReplayScene.LeaveReplay();
 			}
 		}
 	}
