@@ -182,7 +182,8 @@ namespace Mineria.Tests.Start
             {
                 string[] screens = Game.Screens(game.Play("wait 3", Map, "wait 0.5", Drag, "wait 0.5", Mine, "wait 0.5", "click GatherAction(Clone)", "wait 0.5",
                     "click ForceExit", "click StartButton", "wait 0.3", "tap 928 648", "wait 0.5", "click InfoAction(Clone)", "wait 3", Ok,
-                    Mine, "wait 0.5", "click InfoAction(Clone)", "wait 1", "click 1990679423", "wait 1"));
+                    Mine, "wait 0.5", "click InfoAction(Clone)", "wait 1", "click 1990679423", "wait 1",
+                    "click 1990684449", "click 1990666139", "click ListItemControl(Clone)"));
                 // The temple is no guild member's.
                 Assert.Contains("_message \"ERROR_NO_PERMISSION\"", screens[14]);
                 // The camp's mine: the view (408) under the player's header, with the camp's troops, and back.
@@ -191,6 +192,8 @@ namespace Mineria.Tests.Start
                 Assert.Contains("ResourceScene/1990697011/1990711913 \"" + game.Player()["B"] + "\"", screens[20]);
                 Assert.Equal(2, screens[20].Split('\n').Count(l => l.Contains("1990697025/1990705899(Clone)") && l.EndsWith("(click)")));
                 Assert.Contains("scene 1990683766 MainScene", screens[22]);
+                // The camp's row in the army overview (job 24) says where it stays.
+                Assert.Contains("1990711445(Clone)/1990711622 \"1990711298\"", screens[25]);
             }
         }
     }

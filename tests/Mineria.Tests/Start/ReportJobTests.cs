@@ -83,8 +83,8 @@ namespace Mineria.Tests.Start
                 Game.Session player = game.Start();
                 string screen = Run(player, new[] { "wait 4" }.Concat(Reports).Concat(new[] { "click ListItemControl(Clone)[2]/Icon", "wait 4.5", "click Speed4" }).ToArray());
                 Assert.Contains("1990669363/1990662470/1990702797 \"Raider\"", screen);
-                // The record's seed is the server's own pick: the battle lasts up to its 3 minutes, 45 s at this speed.
-                for (int i = 0; i < 50 && !screen.Contains("1990719329 \"BattleResult1\""); i++)
+                // The record's seed is the server's own pick: the battle lasts up to its 3 minutes, 60 s at this speed.
+                for (int i = 0; i < 62 && !screen.Contains("1990719329 \"BattleResult1\""); i++)
                     screen = player.Run("wait 1");
                 Assert.Contains("1990719329 \"BattleResult1\"", screen);
                 Assert.Contains("scene 1990683766 MainScene", Run(player, "click 1990679403", "wait 1.5"));
