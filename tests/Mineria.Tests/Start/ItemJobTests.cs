@@ -28,7 +28,7 @@ namespace Mineria.Tests.Start
         {
             using (Game game = Game.Primed())
             {
-                string screen = game.Play("wait 3", "click 1990712622", "click ListItemControl(Clone)[3]", "click Price_purchase_lbl", "wait 0.5",
+                string screen = game.Play("wait 4", "click 1990712622", "click ListItemControl(Clone)[3]", "click Price_purchase_lbl", "wait 0.5",
                     "click Price_purchase_lbl", "click Back", "click ListItemControl(Clone)[5]", "click Price_purchase_lbl", "wait 1.2", "click Back",
                     "click ListItemControl(Clone)[6]", "click Standard Shop Item Piece_2021Xmas(Clone)[2]/Price_purchase_lbl");
                 Assert.Contains("\"Item_Used\"", screen);
@@ -50,7 +50,7 @@ namespace Mineria.Tests.Start
         {
             using (Game game = Game.Primed())
             {
-                string screen = game.Play("wait 3", "click 1990678558", "click ListItemControl(Clone)[1]", "click 1990712801(Clone)",
+                string screen = game.Play("wait 4", "click 1990678558", "click ListItemControl(Clone)[1]", "click 1990712801(Clone)",
                     "click 1990712704(Clone)", "click Purchase", "wait 0.5");
                 Assert.Contains("\"billing unavailable: gems_100\"", screen);
                 Assert.Contains("ItemPackageDialog(Clone)/Scroll View/List/1990715774(Clone)[2]/1990702797 \"Item2\"", screen);
@@ -65,7 +65,7 @@ namespace Mineria.Tests.Start
         {
             using (Game game = Game.Primed())
             {
-                string screen = game.Play("wait 3", "click 1990684449", "click 1990666186", "type InvitationInput/1990721185 12345", "click 1990721212",
+                string screen = game.Play("wait 4", "click 1990684449", "click 1990666186", "type InvitationInput/1990721185 12345", "click 1990721212",
                     "type InvitationInput/1990721185 0000000w1", "click 1990721212", "wait 0.5", "click 1990721212", "wait 0.5",
                     "click 1990714281", "wait 0.5", "click ItemGridButton(Clone)[2]", "wait 0.5");
                 // A code of the wrong length is refused before it is sent.
@@ -87,7 +87,7 @@ namespace Mineria.Tests.Start
         {
             using (Game game = Game.Primed())
             {
-                string screen = game.Play("wait 3", "click 1990684449", "click 1990666125", "wait 0.5", "click Back", "click 1990666125", "wait 0.5");
+                string screen = game.Play("wait 4", "click 1990684449", "click 1990666125", "wait 0.5", "click Back", "click 1990666125", "wait 0.5");
                 Assert.Contains("UniWebView " + game.Server.Url.Replace("ws://", "http://") + "blog", screen);
                 Assert.Contains("FullScreenRed(Clone)/Title \"1990665935\"", screen);
                 Assert.Equal(2, game.Server.Answered.Count(c => c == 123));
@@ -100,7 +100,7 @@ namespace Mineria.Tests.Start
         {
             using (Game game = Game.Primed())
             {
-                string screen = game.Play("wait 3", "click 1990684449", "click 1990666007", "click 1990666204",
+                string screen = game.Play("wait 4", "click 1990684449", "click 1990666007", "click 1990666204",
                     "helpdesk didReceiveNotificationCount 2", "helpdesk newConversationStarted", "wait 0.5");
                 Assert.Contains("help desk: conversation opened (4 events kept)", screen);
                 Assert.Contains("1990715210/1990666204/1990712244/Count \"2\"", screen);
@@ -113,7 +113,7 @@ namespace Mineria.Tests.Start
         {
             using (Game game = Game.Primed())
             {
-                string screen = game.Play("set NGUI_KNOWN_LANGUAGES en,kr,ja,ru", "wait 3", "click 1990684449", "click 1990666235", "click Music",
+                string screen = game.Play("set NGUI_KNOWN_LANGUAGES en,kr,ja,ru", "wait 4", "click 1990684449", "click 1990666235", "click Music",
                     "click Button_Fire", "click 1990717330", "click Notification1", "wait 0.5", "options",
                     "click Button_Earthy", "click KR-Label", "wait 3", "options");
                 Assert.Contains("options: music off, sound on, language en, battery 2, frame rate 15", screen);
