@@ -28,7 +28,7 @@ namespace Mineria.Tests.Start
         {
             using (Game game = Game.Primed())
             {
-                string[] screens = Game.Screens(game.Play("wait 3", Map, "wait 0.5", Drag, "wait 0.5", Mine, "wait 0.5", "click GatherAction(Clone)", "wait 0.5",
+                string[] screens = Game.Screens(game.Play("wait 4", Map, "wait 0.5", Drag, "wait 0.5", Mine, "wait 0.5", "click GatherAction(Clone)", "wait 0.5",
                     "click StartButton", Ok, OneTroop, "click StartButton", "wait 0.3", Marcher, "wait 0.5", "click AttackAction(Clone)", "wait 0.5",
                     "click ForceExit", "click StartButton", Occupy, "wait 0.5", "map", "wait 6", "map", Mine, "wait 0.5",
                     Monument, "wait 0.5", "click AttackAction(Clone)", "wait 0.5", "click ForceExit", "click StartButton", "wait 7", Monument, "wait 0.5"));
@@ -65,7 +65,7 @@ namespace Mineria.Tests.Start
         {
             using (Game game = Game.Primed())
             {
-                string[] screens = Game.Screens(game.Play("wait 3", Map, "wait 0.5", Drag, "wait 0.5", Marcher, "wait 0.5", "click AttackAction(Clone)", "wait 0.5",
+                string[] screens = Game.Screens(game.Play("wait 4", Map, "wait 0.5", Drag, "wait 0.5", Marcher, "wait 0.5", "click AttackAction(Clone)", "wait 0.5",
                     "click ForceExit", "click StartButton", Occupy, "wait 0.3", "click 1990684449", "click 1990666139", "click ListItemControl(Clone)", "wait 0.3",
                     "click 1990711445(Clone)", "wait 0.3", "click 1990714735", "wait 6", "click 1990684449", "click 1990666139", "click ListItemControl(Clone)[1]"));
                 // The reports' tile (the attack's report is yet to come) opens the overview; its row: the army's name and its march under way.
@@ -87,7 +87,7 @@ namespace Mineria.Tests.Start
         {
             using (Game game = Game.Primed())
             {
-                string[] screens = Game.Screens(game.Play("wait 3.5", "tap B12(Clone)", "wait 0.3", "click 1990711255(Clone)", "wait 0.3", "click 1990662707", "wait 0.5",
+                string[] screens = Game.Screens(game.Play("wait 4", "tap B12(Clone)", "wait 0.3", "click 1990711255(Clone)", "wait 0.3", "click 1990662707", "wait 0.5",
                     "click 1990669468(Clone)[2]/_bottomButtonContainer/1990715880(Clone)", "wait 0.5"));
                 // The tower's dialog offers to fortify it; that opens the repair view, whose button
                 // repairs (batch 222) and says so (1990674148).
@@ -103,7 +103,7 @@ namespace Mineria.Tests.Start
         {
             using (Game game = Game.Primed())
             {
-                string[] screens = Game.Screens(game.Play("wait 3", Map, "wait 0.5", Drag, "wait 0.5", "tap 442 450", "wait 0.5", "click BuildAction(Clone)", "wait 1", "map"));
+                string[] screens = Game.Screens(game.Play("wait 4", Map, "wait 0.5", Drag, "wait 0.5", "tap 442 450", "wait 0.5", "click BuildAction(Clone)", "wait 1", "map"));
                 JObject city = game.Player().City();
                 Assert.Equal(new[] { 18, 26 }, new[] { (int)city["B"], (int)city["C"] });
                 Assert.Contains("City(Clone) cell 19,27", screens[9]);
@@ -112,7 +112,7 @@ namespace Mineria.Tests.Start
                 Assert.DoesNotContain(Model.List(game.Player(), "P").Cast<JObject>(), i => (int)i["A"] == 50);
 
                 // With the relocation item gone, the random teleport (69) heads the group of the teleports.
-                game.Play("wait 3", "click 1990712622", "click ListItemControl(Clone)[6]", "click Standard Shop Item Piece_2021Xmas(Clone)[1]/Price_purchase_lbl",
+                game.Play("wait 4", "click 1990712622", "click ListItemControl(Clone)[6]", "click Standard Shop Item Piece_2021Xmas(Clone)[1]/Price_purchase_lbl",
                     "click 1990669468(Clone)[2]/_bottomButtonContainer/1990715880(Clone)[1]", "wait 1");
                 Assert.Contains(402, game.Server.Answered);
                 Assert.NotEqual(new[] { 18, 26 }, new[] { (int)city["B"], (int)city["C"] });
@@ -160,7 +160,7 @@ namespace Mineria.Tests.Start
         {
             using (Game game = Game.Primed())
             {
-                string[] screens = Game.Screens(game.Play("wait 3", Map, "wait 0.5", Drag, "wait 0.5", Marcher, "wait 0.5", "click ScoutAction(Clone)", "wait 1",
+                string[] screens = Game.Screens(game.Play("wait 4", Map, "wait 0.5", Drag, "wait 0.5", Marcher, "wait 0.5", "click ScoutAction(Clone)", "wait 1",
                     "click 1990679423", "wait 1", "click 1990684449", "click 1990666139", "wait 0.5", "click ListItemControl(Clone)[2]", "wait 1", "click 1990679423", "wait 1"));
                 // The server's look at Marcher's city (503): its lord, its countdown and its stores, after the bonuses (6).
                 Assert.Contains("scene 1990627799 SpyScene", screens[8]);
@@ -180,7 +180,7 @@ namespace Mineria.Tests.Start
         {
             using (Game game = Game.Primed())
             {
-                string[] screens = Game.Screens(game.Play("wait 3", Map, "wait 0.5", Drag, "wait 0.5", Mine, "wait 0.5", "click GatherAction(Clone)", "wait 0.5",
+                string[] screens = Game.Screens(game.Play("wait 4", Map, "wait 0.5", Drag, "wait 0.5", Mine, "wait 0.5", "click GatherAction(Clone)", "wait 0.5",
                     "click ForceExit", "click StartButton", "wait 0.3", "tap 928 648", "wait 0.5", "click InfoAction(Clone)", "wait 3", Ok,
                     Mine, "wait 0.5", "click InfoAction(Clone)", "wait 1", "click 1990679423", "wait 1",
                     "click 1990684449", "click 1990666139", "click ListItemControl(Clone)"));

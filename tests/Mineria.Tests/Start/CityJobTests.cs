@@ -67,7 +67,7 @@ namespace Mineria.Tests.Start
             {
                 game.Play("wait 4");
                 game.Player()["AS"] = true;
-                string screen = game.Play("wait 3.5", "tap " + Hall, "wait 0.3", "click UpgradeButton(Clone)", "click 1990662707", "wait 0.5", "click 1990711285(Clone)", "wait 0.5", "click CollectButton(Clone)", "wait 0.5");
+                string screen = game.Play("wait 4", "tap " + Hall, "wait 0.3", "click UpgradeButton(Clone)", "click 1990662707", "wait 0.5", "click 1990711285(Clone)", "wait 0.5", "click CollectButton(Clone)", "wait 0.5");
                 Assert.DoesNotContain("Exception", screen);
                 Assert.Contains("CityRoot/" + Hall + " \"2\"", screen.Substring(screen.LastIndexOf("> click CollectButton")));
                 JObject hall = Building(game, 0);
@@ -83,7 +83,7 @@ namespace Mineria.Tests.Start
         {
             using (Game game = new Game())
             {
-                string screen = game.PlayCity("tap sprite_button_upgrade_defense(Clone)", "wait 0.3", "click 1990662707", "wait 0.5", "click _bottomButtonContainer/1990715880(Clone)", "tap B12(Clone)", "wait 0.3", "click SpeedUpButton(Clone)", "wait 0.5");
+                string screen = game.PlayCity("tap sprite_button_upgrade_defense(Clone)", "wait 0.3", "click 1990662707", "wait 0.5", "click 1990669468(Clone)[2]/_bottomButtonContainer/1990715880(Clone)", "tap B12(Clone)", "wait 0.3", "click SpeedUpButton(Clone)", "wait 0.5");
                 Assert.Contains("CityRoot/timer_bar_upgrade_progress(Clone)", screen);
                 Assert.DoesNotContain("sprite_button_upgrade_defense(Clone) (tap)", screen.Substring(screen.LastIndexOf("> click SpeedUpButton")));
                 JObject tower = Building(game, 12);

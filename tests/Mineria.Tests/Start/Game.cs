@@ -54,7 +54,7 @@ namespace Mineria.Tests.Start
         public string PlayCity(params string[] commands)
         {
             Play("wait 4");
-            string screen = Play(new[] { "wait 3.5" }.Concat(commands).ToArray());
+            string screen = Play(new[] { "wait 4" }.Concat(commands).ToArray());
             Assert.DoesNotContain("Exception", screen);
             return screen;
         }

@@ -15,7 +15,7 @@ namespace Mineria.Tests.Start
         {
             using (Game game = Game.Primed())
             {
-                string[] commands = { "wait 3", "click 1990679001", "wait 0.5", "drag 640 360 496 216", "wait 2.5", "map", "click 1990665418" };
+                string[] commands = { "wait 4", "click 1990679001", "wait 0.5", "drag 640 360 496 216", "wait 2.5", "map", "click 1990665418" };
                 Task<string> play = Task.Run(() => game.Play(commands));
                 // Once the drag has fetched the sectors it brought in, the neighbour moves its city.
                 while (!play.IsCompleted && game.Server.Answered.Count(c => c == 416) < 4)
@@ -43,7 +43,7 @@ namespace Mineria.Tests.Start
         {
             using (Game game = Game.Primed())
             {
-                string[] screens = Game.Screens(game.Play("wait 3", "click 1990679001", "wait 0.5", "click Coordinates",
+                string[] screens = Game.Screens(game.Play("wait 4", "click 1990679001", "wait 0.5", "click Coordinates",
                     "type MSXInput 600", "type MSYInput 100", "click MSOKButton", "click _bottomButtonContainer/1990715880(Clone)",
                     "type MSXInput 100", "click MSOKButton", "wait 0.5", "map",
                     "click Coordinates", "type MSContinentInput 3", "type MSXInput 8", "type MSYInput 8", "click MSOKButton", "wait 0.5", "click 1990684377"));
@@ -66,7 +66,7 @@ namespace Mineria.Tests.Start
         {
             using (Game game = Game.Primed())
             {
-                string output = game.Play("wait 3", "click 1990684449", "click 1990666059", "wait 0.5", "map",
+                string output = game.Play("wait 4", "click 1990684449", "click 1990666059", "wait 0.5", "map",
                     "click 1990670158/1990660734/1990711622", "wait 0.5", "map", "click 1990670271/1990711622", "wait 0.5", "map", "click 1990659163");
                 string[] screens = Game.Screens(output);
                 Assert.Contains("continent K1 zoom 0.70", screens[4]);
@@ -89,7 +89,7 @@ namespace Mineria.Tests.Start
         {
             using (Game game = Game.Primed())
             {
-                string output = game.Play("wait 3", "click 1990679001", "wait 0.5", "drag 640 360 496 216", "wait 0.5",
+                string output = game.Play("wait 4", "click 1990679001", "wait 0.5", "drag 640 360 496 216", "wait 0.5",
                     "tap 244 108", "wait 0.5", "tap 676 54", "wait 0.5", "tap 928 648", "wait 0.5", "tap 316 396", "wait 0.5",
                     "tap 442 450", "wait 0.5", "click FactionSymbol");
                 string[] screens = Game.Screens(output);

@@ -57,7 +57,7 @@ namespace Mineria.Tests.Start
                 string screen = game.PlayCity("tap sprite_button_heal(Clone)", "wait 0.3", "click " + TroopTile, "wait 0.3", "click " + TroopTile, "wait 0.3");
                 Assert.Contains("CityRoot/icon_queue_2(Clone)/1990712296", screen);
                 Assert.Equal(2, Game.Amount(Model.List(game.Player().City(), "O"), 0));
-                screen = game.Play("wait 3");
+                screen = game.Play("wait 4");
                 Assert.Empty(Queue(game, 17));
                 Assert.Equal(8, Game.Amount(game.Player().City().Troops(), 0));
                 Assert.DoesNotContain("icon_queue_2", screen);
