@@ -18,7 +18,12 @@ namespace UnityPlayer
             Scenes.Child(hud, "1990711907/1990700645").AddComponent<UILabel>();
             Scenes.Child(hud, "_PowerRanking/1990711622").AddComponent<UILabel>();
             Scenes.Child(hud, "1990697025").AddComponent<UIWidget>();
-            Scenes.Child(hud, "1990698050").AddComponent<UIWidget>();
+            GameObject banner = Scenes.Child(hud, "1990698050");
+            banner.AddComponent<UIWidget>();
+            foreach (string part in new[] { "1990707480/1990707474", "1990707480/1990707501", "1990707480/1990711379", "1990702876" })
+                Scenes.Child(banner, part);
+            Scenes.Child(banner, "1990707480/1990711633").AddComponent<UILabel>();
+            Scenes.Child(banner, "1990713186").AddComponent<UIWidget>();
             GameObject temple = Scenes.Child(hud, "1990684243");
             Scenes.Child(temple, "1990711633").AddComponent<UILabel>();
             Scenes.Bar(Scenes.Child(temple, "1990656764"));

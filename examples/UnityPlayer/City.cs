@@ -6,7 +6,7 @@ namespace UnityPlayer
 {
     /// <summary>
     /// The city's part of the player: the fields Unity's editor sets on the city's prefabs (the
-    /// backdrop's angle, the button loaders' place and scale, the placement prompt's two buttons
+    /// backdrops' angle, the button loaders' place and scale, the placement prompt's two buttons
     /// side by side, the timer bars' parts), and the tap command
     /// that touches the city's 3D world through the main camera.
     /// </summary>
@@ -14,7 +14,8 @@ namespace UnityPlayer
     {
         public static void Register()
         {
-            UnityHost.RegisterPrefab("1990712842", backdrop => backdrop.transform.rotation = Scenes.CityView);
+            foreach (string backdrop in new[] { "1990712842", "1990712850" })
+                UnityHost.RegisterPrefab(backdrop, view => view.transform.rotation = Scenes.CityView);
             foreach (string model in new[] { "Buildings/B0", "Buildings/B1", "Buildings/B2", "Buildings/B12", "Buildings/B17" })
                 UnityHost.RegisterPrefab(model, ButtonLoader);
             UnityHost.RegisterPrefab("VerticalChoose", choice =>

@@ -180,10 +180,11 @@ namespace Mineria.Tests.Start
         {
             using (Game game = Game.Primed())
             {
-                string[] screens = Game.Screens(game.Play("wait 4", Map, "wait 0.5", Drag, "wait 0.5", Mine, "wait 0.5", "click GatherAction(Clone)", "wait 0.5",
+                string output = game.Play("wait 4", Map, "wait 0.5", Drag, "wait 0.5", Mine, "wait 0.5", "click GatherAction(Clone)", "wait 0.5",
                     "click ForceExit", "click StartButton", "wait 0.3", "tap 928 648", "wait 0.5", "click InfoAction(Clone)", "wait 3", Ok,
                     Mine, "wait 0.5", "click InfoAction(Clone)", "wait 1", "click 1990679423", "wait 1",
-                    "click 1990684449", "click 1990666139", "click ListItemControl(Clone)"));
+                    "click 1990684449", "click 1990666139", "click ListItemControl(Clone)", "wait 0.3", "click 1990711445(Clone)", "wait 0.5");
+                string[] screens = Game.Screens(output);
                 // The temple is no guild member's.
                 Assert.Contains("_message \"ERROR_NO_PERMISSION\"", screens[14]);
                 // The camp's mine: the view (408) under the player's header, with the camp's troops, and back.
@@ -193,7 +194,25 @@ namespace Mineria.Tests.Start
                 Assert.Equal(2, screens[20].Split('\n').Count(l => l.Contains("1990697025/1990705899(Clone)") && l.EndsWith("(click)")));
                 Assert.Contains("scene 1990683766 MainScene", screens[22]);
                 // The camp's row in the army overview (job 24) says where it stays.
-                Assert.Contains("1990711445(Clone)/1990711622 \"1990711298\"", screens[25]);
+                Assert.Contains("1990711445(Clone)/1990711622 \"1990711298\"", screens[26]);
+                // Its row opens the mine's dialog with the camp's load.
+                Assert.Contains("1990665191(Clone)/1990665035/1990711633 \"", screens[28]);
+                Assert.DoesNotContain("Exception", output);
+            }
+        }
+
+        [Fact]
+        public void AGuildMembersTempleOpensWithTheGuildsBannerAndItsTroops()
+        {
+            using (Game game = Game.Primed())
+            {
+                string[] screens = null;
+                Game.With("MINERIA_SERVER_GUILD", "K1GW1", () => screens = Game.Screens(game.Play("wait 4", Map, "wait 0.5", Drag, "wait 0.5",
+                    "tap 1144 288", "wait 0.5", "click InfoAction(Clone)", "wait 3")));
+                Assert.Contains("1990664859(Clone)/LordInfo/LordName/Kingdom \"(Wren)\"", screens[6]);
+                Assert.Contains("scene 1990697025 ResourceScene", screens[8]);
+                Assert.Contains("1990698050/1990707480/1990711633 \"Silver Hand\"", screens[8]);
+                Assert.Contains("1990684243/1990656764 0.01", screens[8]);
             }
         }
     }
