@@ -1329,6 +1329,7 @@ public sealed partial class Building : ObservableEntity
 				{
 					Health = Info.Building.Health;
 					State = 1;
+					Flag = Flag & ~2;
 				}
 				else
 				{

@@ -330,7 +330,7 @@ namespace GameServer
 
         /// <summary>
         /// Finishes what has run out: a level rises (the building at its new level's full health),
-        /// a building being taken down goes, a repair ends at full health.
+        /// a building being taken down goes, a repair ends at full health, no longer damaged.
         /// </summary>
         private bool Settle(JObject city, DateTime now)
         {
@@ -343,7 +343,10 @@ namespace GameServer
                     changed = true;
                     building["C"] = 1;
                     if (state == 2)
+                    {
                         building["L"] = Info(building).Stats.Health;
+                        building["O"] = ((int?)building["O"] ?? 0) & ~2;
+                    }
                     else if ((((int?)building["O"] ?? 0) & 1) != 0)
                         building.Remove();
                     else

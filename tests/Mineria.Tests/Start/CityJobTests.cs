@@ -86,9 +86,12 @@ namespace Mineria.Tests.Start
                 string screen = game.PlayCity("tap sprite_button_upgrade_defense(Clone)", "wait 0.3", "click 1990662707", "wait 0.5", "click 1990669468(Clone)[2]/_bottomButtonContainer/1990715880(Clone)", "tap B12(Clone)", "wait 0.3", "click SpeedUpButton(Clone)", "wait 0.5");
                 Assert.Contains("CityRoot/timer_bar_upgrade_progress(Clone)", screen);
                 Assert.DoesNotContain("sprite_button_upgrade_defense(Clone) (tap)", screen.Substring(screen.LastIndexOf("> click SpeedUpButton")));
+                // The repaired tower is no longer damaged (O bit 2): its dialog offers no repair.
+                Assert.DoesNotContain("RepairButton(Clone)", screen.Substring(screen.LastIndexOf("> click SpeedUpButton")));
                 JObject tower = Building(game, 12);
                 Assert.Equal(1, (long)tower["C"]);
                 Assert.Equal(500, (float)tower["L"]);
+                Assert.Equal(0, (int)tower["O"] & 2);
                 Assert.Equal(450, (long)Building(game, 3)["J"]);
                 Assert.Equal(99, Gems(game));
             }
