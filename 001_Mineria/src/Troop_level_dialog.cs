@@ -117,6 +117,19 @@ public sealed class TroopHealingDialog : DialogBase2
             // Both a count change and closing the dialog refresh the slot.
             troopUplevel.AddCountChangedHandler(new TroopCountDialog.CountChangedHandler(_troopEntry.OnTroopLevelupdate));
             troopUplevel.OnDialogClosed += new UIDialog.OnDialogClosedHandler(_troopEntry.OnTroopLevelupdate);
+            // A count change moves its difference into the healing queue, or back out of it, as the
+            // training dialog's count does for training.
+            troopUplevel.AddCountChangedHandler(delta =>
+            {
+                if (delta > 0)
+                {
+                    _level_troop_type(troopCell, delta);
+                }
+                else if (delta < 0)
+                {
+                    troopDialog.RemoveTroopFromBuilding(troopData, new _SH.Troop() { Type = troopCell.Type, Amount = -delta });
+                }
+            });
         }
     }
 

@@ -54,12 +54,13 @@ namespace Mineria.Tests.Start
         {
             using (Game game = new Game())
             {
-                string screen = game.PlayCity("tap sprite_button_heal(Clone)", "wait 0.3", "click " + TroopTile, "wait 0.3", "click " + TroopTile, "wait 0.3");
+                string screen = game.PlayCity("tap sprite_button_heal(Clone)", "wait 0.3", "hold " + TroopTile + " 0.7", "slide " + CountSlider + " 0.75", "wait 0.3");
                 Assert.Contains("CityRoot/icon_queue_2(Clone)/1990712296", screen);
-                Assert.Equal(2, Game.Amount(Model.List(game.Player().City(), "O"), 0));
+                // The hold queued two of the 4 wounded, the count slider a third.
+                Assert.Equal(1, Game.Amount(Model.List(game.Player().City(), "O"), 0));
                 screen = game.Play("wait 4");
                 Assert.Empty(Queue(game, 17));
-                Assert.Equal(8, Game.Amount(game.Player().City().Troops(), 0));
+                Assert.Equal(9, Game.Amount(game.Player().City().Troops(), 0));
                 Assert.DoesNotContain("icon_queue_2", screen);
             }
         }
