@@ -272,7 +272,8 @@ namespace GameServer
         /// stationed on the cell; the side of more power (GameCatalog I) wins, the loser loses all
         /// its troops and the winner each kind's share of the loser's power in its own. A winner
         /// takes away what it can carry of the city's stores or the monument's loot. A scout only
-        /// looks. The report goes to both sides (a scout's to its own) with the record, which keeps
+        /// looks: its record's city carries on its storage buildings what an attack could take of
+        /// them. The report goes to both sides (a scout's to its own) with the record, which keeps
         /// the place as it was and the replay's commands, through AddReport.
         /// </summary>
         private void Fight(Account attacker, JObject army, bool scout, DateTime now)
@@ -301,7 +302,17 @@ namespace GameServer
             JObject report = new JObject(new JProperty("B", army["I"]), new JProperty("C", defender == null ? null : LordInfo(defender.Player)), new JProperty("D", target),
                 new JProperty("E", target), new JProperty("F", army["I"]), new JProperty("G", target["ID"]), new JProperty("H", army["D"]["ID"]), new JProperty("AC", target));
             if (scout)
+            {
                 report["AB"] = name;
+                // Each storage building's loot (K) is its stored amount, as Loot counts the stores.
+                foreach (int store in city == null ? new int[0] : new[] { 3, 4, 18 })
+                {
+                    List<JObject> stores = new List<JObject>();
+                    Stored((JObject)record["C"]["B"], store, stores);
+                    foreach (JObject building in stores)
+                        building["K"] = new JObject(new JProperty(LootKey(store), building["J"]));
+                }
+            }
             else
             {
                 report["A"] = name;

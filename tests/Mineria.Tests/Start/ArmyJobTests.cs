@@ -172,6 +172,10 @@ namespace Mineria.Tests.Start
                 Assert.NotNull(game.Server.State.Records[(string)report["AB"]]);
                 Assert.Contains("SpyScene/1990684218/1990702965 \"1990684214\"", screens[15]);
                 Assert.Equal(new[] { 503, 6, 428, 6 }, game.Server.Answered.Where(c => c == 503 || c == 6 || c == 428));
+                // Raider's city (300,300) shows the 400 crystal of its store, what an attack could take.
+                screens = Game.Screens(game.Play("wait 4", Map, "wait 0.5", "click Coordinates", "type MSXInput 300", "type MSYInput 300", "click MSOKButton", "wait 1",
+                    "tap 676 396", "wait 0.5", "click ScoutAction(Clone)", "wait 1"));
+                Assert.Contains("SpyScene/1990697142/1990697941/1990699542 \"400\"", screens[11]);
             }
         }
 
