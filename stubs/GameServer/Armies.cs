@@ -273,8 +273,10 @@ namespace GameServer
         /// its troops and the winner each kind's share of the loser's power in its own. A winner
         /// takes away what it can carry of the city's stores or the monument's loot. A scout only
         /// looks: its record's city carries on its storage buildings what an attack could take of
-        /// them. The report goes to both sides (a scout's to its own) with the record, which keeps
-        /// the place as it was and the replay's commands, through AddReport.
+        /// them. The place keeps the time of the attack or look (MapCell I, J: the map's cooldowns),
+        /// which its continent hears of (701). The report goes to both sides (a scout's to its own)
+        /// with the record, which keeps the place as it was and the replay's commands, through
+        /// AddReport.
         /// </summary>
         private void Fight(Account attacker, JObject army, bool scout, DateTime now)
         {
@@ -327,6 +329,13 @@ namespace GameServer
                 report["AA"] = won;
                 if (won)
                     Loot(army, city, city != null ? target : CellAt(MapCellContinent(target), (int)target["B"], (int)target["C"], now) ?? target, report);
+            }
+            // A city keeps the time for its cell (CityCell), another place on its own cell.
+            JObject place = city ?? CellAt(MapCellContinent(target), (int)target["B"], (int)target["C"], now);
+            if (place != null)
+            {
+                place[city != null ? (scout ? "LastSpy" : "LastAttack") : (scout ? "J" : "I")] = now;
+                PushCell(MapCellContinent(target), city != null ? CityCell(defender.Player, now) : place, MapCell.MAP_CELL_CHANGE_UPDATE);
             }
             AddReport(report, record, new[] { attacker, scout ? null : defender }.Where(a => a != null).ToArray());
         }

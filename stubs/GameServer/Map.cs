@@ -153,7 +153,8 @@ namespace GameServer
 
         /// <summary>
         /// A player's city as a map cell: the city's place and id, the city hall's level (kind 0),
-        /// and the lord (LordInfo: A name, B id, F faction; its profile comes with request 426).
+        /// the lord (LordInfo: A name, B id, F faction; its profile comes with request 426), and the
+        /// times of its last attack (I) and look (J), which the city keeps (Fight).
         /// </summary>
         private static JObject CityCell(JObject player, DateTime now)
         {
@@ -161,7 +162,8 @@ namespace GameServer
             JToken hall = city.Buildings().FirstOrDefault(b => (int?)b["B"] == 0);
             JObject lord = new JObject(new JProperty("A", player["B"]), new JProperty("B", player.Id()), new JProperty("D", player["J"]), new JProperty("F", player["D"] ?? 0));
             return new JObject(new JProperty("ID", city["D"]), new JProperty("A", SH.Model.MapCell.MAP_CELL_TYPE_CITY), new JProperty("B", city["B"]), new JProperty("C", city["C"]),
-                new JProperty("D", hall == null ? 1 : (int)hall["D"]), new JProperty("E", lord), new JProperty("F", city["ID"]), new JProperty("G", now));
+                new JProperty("D", hall == null ? 1 : (int)hall["D"]), new JProperty("E", lord), new JProperty("F", city["ID"]), new JProperty("G", now),
+                new JProperty("I", city["LastAttack"] ?? DateTime.MinValue), new JProperty("J", city["LastSpy"] ?? DateTime.MinValue));
         }
 
         /// <summary>The continent a cell id starts with (the registry's longest id that prefixes it).</summary>

@@ -47,6 +47,8 @@ namespace Mineria.Tests.Start
                 Assert.True((bool)report["AA"]);
                 Assert.NotNull(game.Server.State.Records[(string)report["A"]]);
                 Assert.Empty(game.Player("K1-W2").City().Troops());
+                // Marcher's cell keeps the time of the attack, whose cooldown the map shows.
+                Assert.NotEqual(DateTime.MinValue, (DateTime)game.Server.CellAt("K1", 12, 16, DateTime.Now)["I"]);
                 JArray home = game.Player().City().Troops();
                 Assert.Equal(5 - Game.Amount((JArray)report["K"], 0), Game.Amount(home, 0));
                 Assert.Equal(2 - Game.Amount((JArray)report["K"], 1), Game.Amount(home, 1));
@@ -172,6 +174,8 @@ namespace Mineria.Tests.Start
                 Assert.NotNull(game.Server.State.Records[(string)report["AB"]]);
                 Assert.Contains("SpyScene/1990684218/1990702965 \"1990684214\"", screens[15]);
                 Assert.Equal(new[] { 503, 6, 428, 6 }, game.Server.Answered.Where(c => c == 503 || c == 6 || c == 428));
+                // Marcher's cell keeps the time of the look, whose cooldown the map shows.
+                Assert.NotEqual(DateTime.MinValue, (DateTime)game.Server.CellAt("K1", 12, 16, DateTime.Now)["J"]);
                 // Raider's city (300,300) shows the 400 crystal of its store, what an attack could take.
                 screens = Game.Screens(game.Play("wait 4", Map, "wait 0.5", "click Coordinates", "type MSXInput 300", "type MSYInput 300", "click MSOKButton", "wait 1",
                     "tap 676 396", "wait 0.5", "click ScoutAction(Clone)", "wait 1"));
