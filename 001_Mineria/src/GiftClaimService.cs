@@ -2,8 +2,8 @@ using Mineria.Network;
 
 /// <summary>
 /// A gift claim in flight. Claiming a gift sends its id; when the server accepts, the gift is
-/// marked claimed (state 2) and the player's gifts tell their listeners. Show(null) stands for
-/// a claim whose request the caller sends itself.
+/// marked claimed (state 2), a claimed joining reward leaves the player's gifts, and the gifts
+/// tell their listeners. Show(null) stands for a claim whose request the caller sends itself.
 /// </summary>
 public sealed class GiftClaimService
 {
@@ -33,6 +33,10 @@ public sealed class GiftClaimService
         if (BaseResponse.SUCCESS(response))
         {
             Gift.State = 2;
+            if (Player.Current.Gifts.JoiningReward == Gift)
+            {
+                Player.Current.Gifts.JoiningReward = null;
+            }
             Player.Current.Gifts.NotifyChanged();
         }
     }

@@ -102,5 +102,6 @@ public sealed class PlayerGifts : ObservableEntity
     public void NotifyChanged()
     {
         _NotifyPropertyChanged("FriendGift");
+        _NotifyPropertyChanged("PromotionCode");
     }
 }

@@ -87,7 +87,8 @@ namespace GameServer
         /// <summary>
         /// A reward claim (123): the blog's latest post (E) pays the world's blog gems once per post;
         /// a gift of the player's (H: the joining reward or a referral reward) pays the world's gift
-        /// gems once. Gems reach the game as a 702 gem change (S).
+        /// gems once, and a joining reward then leaves the gifts. Gems reach the game as a 702 gem
+        /// change (S).
         /// </summary>
         [Code(123)]
         private JObject ClaimReward(Call call, ClaimRewardPayload request)
@@ -107,6 +108,8 @@ namespace GameServer
             if (gift == null || (int?)gift["E"] == 2)
                 throw new ServerError(ServerErrorCode.ERROR_SHOP_NEW_USER_GIFT_CLAIMED);
             gift["E"] = 2;
+            if (gift == gifts["D"])
+                gifts.Remove("D");
             PayGems(call, (long)World.Rewards["Gift"]);
             return new JObject();
         }

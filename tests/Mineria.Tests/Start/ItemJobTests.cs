@@ -68,15 +68,19 @@ namespace Mineria.Tests.Start
                 string screen = game.Play("wait 4", "click 1990684449", "click 1990666186", "type InvitationInput/1990721185 12345", "click 1990721212",
                     "type InvitationInput/1990721185 0000000w1", "click 1990721212", "wait 0.5", "click 1990721212", "wait 0.5",
                     "click 1990714281", "wait 0.5", "click ItemGridButton(Clone)[2]", "wait 0.5");
+                string[] screens = Game.Screens(screen);
                 // A code of the wrong length is refused before it is sent.
                 Assert.Contains("\"ERROR_USER_REFERRER_NOT_FOUND\"", screen);
                 Assert.Equal(1, game.Server.Answered.Count(c => c == 125));
                 Assert.Contains("InvitationInput/1990721212/1990699542 \"1990721131\"", screen);
+                // The claimed joining reward leaves the page; the milestone's reward can be claimed at once.
+                Assert.DoesNotContain("InvitationInput/1990721212", screens[9]);
                 Assert.Contains("\"1990682375\"", screen);
+                Assert.DoesNotContain("MyPoint_Wrapper/1990714204 (click) disabled", screens[11]);
                 Assert.Contains("LordListItem(Clone)[1]/Lord/LordName \"Rookie\"", screen);
                 JObject player = game.Player();
                 Assert.True((bool)player["AK"]);
-                Assert.Equal(2, (int)player["AZ"]["D"]["E"]);
+                Assert.Null(player["AZ"]["D"]);
                 Assert.Equal(150, (long)player["K"]);
                 Assert.Equal(1, (int)game.Server.State.FindPlayer("K1W1").Player["AI"]);
             }
