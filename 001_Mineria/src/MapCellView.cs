@@ -624,6 +624,9 @@ public sealed partial class MapCellView : Mineria.Data.DisposableObject, IUpdata
 	//------------------------------------------------------------------------------------------
 	public void OnUpdate()
 	{
+		// A view disposed during an update pass still gets that pass's call.
+		if (IsDisposed)
+			return;
 		// The resource branch is checked first, so a resource cell never runs the fort check.
 		if (_MapCell.IsResource)
 		{

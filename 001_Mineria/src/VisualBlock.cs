@@ -92,8 +92,15 @@ public sealed class VisualBlock : DisposableObject
 		}
 	}
 
+	/// <summary>
+	/// The sector is kept as the pushes (701) have left it, for the next block of its place.
+	/// </summary>
 	protected override void _DisposeInternal()
 	{
+		if (this.fetchedAt != DateTime.MinValue)
+		{
+			MapView.Store(this.Block, this.fetchedAt);
+		}
 		ReferenceUtil.DestroyAndClear<MapSector>(ref this.Block);
 	}
 

@@ -48,7 +48,7 @@ namespace Mineria.Tests.Start
                 Assert.NotNull(game.Server.State.Records[(string)report["A"]]);
                 Assert.Empty(game.Player("K1-W2").City().Troops());
                 // Marcher's cell keeps the time of the attack, whose cooldown the map shows.
-                Assert.NotEqual(DateTime.MinValue, (DateTime)game.Server.CellAt("K1", 12, 16, DateTime.Now)["I"]);
+                Assert.Contains("1990629661(Clone) cell 12.3,16.3", screens[24]);
                 JArray home = game.Player().City().Troops();
                 Assert.Equal(5 - Game.Amount((JArray)report["K"], 0), Game.Amount(home, 0));
                 Assert.Equal(2 - Game.Amount((JArray)report["K"], 1), Game.Amount(home, 1));
@@ -163,7 +163,7 @@ namespace Mineria.Tests.Start
             using (Game game = Game.Primed())
             {
                 string[] screens = Game.Screens(game.Play("wait 4", Map, "wait 0.5", Drag, "wait 0.5", Marcher, "wait 0.5", "click ScoutAction(Clone)", "wait 1",
-                    "click 1990679423", "wait 1", "click 1990684449", "click 1990666139", "wait 0.5", "click ListItemControl(Clone)[2]", "wait 1", "click 1990679423", "wait 1"));
+                    "click 1990679423", "wait 1", "map", "click 1990684449", "click 1990666139", "wait 0.5", "click ListItemControl(Clone)[2]", "wait 1", "click 1990679423", "wait 1"));
                 // The server's look at Marcher's city (503): its lord, its countdown and its stores, after the bonuses (6).
                 Assert.Contains("scene 1990627799 SpyScene", screens[8]);
                 Assert.Contains("SpyScene/1990697011/1990711913 \"Marcher\"", screens[8]);
@@ -172,10 +172,10 @@ namespace Mineria.Tests.Start
                 // The scout's report, kept with its record, opens the view with its age instead, and no release (428) follows.
                 JObject report = (JObject)Model.List(game.Server.State.Reports, game.Player().Id()).Single();
                 Assert.NotNull(game.Server.State.Records[(string)report["AB"]]);
-                Assert.Contains("SpyScene/1990684218/1990702965 \"1990684214\"", screens[15]);
+                Assert.Contains("SpyScene/1990684218/1990702965 \"1990684214\"", screens[16]);
                 Assert.Equal(new[] { 503, 6, 428, 6 }, game.Server.Answered.Where(c => c == 503 || c == 6 || c == 428));
                 // Marcher's cell keeps the time of the look, whose cooldown the map shows.
-                Assert.NotEqual(DateTime.MinValue, (DateTime)game.Server.CellAt("K1", 12, 16, DateTime.Now)["J"]);
+                Assert.Contains("1990629644(Clone) cell 12.3,16.3", screens[11]);
                 // Raider's city (300,300) shows the 400 crystal of its store, what an attack could take.
                 screens = Game.Screens(game.Play("wait 4", Map, "wait 0.5", "click Coordinates", "type MSXInput 300", "type MSYInput 300", "click MSOKButton", "wait 1",
                     "tap 676 396", "wait 0.5", "click ScoutAction(Clone)", "wait 1"));
