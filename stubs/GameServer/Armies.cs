@@ -307,7 +307,7 @@ namespace GameServer
             {
                 report["AB"] = name;
                 // Each storage building's loot (K) is its stored amount, as Loot counts the stores.
-                foreach (int store in city == null ? new int[0] : new[] { 3, 4, 18 })
+                foreach (int store in city == null ? new int[0] : Stores)
                 {
                     List<JObject> stores = new List<JObject>();
                     Stored((JObject)record["C"]["B"], store, stores);

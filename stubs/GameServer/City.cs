@@ -260,7 +260,7 @@ namespace GameServer
             JObject loot = Hall(city) == null ? null : Hall(city)["K"] as JObject;
             if (loot != null)
             {
-                foreach (int store in new[] { 3, 4, 18 })
+                foreach (int store in Stores)
                 {
                     long waiting = (long?)loot[LootKey(store)] ?? 0;
                     if (waiting > 0 && Room(city, store) > 0)
@@ -495,6 +495,9 @@ namespace GameServer
         {
             Take(city, Math.Min(cost.Crystal, Stored(city, 3, null)), Math.Min(cost.Mithril, Stored(city, 4, null)), Math.Min(cost.Gold, Stored(city, 18, null)));
         }
+
+        /// <summary>The storage buildings' kinds: crystal, mithril, gold.</summary>
+        private static readonly int[] Stores = { 3, 4, 18 };
 
         private static string LootKey(int store) { return store == 3 ? "A" : store == 4 ? "B" : "C"; }
 
