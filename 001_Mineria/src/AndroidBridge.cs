@@ -74,7 +74,7 @@ public sealed class AndroidBridge
                                 null,
                                 null
                             };
-                            foreach (KeyValuePair<string, object> current in dictionary)
+                            foreach (KeyValuePair<string, object> current in dictionary.Where(pair => pair.Value != null))
                             {
                                 nestedArgs[0] = new AndroidJavaObject(StringTable.Get2(1990693916), current.Key);
                                 nestedArgs[1] = null;
@@ -137,7 +137,7 @@ public sealed class AndroidBridge
                 null,
                 null
             };
-            foreach (KeyValuePair<string, object> current in a)
+            foreach (KeyValuePair<string, object> current in a.Where(pair => pair.Value != null))
             {
                 array[0] = new AndroidJavaObject(StringTable.Get2(1990693916), current.Key);
                 array[1] = null;
