@@ -48,7 +48,7 @@ public sealed class BlockBuffer
         // Fills the gap, flushes, then transforms whole buffer lengths straight from input. With
         // size 16, 4 buffered and 40 in: 12 fill the gap, 16 are flushed, 16 go direct and 12 stay
         // buffered.
-        if (count > gap)
+        if (count >= gap)
         {
             Array.Copy(input, inputOffset, buffer, bufferUsed, gap);
             written += blockTransform.TransformBlock(buffer, 0, buffer.Length, output, outputOffset);
