@@ -730,6 +730,7 @@ public sealed partial class Building : ObservableEntity
 					State = 0;
 					UpgradeReady = time.AddSeconds(-1);
 					ProcessTimers(time);
+					didUpgrade = true;
 					this.EndUpdate();
 				}
 				else
@@ -2073,7 +2074,7 @@ public sealed partial class Building : ObservableEntity
 						LastHarvest = ServerClock.Now().AddSeconds(Math.Max(0f, AccumulatedResource - report.Loot.Crystal) * -3600d / Info.Amount);
 						break;
 					case 2:
-						LastHarvest = ServerClock.Now().AddSeconds(Math.Max(0f, AccumulatedResource - report.Loot.Crystal) * -3600d / Info.Amount);
+						LastHarvest = ServerClock.Now().AddSeconds(Math.Max(0f, AccumulatedResource - report.Loot.Mithril) * -3600d / Info.Amount);
 						break;
 				}
 			}
