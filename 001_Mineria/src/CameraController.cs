@@ -291,7 +291,7 @@ public sealed partial class CameraController : ObservableEntity, System.Componen
                 case TouchGesturePhase.Start:
                     m_WorldPositionInitial = m_Camera.transform.localPosition;
                     m_CamZoomOrigin = m_Camera.orthographicSize;
-                    m_State = ZoomGestureState.kZoom;
+                    m_State = ZoomGestureState.kStationary;
 
                     cruDoubleZoomInitialPosOne = a_FirstFingerStartPos;
                     cruDoubleZoomInitialPosTwo = a_SecondFingerStartPos;
