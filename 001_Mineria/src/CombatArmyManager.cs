@@ -480,9 +480,9 @@ public sealed class CombatArmyManager : DisposableObject, IUpdatable
 					++shown_count;
 					var data = GameConfig.Current;
 					yield return new WaitForSeconds( 0.2f );
-					// Checked after each wait, so the limit is reached exactly and a disable
-					// during the wait stops further units.
-					if ( ( !this.IsEnabled ) || ( shown_count >= data.ArmyQueueLimit ) )
+					// Checked after each wait, so the limit is reached exactly and a disable or
+					// dispose during the wait stops further units.
+					if ( ( !this.IsEnabled ) || this.IsDisposed || ( shown_count >= data.ArmyQueueLimit ) )
 					{
 						yield break;
 					}
