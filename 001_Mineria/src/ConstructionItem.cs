@@ -117,18 +117,18 @@ public sealed class ConstructionItem : UIControl, IComparable<ConstructionItem>
     /// <returns></returns>
     public bool ExpireCheck()
     {
-        // Counts down to m_BeginTime and returns true while that time is still ahead of
+        // Counts down to m_CompleteTime and returns true while that time is still ahead of
         // DateTime.Now. Builder cells return true only for MainCity and Academy.
         bool returnValue = false;
 
         if (m_Construction != null)
         {
-            if (m_BeginTime >= DateTime.Now)
+            if (m_CompleteTime >= DateTime.Now)
             {
                 m_TimeLabel.gameObject.SetActive(m_HideTimeLabel);
                 if (m_HideTimeLabel)
                 {
-                    int leftTimeLabelDisplay = (int) (m_BeginTime - DateTime.Now).TotalSeconds;
+                    int leftTimeLabelDisplay = (int) (m_CompleteTime - DateTime.Now).TotalSeconds;
                     // Whole seconds are truncated, so the alert shows only on a call made while
                     // between 60 and just under 61 seconds remain.
                     if (60 == leftTimeLabelDisplay)
@@ -136,7 +136,7 @@ public sealed class ConstructionItem : UIControl, IComparable<ConstructionItem>
                         MessageBox.Show(TimeFormatter.FormatLocalized("UI_ConstructionFinishedAlert", new object[] { m_Construction.Name }));
                     }
 
-                    m_TimeLabel.text = TimeFormatter.FormatDurationStyled(m_BeginTime - ServerClock.Now(), TimeFormatter.TimeFormatStyle.ms);
+                    m_TimeLabel.text = TimeFormatter.FormatDurationStyled(m_CompleteTime - ServerClock.Now(), TimeFormatter.TimeFormatStyle.ms);
                 }
 
                 returnValue = true;
