@@ -250,7 +250,7 @@ public sealed class SearchPanel : Mineria.GUI.UIControl
    {
       if( aResult != null && aResult.Error == null )
       {
-         _OnGuildsReceived( aResult.Guilds );
+         _OnGuildsReceived( aResult.Guilds ?? new Guild[ 0 ] );
       }
    }
 
@@ -258,7 +258,7 @@ public sealed class SearchPanel : Mineria.GUI.UIControl
    {
       if( aResult != null && aResult.Error == null )
       {
-         _OnGuildsReceived( aResult.Guilds );
+         _OnGuildsReceived( aResult.Guilds ?? new Guild[ 0 ] );
       }
    }
 }
