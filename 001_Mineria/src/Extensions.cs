@@ -175,7 +175,8 @@ public static class MineriaExtensions
 		rgComps = a.GetComponentsInChildren(typeof(T));
 		if (rgComps != null)
 			for (int i = 0; i < rgComps.Length; i++)
-				rgComponents.Add(rgComps[i] as T);
+				if (rgComps[i].gameObject != a)
+					rgComponents.Add(rgComps[i] as T);
 		return rgComponents;
 	}
 
@@ -637,12 +638,12 @@ public static class MineriaExtensions
 		{
 			TrailRenderer tr = rgTrails[i];
 			GameObject go = tr.gameObject;
-			// Each iteration declares its own tr, so every delayed callback clears and disables
+			// Each iteration declares its own tr, so every delayed callback clears and enables
 			// its own trail 0.2 seconds later.
 			UpdateManager.BeginInvoke(() =>
 			{
 				tr.ClearTrail();
-				tr.enabled = false;
+				tr.enabled = true;
 			}, 0.2f);
 		}
 	}
