@@ -58,7 +58,7 @@ public abstract partial class GridDialogBase : UIDialog, IHostedDialog
 
         UIPanel panel = _scrollView.GetComponent<UIPanel>();
         panel.transform.localPosition = new Vector3(0,
-            (!ShowCityStats ? GetOptionsHeight() / -2 : 0) + _host.ViewRect.y / 2
+            (ShowCityStats ? GetOptionsHeight() / -2 : 0) + _host.ViewRect.y / 2
         );
         // The clip region is fixed to the view size before Relayout may widen the container, so
         // the extra width becomes scrollable.
