@@ -658,7 +658,7 @@ public sealed partial class MapCellDialog : UIDialog, IUpdatable {
 		long load = 0;
 		float csat = 0f;
 
-		if (_loadLabel != null && _loadSlider != null && _cell.Army != null) {
+		if (_loadLabel != null && _loadSlider != null && _cell.Army != null && _cell.Resource != null) {
 			// In the army's load based on the type of resource
 			switch (_cell.Type) {
 			case MapCell.Land.CrystalMine:
