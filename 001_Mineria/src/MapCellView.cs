@@ -818,6 +818,7 @@ public sealed partial class MapCellView : Mineria.Data.DisposableObject, IUpdata
 	private	void CreateMarch()
 	{
 		// This is paired with the removal in _DisposeInternal, which runs only for march cells.
+		MapViewCache.Instance.PropertyChanged -= new PropertyChangedEventHandler(MapViewCache_PropertyChanged);
 		MapViewCache.Instance.PropertyChanged += new PropertyChangedEventHandler(MapViewCache_PropertyChanged);
 
 		_MarchDirection						= _GameObject.GetComponent<SH.GUI.Control.MarchDirection>();
