@@ -731,7 +731,7 @@ public sealed class MapViewCache: ObservableEntity, IUpdatable
 			}
 		}
 		if ((ViewRect.Bottom / ContinentRegistry.Current.ContinentHeight > (ViewRect.Top / ContinentRegistry.Current.ContinentHeight)) || ((ViewRect.Bottom > 0L) && (ViewRect.Top < 0L))) {
-			int y = (int)(ViewRect.Bottom / ContinentRegistry.Current.ContinentWidth) * ContinentRegistry.Current.ContinentWidth - 1;
+			int y = (int)(ViewRect.Bottom / ContinentRegistry.Current.ContinentHeight) * ContinentRegistry.Current.ContinentHeight - 1;
 			for (num = ((int)(ViewRect.Left / 4L)) * 4; num < ViewRect.Right; num += 4) {
 				Continent continent2 = ContinentRegistry.Current.FindContinentAt(num, y);
 				if (continent2 != null) {
