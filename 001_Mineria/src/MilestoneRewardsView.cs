@@ -122,6 +122,8 @@ internal sealed partial class MilestoneRewardsView : DisposableObject
 	{
 		if (obj != null)
 		{
+			item.SetActive(true);
+			button.SetActive(true);
 			var state = GetRewardState(obj);
 
 			// Any value other than 0, 1 or 2 leaves the slot's visibility as it was, but the
