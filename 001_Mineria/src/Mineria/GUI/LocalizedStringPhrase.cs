@@ -16,8 +16,8 @@ namespace Mineria.GUI
 
 
         /// <summary>
-        /// Rewrites Java specifiers to zero-based "%N$" markers. Unindexed specifiers are numbered
-        /// by their own counter, so "%2$s %s %d" gives "%1$ %0$ %1$".
+        /// Rewrites Java specifiers to zero-based "{N}" markers. Unindexed specifiers are numbered
+        /// by their own counter, so "%2$s %s %d" gives "{1} {0} {1}".
         /// </summary>
         public static string JavaFormatToCSharp(string javaFormat)
         {
@@ -43,7 +43,7 @@ namespace Mineria.GUI
 	                idx++;
 	           	}
                 	
-	            return "%" + Math.Max(0, realIndex - 1) + "$";
+	            return "{" + Math.Max(0, realIndex - 1) + "}";
 			});
 		}
 
