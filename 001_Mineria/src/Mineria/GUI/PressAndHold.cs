@@ -88,7 +88,7 @@ namespace Mineria.GUI
 
 		private void Start()
 		{
-	        var listener = Target.GetEventListener();
+	        var listener = gameObject.GetEventListener();
             // Each press or release restarts the timing, and a release stops the firing.
             listener.onPress += (GameObject go, bool isPressed) => { 
 		        // Start the time on press
