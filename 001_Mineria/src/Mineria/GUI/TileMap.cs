@@ -111,6 +111,16 @@ namespace Mineria.GUI
                 _rgVertex = new Vector3[_mapWidth * _mapHeight * 4];
                 _rgTriangle = new int[_mapWidth * _mapHeight * 6];
                 _rgUV = new Vector2[_mapWidth * _mapHeight * 4];
+
+                for (int i = 0; i < _mapWidth * _mapHeight; i++)
+                {
+                    _rgTriangle[i * 6] = i * 4;
+                    _rgTriangle[i * 6 + 1] = i * 4 + 2;
+                    _rgTriangle[i * 6 + 2] = i * 4 + 1;
+                    _rgTriangle[i * 6 + 3] = i * 4 + 2;
+                    _rgTriangle[i * 6 + 4] = i * 4 + 3;
+                    _rgTriangle[i * 6 + 5] = i * 4 + 1;
+                }
             }
             
             int x, y;
@@ -138,8 +148,8 @@ namespace Mineria.GUI
                         _rgVertex[(x * _mapHeight + y) * 4 + 2] = new Vector3(_tileWidth * (x - _mapWidth / 2f), 0, _tileHeight * (y + 1 - _mapHeight / 2f)) + translate + new Vector3(_tileWidth, 0, _tileHeight * -1f) * (1 - _mapTiles[x, y].Scale);
                         _rgVertex[(x * _mapHeight + y) * 4 + 3] = new Vector3(_tileWidth * (x + 1 - _mapWidth / 2f), 0, _tileHeight * (y + 1 - _mapHeight / 2f)) + translate + new Vector3(_tileWidth * -1f, 0, _tileHeight * -1f) * (1 - _mapTiles[x, y].Scale);
                         
-                        // Indices are written only on this first call, so a tile that is null or
-                        // clean then keeps all-zero indices and never shows. The order 0,2,1 and
+                        // Indices for every tile are written when the buffers are allocated, so a
+                        // tile placed later is drawn once it is dirty. The order 0,2,1 and
                         // 2,3,1 makes recalculated normals face +Y.
                         if (!_fInitialized)
                         {
