@@ -94,8 +94,8 @@ namespace Mineria.GUI
                 }
                 else
                 {
-                    // After the period the value is held at 1 while the countdown stays enabled.
-                    Value = 1f;
+                    // After the period the value is held at the stop value while the countdown stays enabled.
+                    Value = _CountdownStopValue;
                 }
             }
         }
