@@ -107,7 +107,7 @@ namespace Mineria.GUI
             lock (s_instance)
             {
                 GameObject goFollow;
-                if (s_instance._mapUITargets.TryGetValue(goTarget, out goFollow))
+                if (s_instance._mapUITargets.TryGetValue(goTarget, out goFollow) && s_instance._mainCamera != null && s_instance._uiCamera != null)
                 {
                     s_instance._UpdateUITarget(goTarget, goFollow);
                 }
@@ -123,7 +123,8 @@ namespace Mineria.GUI
             lock (s_instance)
             {
                 s_instance._mapUITargets[goTarget] = goFollow;
-                s_instance._UpdateUITarget(goTarget, goFollow);
+                if (s_instance._mainCamera != null && s_instance._uiCamera != null)
+                    s_instance._UpdateUITarget(goTarget, goFollow);
             }
         }
 
