@@ -142,7 +142,7 @@ public sealed class GuildListItem : UIControl, IVirtualizedListItem
                 !GameConfig.Current.GuildGiftDisabled ? "WAR POINTS: {0}. MEMBERS: {1}/{2}. TIER: {3}" : "MEMBERS: {1}/{2}",
                 new object[]
                 {
-                    info.Leader,
+                    info.Honor,
                     info.MemberCount,
                     GameConfig.Current.MaximumGuildMembers,
                     info.GiftLevel

@@ -48,8 +48,8 @@ namespace Mineria.Tests.Start
             {
                 string output = Play(game, "click ItemGridButton(Clone)[3]", "wait 0.5", "type 1990707318 Ir", "click 1990707207",
                     "type 1990707318 Iron", "click 1990707207", "wait 0.5", "click GuildListItem(Clone)", "click 1990715880(Clone)[2]", "wait 0.5");
-                Assert.Contains("Subtitle \"WAR POINTS: Aldric. MEMBERS: 3/50. TIER: 1\"", output);
-                Assert.DoesNotContain("WAR POINTS: Wardens", output);
+                Assert.Contains("Subtitle \"WAR POINTS: 1200. MEMBERS: 3/50. TIER: 1\"", output);
+                Assert.DoesNotContain("WAR POINTS: 0.", output);
                 Assert.Contains("\"ERROR_SEARCH_TERM_TOO_SHORT\"", output);
                 string shown = Last(output);
                 Assert.Contains("GuildInfoPanel(Clone)/Name \"Iron Pact [IRP]\"", shown);
