@@ -52,6 +52,7 @@ public sealed class PathRequest:DisposableObject,IAsyncResult,IAsyncOperation {
         if(!_isCompleted) {
             if(_openSet.Count>0) {
                 IRankable node=_openSet.Delete();
+                node.SetState(NodeState.Close);
                 Rectangle target=_target;
                 Point position=new Point { X=node.GetX(),Y=node.GetY() };
                 // The goal is tested when a node is popped, not when it is pushed, so a cheaper

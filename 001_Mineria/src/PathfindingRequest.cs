@@ -77,6 +77,7 @@ public sealed class PathfindingRequest : DisposableObject, IAsyncResult, IAsyncO
             if (_closedList.Count > 0)
             {
                 IRankable node = _closedList.Delete();
+                node.Status = NodeState.Close;
 
                 Rectangle searchRect = _endRect;
                 Point pt = new Point();
