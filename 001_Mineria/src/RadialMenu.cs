@@ -382,6 +382,10 @@ public sealed partial class RadialMenu : ObservableEntity
   private bool _OnTapGestureTouch(Vector3 point) 
   {
     bool handled = false;
+    if (!IsExpanded)
+    {
+      return handled;
+    }
 
     foreach (MenuTabButton item in mMenuUIObjects)
     {
