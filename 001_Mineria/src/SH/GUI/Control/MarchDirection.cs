@@ -200,6 +200,9 @@ namespace SH.GUI.Control {
                         meshRenderer.sortingLayerName = "HUD";
                     }
                     
+                    if (_mesh.mesh != null) {
+                        Destroy( _mesh.mesh );
+                    }
                     _mesh.mesh = new Mesh() {
                         vertices    = vertices,
                         uv          = _UpdateUV(uv),
