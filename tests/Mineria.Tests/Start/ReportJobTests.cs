@@ -69,9 +69,12 @@ namespace Mineria.Tests.Start
                 Assert.Contains(530, game.Server.Answered);
                 Assert.Contains(527, game.Server.Answered);
                 Assert.True((bool)Model.List(game.Player().City(), "N").Single()["N"]);
-                screen = game.Play(new[] { "wait 4" }.Concat(Reports).ToArray());
+                screen = game.Play(new[] { "wait 4" }.Concat(Reports).Concat(new[] { "click ListItemControl(Clone)[2]", "wait 0.5",
+                    "click Left_Container/LocationEntry(Clone)/Title/onClick", "wait 2" }).ToArray());
                 Assert.Contains("ListItemControl(Clone)[2]/Label \"BattleResult1 Raider\"", screen);
                 Assert.DoesNotContain("ListItemControl(Clone)[1]/Badge/Count \"1\"", screen);
+                // The fight's target opens the map at Raider's cell, read from its id (K1300,300).
+                Assert.Contains("MapRoot/City1990628973(Clone)/1990628872(Clone) \"Raider\"", screen);
             }
         }
 

@@ -425,14 +425,14 @@ namespace SH.Model
         }
         
         /// <summary>
-        /// X is read from one character past the continent ID up to the first comma; Y is
+        /// X is read from just after the continent ID up to the first comma; Y is
         /// everything after that comma. int.Parse throws on a non-numeric part.
         /// </summary>
         public static MapCell Create(int type, int level, string cellID)
         {
             string continentid = Continent.GetContinentIDFromName(cellID);
 
-            int x = int.Parse(cellID.Substring(continentid.Length + 1, cellID.IndexOf(",") - continentid.Length - 1));
+            int x = int.Parse(cellID.Substring(continentid.Length, cellID.IndexOf(",") - continentid.Length));
             int y = int.Parse(cellID.Substring(cellID.IndexOf(",") + 1));
 
             return Create(type, x, y, level, continentid);
