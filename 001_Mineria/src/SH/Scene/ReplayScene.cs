@@ -266,6 +266,11 @@ namespace SH.Scene
 			// Each delta is the insurance minus how far Status has moved from the stored copy. For
 			// example, insurance 50, Status 120 and stock 100 give 50 − 20 = 30, so Status becomes
 			// 150 and the view gets −30.
+			if (this.packet.Status == null)
+			{
+				UpdateManager.BeginInvoke(new Action(this.ShowResult), 0f);
+				return;
+			}
 			long num = this.cmdSource.CrystalInsurance - (this.packet.Status.Crystal - this.resourceStock.Crystal);
 			long num2 = this.cmdSource.MithrilInsurance - (this.packet.Status.Mithril - this.resourceStock.Mithril);
 			long num3 = this.cmdSource.GoldInsurance - (this.packet.Status.Gold - this.resourceStock.Gold);
