@@ -112,6 +112,7 @@ public class ShopItemPanel : LabeledControl {
 
             //effect
             tdata = GetItem().kgo(12);
+            UIObject.GetChild("ShopItem_EffectLabel").SetActive(true);
             if (tdata != null) {
                 string effectText = Localization.Get(tdata.bms);
                 if (GetItem().IsBuff && GetItem().kgp(8)) {
@@ -130,6 +131,7 @@ public class ShopItemPanel : LabeledControl {
             //event label
             tdata = GetItem().kgo(10);
             // The event timer appears only when attribute 10 exists and its bmr is positive.
+            UIObject.GetChild("Event_Label").SetActive(true);
             if (tdata != null && tdata.bmr > 0) {
                 UIObject.GetChild<UILabel>(new object[] { "Event_Label", "Label" }).text = TimeFormatter.FormatSecondsStyled((float)tdata.bmr, TimeFormatter.TimeFormatStyle.Time);
             }
