@@ -98,13 +98,13 @@ public static partial class StorageHelper
     switch (Application.systemLanguage)
     {
       case SystemLanguage.Russian:
-        result = "Japanese";
+        result = "Russian";
         break;
       case SystemLanguage.Spanish:
-        result = "Korean";
+        result = "Spanish";
         break;
       case SystemLanguage.German:
-        result = "ChineseSimplified";
+        result = "German";
         break;
       default:
         result = "English";
