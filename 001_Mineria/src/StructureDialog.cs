@@ -1055,6 +1055,11 @@ public sealed partial class StructureDialog : UIDialog
 
 	private void _HandleHealthChange()
 	{
+		// RepairAll has no building and no per-building rows to refresh.
+		if (m_building == null)
+		{
+			return;
+		}
 		var cBuilding = m_building.Info;
 		var nBuilding = m_building.NextLevelInfo;
 		string numberFormat = StringTable.Get2(1990700658);
@@ -1071,9 +1076,9 @@ public sealed partial class StructureDialog : UIDialog
 		{
 			case 0:
 				_SetInfoDataRow(DialogObject.GetChild(StringTable.Get2(1990660802)),
-					m_mode == DialogMode.Upgrade ? cBuilding.Capacity.ToString(numberFormat) : string.Format(Localization.Get(StringTable.Get2(1990662737)), (int)m_building.AccumulatedResource, cBuilding.Capacity),
+					m_mode == DialogMode.Upgrade ? cBuilding.Capacity.ToString(numberFormat) : string.Format(Localization.Get(StringTable.Get2(1990662737)), (int)m_building.AccumulatedResource, m_building.EffectiveCapacity),
 					(float)(nBuilding.Capacity - cBuilding.Capacity),
-					m_building.AccumulatedResource / cBuilding.Capacity,
+					m_building.AccumulatedResource / m_building.EffectiveCapacity,
 					StringTable.Get2(1990715392),
 					StringTable.Get2(1990715329));
 				break;
