@@ -12,7 +12,7 @@ public sealed class TextInputDialog : UIDialog
 
     public void AddListener(Callback<TextInputDialog> callback)
     {
-        // Listeners are invoked only from the close button handler, with this dialog as argument.
+        // Listeners are invoked only from the confirm and close button handlers, with this dialog as argument.
         // Read the entry through Text().
         onModified.Register(callback);
     }
@@ -101,7 +101,7 @@ public sealed class TextInputDialog : UIDialog
 
     private void onConfirmClick(GameObject go)
     {
-        _Cancel();
+        onModified.Invoke(this);
     }
 
     private void onCloseClick(GameObject go)

@@ -156,6 +156,9 @@ namespace Mineria.Tests.Start
                 Assert.Equal(1, (int)guild["I"]);
                 Assert.Equal(2, (int)guild["J"]);
                 Assert.Equal("Veterans only.", (string)guild["K"]);
+                // The text dialog's confirm button saves the edit too.
+                Play(game, "click ItemGridButton(Clone)[6]", "click 1990708686", "type sLabel Ask first.", "click sButtonConfirm", "wait 0.5");
+                Assert.Equal("Ask first.", (string)Guild(game, "Golden Shield").Guild["K"]);
             }
         }
 
