@@ -103,6 +103,8 @@ public sealed class TroopCountDialog : UIDialog
 
 		slider.transform.localPosition = sliderPosition;
 		this.arrowSprite.transform.localPosition = arrowPosition;
+
+		this.RefreshFromTroops();
 	}
 
 	/// <summary>
