@@ -78,7 +78,7 @@ public sealed partial class TroopTransferDialog : DialogBase2 {
           // The total can't exceed what exists of this type in the city plus the army. Example: 15
           // + 20 = 35, so the cap becomes min(50, 35) = 35.
           remainAmount = Math.Min(remainAmount, Troop.GetTroopCountByType(availableTroopList, sa.gal().Type) + Troop.GetTroopCountByType(armyTroopList, sa.gal().Type));
-          if(GetHousing() != null) remainAmount = Math.Min(remainAmount, GetHousing().GetTimestamp());
+          if(GetHousing() != null) remainAmount = Math.Min(remainAmount, GetHousing().GetTimestamp() - Troop.CalculateUnitCount(armyTroopList) + Troop.GetTroopCountByType(armyTroopList, sa.gal().Type));
           // Clamped so an army already over a limit gives 0, never a negative cap.
           remainAmount = Math.Max(0, remainAmount);
 
