@@ -172,6 +172,8 @@ public sealed class UnitSelectionView : DisposableObject, IUpdatable, IPointLook
         var units = new List<IUnitState>(unitList);
         UpdateManager.BeginInvoke(() =>
         {
+            if (this.IsDisposed)
+                return;
             foreach (IUnitState unit in units)
                 _AddLogicUnit(unit);
         });
