@@ -42,6 +42,7 @@ internal sealed partial class GiftsPanel : Mineria.GUI.UIControl {
         int targetWidth = (int)(screenSize.x - 650f);
         // The milestone section appears only while dqv is later than ServerClock.jxi().
         if (ReferralState.Current.dqv > ServerClock.jxi()) {
+            milestoneView.GetWidget().gameObject.SetActive(true);
             milestoneView.GetWidget().width = targetWidth;
             milestoneView.GetWidget().transform.localPosition = position;
             milestoneView.RefreshView();
