@@ -12,7 +12,7 @@ public sealed class GuildMember :ObservableEntity
     [Transient]
     private string _Name;
     [SerializedName("B")]
-    public string note;
+    public string UserID;
     [SerializedName("A")]
     public string Name
     {

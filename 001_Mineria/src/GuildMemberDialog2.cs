@@ -80,7 +80,7 @@ public sealed partial class GuildMemberDialog2 : DialogBase3
         GuildJoinRequest payload = new GuildJoinRequest()
         {
             gms = guildDialog.Data.Id,
-            gmr = member.note,
+            gmr = member.UserID,
             gmt = context.newRank
         };
         request.Send(payload).SetMainThreadHandler(context.OnRankChanged);
@@ -117,7 +117,7 @@ public sealed partial class GuildMemberDialog2 : DialogBase3
             NameQueryRequest request = new NameQueryRequest();
             ClaimRewardPayload payload = new ClaimRewardPayload()
             {
-                eqm = member.note
+                eqm = member.UserID
             };
             request.Send(payload).SetMainThreadHandler(context.OnGiftPassResponse);
         }
@@ -141,7 +141,7 @@ public sealed partial class GuildMemberDialog2 : DialogBase3
         for (int i = 0; i < guildDialog.Data.members.Count; ++i)
         {
             // Our own entry is found by matching note against Player.Current.icd.
-            if (guildDialog.Data.members[i].note == Player.Current.icd)
+            if (guildDialog.Data.members[i].UserID == Player.Current.icd)
             {
                 // self stays null when the current player is not in the member list, and that
                 // hides the gift, rank and kick buttons.
@@ -242,7 +242,7 @@ public sealed partial class GuildMemberDialog2 : DialogBase3
             GuildJoinRequest payload = new GuildJoinRequest()
             {
                 gms = guildDialog.Data.Id,
-                gmr = member.note
+                gmr = member.UserID
             };
             sender.Send(payload).SetMainThreadHandler(OnKickResponse);
         }

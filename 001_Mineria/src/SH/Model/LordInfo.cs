@@ -181,7 +181,7 @@ namespace SH.Model
 		public static LordInfo FromGuildMember(GuildMember m)
 		{
 			var info = new LordInfo();
-			info.UserID = m.note;
+			info.UserID = m.UserID;
 			info.Name = m.Name;
 			info.Portrait = m.Portrait; 
 			info.Faction = m.Faction;
