@@ -1,6 +1,6 @@
 /// <summary>
-/// Exposes a timestamp as a long.
+/// Exposes the room a housing has left, as a long.
 /// </summary>
 public interface ITimestamped {
-    long GetTimestamp();
+    long GetFreeRoom();
 }

@@ -51,7 +51,7 @@ public sealed partial class TroopSelectionDialog : UIDialog, ITimestamped
 	/// Remaining temple room, not counting the troops being selected. For example, cap 5000 with
 	/// 3200 already inside gives 1800. Stays at the full cap until the temple reply arrives.
 	/// </summary>
-	public long GetTimestamp()
+	public long GetFreeRoom()
 	{
 		return this.targetCell.Info.TempleTroopCap - this.templeTroopCount;
 	}

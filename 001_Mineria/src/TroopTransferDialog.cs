@@ -78,7 +78,7 @@ public sealed partial class TroopTransferDialog : DialogBase2 {
           // The total can't exceed what exists of this type in the city plus the army. Example: 15
           // + 20 = 35, so the cap becomes min(50, 35) = 35.
           remainAmount = Math.Min(remainAmount, Troop.GetTroopCountByType(availableTroopList, sa.gal().Type) + Troop.GetTroopCountByType(armyTroopList, sa.gal().Type));
-          if(GetHousing() != null) remainAmount = Math.Min(remainAmount, GetHousing().GetTimestamp() - Troop.CalculateUnitCount(armyTroopList) + Troop.GetTroopCountByType(armyTroopList, sa.gal().Type));
+          if(GetHousing() != null) remainAmount = Math.Min(remainAmount, GetHousing().GetFreeRoom() - Troop.CalculateUnitCount(armyTroopList) + Troop.GetTroopCountByType(armyTroopList, sa.gal().Type));
           // Clamped so an army already over a limit gives 0, never a negative cap.
           remainAmount = Math.Max(0, remainAmount);
 
@@ -107,7 +107,7 @@ public sealed partial class TroopTransferDialog : DialogBase2 {
             if(pressAndHold.TimeElapsed > 1) {
                amount = Math.Min(10, sa.gal().Amount);
                amount = Math.Min(amount, city.MaxArmySize - Troop.CalculateUnitCount(armyTroopList));
-               if(GetHousing() != null) amount = Math.Min(amount, GetHousing().GetTimestamp() - Troop.CalculateUnitCount(armyTroopList));
+               if(GetHousing() != null) amount = Math.Min(amount, GetHousing().GetFreeRoom() - Troop.CalculateUnitCount(armyTroopList));
                // At least one unit is tried, so a full army reaches the limit message below
                // instead of adding zero.
                amount = Math.Max(1, amount);
@@ -120,7 +120,7 @@ public sealed partial class TroopTransferDialog : DialogBase2 {
             // The move happens only when both the army size and the housing cap still hold. On
             // failure a message is shown and the hold is reset.
             if(Troop.CalculateUnitCount(armyTroopList) + amount <= city.MaxArmySize) {
-               if(GetHousing() != null && Troop.CalculateUnitCount(armyTroopList) + amount > GetHousing().GetTimestamp()) {
+               if(GetHousing() != null && Troop.CalculateUnitCount(armyTroopList) + amount > GetHousing().GetFreeRoom()) {
                   MessageBox.brw(Localization.Get(StringTable.Get2(1990671732)));
                   pressAndHold.Reset();
                } else {
