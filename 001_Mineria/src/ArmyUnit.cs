@@ -505,13 +505,13 @@ public sealed class ArmyUnit : ObservableEntity, IComparable<IUnitState>, INotif
     c = fastJSON.JSON.FromJson<ArmyData>(b);
     if(c != null)
     {
-      switch (c.minLevel)
+      switch (c.kind)
       {
         
         case 0:
           if(armyUnitInfo.UnitLevel > 0)
           {
-            _MoveInWalkRange(c.priority, c.slots, null, a);
+            _MoveInWalkRange(c.x, c.y, null, a);
             d = true;
           }
           updateTime = a + m_Engine.Engine.__nfffb9311406d01a8675659e0();
@@ -520,7 +520,7 @@ public sealed class ArmyUnit : ObservableEntity, IComparable<IUnitState>, INotif
         case 1:
           if(armyUnitInfo.AttackPower > Mineria.Data.Fix64.Zero)
           {
-            _AttackUnitById(c.maxLevel, a);
+            _AttackUnitById(c.unitId, a);
             d = true;
           }
           updateTime = a + m_Engine.Engine.__nfffb9311406d01a8675659e0();

@@ -45,17 +45,17 @@ public sealed class BattleCommandParser : IUnitFactory
         return unitType < 1000 ? unitType : (unitType - 1000);
     }
 
-    public static ArmyData CreateTroopCommand(int type, int position, int movementState, int x, int y, bool extended, LootRecord target)
+    public static ArmyData CreateTroopCommand(int type, int level, int tag, int x, int y, bool extended, LootRecord target)
     {
         return new ArmyData
         {
-            minLevel = 2,
-            duration = type,
-            range = position,
-            index = 1,
-            cost = movementState,
-            priority = x,
-            slots = y,
+            kind = 2,
+            type = type,
+            level = level,
+            amount = 1,
+            tag = tag,
+            x = x,
+            y = y,
             isActive = extended,
             commander = target
         };
@@ -64,16 +64,16 @@ public sealed class BattleCommandParser : IUnitFactory
     /// <summary>
     /// This overload always stores the extended type, so CreateUnit takes the cell path for it.
     /// </summary>
-    public static ArmyData CreateTroopCommand(int type, int position, int state, int level, int x, int y)
+    public static ArmyData CreateTroopCommand(int type, int level, int amount, int tag, int x, int y)
     {
         var result = new ArmyData();
-        result.minLevel = 2;
-        result.duration = ToExtendedUnitType(type);
-        result.range = position;
-        result.index = state;
-        result.cost = level;
-        result.priority = x;
-        result.slots = y;
+        result.kind = 2;
+        result.type = ToExtendedUnitType(type);
+        result.level = level;
+        result.amount = amount;
+        result.tag = tag;
+        result.x = x;
+        result.y = y;
 
         return result;
     }
@@ -81,8 +81,8 @@ public sealed class BattleCommandParser : IUnitFactory
     public static ArmyData CreateSelectionCommand(int x, int y)
     {
         var result = new ArmyData();
-        result.priority = x;
-        result.slots = y;
+        result.x = x;
+        result.y = y;
 
         return result;
     }
@@ -90,8 +90,8 @@ public sealed class BattleCommandParser : IUnitFactory
     public static ArmyData CreateIndexCommand(int index)
     {
         var result = new ArmyData();
-        result.minLevel = 1;
-        result.maxLevel = index;
+        result.kind = 1;
+        result.unitId = index;
 
         return result;
     }
@@ -99,7 +99,7 @@ public sealed class BattleCommandParser : IUnitFactory
     public static ArmyData CreateTroopsCommand(Troop[] troops)
     {
         var result = new ArmyData();
-        result.minLevel = 3;
+        result.kind = 3;
         result.troops = troops;
 
         return result;
@@ -117,28 +117,28 @@ public sealed class BattleCommandParser : IUnitFactory
 
         transform = JSON.FromJson<ArmyData>(json);
 
-        if (transform != null && transform.minLevel == 2)
+        if (transform != null && transform.kind == 2)
         {
-            if (IsBaseUnitType(transform.duration))
+            if (IsBaseUnitType(transform.type))
             {
-                data = _endpoint.GetUnitRecord(transform.duration, transform.range, transform.cost);
+                data = _endpoint.GetUnitRecord(transform.type, transform.level, transform.tag);
                 ArmyRenderData renderData = ReferenceUtil.CloneIfCloneable(data.RenderData);
                 renderData.ViewScale = data.ViewScale;
-                unit = new ArmyUnit(id, transform.cost, transform.duration, transform.range, transform.index, renderData, data.Character, transform.priority, transform.slots, data.Command, transform.isActive, transform.commander, _endpoint);
+                unit = new ArmyUnit(id, transform.tag, transform.type, transform.level, transform.amount, renderData, data.Character, transform.x, transform.y, data.Command, transform.isActive, transform.commander, _endpoint);
             }
             else
             {
                 // Extended types are looked up by their base type. The command's range is then
                 // replaced with the cell's PositionMin.
-                central = _endpoint.GetUnitCell(ToBaseUnitType(transform.duration), transform.range, transform.cost);
+                central = _endpoint.GetUnitCell(ToBaseUnitType(transform.type), transform.level, transform.tag);
 
-                transform.range = central.PositionMin;
+                transform.level = central.PositionMin;
 
                 ArmyRenderData renderData = ReferenceUtil.CloneIfCloneable(central.RenderData);
                 renderData.ViewScale = central.ViewScale;
                 // Units built from a cell are never active and have no commander, whatever the
                 // JSON says.
-                unit = new ArmyUnit(id, transform.cost, transform.duration, transform.range, transform.index, renderData, central.VillageCharacterData, transform.priority, transform.slots, central.Command, false, null, _endpoint);
+                unit = new ArmyUnit(id, transform.tag, transform.type, transform.level, transform.amount, renderData, central.VillageCharacterData, transform.x, transform.y, central.Command, false, null, _endpoint);
             }
         }
 

@@ -102,19 +102,19 @@ public sealed class TitledListItem : Mineria.GUI.UIControl
 public sealed class ArmyData
 {
    [fastJSON.SerializedName( "A" )]
-   public int minLevel;
+   public int kind;
    [fastJSON.SerializedName( "B" )]
-   public int maxLevel;
+   public int unitId;
    [fastJSON.SerializedName( "C" )]
-   public int cost;
+   public int tag;
    [fastJSON.SerializedName( "D" )]
-   public int duration;
+   public int type;
    [fastJSON.SerializedName( "E" )]
-   public int range;
+   public int level;
    [fastJSON.SerializedName( "F" )]
-   public int priority;
+   public int x;
    [fastJSON.SerializedName( "G" )]
-   public int slots;
+   public int y;
    [fastJSON.SerializedName( "H" )]
    public SH.Model.Troop[] troops;
    [fastJSON.SerializedName( "I" )]
@@ -122,7 +122,7 @@ public sealed class ArmyData
    [fastJSON.SerializedName( "J" )]
    public bool isActive;
    [fastJSON.SerializedName( "K" )]
-   public int index;
+   public int amount;
 }
 
 public sealed class LocalizedItemInfo
