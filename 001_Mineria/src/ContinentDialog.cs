@@ -213,7 +213,7 @@ public sealed partial class ContinentDialog : Mineria.GUI.UIDialog
       TouchGestureListener.ListenToEventsFromUI(new TouchGestureListener.DragHandler(this.OnDrag), true);
       TouchGestureListener.ListenToEventsFromUI(new TouchGestureListener.PinchHandler(this.OnPinch), true);
 
-      UpdateManager.BeginInvoke(new Action(callbacks.OnExit));
+      UpdateManager.BeginInvoke(new Action(callbacks.ListenForTaps));
 
       // Highlight the faction labels
       this.DialogObject.GetChild<UILabel>(StringTable.Get2(1990670271), StringTable.Get2(1990659438), StringTable.Get2(1990702797)).color = DialogRoot.GetHighlightColor();
@@ -394,7 +394,7 @@ public sealed partial class ContinentDialog : Mineria.GUI.UIDialog
       internal ContinentDialog dialog;
 
       // Taps count from the frame after the dialog opens, so the opening tap is not one.
-      internal void OnExit()
+      internal void ListenForTaps()
       {
          TouchGestureListener.RegisterTapHandler(100, this.dialog.OnTap);
       }
