@@ -112,6 +112,8 @@ namespace Mineria.GUI
                 _rgTriangle = new int[_mapWidth * _mapHeight * 6];
                 _rgUV = new Vector2[_mapWidth * _mapHeight * 4];
 
+                // Every tile's indices are written here, so a tile placed after this call is drawn
+                // once it is dirty. The order 0,2,1 and 2,3,1 makes recalculated normals face +Y.
                 for (int i = 0; i < _mapWidth * _mapHeight; i++)
                 {
                     _rgTriangle[i * 6] = i * 4;
@@ -148,19 +150,6 @@ namespace Mineria.GUI
                         _rgVertex[(x * _mapHeight + y) * 4 + 2] = new Vector3(_tileWidth * (x - _mapWidth / 2f), 0, _tileHeight * (y + 1 - _mapHeight / 2f)) + translate + new Vector3(_tileWidth, 0, _tileHeight * -1f) * (1 - _mapTiles[x, y].Scale);
                         _rgVertex[(x * _mapHeight + y) * 4 + 3] = new Vector3(_tileWidth * (x + 1 - _mapWidth / 2f), 0, _tileHeight * (y + 1 - _mapHeight / 2f)) + translate + new Vector3(_tileWidth * -1f, 0, _tileHeight * -1f) * (1 - _mapTiles[x, y].Scale);
                         
-                        // Indices for every tile are written when the buffers are allocated, so a
-                        // tile placed later is drawn once it is dirty. The order 0,2,1 and
-                        // 2,3,1 makes recalculated normals face +Y.
-                        if (!_fInitialized)
-                        {
-                            _rgTriangle[(x * _mapHeight + y) * 6] = (x * _mapHeight + y) * 4;
-                            _rgTriangle[(x * _mapHeight + y) * 6 + 1] = (x * _mapHeight + y) * 4 + 2;
-                            _rgTriangle[(x * _mapHeight + y) * 6 + 2] = (x * _mapHeight + y) * 4 + 1;
-                            _rgTriangle[(x * _mapHeight + y) * 6 + 3] = (x * _mapHeight + y) * 4 + 2;
-                            _rgTriangle[(x * _mapHeight + y) * 6 + 4] = (x * _mapHeight + y) * 4 + 3;
-                            _rgTriangle[(x * _mapHeight + y) * 6 + 5] = (x * _mapHeight + y) * 4 + 1;
-                        }
-
                         int row = 0, col = 0;
 
                         // Out-of-range IDs fall back to cell 0. Here col is the grid row, counted
