@@ -1092,7 +1092,7 @@ public sealed partial class Building : ObservableEntity
 			SceneServices.GetInstance().CheckGuide();
 
 			State = 1;
-			Health = Inventory;
+			Health = Info.Building.Health;
 
 			MessageBox.Show(Localization.Get(StringTable.Get2(1990673985)));
 		}

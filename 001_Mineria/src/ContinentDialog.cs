@@ -198,8 +198,8 @@ public sealed partial class ContinentDialog : Mineria.GUI.UIDialog
       this.m_MapView.SetMinimumZoom(this.GetZoom() / 2.0f);
       // Offsets by half the width difference, e.g. |1024 - 2048| / 2 = 512.
       this.m_MapView.UIObject.transform.localPosition = new Vector3(Mathf.Abs(StorageHelper.GetUiSize().x - this.m_MapView.GetWidth()) / 2f, 0, 0);
-      // The overview threshold lies halfway between the default and maximum zoom.
-      this.m_OverviewZoom = Mathf.Lerp(this.m_DefaultZoom, this.m_MapView.GetMaximumZoom(), 0.5f);
+      // The overview threshold lies halfway between the default and the map's overview zoom.
+      this.m_OverviewZoom = Mathf.Lerp(this.m_DefaultZoom, this.m_MapView.GetOverviewZoom(), 0.5f);
       // The mode is set directly, so the first ApplyZoom picking Middle is a no-op in SetMode and
       // runs no overview lookup or fades.
       this.m_Mode = ContinentDialog.ViewMode.Middle;

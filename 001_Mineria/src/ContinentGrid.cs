@@ -31,13 +31,16 @@ public sealed class ContinentGrid
 						MessageBox.ShowWarning(TimeFormatter.FormatLocalized("{0} of {1} captured Grid {2} from you", new object[]
 						{
 							LordInfo.FormatNameWithShortCode(a.Owner.Continent, a.Owner, a.Label),
-							Player.Current.Continent.KingdomNameWithID
+							Player.Current.Continent.KingdomNameWithID,
+							a.Zone
 						}));
 					}
 					else if (num == 3 && ContinentRegistry.Current.GetSectionFaction(a.SectionX, a.SectionY) == Player.Current.Faction)
 					{
 						MessageBox.ShowAlert(TimeFormatter.FormatLocalized("Our garrison located at {0} lost control of Grid {1} to {2}, {3}", new object[]
 						{
+							Player.Current.Continent.KingdomNameWithID,
+							a.Zone,
 							LordInfo.FormatNameWithShortCode(a.Owner.Continent, a.Owner, a.Label),
 							Player.Current.FactionName
 						}));
@@ -170,16 +173,16 @@ public sealed class ContinentGrid
 	private void ApplyArea(int faction, ref Rectangle current, Rectangle updated)
 	{
 		// Notices are shown only for the player's own faction on the player's current continent.
-		// An equal area posts nothing.
-		if (ContinentId == Player.Current.Continent.Id && faction == Player.Current.Faction)
+		// An equal area, or one not computed before, posts nothing.
+		if (current != null && ContinentId == Player.Current.Continent.Id && faction == Player.Current.Faction)
 		{
 			if (current.Width * current.Height < updated.Width * updated.Height)
 			{
-				MessageBox.ShowNotice(Localization.Get("Control Area Reduced"));
+				MessageBox.ShowNotice(Localization.Get("Control Area Increased"));
 			}
 			else if (current.Width * current.Height > updated.Width * updated.Height)
 			{
-				MessageBox.ShowNotice(Localization.Get("Control Area Increased"));
+				MessageBox.ShowNotice(Localization.Get("Control Area Reduced"));
 			}
 		}
 		current = updated;

@@ -121,7 +121,7 @@ namespace GameServer
             return null;
         }
 
-        /// <summary>223: the repair ends, at the health it started from.</summary>
+        /// <summary>223: the repair ends, at full health.</summary>
         [Batch(223)]
         private object EndRepair(Call call, BatchCommandRequest data, DateTime time)
         {
@@ -129,7 +129,7 @@ namespace GameServer
             if ((long)building["C"] != 2)
                 throw new ServerError(ServerErrorCode.ERROR_BUILDING_NOT_READY);
             building["C"] = 1;
-            building["L"] = building["J"];
+            building["L"] = Info(building).Stats.Health;
             return null;
         }
 

@@ -70,6 +70,8 @@ namespace Mineria.Tests.Start
                     "click 1990670158/1990660734/1990711622", "wait 0.5", "map", "click 1990670271/1990711622", "wait 0.5", "map", "click 1990659163");
                 string[] screens = Game.Screens(output);
                 Assert.Contains("continent K1 zoom 0.70", screens[4]);
+                // The default zoom is the middle view: no overview until zoomed out.
+                Assert.DoesNotContain("ContinentOverview", screens[4]);
                 Assert.Contains("  sections 000..111\n  sections 000..111\n  sections 000..111\n  sections ........\n", screens[4].Replace("\r", ""));
                 Assert.Contains("  sections 33....22\n", screens[4].Replace("\r", ""));
                 Assert.Contains("1990670271/1990659328/1990702797 \"1990700555\"", screens[4]);
